@@ -1,0 +1,249 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class PanelWaveBonus : MonoBehaviour
+{
+	private enum eSlotState
+	{
+		Appear,
+		Rotate,
+		WaitStop,
+		Decide,
+		Finish
+	}
+
+	private const int _slotNum = 3;
+
+	public GameObject[] _drumObject;
+
+	private SlotDrumItem[] _drum = new SlotDrumItem[3]
+	{
+		null,
+		null,
+		null
+	};
+
+	private eSlotState _state;
+
+	private List<ELEMENT_TYPE> _flagList = new List<ELEMENT_TYPE>();
+
+	private float _counter;
+
+	private int _step;
+
+	private bool _forceStop;
+
+	private float _fManaSpeedRate = 1f;
+
+	private AudioSource _spinAudio;
+
+	public void setManaSpeedRate(float rate)
+	{
+		if (rate <= 0.01f)
+		{
+			rate = 0.01f;
+		}
+		else if (rate > 1f)
+		{
+			rate = 1f;
+		}
+		_fManaSpeedRate = rate;
+		for (int i = 0; i < 3; i++)
+		{
+			_drum[i].setSpeedRate(rate);
+		}
+	}
+
+	private void Awake()
+	{
+		_flagList = BattleManager.Get().GetActiveManaList(false);
+		_flagList.Add(ELEMENT_TYPE.MAX);
+		_forceStop = true;
+	}
+
+	public void InitializeDrum(GameObject objEffect)
+	{
+		for (int i = 0; i < 3; i++)
+		{
+			int index = Random.Range(0, _flagList.Count);
+			_drum[i] = _drumObject[i].AddComponent<SlotDrumItem>();
+			_drum[i].setPanelWaveBonusEffectPrefab(objEffect);
+			_drum[i].Initialize(_flagList, _flagList[index]);
+		}
+	}
+
+	private void OnDisable()
+	{
+		if ((Object)_spinAudio != (Object)null)
+		{
+			_spinAudio.Stop();
+			Object.DestroyImmediate(_spinAudio.gameObject);
+			_spinAudio = null;
+		}
+	}
+
+	private void OnDestroy()
+	{
+		_drum = null;
+		_flagList = null;
+		_spinAudio = null;
+	}
+
+	private void Update()
+	{
+		switch (_state)
+		{
+		case eSlotState.Appear:
+			_counter = 2f / _fManaSpeedRate;
+			_state = eSlotState.Rotate;
+			for (int j = 0; j < 3; j++)
+			{
+				_drum[j].ReqRotate();
+			}
+			LotSlot();
+			SoundManager.GetSePlayer().PlaySE("SE_SLOT_SPIN", 1f, loop: true, _fManaSpeedRate);
+			_spinAudio = SoundManager.GetSePlayer().GetSESource("SE_SLOT_SPIN");
+			break;
+		case eSlotState.Rotate:
+			if ((_counter -= Time.deltaTime) <= 0f)
+			{
+				_step = 0;
+				_drum[0].ReqStop(_forceStop);
+				_state = eSlotState.WaitStop;
+				for (int k = 1; k < 3; k++)
+				{
+					_drum[k].setSpeedRate(1f);
+				}
+			}
+			break;
+		case eSlotState.WaitStop:
+			if (_drum[_step].IsStop())
+			{
+				_step++;
+				if (_step < 3)
+				{
+					_drum[_step].ReqStop(_forceStop);
+					break;
+				}
+				_state = eSlotState.Decide;
+				_counter = 0.5f;
+				if ((Object)_spinAudio != (Object)null)
+				{
+					_spinAudio.Stop();
+					Object.DestroyImmediate(_spinAudio.gameObject);
+					_spinAudio = null;
+				}
+			}
+			break;
+		case eSlotState.Decide:
+			if ((_counter -= Time.deltaTime) <= 0f)
+			{
+				_state = eSlotState.Finish;
+			}
+			break;
+		}
+	}
+
+	private void LotSlot()
+	{
+		bool[] array = new bool[3];
+		float EXP_NONE = 0.55f;
+		float EXP_ONE = 0.4f;
+		float EXP_ALL = 0.05f;
+		PlayerManager.Get().GetAbilityManaLotRate(ref EXP_NONE, ref EXP_ONE, ref EXP_ALL);
+		float num = Random.Range(0f, 1f);
+		if (num <= EXP_NONE)
+		{
+			int num2 = Random.Range(0, 3);
+			for (int i = 0; i < 3; i++)
+			{
+				array[i] = ((i == num2) ? true : false);
+			}
+		}
+		else if (num <= EXP_NONE + EXP_ONE)
+		{
+			int num3 = Random.Range(0, 3);
+			for (int j = 0; j < 3; j++)
+			{
+				array[j] = ((j == num3) ? false : true);
+			}
+		}
+		else
+		{
+			for (int k = 0; k < 3; k++)
+			{
+				array[k] = true;
+			}
+		}
+		for (int l = 0; l < 3; l++)
+		{
+			if (array[l] && _flagList.Count > 1)
+			{
+				int index = Random.Range(0, _flagList.Count - 1);
+				_drum[l].SetTarget(_flagList[index]);
+			}
+		}
+	}
+
+	public bool IsFinish()
+	{
+		if (_state != eSlotState.Finish)
+		{
+			if (BattleManager.Get().GetBattleSequence() != BattleManager.eBattleSeq.Battle)
+			{
+				return BattleManager.Get().GetBattleSequence() != BattleManager.eBattleSeq.BattleWait;
+			}
+			return false;
+		}
+		return true;
+	}
+
+	public void GenerateBonus()
+	{
+		int num = 0;
+		PanelManaGage manaGagePanel = InterfaceManager.Get().GetManaGagePanel();
+		for (int num2 = 2; num2 >= 0; num2--)
+		{
+			ELEMENT_TYPE value = _drum[num2].GetValue();
+			if ((int)value < 5)
+			{
+				manaGagePanel.ProduceManaFromGUI(value, _drum[num2].transform.position);
+				num++;
+			}
+		}
+		if (num == 3)
+		{
+			BattleManager.Get().Mission_incManaSlot();
+		}
+	}
+
+	private void OnClickStop()
+	{
+		if (_state == eSlotState.Rotate || _state == eSlotState.WaitStop)
+		{
+			if (!_drum[0].IsStop())
+			{
+				SoundManager.GetSePlayer().PlaySE("SE_TOUCH");
+			}
+			_drum[0].ForceStop();
+			if (_drum[0].GetValue() != _drum[0].GetTarget() && _drum[0].GetTarget() == ELEMENT_TYPE.MAX)
+			{
+				for (int i = 1; i < 3; i++)
+				{
+					if (_drum[i].GetTarget() != ELEMENT_TYPE.MAX)
+					{
+						_drum[i].SetTarget(ELEMENT_TYPE.MAX);
+						break;
+					}
+				}
+			}
+			_forceStop = true;
+			_counter = 0f;
+			_state = eSlotState.WaitStop;
+			for (int j = 1; j < 3; j++)
+			{
+				_drum[j].setSpeedRate(1f);
+			}
+		}
+	}
+}

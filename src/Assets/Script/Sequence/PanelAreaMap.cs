@@ -1,0 +1,1669 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class PanelAreaMap : MonoBehaviour
+{
+	public enum AreaMapState
+	{
+		PlayingEffects,
+		Update,
+		SelectLandmark,
+		SelectGauntletLandmark,
+		SelectGauntletOpponent,
+		SelectGauntletTreasure,
+		CardNumOver,
+		CheckAP,
+		SelectItem,
+		SelectBattleTarget,
+		TreasureGet,
+		GauntletTreasureGet,
+		SelectBlacksmith,
+		SelectArena,
+		Max
+	}
+
+	public enum EffectState
+	{
+		CharaMoving,
+		CharaMovingGauntlet,
+		TargetEffect,
+		TargetInfo,
+		RouteEffect,
+		RouteOpenEffect,
+		NewBarOpen,
+		Max
+	}
+
+	public UIPanel _panelMap;
+
+	public UITexture _mapTex;
+
+	public GameObject _nullAreaName;
+
+	public UILabel _areaName;
+
+	public GameObject _mapDragRoot;
+
+	public CharaIcon _charaIcon;
+
+	public GameObject _rootPath;
+
+	public GameObject _rootLandmark;
+
+	public GameObject _rootMapItems;
+
+	public GameObject _nullPanelName;
+
+	public GameObject _nullEffect;
+
+	public GameObject _nullEffectEvent;
+
+	public UISprite _eventEffectSprite;
+
+	public GameObject _nullMapBase;
+
+	private MapTextureManager _mapTexManager;
+
+	private bool _isLoadingTexture;
+
+	private UIDragObject _dragObj;
+
+	private BoxCollider _mapCollider;
+
+	private daAreaInfo _areaInfo;
+
+	private PanelQuestDigest _digestPanel;
+
+	private List<LandmarkIcon> _landmarkList;
+
+	private List<GauntletOpponentIcon> _gauntletOpponentList;
+
+	public List<GauntletTreasureIcon> _gauntletTreasureList;
+
+	private List<MapPath> _pathList;
+
+	private List<TargetIcon> _targetList;
+
+	private GameObject _nullTowns;
+
+	private GameObject _nullPath;
+
+	private GameObject _nullTargetIcon;
+
+	private AreaMapState _state;
+
+	private int _areaID;
+
+	private int _selectedTownID;
+
+	private TargetIcon _currentTarget;
+
+	private bool _bInformNewGacha;
+
+	private MapPath _currentGauntletPath;
+
+	private EffectState _effectState;
+
+	private float _counter;
+
+	private float _mapWidth;
+
+	private float _mapHeight;
+
+	private GameObject _nullCommonDialog;
+
+	private PanelCommonDialog _commonDialog;
+
+	private readonly string[] _targetInfoTex = new string[3]
+	{
+		"main_gui_logo_map_Quest_01",
+		"main_gui_logo_map_Battle_01",
+		"main_gui_logo_map_Bonus_01"
+	};
+
+	private bool _firstTime = true;
+
+	public static bool _setRouteOpenEffect = true;
+
+	private readonly int _spLotteryAreaId = 4;
+
+	private readonly int _spLotteryPlaceId = 9;
+
+	private int _lastFromId = -1;
+
+	private int _lastToId = -1;
+
+	private void Awake()
+	{
+		_mapTexManager = null;
+		_mapTex.mainTexture = null;
+		_mapTex.enabled = false;
+		_isLoadingTexture = false;
+		_dragObj = _nullMapBase.GetComponent<UIDragObject>();
+		_mapCollider = _nullMapBase.GetComponent<BoxCollider>();
+		_digestPanel = null;
+		_landmarkList = new List<LandmarkIcon>();
+		_gauntletOpponentList = new List<GauntletOpponentIcon>();
+		_gauntletTreasureList = new List<GauntletTreasureIcon>();
+		_pathList = new List<MapPath>();
+		_targetList = new List<TargetIcon>();
+		_nullTowns = null;
+		_nullPath = null;
+		_nullTargetIcon = null;
+		_state = AreaMapState.Max;
+		_areaID = -1;
+		_selectedTownID = -1;
+		_bInformNewGacha = false;
+		_currentTarget = null;
+		_effectState = EffectState.Max;
+		_nullCommonDialog = null;
+		_commonDialog = null;
+		_firstTime = true;
+		_nullEffectEvent.SetActive(false);
+	}
+
+	private void Update()
+	{
+		switch (_effectState)
+		{
+		case EffectState.CharaMoving:
+		{
+			if (!(_currentTarget == null))
+			{
+				MapPath path = _currentTarget.GetPath();
+				bool flag2 = path.IsAnimating();
+				Vector3 currentEdgePos = path.GetCurrentEdgePos();
+				CharaIcon.CharaType chara = (CharaIcon.CharaType)_areaInfo.chara;
+				_charaIcon.SetCharacter(chara, currentEdgePos, true);
+				if (!flag2)
+				{
+					_charaIcon.StopCharacter();
+					if (_setRouteOpenEffect)
+					{
+						_lastFromId = path.GetToID();
+						_lastToId = -1;
+						SetLandmarkState(_lastFromId, LandmarkIcon.OpenState.Open);
+						SetEffectRouteOpen(path, EffectState.CharaMoving);
+						_effectState = EffectState.RouteEffect;
+					}
+					else
+					{
+						_lastFromId = path.GetFromID();
+						_lastToId = path.GetToID();
+						_effectState = EffectState.TargetEffect;
+					}
+					PlayerPrefs.SetInt("LastFrom" + _areaID, _lastFromId);
+					PlayerPrefs.SetInt("LastTo" + _areaID, _lastToId);
+				}
+			}
+			break;
+		}
+		case EffectState.CharaMovingGauntlet:
+		{
+			if (_currentGauntletPath == null || DataManager.pvpInfo == null)
+			{
+				break;
+			}
+			MapPath currentGauntletPath = _currentGauntletPath;
+			bool flag = currentGauntletPath.IsAnimating();
+			Vector3 currentEdgePos2 = currentGauntletPath.GetCurrentEdgePos();
+			CharaIcon.CharaType chara2 = (CharaIcon.CharaType)_areaInfo.chara;
+			_charaIcon.SetCharacter(chara2, currentEdgePos2, true);
+			if (!flag)
+			{
+				_charaIcon.StopCharacter();
+				_lastFromId = currentGauntletPath.GetToID();
+				_lastToId = -1;
+				GauntletTreasureIcon gauntletTreasureIcon = SearchForGauntletTreasure(DataManager.pvpInfo.finished_state);
+				if (gauntletTreasureIcon != null)
+				{
+					TweenAlpha itemTweenAlpha = gauntletTreasureIcon.GetItemTweenAlpha();
+					if (itemTweenAlpha != null)
+					{
+						gauntletTreasureIcon.GetItemTweenAlpha().Play(isForward: true);
+						gauntletTreasureIcon.SetState(LandmarkIcon.OpenState.Closed);
+					}
+					_state = AreaMapState.GauntletTreasureGet;
+				}
+				if (DataManager.pvpInfo.curr_treasures.Length > 1)
+				{
+					int num = DataManager.pvpInfo.FinishedSubStep % 2 + 1;
+					int finishedStep = DataManager.pvpInfo.FinishedStep;
+					int finishedSubSubStep = (int)DataManager.pvpInfo.FinishedSubSubStep;
+					string target = finishedStep + "." + num + "." + finishedSubSubStep;
+					gauntletTreasureIcon = SearchForGauntletTreasure(target);
+					if (gauntletTreasureIcon != null)
+					{
+						TweenAlpha itemTweenAlpha2 = gauntletTreasureIcon.GetItemTweenAlpha();
+						if (itemTweenAlpha2 != null)
+						{
+							gauntletTreasureIcon.GetItemTweenAlpha().Play(isForward: true);
+							gauntletTreasureIcon.SetState(LandmarkIcon.OpenState.Closed);
+						}
+					}
+				}
+				SetEffectRouteOpen(currentGauntletPath, EffectState.CharaMovingGauntlet);
+				_effectState = EffectState.Max;
+			}
+			break;
+		}
+		case EffectState.TargetEffect:
+			SoundManager.GetSePlayer().PlaySE("SE_MAP_POINT");
+			_nullEffectEvent.SetActive(true);
+			_eventEffectSprite.spriteName = _targetInfoTex[(int)_currentTarget.GetTargetType()];
+			_effectState = EffectState.TargetInfo;
+			break;
+		case EffectState.TargetInfo:
+			if (!_nullEffectEvent.animation.isPlaying)
+			{
+				_nullEffectEvent.SetActive(false);
+				if (_currentTarget.GetTargetType() == RouteStepType.Treasure)
+				{
+					ExecTreasure();
+				}
+				else
+				{
+					_state = AreaMapState.SelectBattleTarget;
+				}
+				_effectState = EffectState.Max;
+			}
+			break;
+		case EffectState.RouteEffect:
+			_counter -= Time.deltaTime;
+			if (!(_counter <= 0f))
+			{
+				break;
+			}
+			GameObject gameObject = NGUITools.AddChild(_nullEffect, Resources.Load("2D/Prefab/Map/Effect_RouteOpen") as GameObject);
+			_counter = gameObject.animation.clip.length;
+			if (_counter <= 0f)
+			{
+				_counter = 1.3f;
+			}
+			UnityEngine.Object.Destroy(gameObject, 3f);
+			_effectState = EffectState.RouteOpenEffect;
+			break;
+		case EffectState.RouteOpenEffect:
+			_counter -= Time.deltaTime;
+			if (!(_counter <= 0f))
+			{
+				break;
+			}
+			_setRouteOpenEffect = false;
+			if (_bInformNewGacha)
+			{
+				_effectState = EffectState.NewBarOpen;
+				CreateCommonDialog();
+				_commonDialog.SetCommonDialog(delegate(bool ret)
+				{
+					DebugUtils.Assert(this != null, "Lambda execution , Object is NULL");
+					if (!(this == null))
+					{
+						SoundManager.GetSePlayer().PlaySE("SE_TOUCH");
+						_commonDialog.Dismiss(isImmediate: true);
+						_commonDialog = null;
+						ClearSelectedState();
+					}
+				}, PanelCommonDialog.TitleType.Texture, "com_gui_Caption_GachaOpen", Text.Get("PanelAreaMap_703"), true, false);
+				_commonDialog.SetOKButtonTxt(Text.Get("U_Panel_Common_17"));
+			}
+			else
+			{
+				ClearSelectedState();
+			}
+			break;
+		}
+	}
+
+	private IEnumerator LoadMapTexture()
+	{
+		Texture2D map = null;
+		while (map == null)
+		{
+			map = _mapTexManager.GetAreaMapTex();
+			yield return null;
+		}
+		_mapTex.mainTexture = map;
+		_mapTex.enabled = true;
+		_mapTex.MarkAsChangedLite();
+		yield return null;
+		if (_firstTime)
+		{
+			_mapTex.UpdateGeometry(_panelMap, true);
+			_firstTime = false;
+		}
+		_isLoadingTexture = false;
+		yield return null;
+		SequenceManager.FinishTransition();
+		yield return null;
+	}
+
+	public bool IsLoadingTexture()
+	{
+		return _isLoadingTexture;
+	}
+
+	public void CreatePVPAreaMap(int id)
+	{
+		base.gameObject.SetActive(true);
+		if (_digestPanel != null)
+		{
+			_digestPanel.Dismiss();
+		}
+		if (_nullPanelName != null)
+		{
+			_nullPanelName.SetActive(value: false);
+		}
+		_areaInfo = DataManager.map.getAreaInfo(id);
+		GameObject gameObject = null;
+		if (_mapTexManager == null)
+		{
+			gameObject = GameObject.Find("MapTextureManager");
+			_mapTexManager = gameObject.GetComponent<MapTextureManager>();
+		}
+		if (_mapTex.mainTexture != null && _mapTex.mainTexture.name == _areaInfo.tex)
+		{
+			_mapTex.enabled = true;
+			_mapTex.MarkAsChangedLite();
+			_isLoadingTexture = false;
+		}
+		else
+		{
+			_isLoadingTexture = true;
+			_mapTex.enabled = false;
+			_mapTexManager.LoadAreaMapTex(_areaInfo.tex);
+			StartCoroutine("LoadMapTexture");
+		}
+		if (id != _areaID)
+		{
+			_areaID = id;
+			Vector3 vector = new Vector3(_areaInfo.sx, _areaInfo.sy, 1f);
+			_mapTex.transform.localScale = vector;
+			_mapCollider.size = vector;
+			_mapWidth = vector.x;
+			_mapHeight = vector.y;
+			float num = _mapHeight;
+			float num2 = 640f;
+			if (_mapHeight > num2)
+			{
+				num += _mapHeight - num2;
+			}
+			GameObject gameObject2 = GameObject.Find("MapBase_Root");
+			UIRoot component = gameObject2.GetComponent<UIRoot>();
+			float manualHeight = component.manualHeight;
+			float num3 = _mapWidth + (_mapWidth - (float)Screen.width * manualHeight / (float)Screen.height);
+			_panelMap.clipRange = new Vector4(0f, 0f, num3, num);
+			_areaName.text = _areaInfo.name;
+			if (_nullTowns == null)
+			{
+				_nullTowns = NGUITools.AddChild(_rootLandmark);
+				_nullTowns.name = "Null_Towns";
+			}
+			_landmarkList.Clear();
+			_gauntletOpponentList.Clear();
+			_gauntletTreasureList.Clear();
+			QuestDigest questDigest = null;
+			if (SequenceManager.IsTutorial())
+			{
+				TutorialManager.TutorialStep currentTutorialStep = TutorialManager.GetCurrentTutorialStep();
+				if (currentTutorialStep > TutorialManager.TutorialStep.CutinMap)
+				{
+					questDigest = DataManager.quest.nextMainQuest;
+				}
+			}
+			else
+			{
+				questDigest = DataManager.quest.nextMainQuest;
+			}
+			int num4 = -1;
+			if (questDigest != null && questDigest.area_id == _areaID)
+			{
+				num4 = ((!questDigest.isRouteQuest) ? questDigest.place_id : questDigest.to);
+			}
+			LandmarkIcon landmarkIcon = null;
+			GauntletOpponentIcon gauntletOpponentIcon = null;
+			GauntletTreasureIcon gauntletTreasureIcon = null;
+			foreach (daPlaceInfo place in _areaInfo.places)
+			{
+				if (place.placeType == PlaceType.GauntletOpponent)
+				{
+					gameObject = NGUITools.AddChild(_nullTowns, Resources.Load("2D/Prefab/PVP/GauntletOppIcon") as GameObject);
+					gameObject.name = "GauntletOpp_" + place.placeId;
+					gameObject.transform.localPosition = _areaInfo.getLandmarkPos(place.placeId);
+					gameObject.transform.localScale = new Vector3(0.8f, 0.8f, 1f);
+					gauntletOpponentIcon = gameObject.GetComponent<GauntletOpponentIcon>();
+					if (gauntletOpponentIcon != null)
+					{
+						gauntletOpponentIcon.Initialize(base.gameObject, place);
+					}
+					_gauntletOpponentList.Add(gauntletOpponentIcon);
+					continue;
+				}
+				if (place.placeType == PlaceType.GauntletTreasure)
+				{
+					gameObject = NGUITools.AddChild(_nullTowns, Resources.Load("2D/Prefab/PVP/GauntletTreasureIcon") as GameObject);
+					gameObject.name = "GauntletTreasureIcon_" + place.placeId;
+					gameObject.transform.localPosition = _areaInfo.getLandmarkPos(place.placeId);
+					gauntletTreasureIcon = gameObject.GetComponent<GauntletTreasureIcon>();
+					if (gauntletTreasureIcon != null)
+					{
+						gauntletTreasureIcon.Initialize(_mapTexManager, base.gameObject, place);
+					}
+					_gauntletTreasureList.Add(gauntletTreasureIcon);
+					continue;
+				}
+				gameObject = NGUITools.AddChild(_nullTowns, Resources.Load("2D/Prefab/Map/LandmarkIcon") as GameObject);
+				gameObject.name = "Landmark_" + place.placeId;
+				gameObject.transform.localPosition = _areaInfo.getLandmarkPos(place.placeId);
+				landmarkIcon = gameObject.GetComponent<LandmarkIcon>();
+				landmarkIcon.Initialize(base.gameObject, place, _dragObj.target);
+				if (num4 == place.placeId)
+				{
+					landmarkIcon.SetNextIcon(isNext: true, _rootMapItems);
+				}
+				else
+				{
+					landmarkIcon.SetNextIcon(isNext: false, null);
+				}
+				if (!SequenceManager.IsTutorial())
+				{
+					QuestDigest[] quests = place.getQuests();
+					if (quests != null)
+					{
+						QuestDigest[] array = quests;
+						foreach (QuestDigest questDigest2 in array)
+						{
+							if (questDigest2.type == QuestType.Other)
+							{
+								landmarkIcon.SetEventEffect();
+								break;
+							}
+						}
+					}
+				}
+				_landmarkList.Add(landmarkIcon);
+			}
+			if (_nullPath == null)
+			{
+				_nullPath = NGUITools.AddChild(_rootPath);
+				_nullPath.name = "Null_Path";
+			}
+			if (_nullTargetIcon == null)
+			{
+				_nullTargetIcon = NGUITools.AddChild(_rootMapItems);
+				_nullTargetIcon.name = "Null_TargetIcon";
+			}
+			else
+			{
+				foreach (TargetIcon target in _targetList)
+				{
+					target.DestroyItem();
+				}
+				_targetList.Clear();
+			}
+			_state = AreaMapState.Update;
+			MapPath component2 = null;
+			float num5 = 0f;
+			bool flag = false;
+			foreach (daRouteInfo route in _areaInfo.routes)
+			{
+				route.getPathInfo(out var fromPt, out var toPt, out var stepInterval, out var angle);
+				gameObject = NGUITools.AddChild(_nullPath, Resources.Load("2D/Prefab/Map/MapPath") as GameObject);
+				gameObject.name = "Path_" + route.from + "_" + route.to;
+				gameObject.transform.localPosition = fromPt;
+				gameObject.transform.localRotation = Quaternion.AngleAxis(angle, Vector3.forward);
+				component2 = gameObject.GetComponent<MapPath>();
+				component2.Initialize(route, fromPt, toPt, stepInterval);
+				num5 = 0f;
+				if (route.enable)
+				{
+					if (_state == AreaMapState.Update && route.events == 0)
+					{
+						flag = CheckRouteOpen(route);
+						if (flag && DataManager.quest.lastPlayedQuest != null)
+						{
+							int stepMax = DataManager.quest.lastPlayedQuest.stepMax;
+							num5 = CreateOpenTargets(component2, stepMax);
+							_state = AreaMapState.PlayingEffects;
+						}
+						else
+						{
+							num5 = 1f;
+						}
+					}
+					else
+					{
+						num5 = 1f;
+						if (route.events > 0)
+						{
+							CreateTarget(route, component2);
+						}
+					}
+				}
+				else if (route.events > 0)
+				{
+					num5 = CreateTarget(route, component2);
+				}
+				component2.SetOpenPathRatio(num5, false);
+				_pathList.Add(component2);
+			}
+			_lastFromId = PlayerPrefs.GetInt("LastFrom" + id, -1);
+			_lastToId = PlayerPrefs.GetInt("LastTo" + id, -1);
+			RestoreCharaPos();
+			if (_state == AreaMapState.PlayingEffects)
+			{
+				WalkToGoalPt();
+			}
+			else
+			{
+				_setRouteOpenEffect = false;
+			}
+		}
+		else if (!SeqMap.isRaidTown)
+		{
+			RestoreCharaPos();
+		}
+	}
+
+	public void CreateAreaMap(int id)
+	{
+		base.gameObject.SetActive(true);
+		if (_digestPanel != null)
+		{
+			_digestPanel.Dismiss();
+		}
+		_areaInfo = DataManager.map.getAreaInfo(id);
+		GameObject gameObject = null;
+		if (_mapTexManager == null)
+		{
+			gameObject = GameObject.Find("MapTextureManager");
+			_mapTexManager = gameObject.GetComponent<MapTextureManager>();
+		}
+		if (_mapTex.mainTexture != null && _mapTex.mainTexture.name == _areaInfo.tex)
+		{
+			_mapTex.enabled = true;
+			_mapTex.MarkAsChangedLite();
+			_isLoadingTexture = false;
+		}
+		else
+		{
+			_isLoadingTexture = true;
+			_mapTex.enabled = false;
+			_mapTexManager.LoadAreaMapTex(_areaInfo.tex);
+			StartCoroutine("LoadMapTexture");
+		}
+		if (id != _areaID)
+		{
+			_lastFromId = PlayerPrefs.GetInt("LastFrom" + id, -1);
+			_lastToId = PlayerPrefs.GetInt("LastTo" + id, -1);
+			_areaID = id;
+			Vector3 vector = new Vector3(_areaInfo.sx, _areaInfo.sy, 1f);
+			_mapTex.transform.localScale = vector;
+			_mapCollider.size = vector;
+			_mapWidth = vector.x;
+			_mapHeight = vector.y;
+			float num = _mapHeight;
+			float num2 = 640f;
+			if (_mapHeight > num2)
+			{
+				num += _mapHeight - num2;
+			}
+			GameObject gameObject2 = GameObject.Find("MapBase_Root");
+			UIRoot component = gameObject2.GetComponent<UIRoot>();
+			float manualHeight = component.manualHeight;
+			float num3 = _mapWidth + (_mapWidth - (float)Screen.width * manualHeight / (float)Screen.height);
+			_panelMap.clipRange = new Vector4(0f, 0f, num3, num);
+			_areaName.text = _areaInfo.name;
+			LandmarkIcon landmarkIcon = null;
+			if (_nullTowns == null)
+			{
+				_nullTowns = NGUITools.AddChild(_rootLandmark);
+				_nullTowns.name = "Null_Towns";
+			}
+			_landmarkList.Clear();
+			QuestDigest questDigest = null;
+			if (SequenceManager.IsTutorial())
+			{
+				TutorialManager.TutorialStep currentTutorialStep = TutorialManager.GetCurrentTutorialStep();
+				if (currentTutorialStep > TutorialManager.TutorialStep.CutinMap)
+				{
+					questDigest = DataManager.quest.nextMainQuest;
+				}
+			}
+			else
+			{
+				questDigest = DataManager.quest.nextMainQuest;
+			}
+			int num4 = -1;
+			if (questDigest != null && questDigest.area_id == _areaID)
+			{
+				num4 = ((!questDigest.isRouteQuest) ? questDigest.place_id : questDigest.to);
+			}
+			bool flag = false;
+			foreach (daPlaceInfo place in _areaInfo.places)
+			{
+				if (_areaInfo.areaId == _spLotteryAreaId && place.placeId == _spLotteryPlaceId)
+				{
+					flag = (place.enable || IsSpLotteryExist(_areaInfo));
+					if (!flag)
+					{
+						continue;
+					}
+				}
+				gameObject = NGUITools.AddChild(_nullTowns, Resources.Load("2D/Prefab/Map/LandmarkIcon") as GameObject);
+				gameObject.name = "Landmark_" + place.placeId;
+				gameObject.transform.localPosition = _areaInfo.getLandmarkPos(place.placeId);
+				landmarkIcon = gameObject.GetComponent<LandmarkIcon>();
+				landmarkIcon.Initialize(base.gameObject, place, _dragObj.target);
+				if (num4 == place.placeId)
+				{
+					landmarkIcon.SetNextIcon(isNext: true, _rootMapItems);
+				}
+				else
+				{
+					landmarkIcon.SetNextIcon(isNext: false, null);
+				}
+				if (!SequenceManager.IsTutorial())
+				{
+					QuestDigest[] quests = place.getQuests();
+					if (quests != null)
+					{
+						QuestDigest[] array = quests;
+						foreach (QuestDigest questDigest2 in array)
+						{
+							if (questDigest2.type == QuestType.Other)
+							{
+								landmarkIcon.SetEventEffect();
+								break;
+							}
+						}
+					}
+				}
+				_landmarkList.Add(landmarkIcon);
+			}
+			if (_nullPath == null)
+			{
+				_nullPath = NGUITools.AddChild(_rootPath);
+				_nullPath.name = "Null_Path";
+			}
+			if (_nullTargetIcon == null)
+			{
+				_nullTargetIcon = NGUITools.AddChild(_rootMapItems);
+				_nullTargetIcon.name = "Null_TargetIcon";
+			}
+			else
+			{
+				foreach (TargetIcon target in _targetList)
+				{
+					target.DestroyItem();
+				}
+				_targetList.Clear();
+			}
+			_state = AreaMapState.Update;
+			MapPath component2 = null;
+			float num5 = 0f;
+			bool flag2 = false;
+			foreach (daRouteInfo route in _areaInfo.routes)
+			{
+				if (_areaInfo.areaId == _spLotteryAreaId && ((route.to == _spLotteryPlaceId || route.from == _spLotteryPlaceId) && !flag))
+				{
+					continue;
+				}
+				route.getPathInfo(out var fromPt, out var toPt, out var stepInterval, out var angle);
+				gameObject = NGUITools.AddChild(_nullPath, Resources.Load("2D/Prefab/Map/MapPath") as GameObject);
+				gameObject.name = "Path_" + route.from + "_" + route.to;
+				gameObject.transform.localPosition = fromPt;
+				gameObject.transform.localRotation = Quaternion.AngleAxis(angle, Vector3.forward);
+				component2 = gameObject.GetComponent<MapPath>();
+				component2.Initialize(route, fromPt, toPt, stepInterval);
+				num5 = 0f;
+				if (route.enable)
+				{
+					if (_state == AreaMapState.Update && route.events == 0)
+					{
+						flag2 = CheckRouteOpen(route);
+						if (flag2 && DataManager.quest.lastPlayedQuest != null)
+						{
+							int stepMax = DataManager.quest.lastPlayedQuest.stepMax;
+							num5 = CreateOpenTargets(component2, stepMax);
+							_state = AreaMapState.PlayingEffects;
+						}
+						else
+						{
+							num5 = 1f;
+						}
+					}
+					else
+					{
+						num5 = 1f;
+						if (route.events > 0)
+						{
+							CreateTarget(route, component2);
+						}
+					}
+				}
+				else if (route.events > 0)
+				{
+					num5 = CreateTarget(route, component2);
+				}
+				component2.SetOpenPathRatio(num5, false);
+				_pathList.Add(component2);
+			}
+			RestoreCharaPos();
+			if (_state == AreaMapState.PlayingEffects)
+			{
+				WalkToGoalPt();
+			}
+			else
+			{
+				_setRouteOpenEffect = false;
+			}
+		}
+		else if (!SeqMap.isRaidTown)
+		{
+			RestoreCharaPos();
+		}
+	}
+
+	private bool IsSpLotteryExist(daAreaInfo areaInfo)
+	{
+		List<daRouteInfo> routes = areaInfo.routes;
+		for (int i = 0; i < routes.Count; i++)
+		{
+			if ((routes[i].from == _spLotteryPlaceId || routes[i].to == _spLotteryPlaceId) && routes[i].events > 0)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	private void RestoreCharaPos()
+	{
+		Vector3 position = Vector3.zero;
+		int charaDirection = -1;
+		bool flag = false;
+		if (_lastFromId >= 0 && _lastToId >= 0)
+		{
+			MapPath mapPath = _pathList.Find((MapPath p) => p.isMatch(_lastFromId, _lastToId));
+			if (mapPath != null)
+			{
+				if (mapPath.GetOpenPathRatio() > 0f)
+				{
+					position = mapPath.GetCurrentEdgePos();
+					if (_areaInfo.getLandmarkPos(mapPath.GetToID()).x > position.x)
+					{
+						charaDirection = 1;
+					}
+					flag = true;
+				}
+				else
+				{
+					daPlaceInfo place = _areaInfo.getPlace(_lastFromId);
+					if (place != null && place.enable)
+					{
+						position = _areaInfo.getLandmarkPos(_lastFromId);
+						flag = true;
+					}
+				}
+			}
+		}
+		else if (_lastToId < 0 && _lastFromId >= 0)
+		{
+			daPlaceInfo place2 = _areaInfo.getPlace(_lastFromId);
+			if (place2 != null && place2.enable)
+			{
+				position = _areaInfo.getLandmarkPos(_lastFromId);
+				flag = true;
+			}
+		}
+		if (!flag)
+		{
+			_lastFromId = ((SeqMap._currentMapType != SeqMap.MapType.GauntletArea) ? PlayerPrefs.GetInt("LastFrom" + _areaInfo.areaId, -1) : PlayerPrefs.GetInt("LastFrom" + SeqMap._currentSubAreaID, -1));
+			if (_lastFromId < 0)
+			{
+				int num = int.MaxValue;
+				int num2 = 0;
+				int num3 = 0;
+				foreach (daPlaceInfo place3 in _areaInfo.places)
+				{
+					if (place3.placeId < num)
+					{
+						num2 = num3;
+						num = place3.placeId;
+					}
+					num3++;
+				}
+				_lastFromId = _areaInfo.places[num2].placeId;
+			}
+			_lastToId = -1;
+			position = _areaInfo.getLandmarkPos(_lastFromId);
+		}
+		CharaIcon.CharaType chara = (CharaIcon.CharaType)_areaInfo.chara;
+		_charaIcon.SetCharacter(chara, position);
+		_charaIcon.SetCharaDirection(charaDirection);
+		AdjustMapPos(position);
+		if (SeqMap._currentMapType != SeqMap.MapType.GauntletArea)
+		{
+			PlayerPrefs.SetInt("LastFrom" + _areaID, _lastFromId);
+			PlayerPrefs.SetInt("LastTo" + _areaID, _lastToId);
+		}
+	}
+
+	private void AdjustMapPos(Vector3 charaPos)
+	{
+		SpringPosition component = _mapDragRoot.GetComponent<SpringPosition>();
+		if (component != null)
+		{
+			component.enabled = false;
+		}
+		Vector4 clipRange = _panelMap.clipRange;
+		float num = clipRange.z / 2f - _mapWidth / 2f;
+		float num2 = clipRange.w / 2f - _mapHeight / 2f;
+		float num3 = 0f - charaPos.x;
+		if (num3 > num)
+		{
+			num3 = num;
+		}
+		if (num3 < 0f - num)
+		{
+			num3 = 0f - num;
+		}
+		float num4 = 0f - charaPos.y;
+		if (num4 > num2)
+		{
+			num4 = num2;
+		}
+		if (num4 < 0f - num2)
+		{
+			num4 = 0f - num2;
+		}
+		_mapDragRoot.transform.localPosition = new Vector3(num3, num4, 0f);
+	}
+
+	public void BringIn()
+	{
+		base.gameObject.SetActive(value: true);
+	}
+
+	public void Dismiss()
+	{
+		StopCoroutine("LoadMapTexture");
+		base.gameObject.SetActive(value: false);
+	}
+
+	public void HideAreaName(bool hide)
+	{
+		_nullAreaName.SetActive(!hide);
+	}
+
+	public void DestroyMapItems()
+	{
+		StopCoroutine("LoadMapTexture");
+		base.gameObject.SetActive(value: false);
+		if (_digestPanel != null)
+		{
+			_digestPanel.Dismiss();
+			_digestPanel.DestroyItems();
+		}
+		_mapTex.enabled = false;
+		_mapTex.mainTexture = null;
+		foreach (LandmarkIcon landmark in _landmarkList)
+		{
+			landmark.DestroyIcon();
+		}
+		_landmarkList.Clear();
+		_gauntletOpponentList.Clear();
+		_gauntletTreasureList.Clear();
+		NGUITools.Destroy(_nullTowns);
+		_nullTowns = null;
+		NGUITools.Destroy(_nullPath);
+		_nullPath = null;
+		_pathList.Clear();
+		NGUITools.Destroy(_nullTargetIcon);
+		_nullTargetIcon = null;
+		_targetList.Clear();
+		_state = AreaMapState.Max;
+		_areaID = -1;
+		_selectedTownID = -1;
+		_currentTarget = null;
+		_effectState = EffectState.Max;
+	}
+
+	public AreaMapState GetCurrentState()
+	{
+		return _state;
+	}
+
+	public int GetSelectedLandmark()
+	{
+		return _selectedTownID;
+	}
+
+	public QuestDigest GetSelectedQuest()
+	{
+		if (_currentTarget == null)
+		{
+			return null;
+		}
+		return _currentTarget.GetRouteInfo().getQuest();
+	}
+
+	public RouteStepType GetTargetType()
+	{
+		if (_currentTarget == null)
+		{
+			return RouteStepType.None;
+		}
+		return _currentTarget.GetTargetType();
+	}
+
+	public ItemDetail GetEarnedItem()
+	{
+		return DataManager.map.lastRouteTreasure;
+	}
+
+	public void ClearSelectedState()
+	{
+		PanelMissionBase._selectedQuestMission = -1;
+		if (SeqMap._checkReloginAfter)
+		{
+			_state = AreaMapState.Max;
+			SequenceManager.ChangeSequence("Map");
+			return;
+		}
+		DataManager.quest.updateMap();
+		if ((_state == AreaMapState.SelectItem || _state == AreaMapState.CardNumOver) && _currentTarget != null)
+		{
+			_currentTarget.EnableCollider(enable: true);
+		}
+		else if (_state == AreaMapState.SelectBattleTarget)
+		{
+			_currentTarget.SetState(TargetIcon.TargetState.Active);
+			MapPath path = _currentTarget.GetPath();
+			daRouteInfo routeInfo = path.GetRouteInfo();
+			if (path.GetOpenPathRatio() < 1f)
+			{
+				int index = -1;
+				float openPathRatio = 0f;
+				if (routeInfo.stepNow > 0)
+				{
+					for (int i = 0; i < _targetList.Count - 1; i++)
+					{
+						if (_targetList[i + 1] == _currentTarget)
+						{
+							index = i;
+							break;
+						}
+					}
+					if (index >= 0)
+					{
+						openPathRatio = _targetList[index].GetRatio();
+					}
+				}
+				path.SetOpenPathRatio(openPathRatio, animated: false);
+			}
+			_lastFromId = path.GetFromID();
+			_lastToId = path.GetToID();
+			_currentTarget.EnableCollider(enable: true);
+		}
+		else if (_state == AreaMapState.TreasureGet)
+		{
+			EnableNextTarget();
+		}
+		if (!_setRouteOpenEffect)
+		{
+			_state = AreaMapState.Update;
+			_effectState = EffectState.Max;
+			_currentTarget = null;
+		}
+		_selectedTownID = -1;
+	}
+
+	private void ShowCoverEventIsOver()
+	{
+		CreateCommonDialog();
+		_commonDialog.SetCommonDialog(delegate(bool result)
+		{
+			DebugUtils.Assert(this != null, "Lambda execution , Object is NULL");
+			if (!(this == null))
+			{
+				SoundManager.GetSePlayer().PlaySE("SE_TOUCH");
+				_commonDialog.Dismiss(isImmediate: true);
+				_commonDialog = null;
+				SeqMap._currentAreaID = -1;
+				SeqMap._currentTownID = -1;
+				SeqMap._currentMapType = SeqMap.MapType.World;
+				SequenceManager.ChangeSequence("Map");
+			}
+		}, PanelCommonDialog.TitleType.None, string.Empty, Text.Get("PanelAreaMap_704"), true, false);
+		_commonDialog.SetOKButtonTxt(Text.Get("U_Panel_Common_17"));
+	}
+
+	private void SelectTown(object[] objectsArr)
+	{
+		daPlaceInfo daPlaceInfo = objectsArr[0] as daPlaceInfo;
+		LandmarkIcon.OpenState openState = (LandmarkIcon.OpenState)objectsArr[1];
+		if (SeqMap.isCoverEventArea && !DataManager.gameinfo.cover.isPlayable)
+		{
+			ShowCoverEventIsOver();
+		}
+		else if (openState == LandmarkIcon.OpenState.Open)
+		{
+			bool flag = true;
+			_selectedTownID = daPlaceInfo.placeId;
+			switch (daPlaceInfo.placeType)
+			{
+			case PlaceType.Landmark:
+			case PlaceType.BlacksmithQuest:
+				_state = AreaMapState.SelectLandmark;
+				break;
+			case PlaceType.Blacksmith:
+				_state = AreaMapState.SelectBlacksmith;
+				break;
+			case PlaceType.Arena:
+				_state = AreaMapState.SelectArena;
+				break;
+			case PlaceType.GauntletLandmark:
+				_state = AreaMapState.SelectGauntletLandmark;
+				break;
+			case PlaceType.GauntletOpponent:
+				if (DataManager.pvpInfo.isWipe())
+				{
+					CreateCommonDialog();
+					_commonDialog.SetCommonDialog(delegate(bool res)
+					{
+						_commonDialog.Dismiss(isImmediate: true);
+					}, PanelCommonDialog.TitleType.None, string.Empty, Text.Get("PVP_Gauntlet_Wipeout"), true, false);
+					return;
+				}
+				_state = AreaMapState.SelectGauntletOpponent;
+				DataManager.pvpInfo.SelectedGauntletPath = daPlaceInfo.gauntletPath;
+				flag = false;
+				break;
+			case PlaceType.GauntletTreasure:
+			{
+				GauntletTreasureIcon landmark = objectsArr[2] as GauntletTreasureIcon;
+				SelectGauntletTreasure(landmark);
+				return;
+			}
+			default:
+				break;
+			}
+			if (_selectedTownID != SeqMap._raidBossTownID)
+			{
+				_lastFromId = _selectedTownID;
+				_lastToId = -1;
+				if (flag)
+				{
+					PlayerPrefs.SetInt("LastFrom" + _areaID, _lastFromId);
+					PlayerPrefs.SetInt("LastTo" + _areaID, _lastToId);
+				}
+			}
+			if (daPlaceInfo.placeType != PlaceType.GauntletTreasure)
+			{
+				_setRouteOpenEffect = false;
+			}
+		}
+		else if (openState == LandmarkIcon.OpenState.InfoOnly)
+		{
+			if (_digestPanel == null)
+			{
+				GameObject gameObject = GameObject.Find("Null_QuestDigest");
+				GameObject child = NGUITools.AddChild(gameObject, Resources.Load("2D/Prefab/Map/Panel_QuestDigest") as GameObject);
+				child.name = "Panel_QuestDigest";
+				_digestPanel = child.GetComponent<PanelQuestDigest>();
+			}
+			InitQuestDigest(daPlaceInfo);
+		}
+		else if (openState == LandmarkIcon.OpenState.Closed)
+		{
+			string text = string.Empty;
+			SeqMap seqMap = UnityEngine.Object.FindObjectOfType<SeqMap>();
+			switch (daPlaceInfo.placeType)
+			{
+			case PlaceType.GauntletLandmark:
+			{
+				if (DataManager.gameinfo.gauntlet.status == 0)
+				{
+					text = DataManager.gameinfo.gauntlet.message;
+				}
+				else if (DataManager.gameinfo.gauntlet.rank > DataManager.user.player.lv)
+				{
+					text = DataManager.gameinfo.gauntlet.rank_message;
+				}
+				GameObject gameObject2 = NGUITools.AddChild(seqMap._nullCommonDialog, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
+				PanelCommonDialog _cmnDialog = gameObject2.GetComponent<PanelCommonDialog>();
+				_cmnDialog.SetCommonDialog(delegate(bool result)
+				{
+					if (result)
+					{
+						_cmnDialog.Dismiss(isImmediate: true);
+					}
+				}, PanelCommonDialog.TitleType.None, string.Empty, text, true, false);
+				break;
+			}
+			case PlaceType.Arena:
+			{
+				if (DataManager.gameinfo.arena.statusv2 == 0)
+				{
+					text = DataManager.gameinfo.arena.message;
+				}
+				else if (DataManager.gameinfo.arena.rank > DataManager.user.player.lv)
+				{
+					text = DataManager.gameinfo.arena.rank_message;
+				}
+				GameObject gameObject2 = NGUITools.AddChild(seqMap._nullCommonDialog, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
+				PanelCommonDialog _cmnDialog = gameObject2.GetComponent<PanelCommonDialog>();
+				_cmnDialog.SetCommonDialog(delegate(bool result)
+				{
+					if (result)
+					{
+						_cmnDialog.Dismiss(isImmediate: true);
+					}
+				}, PanelCommonDialog.TitleType.None, string.Empty, text, true, false);
+				break;
+			}
+			default:
+				break;
+			}
+		}
+	}
+
+	private void SelectGauntletTreasure(GauntletTreasureIcon landmark)
+	{
+		ExecGauntletTreasure(landmark);
+	}
+
+	private void SelectTarget(TargetIcon target)
+	{
+		if (SeqMap.isCoverEventArea && !DataManager.gameinfo.cover.isPlayable)
+		{
+			ShowCoverEventIsOver();
+			return;
+		}
+		_currentTarget = target;
+		int num = DataManager.user.player.card.Length;
+		int cardMax = DataManager.user.player.cardMax;
+		if (num > cardMax)
+		{
+			_state = AreaMapState.CardNumOver;
+		}
+		else if (target.GetTargetType() == RouteStepType.Treasure)
+		{
+			ExecTarget();
+		}
+		else
+		{
+			_state = AreaMapState.CheckAP;
+		}
+	}
+
+	public void SelectItem()
+	{
+		_state = AreaMapState.SelectItem;
+	}
+
+	public void ExecGauntletTreasure(GauntletTreasureIcon landmark)
+	{
+		SequenceManager.ShowProgressIcon(isVisible: true);
+		DataManager.accessor.getPVPTreasure(delegate(object[] res)
+		{
+			SequenceManager.ShowProgressIcon(isVisible: false);
+			DP_RESULT dP_RESULT = (DP_RESULT)res[0];
+			Dictionary<string, object> dictionary = res[1] as Dictionary<string, object>;
+			if (dP_RESULT == DP_RESULT.SUCCESS)
+			{
+				int areaID = _lastFromId;
+				int iD = landmark.GetID();
+				GauntletTreasureIcon gauntletTreasureIcon = SearchForGauntletTreasure(DataManager.pvpInfo.finished_state);
+				GoogleAnalyticsHelper.Instance.LogEvent(new EventHitBuilder().SetEventCategory("Gauntlet").SetEventAction("Treasure Claims").SetEventLabel("Gauntlet Stage #" + DataManager.pvpInfo.finished_state)
+					.SetEventValue(1L));
+				GoogleAnalyticsHelper.Instance.LogEvent(new EventHitBuilder().SetEventCategory("Gauntlet").SetEventAction("Treasure Claims").SetEventLabel("Treasure ID #" + gauntletTreasureIcon._pvpTreasureInfo.asset_id)
+					.SetEventValue(1L));
+				GoogleAnalyticsHelper.Instance.LogEvent(new EventHitBuilder().SetEventCategory("Gauntlet").SetEventAction("Claimed Treasure Type #" + gauntletTreasureIcon._pvpTreasureInfo.asset_type_id).SetEventLabel("Claimed Treasure ID #" + gauntletTreasureIcon._pvpTreasureInfo.asset_id)
+					.SetEventValue(1L));
+				EventTracker.TrackEvent("Gauntlet", "TreasureClaimType", gauntletTreasureIcon._pvpTreasureInfo.asset_type_id.ToString(), gauntletTreasureIcon._pvpTreasureInfo.asset_id.ToString(), 1L);
+				EventTracker.TrackEvent("Gauntlet", "TreasureClaimStage", DataManager.pvpInfo.finished_state, gauntletTreasureIcon._pvpTreasureInfo.asset_type_id.ToString(), 1L);
+				EventTracker.TrackEventMetaps("Gauntlet Type: " + gauntletTreasureIcon._pvpTreasureInfo.asset_type_id, "TreasureClaimType", 1L);
+				EventTracker.TrackEventMetaps("Gauntlet Claim Stage: " + DataManager.pvpInfo.currentStep, "TreasureClaimStage", 1L);
+				if (gauntletTreasureIcon != null && string.Equals(gauntletTreasureIcon.gauntlet_id, DataManager.pvpInfo.finished_state))
+				{
+					gauntletTreasureIcon.DisableCollider();
+				}
+				foreach (MapPath path in _pathList)
+				{
+					if (path.isMatch(areaID, iD))
+					{
+						_currentGauntletPath = path;
+						break;
+					}
+				}
+				if (_currentGauntletPath != null)
+				{
+					_currentGauntletPath.SetOpenPathRatio(1f, animated: true);
+					_effectState = EffectState.CharaMovingGauntlet;
+					_charaIcon.AnimateCharacter();
+				}
+			}
+			else if (dP_RESULT == DP_RESULT.ERR_CODE_GAUNTLET_MAINT)
+			{
+				string text = string.Empty;
+				string text2 = string.Empty;
+				if (dictionary.ContainsKey("msg"))
+				{
+					text = (string)dictionary["msg"];
+				}
+				if (dictionary.ContainsKey("text"))
+				{
+					text2 = (string)dictionary["text"];
+				}
+				SeqMap seqMap = UnityEngine.Object.FindObjectOfType<SeqMap>();
+				GameObject gameObject = NGUITools.AddChild(seqMap._nullCommonDialog, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
+				PanelCommonDialog _cmnDialog = gameObject.GetComponent<PanelCommonDialog>();
+				_cmnDialog.SetCommonDialog(delegate(bool result)
+				{
+					if (result)
+					{
+						_cmnDialog.Dismiss(isImmediate: true);
+						seqMap.OnTapExit();
+					}
+				}, PanelCommonDialog.TitleType.CommonBase, text, text2, true, false);
+			}
+		});
+	}
+
+	public void ExecTarget()
+	{
+		_currentTarget.SetState(TargetIcon.TargetState.Done);
+		MapPath path = _currentTarget.GetPath();
+		float ratio = _currentTarget.GetRatio();
+		float openPathRatio = path.GetOpenPathRatio();
+		_lastFromId = path.GetFromID();
+		_lastToId = path.GetToID();
+		if (ratio <= openPathRatio)
+		{
+			Vector3 positionOnPath = path.GetPositionOnPath(ratio);
+			CharaIcon.CharaType chara = (CharaIcon.CharaType)_areaInfo.chara;
+			_charaIcon.SetCharacter(chara, positionOnPath);
+			_effectState = EffectState.TargetEffect;
+		}
+		else
+		{
+			path.SetOpenPathRatio(ratio);
+			_effectState = EffectState.CharaMoving;
+			_charaIcon.AnimateCharacter();
+		}
+		_state = AreaMapState.PlayingEffects;
+		_setRouteOpenEffect = false;
+	}
+
+	public GameObject GetActiveTargetIcon()
+	{
+		foreach (TargetIcon target in _targetList)
+		{
+			if (target.GetState() == TargetIcon.TargetState.Active)
+			{
+				return target.gameObject;
+			}
+		}
+		return null;
+	}
+
+	public LandmarkIcon GetLandmarkIcon(int placeID)
+	{
+		foreach (LandmarkIcon landmark in _landmarkList)
+		{
+			if (landmark.GetID() == placeID)
+			{
+				return landmark;
+			}
+		}
+		return null;
+	}
+
+	public GauntletOpponentIcon GetGauntletOpponentIcon(int placeID)
+	{
+		foreach (GauntletOpponentIcon gauntletOpponent in _gauntletOpponentList)
+		{
+			if (gauntletOpponent.GetID() == placeID)
+			{
+				return gauntletOpponent;
+			}
+		}
+		return null;
+	}
+
+	public GauntletTreasureIcon GetGauntletTreasureIcon(int placeID)
+	{
+		foreach (GauntletTreasureIcon gauntletTreasure in _gauntletTreasureList)
+		{
+			if (gauntletTreasure.GetID() == placeID)
+			{
+				return gauntletTreasure;
+			}
+		}
+		return null;
+	}
+
+	public bool IsDigestPanelIn()
+	{
+		if (_digestPanel != null)
+		{
+			return _digestPanel.IsPanelIn();
+		}
+		return false;
+	}
+
+	public void DismissDigestPanel()
+	{
+		if (!(_digestPanel == null))
+		{
+			_digestPanel.Dismiss();
+		}
+	}
+
+	private void SetLandmarkState(int placeID, LandmarkIcon.OpenState state)
+	{
+		foreach (LandmarkIcon landmark in _landmarkList)
+		{
+			if (landmark.GetID() == placeID)
+			{
+				landmark.SetState(state);
+				break;
+			}
+		}
+	}
+
+	private void SetGauntletOpponentState(int placeID, LandmarkIcon.OpenState state)
+	{
+		foreach (GauntletOpponentIcon gauntletOpponent in _gauntletOpponentList)
+		{
+			if (gauntletOpponent.GetID() == placeID)
+			{
+				gauntletOpponent.SetOpponentPortrait(state);
+				gauntletOpponent.SetState(state);
+				break;
+			}
+		}
+	}
+
+	private void SetGauntletIconState(int placeID, LandmarkIcon.OpenState state)
+	{
+		foreach (GauntletTreasureIcon gauntletTreasure in _gauntletTreasureList)
+		{
+			if (gauntletTreasure.GetID() == placeID)
+			{
+				gauntletTreasure.SetState(state);
+				gauntletTreasure.InitializeTreasureInfo();
+				gauntletTreasure.SetIcon();
+				break;
+			}
+		}
+	}
+
+	public void EnableNextOpponentLandmarks()
+	{
+		SeqMap seqMap = UnityEngine.Object.FindObjectOfType<SeqMap>();
+		seqMap.CheckForOpponents(delegate(bool result)
+		{
+			if (result)
+			{
+				int finishedStep = DataManager.pvpInfo.FinishedStep;
+				foreach (GauntletOpponentIcon gauntletOpponent in _gauntletOpponentList)
+				{
+					daPlaceInfo placeInfo = gauntletOpponent.GetPlaceInfo();
+					if (placeInfo.gauntletSection == finishedStep + 1)
+					{
+						SetGauntletOpponentState(placeInfo.placeId, LandmarkIcon.OpenState.Open);
+					}
+				}
+				foreach (GauntletTreasureIcon gauntletTreasure in _gauntletTreasureList)
+				{
+					daPlaceInfo placeInfo2 = gauntletTreasure.GetPlaceInfo();
+					if (placeInfo2.gauntletSection == finishedStep + 1)
+					{
+						SetGauntletIconState(placeInfo2.placeId, LandmarkIcon.OpenState.Closed);
+					}
+					else if (placeInfo2.gauntletSection == finishedStep)
+					{
+						gauntletTreasure.InitializeTreasureInfo();
+						gauntletTreasure.SetIcon();
+					}
+				}
+			}
+			else
+			{
+				seqMap.OnTapExit();
+			}
+		}, ErrorRetry.Infinite);
+	}
+
+	private void EnableNextTarget()
+	{
+		daRouteInfo routeInfo = _currentTarget.GetRouteInfo();
+		int steps = routeInfo.steps;
+		int stepNow = routeInfo.stepNow;
+		if (routeInfo.enable && (steps == 0 || stepNow == steps))
+		{
+			SetLandmarkState(routeInfo.to, LandmarkIcon.OpenState.Open);
+			MapPath path = _currentTarget.GetPath();
+			bool flag = CheckRouteOpen(routeInfo);
+			if (flag)
+			{
+				_charaIcon.AnimateCharacter();
+				_effectState = EffectState.CharaMoving;
+				_state = AreaMapState.PlayingEffects;
+			}
+			else
+			{
+				_setRouteOpenEffect = false;
+			}
+			path.SetOpenPathRatio(1f, flag);
+		}
+		else
+		{
+			TargetIcon.TargetState targetState = TargetIcon.TargetState.Disabled;
+			for (int i = 0; i < steps; i++)
+			{
+				if (i < stepNow)
+				{
+					targetState = TargetIcon.TargetState.Done;
+				}
+				else if (i == stepNow)
+				{
+					targetState = TargetIcon.TargetState.Active;
+				}
+				else
+				{
+					targetState = TargetIcon.TargetState.Waiting;
+				}
+				_targetList[i].SetState(targetState);
+			}
+			_setRouteOpenEffect = false;
+		}
+	}
+
+	private float CreateTarget(daRouteInfo route, MapPath path)
+	{
+		if (route.events == 0)
+		{
+			return 0f;
+		}
+		float result = 0f;
+		int steps = route.steps;
+		GameObject gameObject = null;
+		TargetIcon targetIcon = null;
+		float num = 1f / (float)(steps + 1);
+		float num2 = 0f;
+		int from = route.from;
+		int to = route.to;
+		int stepNow = route.stepNow;
+		for (int i = 0; i < steps; i++)
+		{
+			num2 += num;
+			gameObject = NGUITools.AddChild(_nullTargetIcon, Resources.Load("2D/Prefab/Map/TargetIcon") as GameObject);
+			gameObject.name = "TargetIcon_" + from + "_" + to + "_" + i;
+			targetIcon = gameObject.GetComponent<TargetIcon>();
+			TargetIcon.TargetState state = TargetIcon.TargetState.Disabled;
+			if (i < stepNow)
+			{
+				state = TargetIcon.TargetState.Done;
+				result = num2;
+			}
+			else if (i == stepNow)
+			{
+				state = TargetIcon.TargetState.Active;
+			}
+			else
+			{
+				state = TargetIcon.TargetState.Waiting;
+			}
+			targetIcon.Initialize(base.gameObject, route, path, num2, i, state);
+			_targetList.Add(targetIcon);
+		}
+		return result;
+	}
+
+	private float CreateOpenTargets(MapPath path, int targetNum)
+	{
+		float num = 1f / (float)(targetNum + 1);
+		float num2 = 0f;
+		GameObject gameObject = null;
+		TargetIcon targetIcon = null;
+		for (int i = 0; i < targetNum; i++)
+		{
+			num2 += num;
+			gameObject = NGUITools.AddChild(_nullTargetIcon, Resources.Load("2D/Prefab/Map/TargetIcon") as GameObject);
+			gameObject.name = "TargetIcon_" + path.GetFromID() + "_" + path.GetToID() + "_" + i;
+			targetIcon = gameObject.GetComponent<TargetIcon>();
+			targetIcon.Initialize(base.gameObject, null, path, num2, i, TargetIcon.TargetState.Done);
+			_targetList.Add(targetIcon);
+			if (i == targetNum - 1)
+			{
+				_currentTarget = targetIcon;
+			}
+		}
+		return num2;
+	}
+
+	private void InitQuestDigest(daPlaceInfo info)
+	{
+		_digestPanel.InitDigest(_mapTexManager, info);
+		_digestPanel.BringIn();
+	}
+
+	private void ExecTreasure()
+	{
+		QuestDigest selectedQuest = GetSelectedQuest();
+		SequenceManager.ShowProgressIcon(isVisible: true);
+		DataManager.accessor.getTreasure(delegate
+		{
+			SequenceManager.ShowProgressIcon(isVisible: false);
+			DebugUtils.Assert(this != null, "Lambda execution , Object is NULL");
+			if (!(this == null))
+			{
+				_state = AreaMapState.TreasureGet;
+				_setRouteOpenEffect = true;
+				DataManager.quest.updateMap();
+			}
+		}, selectedQuest.type, selectedQuest.quest_id);
+	}
+
+	private bool CheckRouteOpen(daRouteInfo route)
+	{
+		if (SeqMap._currentTownID >= 0)
+		{
+			return false;
+		}
+		bool isRouteOpenQuest = DataManager.quest.isRouteOpenQuest;
+		if (isRouteOpenQuest && _setRouteOpenEffect)
+		{
+			QuestDigest lastPlayedQuest = DataManager.quest.lastPlayedQuest;
+			if (lastPlayedQuest != null && route.areaId == lastPlayedQuest.area_id && route.from == lastPlayedQuest.from && route.to == lastPlayedQuest.to)
+			{
+				daPlaceInfo place = DataManager.map.getAreaInfo(route.areaId).getPlace(route.to);
+				if (place.gacha > 0 && !TutorialManager.IsTutorial())
+				{
+					_bInformNewGacha = true;
+				}
+				return true;
+			}
+		}
+		return false;
+	}
+
+	private void WalkToGoalPt()
+	{
+		MapPath path = _currentTarget.GetPath();
+		path.SetOpenPathRatio(1f, animated: true);
+		_effectState = EffectState.CharaMoving;
+		_charaIcon.AnimateCharacter();
+	}
+
+	private void SetEffectRouteOpen(MapPath path, EffectState effectState)
+	{
+		MapPath pathObj = path;
+		for (int num = _targetList.Count - 1; num >= 0; num--)
+		{
+			if (_targetList[num].GetPath() == pathObj)
+			{
+				_targetList[num].DestroyItem();
+				_targetList.RemoveAt(num);
+			}
+		}
+		if (effectState == EffectState.CharaMoving)
+		{
+			_currentTarget = null;
+		}
+		else if (effectState == EffectState.CharaMovingGauntlet)
+		{
+			_currentGauntletPath = null;
+		}
+		pathObj.SetOpenEffect();
+		_counter = 0.5f;
+	}
+
+	private void CreateCommonDialog()
+	{
+		DebugUtils.Assert(_commonDialog == null, "CommonDialog is already showing");
+		if (_nullCommonDialog == null)
+		{
+			_nullCommonDialog = GameObject.Find("Null_CommonDialog");
+		}
+		if (_commonDialog == null)
+		{
+			GameObject child = NGUITools.AddChild(_nullCommonDialog, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
+			_commonDialog = child.GetComponent<PanelCommonDialog>();
+		}
+	}
+
+	public void SetStateToUpdate()
+	{
+		_state = AreaMapState.Update;
+	}
+
+	public void ResetCurrentPlaces()
+	{
+		foreach (daPlaceInfo place in _areaInfo.places)
+		{
+			place.enable = false;
+		}
+		PlayerPrefs.SetInt("LastTo" + _areaID, -1);
+		PlayerPrefs.SetInt("LastFrom" + _areaID, -1);
+	}
+
+	public GauntletTreasureIcon SearchForGauntletTreasure(string stepState)
+	{
+		foreach (GauntletTreasureIcon gauntletTreasure in _gauntletTreasureList)
+		{
+			if (string.Equals(gauntletTreasure.gauntlet_id, stepState))
+			{
+				return gauntletTreasure;
+			}
+		}
+		return null;
+	}
+}

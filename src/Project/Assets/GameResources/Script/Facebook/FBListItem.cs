@@ -1,0 +1,210 @@
+using UnityEngine;
+
+public class FBListItem : MonoBehaviour {
+
+	public UITexture _charaIcon;
+	public UITexture _profilePicture;
+	public UILabel _friendName;
+	public UILabel _friendRank;
+	public UILabel _lastPlayTime;
+	public UILabel _statusLabel;
+	public UILabel _statusValue;
+	public UISprite _jobPanel;
+	public UISprite _jobIcon;
+	public GameObject[] _buttons;
+	public UILabel[] _buttonLabel;
+
+	private string[] _jobPanelTable = {
+		"main_gui_HelperJobPlate_Red",
+		"main_gui_HelperJobPlate_Yellow",
+		"main_gui_HelperJobPlate_Purple",
+		"main_gui_HelperJobPlate_Green",
+		"main_gui_HelperJobPlate_Blue",
+		"main_gui_HelperJobPlate_Blue",
+	};
+
+	private string[] _jobIconTable = {
+		"main_gui_JobIcon00",
+		"main_gui_JobIcon01",
+		"main_gui_JobIcon02",
+		"main_gui_JobIcon03",
+		"main_gui_JobIcon04",
+		"main_gui_JobIcon04",
+	};
+
+	private FriendInfo		_myInfo;				// 自分のデータ
+	private string			_iconTexName = null;	// アイコン読込テクスチャ名
+	private GameObject		_eventReciever;			// イベントレシーバー
+	private GameObject 		_charaInfoObj = null;	// キャラ情報オブジェクト
+
+	readonly int _maxValTxtNum = 4;
+	readonly float _defValFontSize = 26.0f;
+	
+	public string _fbId;
+	/// <summary>
+	/// 自分のステータス取得
+	/// </summary>
+	public FriendInfo friendInfo {
+		get { return _myInfo; }
+	}
+
+	void Awake()
+	{
+		_charaInfoObj = null;
+	}
+	
+	void Update (){
+		// アイコン更新
+		if( _iconTexName != null )
+		{
+			Texture2D icon = AssetBundleManager.Get().GetObject(typeof(Texture2D), _iconTexName) as Texture2D;
+			if( icon != null )
+			{
+				_charaIcon.enabled = false;
+				_charaIcon.mainTexture = icon;
+				_charaIcon.enabled = true;
+				_iconTexName = null;
+			}
+		}
+		//Panel_Commonがある場合終了
+		if(SequenceManager.IsAndroidBack() &&
+		   _charaInfoObj != null &&
+		   !SequenceManager.GetBlockFlag() &&
+		   GameObject.Find("Panel_Common") == null &&
+		   GameObject.Find("Panel_Common(Clone)") == null)
+		{
+			SoundManager.GetSePlayer().PlaySE ("SE_CANCEL");
+			OnClickExit();
+		}
+	}
+
+	/// <summary>
+	/// 初期化　Ｆｒｉｅｎｄデータで初期化するよ
+	/// </summary>
+	/// <param name="info">Info.</param>
+	/// <param name="owner">Owner.</param>
+	public void Initialize( FriendInfo info, GameObject owner )
+	{
+		_myInfo = info;
+		_eventReciever = owner;
+
+		{
+			_iconTexName = string.Format ("cha_2d_icon_{0:D5}", info.card.ID);
+			AssetBundleManager.Get().LoadRequest(typeof(Texture2D), "Bundle/Card_Icon", _iconTexName);
+			_charaIcon.mainTexture = Resources.Load("2D/Texture/Common/cha_2d_icon_Blank") as Texture2D;
+		}
+		
+		_friendName.text = info.name;
+		_friendRank.text = info.lv.ToString();
+		
+		_lastPlayTime.text = DataManager.getDiffTime (info.lasttime, false);
+		
+		SetParamStatus (SeqFriend.SortType.Level);
+
+		// ジョブ表記
+		charaParameter param = DataManager.chara.get (info.card.ID);
+		_jobPanel.spriteName = _jobPanelTable[param.jobtype];
+		_jobIcon.spriteName = _jobIconTable[param.jobtype];
+		_jobIcon.MakePixelPerfect();
+
+		_buttons[1].SetActive(true);
+		_buttonLabel[1].text = Text.Get ("FriendListItem_656");		
+	}
+
+	/// <summary>
+	/// フレンド情報取得
+	/// </summary>
+	public FriendInfo GetFriendInfo()
+	{
+		return _myInfo;
+	}
+
+	/// <summary>
+	/// ステータス変更
+	/// </summary>
+	/// <param name="type">Type.</param>
+	public void SetParamStatus( SeqFriend.SortType type )
+	{
+		switch (type) {
+		case SeqFriend.SortType.Hp:
+			_statusLabel.text = Text.Get ("Common_HP");
+			_statusValue.text = _myInfo.card.HP.ToString ();
+			break;
+		case SeqFriend.SortType.Attack:
+			_statusLabel.text = Text.Get ("Common_ATK");
+			int atk = _myInfo.card.ATK + _myInfo.card.weaponAttack * 100;
+			_statusValue.text = atk.ToString ();
+			break;
+		default:
+			_statusLabel.text = Text.Get ("Common_Lvl");
+			_statusValue.text = _myInfo.card.lv.ToString ();
+			break;
+		}
+
+		// 複数行表示の場合はステータス内容部のフォントの大きさを可変させる (26 を上限とする)
+		Vector3 statusScale = _statusValue.transform.localScale;
+		
+		if (_statusValue.text.Length > _maxValTxtNum) {
+			statusScale.x = _defValFontSize * _maxValTxtNum / _statusValue.text.Length;
+		} else {
+			statusScale.x = _defValFontSize;
+		}
+		_statusValue.transform.localScale = statusScale;
+	}
+
+	/// <summary>
+	/// 承認ボタン押下
+	/// </summary>
+	void OnClickAccept()
+	{
+		SoundManager.GetSePlayer().PlaySE ("SE_TOUCH");
+		
+		// アイテムに対する操作
+		_eventReciever.SendMessage("Accept", this);
+	}
+	
+	/// <summary>
+	/// 拒否ボタン押下
+	/// </summary>
+	void OnClickReject()
+	{
+		SoundManager.GetSePlayer().PlaySE ("SE_TOUCH");
+		
+		// アイテムに対する操作
+		_eventReciever.SendMessage("Reject", this);
+	}
+
+	/// <summary>
+	/// アイコンクリック(3Dモデル見大仕様変更対応)
+	/// </summary>
+	void OnClickIcon()
+	{	
+		SoundManager.GetSePlayer().PlaySE ("SE_TOUCH");
+		
+		var cameraObj = GameObject.Find("Camera").GetComponent<Camera>();
+		_charaInfoObj = NGUITools.AddChild(_eventReciever, Resources.Load("2D/Prefab/Party/UI_Root_CharaInfo") as GameObject);
+		_charaInfoObj.transform.localPosition = new Vector3(0.0f, 0.0f, -30.0f);
+		if( Utility.CheckForIPAD() )
+		{
+			// UI_Root の拡大に合わせて調整
+			_charaInfoObj.transform.localScale = new Vector3(1.12f, 1.12f, 1.12f);
+		}
+		
+		_charaInfoObj.name = "UI_Root_CharaInfo";
+		
+		CharaInfo  info = _charaInfoObj.GetComponentInChildren<CharaInfo>();
+		info.Initialize(cameraObj, this.gameObject, CharaInfo.SideMenuType.Helper);
+		info.Show(_myInfo.card);
+	}
+	
+	/// <summary>
+	/// 閉じるボタンクリック
+	/// </summary>
+	void OnClickExit()
+	{
+		if(_charaInfoObj != null) {
+			DestroyObject( _charaInfoObj );
+			_charaInfoObj = null;
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using Battle;
+
+/// <summary>
+/// タブインデックス情報つきコンポーネント
+/// </summary>
+public class WorldTabInfo : MonoBehaviour
+{
+	public int _Index
+	{
+		get;
+		set;
+	}
+}
