@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Enum.Event;
-using Enum.EventParam.Common;
 
 /// <summary>
 /// バトル中のエフェクトを管理

@@ -1,4 +1,3 @@
-using Text = System.Text;
 
 public class Constants
 {
@@ -230,7 +229,7 @@ public class Constants
 
 	public static string getAttackFlagString(long attack_flag)
 	{
-		Text.StringBuilder sb = new Text.StringBuilder();
+		System.Text.StringBuilder sb = new System.Text.StringBuilder();
 		for(int i=0;attack_flag!=0 || i<64;attack_flag >>=1, i++)
 		{
 			if((attack_flag & 1)!=0 && i<Constants.ATTACK_FLAG_MAX)
@@ -243,7 +242,7 @@ public class Constants
 	}
 	public static string getJobTypeFlagString(int job_flag)
 	{
-		Text.StringBuilder sb = new Text.StringBuilder();
+		System.Text.StringBuilder sb = new System.Text.StringBuilder();
 		for(int i=0;job_flag!=0 || i<6;job_flag >>=1, i++)
 		{
 			if((job_flag & 1)!=0)
@@ -256,7 +255,7 @@ public class Constants
 	}
 	public static string getWeakFlagString(int weak_flag)
 	{
-		Text.StringBuilder sb = new Text.StringBuilder();
+		System.Text.StringBuilder sb = new System.Text.StringBuilder();
 		for(int i=0;weak_flag!=0 || i<32;weak_flag >>=1, i++)
 		{
 			if((weak_flag & 1)!=0)
@@ -269,7 +268,7 @@ public class Constants
 	}
 	public static string getActionFlagString(long action_flag)
 	{
-		Text.StringBuilder sb = new Text.StringBuilder();
+		System.Text.StringBuilder sb = new System.Text.StringBuilder();
 		for(int i=0;action_flag!=0 || i<6;action_flag >>=1, i++)
 		{
 			if((action_flag & 1)!=0)
@@ -282,7 +281,7 @@ public class Constants
 	}
 	public static string getEffectFlagString(int effect_flag)
 	{
-		Text.StringBuilder sb = new Text.StringBuilder();
+		System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
 		for(int i=0;effect_flag!=0 || i<EFFECT_FLAG_MAX;effect_flag >>=1, i++)
 		{

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Enum.Event;
-using Enum.EventParam.Common;
 
 namespace chUtils
 {

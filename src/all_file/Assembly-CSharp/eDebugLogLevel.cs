@@ -1,0 +1,6 @@
+public enum eDebugLogLevel
+{
+	Normal,
+	Warning,
+	Error
+}
