@@ -1,0 +1,16 @@
+// Stand-in for UnityEngine.Behaviour (Unity engine): a component that can be enabled and disabled.
+namespace UnityEngine {
+	public class Behaviour : Component {
+		internal bool m_Enabled = true;
+
+		public bool enabled {
+			get { return m_Enabled; }
+			set {
+				if (m_Enabled == value || m_Destroyed) return;
+				m_Enabled = value;
+				Lifecycle.EnabledChanged(this);
+			}
+		}
+		public bool isActiveAndEnabled { get { return m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy; } }
+	}
+}

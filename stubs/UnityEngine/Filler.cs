@@ -1,0 +1,81 @@
+// Part of the engine stand-in: stands in for scene and prefab contents by filling the serialized object fields of a
+// component that a scene or a prefab creates (see DESIGN.md): parents' components are reused, else a child object named
+// after the field is made and filled the same way; arrays and lists of them start empty.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine {
+	internal static class Filler {
+		const int MaxDepth = 6;
+		static int s_Depth;
+		static readonly List<Type> s_Filling = new List<Type>();
+
+		// Types of the stand-in assemblies keep their own defaults (e.g. an NGUI button's target is its own object).
+		internal static bool IsStandIn(Type t) {
+			string n = t.Assembly.GetName().Name;
+			return n == "UnityEngine" || n == "NGUI" || n == "Plugins";
+		}
+
+		internal static bool IsSerialized(FieldInfo f) {
+			if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) return false;
+			return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
+		}
+
+		// Instance fields of a type and its bases, up to the engine's own classes.
+		internal static IEnumerable<FieldInfo> Fields(Type type) {
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(flags)) yield return f;
+		}
+
+		static bool IsObjectType(Type t) { return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t); }
+
+		internal static void Fill(Component c) {
+			Type type = c.GetType();
+			if (s_Depth >= MaxDepth || s_Filling.Contains(type)) return;
+			s_Depth++;
+			s_Filling.Add(type);
+			try {
+				foreach (FieldInfo f in Fields(type)) {
+					if (IsStandIn(f.DeclaringType) || !IsSerialized(f)) continue;
+					FillField(c, f);
+				}
+			} finally {
+				s_Filling.RemoveAt(s_Filling.Count - 1);
+				s_Depth--;
+			}
+		}
+
+		static void FillField(Component c, FieldInfo f) {
+			Type ft = f.FieldType;
+			object value = f.GetValue(c);
+			if (ft.IsArray) {
+				if (value == null && ft.GetArrayRank() == 1 && IsObjectType(ft.GetElementType())) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+				return;
+			}
+			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) {
+				if (value == null && IsObjectType(ft.GetGenericArguments()[0])) f.SetValue(c, Activator.CreateInstance(ft));
+				return;
+			}
+			if (!IsObjectType(ft) || Object.Alive(value as Object)) return;
+			if (ft == typeof(GameObject)) { f.SetValue(c, NewChild(c, f.Name)); return; }
+			if (ft == typeof(Transform)) { f.SetValue(c, NewChild(c, f.Name).transform); return; }
+			for (Transform t = c.transform; t != null; t = t.parent) {
+				Component found = t.gameObject.FindComponent(ft);
+				if (found != null) { f.SetValue(c, found); return; }
+			}
+			if (!Lifecycle.CanAdd(ft) || s_Filling.Contains(ft) || s_Depth >= MaxDepth) return;
+			GameObject child = NewChild(c, f.Name);
+			f.SetValue(c, Lifecycle.Add(child, ft, true));
+		}
+
+		static GameObject NewChild(Component owner, string name) {
+			var go = new GameObject(name);
+			go.m_Prefab = true;
+			go.transform.SetParentSilently(owner.transform);
+			return go;
+		}
+	}
+}

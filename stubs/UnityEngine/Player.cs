@@ -1,0 +1,95 @@
+// Part of the engine stand-in (no Unity counterpart): the driver of the player loop, used by the host and the tests.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine {
+	// A component that shows text in Player.Dump (a label's text, a sprite's name, an input's value).
+	public interface IDumpable {
+		string DumpText();
+	}
+
+	public static class Player {
+		// Exceptions thrown by game code (Update, coroutines, messages...), as logged.
+		public static readonly List<string> Errors = new List<string>();
+
+		// Destroys everything, resets time and input, and uses dataPath for persistentDataPath and PlayerPrefs.
+		// Registered scenes are kept.
+		public static void Reset(string dataPath) {
+			Scene.Reset();
+			Lifecycle.Reset();
+			Coroutines.Reset();
+			Invokes.Reset();
+			Time.Reset();
+			Input.Reset();
+			Resources.Reset();
+			Application.Reset(dataPath);
+			PlayerPrefs.Reload();
+			lock (Errors) Errors.Clear();
+		}
+
+		public static void RegisterScene(string name, Type rootType) { Scene.RegisterScene(name, rootType); }
+
+		// Loads a scene at once (as the first scene of the build is loaded at start).
+		public static void LoadScene(string name) {
+			Scene.RequestLoad(name, false);
+			Scene.ProcessLoads();
+		}
+
+		// One frame of the player loop.
+		public static void Frame() {
+			Time.Advance();
+			Input.BeginFrame();
+			Lifecycle.RunStarts();
+			Lifecycle.Run("FixedUpdate");
+			Lifecycle.Run("Update");
+			Invokes.Run();
+			Coroutines.Run(false);
+			Lifecycle.RunStarts();
+			Lifecycle.Run("LateUpdate");
+			Coroutines.Run(true);
+			Lifecycle.ProcessDestroys();
+			Scene.ProcessLoads();
+			Input.EndFrame();
+		}
+
+		public static void Run(float seconds) {
+			int frames = Math.Max(1, (int)Math.Round(seconds / Time.FrameLength));
+			for (int i = 0; i < frames; i++) Frame();
+		}
+
+		// Runs frames until the condition holds (checked before each frame); false when maxSeconds pass first.
+		public static bool RunUntil(Func<bool> cond, float maxSeconds) {
+			float end = Time.realtimeSinceStartup + maxSeconds;
+			while (true) {
+				if (cond()) return true;
+				if (Time.realtimeSinceStartup >= end) return false;
+				Frame();
+			}
+		}
+
+		// An active object by name, or by path from a root ("SeqMap/_panelMenu/_btnQuest").
+		public static GameObject Find(string nameOrPath) { return Scene.Find(nameOrPath); }
+
+		// The active objects as an indented tree; components that are IDumpable add their text.
+		public static string Dump() {
+			var sb = new StringBuilder();
+			foreach (GameObject root in Scene.Roots())
+				if (root.activeInHierarchy) DumpObject(sb, root, 0);
+			return sb.ToString();
+		}
+		static void DumpObject(StringBuilder sb, GameObject go, int depth) {
+			sb.Append(' ', depth * 2).Append(go.name);
+			foreach (Component c in go.m_Components)
+				if (c is IDumpable d && !c.m_Destroyed && (!(c is Behaviour b) || b.enabled)) {
+					string text = null;
+					try { text = d.DumpText(); } catch (Exception e) { text = "<" + e.GetType().Name + ">"; }
+					if (!string.IsNullOrEmpty(text)) sb.Append("  ").Append(text.Replace("\n", "\\n"));
+				}
+			sb.Append('\n');
+			foreach (Transform t in go.transform.m_Children.ToArray())
+				if (!t.m_Destroyed && t.gameObject.activeSelf) DumpObject(sb, t.gameObject, depth + 1);
+		}
+	}
+}

@@ -1,0 +1,23 @@
+// Part of the engine stand-in: finds a class by name in the loaded assemblies (AddComponent(string) and the like).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine {
+	internal static class TypeFinder {
+		static readonly Dictionary<string, Type> s_Cache = new Dictionary<string, Type>();
+
+		internal static Type Find(string name) {
+			if (string.IsNullOrEmpty(name)) return null;
+			lock (s_Cache) {
+				if (s_Cache.TryGetValue(name, out Type cached)) return cached;
+				Type found = null;
+				foreach (var asm in AppDomain.CurrentDomain.GetAssemblies()) {
+					found = asm.GetType(name, false) ?? asm.GetType("UnityEngine." + name, false);
+					if (found != null) break;
+				}
+				s_Cache[name] = found;
+				return found;
+			}
+		}
+	}
+}
