@@ -65,7 +65,7 @@ namespace UnityEngine
 			deg %= 360f;
 			if (deg < 0f) deg += 360f;
 			if (deg >= 359.9995f) deg = 0f;
-			return deg;
+			return deg + 0f;
 		}
 
 		static Quaternion Normalized(Quaternion q)
