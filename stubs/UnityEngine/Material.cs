@@ -39,7 +39,6 @@ namespace UnityEngine {
 		public Vector2 GetTextureOffset(string propertyName) { return Get(propertyName + "#offset", new Vector2(0f, 0f)); }
 		public void SetTextureScale(string propertyName, Vector2 scale) { m_Props[propertyName + "#scale"] = scale; }
 		public Vector2 GetTextureScale(string propertyName) { return Get(propertyName + "#scale", new Vector2(1f, 1f)); }
-		public void SetMatrix(string propertyName, Matrix4x4 matrix) { m_Props[propertyName] = matrix; }
 		public void CopyPropertiesFromMaterial(Material mat) { if (mat != null) foreach (var kv in mat.m_Props) m_Props[kv.Key] = kv.Value; }
 		public void EnableKeyword(string keyword) { }
 		public void DisableKeyword(string keyword) { }

@@ -120,9 +120,15 @@ namespace UnityEngine {
 		public Vector3 lossyScale {
 			get { return m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); }
 		}
-		public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
-		public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
+		public Vector3 right { get { return rotation * Vector3.right; } set { rotation = FromTo(Vector3.right, value); } }
+		public Vector3 up { get { return rotation * Vector3.up; } set { rotation = FromTo(Vector3.up, value); } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+
+		static Quaternion FromTo(Vector3 from, Vector3 to) {
+			Vector3 axis = Vector3.Cross(from, to);
+			if (axis == Vector3.zero) return Vector3.Dot(from, to) >= 0f ? Quaternion.identity : Quaternion.AngleAxis(180f, Vector3.forward);
+			return Quaternion.AngleAxis(Vector3.Angle(from, to), axis);
+		}
 
 		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
 		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
