@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.PlayMode (Unity engine): which animations Animation.Play stops.
+namespace UnityEngine
+{
+	public enum PlayMode
+	{
+		StopSameLayer = 0,
+		StopAll = 4,
+	}
+}
