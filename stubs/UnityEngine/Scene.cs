@@ -79,7 +79,7 @@ namespace UnityEngine {
 					if (!go.m_KeepOnLoad && !go.m_Destroyed) Lifecycle.DestroyNow(go);
 			Application.s_LoadedLevelName = name;
 			Application.s_LoadedLevel = s_Order.IndexOf(name);
-			Time.s_LevelLoadTime = Time.time;
+			Time.MarkLevelLoad();
 			if (root == null) return;
 			var rootObject = new GameObject(root.Name);
 			rootObject.m_Prefab = true;

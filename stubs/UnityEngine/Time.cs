@@ -1,19 +1,20 @@
 // Stand-in for UnityEngine.Time (Unity engine): simulated time; each frame lasts 1 / Application.targetFrameRate (30 when unset).
 namespace UnityEngine {
 	public static class Time {
-		static float s_Time, s_Unscaled, s_Delta, s_UnscaledDelta;
+		static double s_Time, s_Unscaled;
+		static float s_Delta, s_UnscaledDelta;
 		static int s_Frame;
-		internal static float s_LevelLoadTime;
+		internal static double s_LevelLoadTime;
 		static float s_TimeScale = 1f;
 
-		public static float time { get { return s_Time; } }
+		public static float time { get { return (float)s_Time; } }
 		public static float deltaTime { get { return s_Delta; } }
-		public static float unscaledTime { get { return s_Unscaled; } }
+		public static float unscaledTime { get { return (float)s_Unscaled; } }
 		public static float unscaledDeltaTime { get { return s_UnscaledDelta; } }
 		public static float smoothDeltaTime { get { return s_Delta; } }
-		public static float realtimeSinceStartup { get { return s_Unscaled; } }
-		public static float timeSinceLevelLoad { get { return s_Time - s_LevelLoadTime; } }
-		public static float fixedTime { get { return s_Time; } }
+		public static float realtimeSinceStartup { get { return (float)s_Unscaled; } }
+		public static float timeSinceLevelLoad { get { return (float)(s_Time - s_LevelLoadTime); } }
+		public static float fixedTime { get { return (float)s_Time; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 		public static int frameCount { get { return s_Frame; } }
@@ -32,12 +33,17 @@ namespace UnityEngine {
 			s_Frame++;
 			s_UnscaledDelta = FrameLength;
 			s_Delta = s_UnscaledDelta * s_TimeScale;
-			s_Unscaled += s_UnscaledDelta;
-			s_Time += s_Delta;
+			int fps = Application.targetFrameRate;
+			double exact = 1.0 / (fps <= 0 ? 30 : fps);
+			s_Unscaled += exact;
+			s_Time += exact * s_TimeScale;
 		}
 
+		internal static void MarkLevelLoad() { s_LevelLoadTime = s_Time; }
+
 		internal static void Reset() {
-			s_Time = s_Unscaled = s_Delta = s_UnscaledDelta = s_LevelLoadTime = 0f;
+			s_Time = s_Unscaled = s_LevelLoadTime = 0.0;
+			s_Delta = s_UnscaledDelta = 0f;
 			s_Frame = 0;
 			s_TimeScale = 1f;
 			fixedDeltaTime = 0.02f;
