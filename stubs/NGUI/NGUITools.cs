@@ -76,7 +76,7 @@ public static class NGUITools
 	/// Adds (or fits) a box collider around the widgets of the object.
 	public static BoxCollider AddWidgetCollider(GameObject go) {
 		if (go == null) return null;
-		Collider col = go.GetComponent<Collider>();
+		Collider col = Find<Collider>(go);
 		BoxCollider box = col as BoxCollider;
 		if (box == null) {
 			if (col != null) Object.Destroy(col);
@@ -92,11 +92,25 @@ public static class NGUITools
 		if (go == null) return null;
 		Transform t = go.transform;
 		while (t != null) {
-			T comp = t.gameObject.GetComponent<T>();
+			T comp = Find<T>(t.gameObject);
 			if (comp != null) return comp;
 			t = t.parent;
 		}
 		return null;
+	}
+
+	/// The component of that type on the object, or null (never adds one).
+	internal static T Find<T>(GameObject go) where T : Component {
+		if (go == null) return null;
+		T[] all = go.GetComponents<T>();
+		return (all != null && all.Length > 0) ? all[0] : null;
+	}
+
+	/// The first component of that type on the object or below it, or null (never adds one).
+	internal static T FindInChildren<T>(GameObject go) where T : Component {
+		if (go == null) return null;
+		T[] all = go.GetComponentsInChildren<T>();
+		return (all != null && all.Length > 0) ? all[0] : null;
 	}
 
 	/// Destroys the object; a game object leaves its parent at once.

@@ -13,8 +13,8 @@ public class TweenAlpha : UITweener
 	void Find() {
 		if (mFound && (mWidget != null || mPanel != null)) return;
 		mFound = true;
-		mPanel = GetComponent<UIPanel>();
-		if (mPanel == null) mWidget = GetComponentInChildren<UIWidget>();
+		mPanel = NGUITools.Find<UIPanel>(gameObject);
+		if (mPanel == null) mWidget = NGUITools.FindInChildren<UIWidget>(gameObject);
 	}
 
 	public float alpha {

@@ -10,11 +10,11 @@ public class TweenColor : UITweener
 
 	public Color color {
 		get {
-			if (mWidget == null) mWidget = GetComponentInChildren<UIWidget>();
+			if (mWidget == null) mWidget = NGUITools.FindInChildren<UIWidget>(gameObject);
 			return (mWidget != null) ? mWidget.color : Color.black;
 		}
 		set {
-			if (mWidget == null) mWidget = GetComponentInChildren<UIWidget>();
+			if (mWidget == null) mWidget = NGUITools.FindInChildren<UIWidget>(gameObject);
 			if (mWidget != null) mWidget.color = value;
 		}
 	}

@@ -1,0 +1,50 @@
+// Stand-in for NGUI's UIButtonMessage (Tasharen NGUI 2.x): sends functionName to the target (or its own object) when the trigger happens.
+using UnityEngine;
+
+public class UIButtonMessage : MonoBehaviour
+{
+	public enum Trigger
+	{
+		OnClick,
+		OnMouseOver,
+		OnMouseOut,
+		OnPress,
+		OnRelease,
+		OnDoubleClick,
+	}
+
+	public GameObject target;
+	public string functionName;
+	public Trigger trigger = Trigger.OnClick;
+	public bool includeChildren = false;
+
+	protected virtual void OnHover(bool isOver) {
+		if (enabled && ((isOver && trigger == Trigger.OnMouseOver) || (!isOver && trigger == Trigger.OnMouseOut))) Send();
+	}
+
+	protected virtual void OnPress(bool isPressed) {
+		if (enabled && ((isPressed && trigger == Trigger.OnPress) || (!isPressed && trigger == Trigger.OnRelease))) Send();
+	}
+
+	protected virtual void OnClick() {
+		if (enabled && trigger == Trigger.OnClick) Send();
+	}
+
+	protected virtual void OnDoubleClick() {
+		if (enabled && trigger == Trigger.OnDoubleClick) Send();
+	}
+
+	/// Sends functionName (with this button's object as argument) to the target, or to it and all its children.
+	public void Send() {
+		if (string.IsNullOrEmpty(functionName)) return;
+		if (target == null) target = gameObject;
+		if (includeChildren) {
+			Transform[] transforms = target.GetComponentsInChildren<Transform>();
+			for (int i = 0; i < transforms.Length; ++i) {
+				transforms[i].gameObject.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
+			}
+		} else {
+			target.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
+		}
+	}
+}
