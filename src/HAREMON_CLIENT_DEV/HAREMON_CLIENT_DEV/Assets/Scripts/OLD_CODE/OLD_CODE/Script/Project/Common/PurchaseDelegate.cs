@@ -66,9 +66,7 @@ public class PurchaseDelegate : MonoBehaviour
 	public static void DownloadProducts( string[] productIds )
 	{
 		_downloadComplete = false;
-		if( productIds == null || productIds.Length == 0 ) {
-			_downloadComplete = true;
-		}
+		PurchasePlugin.DownloadProducts( productIds == null ? new string[0] : productIds );
 	}
 
 	public static bool IsDownloadComplete()
@@ -97,6 +95,7 @@ public class PurchaseDelegate : MonoBehaviour
 	{
 		_lastPurchasedID = productId;
 		_status = ePurchaseStatus.Complete;
+		PurchasePlugin.Buy( productId );
 	}
 
 	// Transactions paid and not yet confirmed by the server
