@@ -1,0 +1,6 @@
+// Bit numbers of charaParameter.weakflag (Constants.GetWeakFlag).
+public enum WEAK_FLAG
+{
+	FIRE,
+	ICE,
+}

@@ -1,0 +1,35 @@
+// AI behaviours of a character: each names a bh*/ex* class (CharaBehavior.AIClassSetup / SetExBehaviorMode).
+public enum eBehaviorMode
+{
+	Skill,
+	MoveToTarget,
+	MoveToEnemy,
+	MoveToPlayer,
+	MoveAlone,
+	MoveWrap,
+	MoveAvoid,
+	MoveWeak,
+	MoveGuard,
+	Wait,
+	AttackNear,
+	AttackLine,
+	AttackDragon,
+	SearchLine,
+	SaveField,
+	Heal,
+	Explosion,
+	JumpAttack,
+	JumpSkip,
+	Mutate,
+	ManaBreak,
+	SkillCheck,
+	SearchHeal,
+	WaitForStart,
+	ExAttack,
+
+	exAppearRight,
+	exResult,
+	exRunAway,
+
+	MAX,
+}

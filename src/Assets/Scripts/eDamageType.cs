@@ -1,0 +1,11 @@
+// Kind of a hit (CharaBehavior.AttackOther).
+public enum eDamageType
+{
+	Normal,
+	Critical,
+	Guard,
+	Counter,
+	Miss,
+	Skill,
+	Force,
+}
