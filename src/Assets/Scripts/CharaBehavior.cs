@@ -1469,11 +1469,11 @@ public class CharaBehavior : MonoBehaviour {
 								Vector3 effPos = _transform.position + GroundManager.GetOffsetEffect();
 								string effName = isMagic ? "Prefab/BtEffect_SP_BarrierShield4" : "Prefab/BtEffect_SP_BarrierShield3";
 								bool front = bulletSignPlayer > 0 ? true : false;
-								Transform shield = BattleEffectManager.Get().SetParticleSystem(false, effName, effPos, _bodyLocalScale, 1.0f, true, true);
-								shield.name = "REFLECTION_EFF";
-								shield.parent = _transform;
+								Transform reflectEff = BattleEffectManager.Get().SetParticleSystem(false, effName, effPos, _bodyLocalScale, 1.0f, true, true);
+								reflectEff.name = "REFLECTION_EFF";
+								reflectEff.parent = _transform;
 								if(!front) {
-									shield.localRotation = Quaternion.Euler(new Vector3(0, 180, 0));
+									reflectEff.localRotation = Quaternion.Euler(new Vector3(0, 180, 0));
 								}
 							}	
 							bullet.StopMultihit();

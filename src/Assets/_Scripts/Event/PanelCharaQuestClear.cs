@@ -161,16 +161,16 @@ public class PanelCharaQuestClear : MonoBehaviour {
 						float width			= PanelCommonDialog.GetMaxTxtWidth(_questTitle, _questTitle.text) / 2.0f;
 						width				+= 50;
 						if ( width > _backgroundBar.transform.localScale.x ) {
-							Vector3 pos			= _backgroundBar.transform.localScale;
-							pos.x				= width;
-							_backgroundBar.transform.localScale	= pos;
+							Vector3 barPos			= _backgroundBar.transform.localScale;
+							barPos.x				= width;
+							_backgroundBar.transform.localScale	= barPos;
 
-							pos					= _leftBG.transform.localPosition;
-							pos.x				= -( width / 2f );
-							_leftBG.transform.localPosition		= pos;
-							pos					= _rightBG.transform.localPosition;
-							pos.x				= ( width / 2f );
-							_rightBG.transform.localPosition	= pos;
+							barPos					= _leftBG.transform.localPosition;
+							barPos.x				= -( width / 2f );
+							_leftBG.transform.localPosition		= barPos;
+							barPos					= _rightBG.transform.localPosition;
+							barPos.x				= ( width / 2f );
+							_rightBG.transform.localPosition	= barPos;
 						}
 					}
 					quests[max]		= quest[idx];

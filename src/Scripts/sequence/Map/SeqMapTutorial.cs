@@ -191,9 +191,9 @@ public class SeqMapTutorial : MonoBehaviour {
 					
 				}else if( _holdCommand == "TutorialStep"){
 					TutorialManager.TutorialStep step = TutorialManager.GetCurrentTutorialStep();
-					int chapterNo = TutorialManager.GetCurrentChapterNo();
+					int curChapterNo = TutorialManager.GetCurrentChapterNo();
 					if( ( step > TutorialManager.TutorialStep.MainQuest_2_1) ||
-					    ( chapterNo == 4 && step == TutorialManager.TutorialStep.MainQuest_2_2)){
+					    ( curChapterNo == 4 && step == TutorialManager.TutorialStep.MainQuest_2_2)){
 						_isHolding = false;
 						_holdCommand = string.Empty;
 						_panelTutorial.ResumeTutorialEvent();

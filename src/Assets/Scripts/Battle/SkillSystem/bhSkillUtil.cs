@@ -1268,23 +1268,23 @@ public class bhSkillUtil {
                         chr._charaStatus.SetShield(_skillparam1 * _skillChainRate, heal_skillflag, (int)_skillparam2);
                         break;
                     case bhSkill.eHealMode.LifeAndSupport_Attack: {
-                            float basic_skill_attack = getBasicSkillAttack();
-                            int atk_val = Mathf.FloorToInt(basic_skill_attack * _skillparam1);
-                            chr.Heal(atk_val, heal_skillflag, true, _attacker);
+                            float basic_attack = getBasicSkillAttack();
+                            int heal_val = Mathf.FloorToInt(basic_attack * _skillparam1);
+                            chr.Heal(heal_val, heal_skillflag, true, _attacker);
                             chr._charaStatus.SetSupport(_attacker, _skillparam2, 0, 0, 0, 0.0f, 0.0f, 0, 0, _skillparam3);
                         }
                         break;
                     case bhSkill.eHealMode.LifeAndSupport_Defense: {
-                            float basic_skill_attack = getBasicSkillAttack();
-                            int atk_val = Mathf.FloorToInt(basic_skill_attack * _skillparam1);
-                            chr.Heal(atk_val, heal_skillflag, true, _attacker);
+                            float basic_attack = getBasicSkillAttack();
+                            int heal_val = Mathf.FloorToInt(basic_attack * _skillparam1);
+                            chr.Heal(heal_val, heal_skillflag, true, _attacker);
                             chr._charaStatus.SetSupport(_attacker, 0, _skillparam2, 0, 0, 0.0f, 0.0f, 0, 0, _skillparam3);
                         }
                         break;
                     case bhSkill.eHealMode.LifeAndSupport_Strength: {
-                            float basic_skill_attack = getBasicSkillAttack();
-                            int atk_val = Mathf.FloorToInt(basic_skill_attack * _skillparam1);
-                            chr.Heal(atk_val, heal_skillflag, true, _attacker);
+                            float basic_attack = getBasicSkillAttack();
+                            int heal_val = Mathf.FloorToInt(basic_attack * _skillparam1);
+                            chr.Heal(heal_val, heal_skillflag, true, _attacker);
                             chr._charaStatus.SetSupport(_attacker, _skillparam2, _skillparam3, 0, 0, 0.0f, 0.0f, 0, 0, _skillparam4);
                         }
                         break;
