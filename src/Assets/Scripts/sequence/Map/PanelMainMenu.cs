@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// Main menu of the map: a menu button that opens the list of the other scenes.
+// Main menu of the map: the buttons to the other scenes; folds to its menu button (stand-by).
 public class PanelMainMenu : MonoBehaviour
 {
 	public enum MainMenuType
@@ -34,6 +34,8 @@ public class PanelMainMenu : MonoBehaviour
 				btn.transform.parent = _nullMenuItems.transform;
 				btn.transform.localPosition = new Vector3( 0f, -100f * ( i + 1 ), 0f );
 				btn.transform.localScale = Vector3.one;
+				btn.AddComponent<BoxCollider>();
+				btn.AddComponent<UIButton>();
 				_menuButtons[i] = btn;
 			}
 		}
@@ -47,12 +49,12 @@ public class PanelMainMenu : MonoBehaviour
 		_nullMenuItems.SetActive( false );
 	}
 
-	// shows the menu button (menu closed)
+	// shows the menu with its buttons
 	public void BringIn()
 	{
 		_isShown = true;
 		_nullPanel.SetActive( true );
-		StandBy();
+		OpenMenu();
 	}
 
 	public void Dismiss()
@@ -63,7 +65,7 @@ public class PanelMainMenu : MonoBehaviour
 		_nullPanel.SetActive( false );
 	}
 
-	// closes the menu, the menu button stays
+	// folds the menu, the menu button stays
 	public void StandBy()
 	{
 		_isMenuIn = false;
