@@ -172,9 +172,6 @@ public class SeqLottery : MonoBehaviour
 				return;
 			}
 			if( result == DP_RESULT.OK && SeqReward.GetCardListNum() > 0 ) {
-				if( SequenceManager.IsTutorial() ) {
-					TutorialManager.UpdateTutorialStep();
-				}
 				SeqReward._isLottery = true;
 				_state = SeqState.Exit;
 				SequenceManager.ChangeSequence( "Reward" );

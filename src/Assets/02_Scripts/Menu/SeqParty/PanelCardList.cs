@@ -321,11 +321,9 @@ public class PanelCardList : MonoBehaviour
 			break;
 		case PartyManager.ListType.Arena_Atk_Select:
 		case PartyManager.ListType.Arena_Def_Select:
-			SoundManager.GetSePlayer().PlaySE( "SE_TOUCH" );
-			item.SetSelected( ! item.IsSelected() );
-			_partyManager.ChangeArenaTypeSelectFlag( card,
-				( _listType == PartyManager.ListType.Arena_Atk_Select ) ? PartyManager.ArenaType.AtkSelect : PartyManager.ArenaType.DefSelect,
-				item.IsSelected() );
+			// the arena scene puts the card into the team
+			SoundManager.GetSePlayer().PlaySE( "SE_FIX" );
+			_seqObj.SendMessage( "SelectCard", card, SendMessageOptions.DontRequireReceiver );
 			break;
 		default:
 			OnButtonSelect( item );
