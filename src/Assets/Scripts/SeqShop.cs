@@ -87,7 +87,7 @@ public class SeqShop : MonoBehaviour
 	private void UpdateMoney()
 	{
 		_txtStone.text = DataManager.user.player.soulStone.ToString();
-		_txtGold.text = DataManager.user.player.gold.ToString( "#,0" );
+		_txtGold.text = DataManager.user.player.money.ToString( "#,0" );
 	}
 
 	private void OnClickTabStone()
