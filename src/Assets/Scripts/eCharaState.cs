@@ -1,4 +1,4 @@
-// State of a character in battle (CharaBehavior._state).
+// State of a character in battle (CharaBehavior._state). Move is the name another version gives Walk.
 public enum eCharaState
 {
 	None,
@@ -18,6 +18,6 @@ public enum eCharaState
 	Skill,
 	Extra,
 	SkillAccumulate,
-	Move,
+	Move = Walk,
 	Live,
 }
