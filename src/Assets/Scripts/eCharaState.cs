@@ -18,6 +18,7 @@ public enum eCharaState
 	Skill,
 	Extra,
 	SkillAccumulate,
-	Move = Walk,
 	Live,
+
+	Move = Walk,
 }
