@@ -1,5 +1,6 @@
-// Team size of a PvP battle.
-public enum PVP_BATTLE_TYPE
+// Kind of a PvP battle in the version of PVPEnemyManager, compared with daPVPBattle.battleType: the 3 vs 3
+// battle with lasting hit points (daPVPCard.curr_hp) is the gauntlet.
+public static class PVP_BATTLE_TYPE
 {
-	_3VS3,
+	public const daPVPBattle.BattleType _3VS3 = daPVPBattle.BattleType.Gauntlet;
 }
