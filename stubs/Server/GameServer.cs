@@ -1,0 +1,297 @@
+// Stand-in for the game server and the CDN (webapp.example, cdn.example): a small HTTP/1.1 server on
+// 127.0.0.1 that answers every request from the files under its data folder. Namespace StandIn.Server.
+//
+// Routing is by path only (any Host header is accepted); a leading "/en" or "/fr" (ServerHost language
+// prefix) is removed first. Then, in this order:
+//   data/files/<path>        served as it is (CDN files: V2/dlc/localtextV2.csv, imageconfig2.txt, ...)
+//   data/api/<path>.json     an API answer (e.g. /quest/entry -> data/api/quest/entry.json)
+//   <path> with an extension 404
+//   /web/...                 a small HTML page naming the page
+//   anything else            {"res":0,"body":[]}
+// In an API answer, before it is sent:
+//   a string equal to a name in data/enums.json ("RES_TYPE.USER_DATA") becomes that number;
+//   a string "${name}" becomes the query/form field "name" ("${int:name}" as a number; a member whose field
+//   is absent is left out); "${now}" / "${now+N}" is the current unix time (plus N seconds) as a number;
+//   an object {"$json": X} becomes the JSON text of X as a string (battleInfo.eneset etc.).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace StandIn.Server {
+
+public class GameServer : IDisposable {
+	readonly string _dataDir;
+	TcpListener _listener;
+	Dictionary<string, long> _enums;
+	volatile bool _running;
+
+	public int Port;
+	public string BaseUrl;
+
+	public GameServer(string dataDir) {
+		_dataDir = Path.GetFullPath(dataDir);
+	}
+
+	public void Start() {
+		_enums = LoadEnums();
+		_listener = new TcpListener(IPAddress.Loopback, 0);
+		_listener.Start();
+		Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
+		BaseUrl = "http://127.0.0.1:" + Port;
+		_running = true;
+		Task.Run(AcceptLoop);
+	}
+
+	public void Dispose() {
+		_running = false;
+		if (_listener != null) _listener.Stop();
+		_listener = null;
+	}
+
+	Dictionary<string, long> LoadEnums() {
+		var map = new Dictionary<string, long>();
+		string file = Path.Combine(_dataDir, "enums.json");
+		if (!File.Exists(file)) return map;
+		var root = JsonNode.Parse(File.ReadAllText(file)).AsObject();
+		foreach (var e in root) {
+			foreach (var c in e.Value.AsObject()) map[e.Key + "." + c.Key] = c.Value.GetValue<long>();
+		}
+		return map;
+	}
+
+	async Task AcceptLoop() {
+		while (_running) {
+			TcpClient client;
+			try { client = await _listener.AcceptTcpClientAsync(); }
+			catch (Exception) { return; }
+			_ = Task.Run(() => Serve(client));
+		}
+	}
+
+	void Serve(TcpClient client) {
+		using (client) {
+			try {
+				var stream = client.GetStream();
+				stream.ReadTimeout = 10000;
+				string head = ReadHead(stream);
+				if (head == null) return;
+				string[] lines = head.Split("\r\n");
+				string[] req = lines[0].Split(' ');
+				if (req.Length < 2) return;
+				var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+				foreach (var l in lines.Skip(1)) {
+					int c = l.IndexOf(':');
+					if (c > 0) headers[l.Substring(0, c).Trim()] = l.Substring(c + 1).Trim();
+				}
+				byte[] body = ReadBody(stream, headers);
+				Respond(stream, req[0], req[1], headers, body);
+			} catch (Exception) {
+			}
+		}
+	}
+
+	static string ReadHead(Stream s) {
+		var buf = new List<byte>();
+		while (true) {
+			int b = s.ReadByte();
+			if (b < 0) return null;
+			buf.Add((byte)b);
+			int n = buf.Count;
+			if (n >= 4 && buf[n - 4] == '\r' && buf[n - 3] == '\n' && buf[n - 2] == '\r' && buf[n - 1] == '\n')
+				return Encoding.ASCII.GetString(buf.ToArray(), 0, n - 4);
+		}
+	}
+
+	static byte[] ReadBody(Stream s, Dictionary<string, string> headers) {
+		var ms = new MemoryStream();
+		if (headers.TryGetValue("Content-Length", out var len)) {
+			CopyBytes(s, ms, int.Parse(len));
+		} else if (headers.TryGetValue("Transfer-Encoding", out var te) && te.Contains("chunked")) {
+			while (true) {
+				int size = Convert.ToInt32(ReadLine(s).Split(';')[0].Trim(), 16);
+				if (size == 0) { ReadLine(s); break; }
+				CopyBytes(s, ms, size);
+				ReadLine(s);
+			}
+		}
+		return ms.ToArray();
+	}
+
+	static void CopyBytes(Stream s, Stream to, int count) {
+		var buf = new byte[8192];
+		while (count > 0) {
+			int n = s.Read(buf, 0, Math.Min(buf.Length, count));
+			if (n <= 0) throw new IOException("connection closed");
+			to.Write(buf, 0, n);
+			count -= n;
+		}
+	}
+
+	static string ReadLine(Stream s) {
+		var sb = new StringBuilder();
+		int b;
+		while ((b = s.ReadByte()) >= 0 && b != '\n') if (b != '\r') sb.Append((char)b);
+		return sb.ToString();
+	}
+
+	void Respond(Stream stream, string method, string target, Dictionary<string, string> headers, byte[] body) {
+		// absolute-form target ("http://host/path")
+		if (target.StartsWith("http://") || target.StartsWith("https://")) {
+			int slash = target.IndexOf('/', target.IndexOf("//") + 2);
+			target = slash < 0 ? "/" : target.Substring(slash);
+		}
+		string query = "";
+		int q = target.IndexOf('?');
+		if (q >= 0) { query = target.Substring(q + 1); target = target.Substring(0, q); }
+		string path = Uri.UnescapeDataString(target);
+		if (path == "/en" || path == "/fr") path = "/";
+		else if (path.StartsWith("/en/") || path.StartsWith("/fr/")) path = path.Substring(3);
+
+		var fields = ParseQuery(query);
+		headers.TryGetValue("Content-Type", out var ctype);
+		foreach (var kv in ParseForm(ctype ?? "", body)) if (!fields.ContainsKey(kv.Key)) fields[kv.Key] = kv.Value;
+
+		int status = 200;
+		string type = "application/json";
+		byte[] content;
+		string rel = string.Join("/", path.Split('/').Where(p => p.Length > 0 && p != "." && p != ".."));
+		string file = Path.Combine(_dataDir, "files", rel);
+		string api = Path.Combine(_dataDir, "api", rel + ".json");
+		if (rel.Length > 0 && File.Exists(file)) {
+			content = File.ReadAllBytes(file);
+			type = ContentType(file);
+		} else if (rel.Length > 0 && File.Exists(api)) {
+			var node = Transform(JsonNode.Parse(File.ReadAllText(api)), fields);
+			content = Encoding.UTF8.GetBytes(node.ToJsonString());
+		} else if (Path.HasExtension(rel)) {
+			status = 404;
+			type = "text/plain";
+			content = Encoding.UTF8.GetBytes("not found");
+		} else if (rel.StartsWith("web/")) {
+			type = "text/html; charset=utf-8";
+			content = Encoding.UTF8.GetBytes("<html><body><h1>" + WebUtility.HtmlEncode(rel) + "</h1></body></html>");
+		} else {
+			content = Encoding.UTF8.GetBytes("{\"res\":0,\"body\":[]}");
+		}
+
+		var head = new StringBuilder();
+		head.Append("HTTP/1.1 ").Append(status).Append(status == 200 ? " OK" : " Not Found").Append("\r\n");
+		head.Append("Content-Type: ").Append(type).Append("\r\n");
+		head.Append("Content-Length: ").Append(content.Length).Append("\r\n");
+		head.Append("Connection: close\r\n\r\n");
+		var hb = Encoding.ASCII.GetBytes(head.ToString());
+		stream.Write(hb, 0, hb.Length);
+		if (method != "HEAD") stream.Write(content, 0, content.Length);
+		stream.Flush();
+	}
+
+	static string ContentType(string file) {
+		switch (Path.GetExtension(file).ToLowerInvariant()) {
+			case ".json": return "application/json";
+			case ".csv": case ".txt": return "text/plain; charset=utf-8";
+			case ".html": return "text/html; charset=utf-8";
+			case ".jpg": case ".jpeg": return "image/jpeg";
+			case ".png": return "image/png";
+			default: return "application/octet-stream";
+		}
+	}
+
+	static Dictionary<string, string> ParseQuery(string query) {
+		var d = new Dictionary<string, string>();
+		foreach (var part in query.Split('&')) {
+			if (part.Length == 0) continue;
+			int e = part.IndexOf('=');
+			string k = Unescape(e < 0 ? part : part.Substring(0, e));
+			string v = e < 0 ? "" : Unescape(part.Substring(e + 1));
+			if (!d.ContainsKey(k)) d[k] = v;
+		}
+		return d;
+	}
+
+	static string Unescape(string s) {
+		return Uri.UnescapeDataString(s.Replace('+', ' '));
+	}
+
+	static Dictionary<string, string> ParseForm(string ctype, byte[] body) {
+		var d = new Dictionary<string, string>();
+		if (body.Length == 0) return d;
+		string text = Encoding.UTF8.GetString(body);
+		int b = ctype.IndexOf("boundary=");
+		if (ctype.StartsWith("multipart/form-data") && b >= 0) {
+			string boundary = "--" + ctype.Substring(b + 9).Trim('"');
+			foreach (var part in text.Split(boundary)) {
+				int n = part.IndexOf("name=\"");
+				int sep = part.IndexOf("\r\n\r\n");
+				if (n < 0 || sep < 0) continue;
+				string name = part.Substring(n + 6, part.IndexOf('"', n + 6) - n - 6);
+				string value = part.Substring(sep + 4);
+				if (value.EndsWith("\r\n")) value = value.Substring(0, value.Length - 2);
+				if (!d.ContainsKey(name)) d[name] = value;
+			}
+			return d;
+		}
+		return ParseQuery(text);
+	}
+
+	// Replaces enum names, ${field} and {"$json": X} in an answer (see the header).
+	JsonNode Transform(JsonNode node, Dictionary<string, string> fields) {
+		if (node is JsonObject obj) {
+			if (obj.Count == 1 && obj.ContainsKey("$json")) {
+				var inner = obj["$json"];
+				obj.Remove("$json");
+				return JsonValue.Create(Transform(inner, fields)?.ToJsonString() ?? "null");
+			}
+			foreach (var key in obj.Select(kv => kv.Key).ToList()) {
+				var child = obj[key];
+				if (IsAbsentField(child, fields)) { obj.Remove(key); continue; }
+				var t = Transform(child, fields);
+				if (!ReferenceEquals(t, child)) { obj.Remove(key); obj[key] = t; }
+			}
+			return obj;
+		}
+		if (node is JsonArray arr) {
+			for (int i = arr.Count - 1; i >= 0; i--) {
+				var child = arr[i];
+				if (IsAbsentField(child, fields)) { arr.RemoveAt(i); continue; }
+				var t = Transform(child, fields);
+				if (!ReferenceEquals(t, child)) { arr.RemoveAt(i); arr.Insert(i, t); }
+			}
+			return arr;
+		}
+		if (node is JsonValue val && val.TryGetValue<string>(out var s)) {
+			if (_enums.TryGetValue(s, out var num)) return JsonValue.Create(num);
+			if (s.StartsWith("${") && s.EndsWith("}")) {
+				string expr = s.Substring(2, s.Length - 3);
+				if (expr == "now" || expr.StartsWith("now+") || expr.StartsWith("now-")) {
+					long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+					return JsonValue.Create(expr.Length > 3 ? now + long.Parse(expr.Substring(3)) : now);
+				}
+				bool asInt = expr.StartsWith("int:");
+				string name = asInt ? expr.Substring(4) : expr;
+				if (!fields.TryGetValue(name, out var v)) return node;
+				if (asInt) return JsonValue.Create(long.TryParse(v, out var l) ? l : 0);
+				return JsonValue.Create(v);
+			}
+		}
+		return node;
+	}
+
+	static bool IsAbsentField(JsonNode node, Dictionary<string, string> fields) {
+		if (!(node is JsonValue val) || !val.TryGetValue<string>(out var s)) return false;
+		if (!s.StartsWith("${") || !s.EndsWith("}")) return false;
+		string expr = s.Substring(2, s.Length - 3);
+		if (expr.StartsWith("now")) return false;
+		if (expr.StartsWith("int:")) expr = expr.Substring(4);
+		return !fields.ContainsKey(expr);
+	}
+}
+
+}
