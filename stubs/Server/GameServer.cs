@@ -12,7 +12,8 @@
 //   a string equal to a name in data/enums.json ("RES_TYPE.USER_DATA") becomes that number;
 //   a string "${name}" becomes the query/form field "name" ("${int:name}" as a number; a member whose field
 //   is absent is left out); "${now}" / "${now+N}" is the current unix time (plus N seconds) as a number;
-//   an object {"$json": X} becomes the JSON text of X as a string (battleInfo.eneset etc.).
+//   an object {"$json": X} becomes the JSON text of X as a string (battleInfo.eneset etc.);
+//   an array element naming a field that was sent several times (/present/recv?p=1&p=2) is repeated per value.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,6 +33,9 @@ public class GameServer : IDisposable {
 	TcpListener _listener;
 	Dictionary<string, long> _enums;
 	volatile bool _running;
+
+	static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions {
+		Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
 	public int Port;
 	public string BaseUrl;
@@ -158,6 +162,7 @@ public class GameServer : IDisposable {
 		var fields = ParseQuery(query);
 		headers.TryGetValue("Content-Type", out var ctype);
 		foreach (var kv in ParseForm(ctype ?? "", body)) if (!fields.ContainsKey(kv.Key)) fields[kv.Key] = kv.Value;
+		Func<string, string> first = n => fields.TryGetValue(n, out var l) ? l[0] : null;
 
 		int status = 200;
 		string type = "application/json";
@@ -169,8 +174,8 @@ public class GameServer : IDisposable {
 			content = File.ReadAllBytes(file);
 			type = ContentType(file);
 		} else if (rel.Length > 0 && File.Exists(api)) {
-			var node = Transform(JsonNode.Parse(File.ReadAllText(api)), fields);
-			content = Encoding.UTF8.GetBytes(node.ToJsonString());
+			var node = Transform(JsonNode.Parse(File.ReadAllText(api)), fields, first);
+			content = Encoding.UTF8.GetBytes(node.ToJsonString(JsonOptions));
 		} else if (Path.HasExtension(rel)) {
 			status = 404;
 			type = "text/plain";
@@ -204,14 +209,15 @@ public class GameServer : IDisposable {
 		}
 	}
 
-	static Dictionary<string, string> ParseQuery(string query) {
-		var d = new Dictionary<string, string>();
+	static Dictionary<string, List<string>> ParseQuery(string query) {
+		var d = new Dictionary<string, List<string>>();
 		foreach (var part in query.Split('&')) {
 			if (part.Length == 0) continue;
 			int e = part.IndexOf('=');
 			string k = Unescape(e < 0 ? part : part.Substring(0, e));
 			string v = e < 0 ? "" : Unescape(part.Substring(e + 1));
-			if (!d.ContainsKey(k)) d[k] = v;
+			if (!d.ContainsKey(k)) d[k] = new List<string>();
+			d[k].Add(v);
 		}
 		return d;
 	}
@@ -220,8 +226,8 @@ public class GameServer : IDisposable {
 		return Uri.UnescapeDataString(s.Replace('+', ' '));
 	}
 
-	static Dictionary<string, string> ParseForm(string ctype, byte[] body) {
-		var d = new Dictionary<string, string>();
+	static Dictionary<string, List<string>> ParseForm(string ctype, byte[] body) {
+		var d = new Dictionary<string, List<string>>();
 		if (body.Length == 0) return d;
 		string text = Encoding.UTF8.GetString(body);
 		int b = ctype.IndexOf("boundary=");
@@ -234,37 +240,47 @@ public class GameServer : IDisposable {
 				string name = part.Substring(n + 6, part.IndexOf('"', n + 6) - n - 6);
 				string value = part.Substring(sep + 4);
 				if (value.EndsWith("\r\n")) value = value.Substring(0, value.Length - 2);
-				if (!d.ContainsKey(name)) d[name] = value;
+				if (!d.ContainsKey(name)) d[name] = new List<string>();
+				d[name].Add(value);
 			}
 			return d;
 		}
 		return ParseQuery(text);
 	}
 
-	// Replaces enum names, ${field} and {"$json": X} in an answer (see the header).
-	JsonNode Transform(JsonNode node, Dictionary<string, string> fields) {
+	// Replaces enum names, ${field} and {"$json": X} in an answer (see the header). An array element that names a
+	// field sent several times (p=1&p=2) is repeated once per value.
+	JsonNode Transform(JsonNode node, Dictionary<string, List<string>> multi, Func<string, string> field) {
 		if (node is JsonObject obj) {
 			if (obj.Count == 1 && obj.ContainsKey("$json")) {
 				var inner = obj["$json"];
 				obj.Remove("$json");
-				return JsonValue.Create(Transform(inner, fields)?.ToJsonString() ?? "null");
+				return JsonValue.Create(Transform(inner, multi, field)?.ToJsonString(JsonOptions) ?? "null");
 			}
+			var result = new JsonObject();
 			foreach (var key in obj.Select(kv => kv.Key).ToList()) {
 				var child = obj[key];
-				if (IsAbsentField(child, fields)) { obj.Remove(key); continue; }
-				var t = Transform(child, fields);
-				if (!ReferenceEquals(t, child)) { obj.Remove(key); obj[key] = t; }
+				obj.Remove(key);
+				if (IsAbsentField(child, field)) continue;
+				result[key] = Transform(child, multi, field);
 			}
-			return obj;
+			return result;
 		}
 		if (node is JsonArray arr) {
-			for (int i = arr.Count - 1; i >= 0; i--) {
-				var child = arr[i];
-				if (IsAbsentField(child, fields)) { arr.RemoveAt(i); continue; }
-				var t = Transform(child, fields);
-				if (!ReferenceEquals(t, child)) { arr.RemoveAt(i); arr.Insert(i, t); }
+			var result = new JsonArray();
+			foreach (var child in arr.ToList()) {
+				arr.Remove(child);
+				if (IsAbsentField(child, field)) continue;
+				var names = new HashSet<string>();
+				FieldNames(child, names);
+				int count = names.Select(n => multi.TryGetValue(n, out var l) ? l.Count : 1).DefaultIfEmpty(1).Max();
+				for (int i = 0; i < count; i++) {
+					int at = i;
+					Func<string, string> f = n => names.Contains(n) && multi.TryGetValue(n, out var l) ? l[Math.Min(at, l.Count - 1)] : field(n);
+					result.Add(Transform(child?.DeepClone(), multi, count > 1 ? f : field));
+				}
 			}
-			return arr;
+			return result;
 		}
 		if (node is JsonValue val && val.TryGetValue<string>(out var s)) {
 			if (_enums.TryGetValue(s, out var num)) return JsonValue.Create(num);
@@ -275,22 +291,32 @@ public class GameServer : IDisposable {
 					return JsonValue.Create(expr.Length > 3 ? now + long.Parse(expr.Substring(3)) : now);
 				}
 				bool asInt = expr.StartsWith("int:");
-				string name = asInt ? expr.Substring(4) : expr;
-				if (!fields.TryGetValue(name, out var v)) return node;
+				string v = field(asInt ? expr.Substring(4) : expr);
+				if (v == null) return node.DeepClone();
 				if (asInt) return JsonValue.Create(long.TryParse(v, out var l) ? l : 0);
 				return JsonValue.Create(v);
 			}
 		}
-		return node;
+		return node?.DeepClone();
 	}
 
-	static bool IsAbsentField(JsonNode node, Dictionary<string, string> fields) {
-		if (!(node is JsonValue val) || !val.TryGetValue<string>(out var s)) return false;
-		if (!s.StartsWith("${") || !s.EndsWith("}")) return false;
+	static string FieldName(JsonNode node) {
+		if (!(node is JsonValue val) || !val.TryGetValue<string>(out var s)) return null;
+		if (!s.StartsWith("${") || !s.EndsWith("}")) return null;
 		string expr = s.Substring(2, s.Length - 3);
-		if (expr.StartsWith("now")) return false;
-		if (expr.StartsWith("int:")) expr = expr.Substring(4);
-		return !fields.ContainsKey(expr);
+		if (expr.StartsWith("now")) return null;
+		return expr.StartsWith("int:") ? expr.Substring(4) : expr;
+	}
+
+	static void FieldNames(JsonNode node, HashSet<string> names) {
+		// the innermost array around a field repeats, so nested arrays are not searched
+		if (node is JsonObject o) foreach (var kv in o) FieldNames(kv.Value, names);
+		else if (FieldName(node) is string n) names.Add(n);
+	}
+
+	static bool IsAbsentField(JsonNode node, Func<string, string> field) {
+		string name = FieldName(node);
+		return name != null && field(name) == null;
 	}
 }
 
