@@ -14,6 +14,7 @@
 //   is absent is left out); "${now}" / "${now+N}" is the current unix time (plus N seconds) as a number;
 //   an object {"$json": X} becomes the JSON text of X as a string (battleInfo.eneset etc.);
 //   an array element naming a field that was sent several times (/present/recv?p=1&p=2) is repeated per value.
+// The project copies data/ to ServerData/ beside the built assembly (new GameServer(<bin>/ServerData)).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,7 +52,8 @@ public class GameServer : IDisposable {
 		Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
 		BaseUrl = "http://127.0.0.1:" + Port;
 		_running = true;
-		Task.Run(AcceptLoop);
+		var listener = _listener;
+		Task.Run(() => AcceptLoop(listener));
 	}
 
 	public void Dispose() {
@@ -71,10 +73,10 @@ public class GameServer : IDisposable {
 		return map;
 	}
 
-	async Task AcceptLoop() {
+	async Task AcceptLoop(TcpListener listener) {
 		while (_running) {
 			TcpClient client;
-			try { client = await _listener.AcceptTcpClientAsync(); }
+			try { client = await listener.AcceptTcpClientAsync(); }
 			catch (Exception) { return; }
 			_ = Task.Run(() => Serve(client));
 		}
