@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using SkillParam;
 
 public class WeaponInfo
 	: MonoBehaviour

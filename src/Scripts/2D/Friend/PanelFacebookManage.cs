@@ -1,5 +1,4 @@
 using UnityEngine;
-using Gfx;
 
 [System.Serializable]
 public class FBInviteReward

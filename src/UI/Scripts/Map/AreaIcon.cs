@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Battle;
 
 public class AreaIcon : MonoBehaviour
 {

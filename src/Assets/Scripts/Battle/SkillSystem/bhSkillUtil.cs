@@ -8,9 +8,7 @@ using UnityEngine;
 using SkillFlag;
 
 using chUtils;
-using Battle.Skill;
 
-using CSS.Core;
 
 public class bhSkillUtil {
 

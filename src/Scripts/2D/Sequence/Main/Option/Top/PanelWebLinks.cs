@@ -1,8 +1,5 @@
 using System;
 using UnityEngine;
-using DataType;
-using Master;
-using ActiveScreen;
 
 public class PanelWebLinks : MonoBehaviour {
 
