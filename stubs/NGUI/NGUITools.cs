@@ -67,7 +67,7 @@ public static class NGUITools
 
 	public static UISprite AddSprite(GameObject go, UIAtlas atlas, string spriteName) {
 		UIAtlas.Sprite sp = (atlas != null) ? atlas.GetSprite(spriteName) : null;
-		UISprite sprite = (sp == null || sp.inner == sp.outer) ? AddWidget<UISprite>(go) : (UISprite)AddWidget<UISlicedSprite>(go);
+		UISprite sprite = (sp == null || sp.inner.Equals(sp.outer)) ? AddWidget<UISprite>(go) : (UISprite)AddWidget<UISlicedSprite>(go);
 		sprite.atlas = atlas;
 		sprite.spriteName = spriteName;
 		return sprite;

@@ -47,7 +47,7 @@ public class SpringPanel : MonoBehaviour
 	}
 
 	public static SpringPanel Begin(GameObject go, Vector3 pos, float strength) {
-		SpringPanel sp = go.NGUITools.Find<SpringPanel>(gameObject);
+		SpringPanel sp = NGUITools.Find<SpringPanel>(go);
 		if (sp == null) sp = go.AddComponent<SpringPanel>();
 		sp.target = pos;
 		sp.strength = strength;

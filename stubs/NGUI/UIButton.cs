@@ -42,7 +42,7 @@ public class UIButton : UIButtonColor, IDumpable
 	}
 
 	/// Shows the button as enabled (default colour) or disabled (disabledColor).
-	public void UpdateColor(bool shouldBeEnabled, bool immediate) {
+	public void UpdateColor(bool shouldBeEnabled, bool immediate = false) {
 		if (!mStarted) Init();
 		if (tweenTarget != null) SetColor(shouldBeEnabled ? defaultColor : disabledColor);
 	}

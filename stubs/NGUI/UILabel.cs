@@ -24,6 +24,10 @@ public class UILabel : UIWidget, IDumpable
 	[SerializeField] bool mShrinkToFit = false;
 	[SerializeField] int mLineHeight = 0;
 
+	/// The game's NGUI build lets a label localize its own text; the stand-in holds no string table, so this is only a flag
+	/// (on, as in the game's prefabs, so that callers that check it set the text themselves).
+	public bool Localize = true;
+
 	string mProcessedText;
 	bool mShouldBeProcessed = true;
 	Vector2 mSize = Vector2.zero;
