@@ -40,8 +40,9 @@ namespace UnityEngine {
 		public void SetTextureScale(string propertyName, Vector2 scale) { m_Props[propertyName + "#scale"] = scale; }
 		public Vector2 GetTextureScale(string propertyName) { return Get(propertyName + "#scale", new Vector2(1f, 1f)); }
 		public void CopyPropertiesFromMaterial(Material mat) { if (mat != null) foreach (var kv in mat.m_Props) m_Props[kv.Key] = kv.Value; }
-		public void EnableKeyword(string keyword) { }
-		public void DisableKeyword(string keyword) { }
+		public string[] shaderKeywords { get; set; } = new string[0];
+		public void EnableKeyword(string keyword) { if (System.Array.IndexOf(shaderKeywords, keyword) < 0) shaderKeywords = new List<string>(shaderKeywords) { keyword }.ToArray(); }
+		public void DisableKeyword(string keyword) { shaderKeywords = System.Array.FindAll(shaderKeywords, k => k != keyword); }
 	}
 
 	public sealed class Shader : Object {
