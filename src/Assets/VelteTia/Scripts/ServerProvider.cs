@@ -85,7 +85,7 @@ public class ServerProvider : MonoBehaviour {
 		}
 
 		ErrorRetry retry = processError ? ErrorRetry.Normal : ErrorRetry.Never;
-		yield return StartCoroutine(request(_serverHost + ApiLogin, form, retry, true, (Dictionary<string, object> dict, string text) => {
+		yield return StartCoroutine(request(secureHost() + ApiLogin, form, retry, true, (Dictionary<string, object> dict, string text) => {
 			cb(dict);
 		}));
 	}
@@ -162,7 +162,7 @@ public class ServerProvider : MonoBehaviour {
 		form.AddField("transaction_id", transactionID == null ? string.Empty : transactionID);
 		form.AddField("receipt", receipt == null ? string.Empty : receipt);
 		form.AddField("signature", signature == null ? string.Empty : signature);
-		yield return StartCoroutine(request(makeURL(ApiStonePurchase), form, ErrorRetry.Normal, true, (Dictionary<string, object> dict, string text) => {
+		yield return StartCoroutine(request(makeURL(ApiStonePurchase, true), form, ErrorRetry.Normal, true, (Dictionary<string, object> dict, string text) => {
 			cb(dict);
 		}));
 	}
@@ -170,7 +170,7 @@ public class ServerProvider : MonoBehaviour {
 	public IEnumerator transPassword(Action<object> cb, string passwd) {
 		WWWForm form = new WWWForm();
 		form.AddField("pass", passwd == null ? string.Empty : passwd);
-		yield return StartCoroutine(request(makeURL(ApiTransPassword), form, ErrorRetry.Normal, true, (Dictionary<string, object> dict, string text) => {
+		yield return StartCoroutine(request(makeURL(ApiTransPassword, true), form, ErrorRetry.Normal, true, (Dictionary<string, object> dict, string text) => {
 			cb(dict);
 		}));
 	}
@@ -181,7 +181,7 @@ public class ServerProvider : MonoBehaviour {
 		form.AddField("account", transferID == null ? string.Empty : transferID);
 		form.AddField("pass", passwd == null ? string.Empty : passwd);
 		form.AddField("uuid", uuid == null ? string.Empty : uuid);
-		yield return StartCoroutine(request(makeURL(ApiTransAccount), form, ErrorRetry.Normal, true, (Dictionary<string, object> dict, string text) => {
+		yield return StartCoroutine(request(makeURL(ApiTransAccount, true), form, ErrorRetry.Normal, true, (Dictionary<string, object> dict, string text) => {
 			cb(dict);
 		}));
 	}
@@ -387,8 +387,8 @@ public class ServerProvider : MonoBehaviour {
 	}
 
 	// Server URL of an API path; adds the session id when the path has none
-	private string makeURL(string api) {
-		string url = _serverHost + api;
+	private string makeURL(string api, bool secure = false) {
+		string url = (secure ? secureHost() : _serverHost) + api;
 		daSession session = DataManager.session;
 		if (session != null && !api.Contains("sid=")) {
 			string sid = session.getSID();
@@ -397,6 +397,11 @@ public class ServerProvider : MonoBehaviour {
 			}
 		}
 		return url;
+	}
+
+	// Host for the login, the purchases and the account transfer
+	private string secureHost() {
+		return string.IsNullOrEmpty(_sslServerHost) ? _serverHost : _sslServerHost;
 	}
 
 	private string getDownloadURL(DeliverFileInfo info) {
