@@ -10,13 +10,6 @@ public class UIAtlas : MonoBehaviour
 		public string name = "Unity Bug";
 		public Rect outer = new Rect(0f, 0f, 1f, 1f);
 		public Rect inner = new Rect(0f, 0f, 1f, 1f);
-		public bool rotated = false;
-		public float paddingLeft = 0f;
-		public float paddingRight = 0f;
-		public float paddingTop = 0f;
-		public float paddingBottom = 0f;
-
-		public bool hasPadding { get { return paddingLeft != 0f || paddingRight != 0f || paddingTop != 0f || paddingBottom != 0f; } }
 	}
 
 	[SerializeField] Material material;
@@ -70,9 +63,5 @@ public class UIAtlas : MonoBehaviour
 			if (s != null && !string.IsNullOrEmpty(s.name)) list.Add(s.name);
 		}
 		return list;
-	}
-
-	public void MarkAsDirty() {
-		if (mReplacement != null) mReplacement.MarkAsDirty();
 	}
 }

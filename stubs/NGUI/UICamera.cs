@@ -27,19 +27,6 @@ public class UICamera : MonoBehaviour
 		public bool dragStarted = false;
 	}
 
-	public bool useMouse = true;
-	public bool useTouch = true;
-	public bool allowMultiTouch = true;
-	public bool useKeyboard = true;
-	public bool useController = true;
-	public LayerMask eventReceiverMask = -1;
-	public float tooltipDelay = 1f;
-	public float mouseDragThreshold = 4f;
-	public float mouseClickThreshold = 10f;
-	public float touchDragThreshold = 40f;
-	public float touchClickThreshold = 40f;
-	public float rangeDistance = -1f;
-
 	public static Vector2 lastTouchPosition = Vector2.zero;
 	public static RaycastHit lastHit;
 	public static UICamera current = null;

@@ -15,8 +15,6 @@ public class UIFont : MonoBehaviour
 	[SerializeField] UIAtlas mAtlas;
 	[SerializeField] Material mMat;
 	[SerializeField] int mSize = 24;
-	[SerializeField] int mSpacingX = 0;
-	[SerializeField] int mSpacingY = 0;
 
 	public UIFont replacement {
 		get { return mReplacement; }
@@ -37,9 +35,6 @@ public class UIFont : MonoBehaviour
 		get { return (mReplacement != null) ? mReplacement.size : mSize; }
 		set { mSize = value; }
 	}
-
-	public int horizontalSpacing { get { return mSpacingX; } set { mSpacingX = value; } }
-	public int verticalSpacing { get { return mSpacingY; } set { mSpacingY = value; } }
 
 	/// Width of one character, in units of the font size (narrow for ASCII, full for other scripts).
 	public static float GlyphWidth(char c) {

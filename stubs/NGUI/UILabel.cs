@@ -167,10 +167,6 @@ public class UILabel : UIWidget, IDumpable
 		return new Vector2(Mathf.Max(v.x, 1f), Mathf.Max(v.y, 1f));
 	}
 
-	public override void MakePixelPerfect() {
-		base.MakePixelPerfect();
-	}
-
 	public string DumpText() {
 		return mText;
 	}

@@ -26,7 +26,6 @@ public class UISprite : UIWidget, IDumpable
 	[SerializeField] protected FillDirection mFillDirection = FillDirection.Radial360;
 	[SerializeField] protected float mFillAmount = 1.0f;
 	[SerializeField] protected bool mInvert = false;
-	[SerializeField] bool mFillCenter = true;
 
 	public virtual Type type {
 		get { return mType; }
@@ -45,8 +44,6 @@ public class UISprite : UIWidget, IDumpable
 		}
 	}
 
-	public bool isValid { get { return GetAtlasSprite() != null; } }
-
 	public FillDirection fillDirection {
 		get { return mFillDirection; }
 		set { if (mFillDirection != value) { mFillDirection = value; mChanged = true; } }
@@ -63,11 +60,6 @@ public class UISprite : UIWidget, IDumpable
 	public bool invert {
 		get { return mInvert; }
 		set { if (mInvert != value) { mInvert = value; mChanged = true; } }
-	}
-
-	public bool fillCenter {
-		get { return mFillCenter; }
-		set { if (mFillCenter != value) { mFillCenter = value; MarkAsChanged(); } }
 	}
 
 	public override Material material {

@@ -36,14 +36,6 @@ public class UIWidget : MonoBehaviour
 		set { Color c = mColor; c.a = value; color = c; }
 	}
 
-	/// Alpha multiplied by the alpha of the panel that holds the widget.
-	public float finalAlpha {
-		get {
-			UIPanel p = panel;
-			return (p != null) ? mColor.a * p.alpha : mColor.a;
-		}
-	}
-
 	public Pivot pivot {
 		get { return mPivot; }
 		set { if (mPivot != value) { mPivot = value; mChanged = true; } }
@@ -110,11 +102,5 @@ public class UIWidget : MonoBehaviour
 		bool changed = mChanged;
 		mChanged = false;
 		return changed;
-	}
-
-	public static int CompareFunc(UIWidget left, UIWidget right) {
-		if (left.mDepth > right.mDepth) return 1;
-		if (left.mDepth < right.mDepth) return -1;
-		return 0;
 	}
 }
