@@ -22,7 +22,7 @@ public class SpringPanel : MonoBehaviour
 
 	protected virtual void Update() {
 		if (mTrans == null) Start();
-		float delta = Time.deltaTime;
+		float delta = Time.unscaledDeltaTime;
 		if (mThreshold == 0f) mThreshold = (target - mTrans.localPosition).magnitude * 0.005f;
 
 		bool trigger = false;
