@@ -83,7 +83,7 @@ public class UICamera : MonoBehaviour
 		return true;
 	}
 
-	/// A touch on the object as NGUI delivers it: OnHover(true), OnPress(true), selection, OnPress(false), OnClick.
+	/// A touch on the object as NGUI delivers it: lastHit on the object, OnPress(true), selection, OnPress(false), OnClick.
 	/// Returns false (and sends nothing) when the object cannot be touched.
 	public static bool Tap(GameObject go) {
 		if (!CanTap(go)) return false;
@@ -94,6 +94,11 @@ public class UICamera : MonoBehaviour
 		currentTouch = touch;
 		currentTouchID = 0;
 		mTouchCount = 1;
+
+		RaycastHit hit = new RaycastHit();
+		hit.collider = NGUITools.Find<Collider>(go);
+		hit.point = go.transform.position;
+		lastHit = hit;
 
 		hoveredObject = go;
 		Notify(go, "OnPress", true);
