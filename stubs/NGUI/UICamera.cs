@@ -27,19 +27,6 @@ public class UICamera : MonoBehaviour
 		public bool dragStarted = false;
 	}
 
-	public bool useMouse = true;
-	public bool useTouch = true;
-	public bool allowMultiTouch = true;
-	public bool useKeyboard = true;
-	public bool useController = true;
-	public LayerMask eventReceiverMask = -1;
-	public float tooltipDelay = 1f;
-	public float mouseDragThreshold = 4f;
-	public float mouseClickThreshold = 10f;
-	public float touchDragThreshold = 40f;
-	public float touchClickThreshold = 40f;
-	public float rangeDistance = -1f;
-
 	public static Vector2 lastTouchPosition = Vector2.zero;
 	public static RaycastHit lastHit;
 	public static UICamera current = null;
@@ -96,7 +83,7 @@ public class UICamera : MonoBehaviour
 		return true;
 	}
 
-	/// A touch on the object as NGUI delivers it: OnHover(true), OnPress(true), selection, OnPress(false), OnClick.
+	/// A touch on the object as NGUI delivers it: lastHit on the object, OnPress(true), selection, OnPress(false), OnClick.
 	/// Returns false (and sends nothing) when the object cannot be touched.
 	public static bool Tap(GameObject go) {
 		if (!CanTap(go)) return false;
@@ -107,6 +94,11 @@ public class UICamera : MonoBehaviour
 		currentTouch = touch;
 		currentTouchID = 0;
 		mTouchCount = 1;
+
+		RaycastHit hit = new RaycastHit();
+		hit.collider = NGUITools.Find<Collider>(go);
+		hit.point = go.transform.position;
+		lastHit = hit;
 
 		hoveredObject = go;
 		Notify(go, "OnPress", true);
