@@ -1,0 +1,109 @@
+// The start: does Unity's part. Registers the scene roots, starts the server stand-in, loads the first
+// scene and runs frames, taking commands on standard input (see the README).
+using System;
+using System.IO;
+using StandIn.Server;
+using UnityEngine;
+
+public static class Program
+{
+	// Scene name -> root class, as the built scenes hold them. BlankTransition holds no root.
+	static readonly string[,] Scenes = {
+		{ "Logo", "PanelDorbetorLogo" }, { "TitleTop", "SeqTitle" }, { "AtlasReplacer", "AtlasReplacer" },
+		{ "BlankTransition", null }, { "Intro", "SeqIntro" }, { "Map", "SeqMap" }, { "Event", "SeqEvent" },
+		{ "Battle", "BattleManager" }, { "PVPTest", "PVPManager" }, { "Reward", "SeqReward" },
+		{ "Present", "SeqPresent" }, { "Compose", "SeqCompose" }, { "ComposeResult", "SeqComposeResult" },
+		{ "Party", "SeqParty" }, { "Friend", "SeqFriend" }, { "Option", "SeqOption" },
+		{ "GauntletEntry", "SeqGauntletEntry" }, { "Lottery", "SeqLottery" }, { "Shop", "SeqShop" },
+		{ "Arena", "SeqArena" }, { "DebugSequence", "DebugSequence" }, { "SampleGUIViewer", "SampleGUIViewer" },
+		{ "WebDebugViewer", "WebDebugViewer" }, { "WeaponChecker", "WeaponChecker" },
+	};
+
+	public static GameServer Boot(string dataPath)
+	{
+		Player.Reset(dataPath);
+		var game = typeof(DebugUtils).Assembly;
+		for (int i = 0; i < Scenes.GetLength(0); i++) {
+			Type root = Scenes[i, 1] == null ? null : game.GetType(Scenes[i, 1]);
+			if (Scenes[i, 1] == null || root != null)
+				Player.RegisterScene(Scenes[i, 0], root);
+		}
+		var server = new GameServer(Path.Combine(AppContext.BaseDirectory, "ServerData"));
+		server.Start();
+		WWW.HostMap["webapp.example"] = "127.0.0.1:" + server.Port;
+		WWW.HostMap["cdn.example"] = "127.0.0.1:" + server.Port;
+		return server;
+	}
+
+	public static int Main(string[] args)
+	{
+		string scene = "Logo", data = "data";
+		for (int i = 0; i + 1 < args.Length; i++) {
+			if (args[i] == "--scene") scene = args[++i];
+			else if (args[i] == "--data") data = args[++i];
+		}
+		using (Boot(Path.GetFullPath(data))) {
+			Application.LoadLevel(scene);
+			Player.Frame();
+			string line;
+			while ((line = Console.ReadLine()) != null) {
+				if (!Command(line.Trim()))
+					break;
+			}
+		}
+		return 0;
+	}
+
+	// One command of the host; false on quit.
+	public static bool Command(string line)
+	{
+		string[] w = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+		if (w.Length == 0 || w[0].StartsWith("#"))
+			return true;
+		string rest = w.Length > 2 ? w[2] : null;
+		switch (w[0]) {
+		case "quit":
+			return false;
+		case "wait":
+			Player.Run(w.Length > 1 ? float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture) : 1f);
+			return true;
+		case "until":
+			if (!Player.RunUntil(() => Application.loadedLevelName == w[1], 120f))
+				Console.WriteLine("until: scene " + w[1] + " not reached; now " + Application.loadedLevelName);
+			return true;
+		case "dump":
+			Console.WriteLine("scene " + Application.loadedLevelName);
+			Console.Write(Player.Dump());
+			return true;
+		case "key":
+			Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]));
+			break;
+		case "send":
+		case "tap":
+		case "type":
+			GameObject go = w.Length > 1 ? Player.Find(w[1]) : null;
+			if (go == null)
+				Console.WriteLine(w[0] + ": no active object " + (w.Length > 1 ? w[1] : ""));
+			else if (w[0] == "tap")
+				UICamera.Tap(go);
+			else if (w[0] == "type") {
+				UIInput input = go.GetComponent<UIInput>();
+				input.text = rest ?? "";
+				input.Submit();
+			}
+			else if (rest != null) {
+				string[] m = rest.Split(new[] { ' ' }, 2);
+				if (m.Length > 1)
+					go.SendMessage(m[0], m[1], SendMessageOptions.RequireReceiver);
+				else
+					go.SendMessage(m[0], SendMessageOptions.RequireReceiver);
+			}
+			break;
+		default:
+			Console.WriteLine("unknown command " + w[0]);
+			return true;
+		}
+		Player.Frame();
+		return true;
+	}
+}
