@@ -44,6 +44,7 @@ public class AssetBundleManager : MonoBehaviour {
 	}
 
 	private class Entry {
+		public Type type;
 		public UnityEngine.Object obj;
 		public string path;
 		public string name;
@@ -54,6 +55,7 @@ public class AssetBundleManager : MonoBehaviour {
 
 	private List<Request> _requests = new List<Request>();
 	private Dictionary<string, Entry> _objects = new Dictionary<string, Entry>();
+	private Dictionary<string, string> _lastByName = new Dictionary<string, string>();
 	private ErrorHandleMode _errorHandle = ErrorHandleMode.QueryRetry;
 
 	public static AssetBundleManager Get() {
@@ -84,10 +86,9 @@ public class AssetBundleManager : MonoBehaviour {
 	#region requests
 	// Queues the load of an object; GetObject returns it once the request is served
 	public void LoadRequest(Type type, string path, string name, ePriority priority = ePriority.Normal, bool isCacheable = false, bool forceReload = false) {
-		if (!forceReload && _objects.ContainsKey(makeKey(type, name))) {
-			if (isCacheable) {
-				_objects[makeKey(type, name)].isStatic = true;
-			}
+		Entry loaded;
+		if (!forceReload && _objects.TryGetValue(makeKey(type, path, name), out loaded)) {
+			loaded.isStatic |= isCacheable;
 			return;
 		}
 		addRequest(type, path, name, priority, isCacheable, true, forceReload);
@@ -96,7 +97,7 @@ public class AssetBundleManager : MonoBehaviour {
 	// Loads an object at once; true when it could be loaded
 	public bool LoadRequestImmediate(Type type, string path, string name, ePriority priority = ePriority.Normal, bool isCacheable = false, bool forceReload = false) {
 		Entry entry;
-		if (!forceReload && _objects.TryGetValue(makeKey(type, name), out entry)) {
+		if (!forceReload && _objects.TryGetValue(makeKey(type, path, name), out entry)) {
 			entry.isStatic |= isCacheable;
 			return entry.obj != null;
 		}
@@ -109,7 +110,7 @@ public class AssetBundleManager : MonoBehaviour {
 		req.load = true;
 		req.forceReload = forceReload;
 		serve(req);
-		return _objects.ContainsKey(makeKey(type, name));
+		return _objects.ContainsKey(makeKey(type, path, name));
 	}
 
 	// Queues the download of a bundle to the device, without loading it
@@ -134,7 +135,7 @@ public class AssetBundleManager : MonoBehaviour {
 	}
 
 	public BundleState GetStatus(Type type, string name, string path) {
-		if (_objects.ContainsKey(makeKey(type, name))) {
+		if (_objects.ContainsKey(makeKey(type, path, name))) {
 			return BundleState.OnList;
 		}
 		if (File.Exists(getLocalPath(path, name))) {
@@ -145,16 +146,22 @@ public class AssetBundleManager : MonoBehaviour {
 	#endregion
 
 	#region objects
-	// A loaded object, or null while its request is pending; path (folder) is checked when given
+	// A loaded object, or null while its request is pending; without a path (folder), the last one loaded by that name
 	public UnityEngine.Object GetObject(Type type, string name, string path = null) {
 		Entry entry;
-		if (!_objects.TryGetValue(makeKey(type, name), out entry)) {
-			return null;
+		if (path != null) {
+			return _objects.TryGetValue(makeKey(type, path, name), out entry) ? entry.obj : null;
 		}
-		if (path != null && entry.path != path) {
-			return null;
+		string key;
+		if (_lastByName.TryGetValue(makeKey(type, null, name), out key) && _objects.TryGetValue(key, out entry)) {
+			return entry.obj;
 		}
-		return entry.obj;
+		foreach (Entry other in _objects.Values) {
+			if (other.type == type && other.name == name) {
+				return other.obj;
+			}
+		}
+		return null;
 	}
 
 	public void ReleaseObject(string name) {
@@ -267,11 +274,14 @@ public class AssetBundleManager : MonoBehaviour {
 		}
 
 		Entry entry = new Entry();
+		entry.type = req.type;
 		entry.obj = obj;
 		entry.path = req.path;
 		entry.name = req.name;
 		entry.isStatic = req.isCacheable;
-		_objects[makeKey(req.type, req.name)] = entry;
+		string key = makeKey(req.type, req.path, req.name);
+		_objects[key] = entry;
+		_lastByName[makeKey(req.type, null, req.name)] = key;
 	}
 
 	// Leaves the downloaded bundle file on the device
@@ -292,8 +302,8 @@ public class AssetBundleManager : MonoBehaviour {
 		return FileLoader.GetDocumentsPath() + "/" + path + "/" + name + BundleExt;
 	}
 
-	private static string makeKey(Type type, string name) {
-		return (type == null ? string.Empty : type.Name) + ":" + name;
+	private static string makeKey(Type type, string path, string name) {
+		return (type == null ? string.Empty : type.Name) + ":" + (path == null ? string.Empty : path + "/") + name;
 	}
 	#endregion
 }
