@@ -374,7 +374,8 @@ public class ServerProvider : MonoBehaviour {
 			}
 
 			Debug.Log("[ServerProvider] " + url + " : " + error);
-			if (triesLeft == 0) {
+			// a request the server refuses (4xx) is not tried again
+			if (triesLeft == 0 || (status >= 400 && status < 500)) {
 				DP_RESULT result = (status == 404) ? DP_RESULT.ERR_NOT_FOUND : DP_RESULT.ERR_NETWORK_OFFLINE;
 				cb(makeResult(result), null);
 				yield break;
