@@ -58,10 +58,17 @@ namespace UnityEngine {
 			if (go != null) s_Queued.Add(go);
 			if (--s_Suspend > 0) return;
 			while (s_Queued.Count > 0) {
-				var list = s_Queued.ToArray();
+				// Parents before children, so a hierarchy wakes from its root down.
+				var list = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(s_Queued, Depth));
 				s_Queued.Clear();
 				foreach (GameObject g in list) if (!g.m_Destroyed) Refresh(g);
 			}
+		}
+
+		static int Depth(GameObject go) {
+			int d = 0;
+			for (Transform t = go.transform.parent; t != null; t = t.parent) d++;
+			return d;
 		}
 
 		// Brings the scripts of an object and its children in line with their active and enabled state.

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Resources (Unity engine): text files under Resources.Root, blank textures, materials and
-// sounds, and empty prefab placeholders for every other path.
+// Stand-in for UnityEngine.Resources (Unity engine): text files under Resources.Root, blank textures, materials,
+// sounds and clips, and empty prefab placeholders for every other path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,6 +33,7 @@ namespace UnityEngine {
 			if (type == typeof(Material)) return Cached(path, "mat", () => new Material((Shader)null) { name = LastPart(path) });
 			if (type == typeof(AudioClip)) return Cached(path, "audio", () => AudioClip.Create(LastPart(path), 44100, 1, 44100, false, false));
 			if (type == typeof(Shader)) return Shader.Find(LastPart(path));
+			if (type == typeof(AnimationClip)) return Cached(path, "clip", () => new AnimationClip { name = LastPart(path) });
 			if (typeof(ScriptableObject).IsAssignableFrom(type)) return Cached(path, "so:" + type.FullName, () => { var so = ScriptableObject.CreateInstance(type); so.name = LastPart(path); return so; });
 			GameObject template = (GameObject)Cached(path, "prefab", () => MakeTemplate(LastPart(path)));
 			if (type == typeof(GameObject) || type == typeof(Object)) return template;
@@ -87,14 +88,14 @@ namespace UnityEngine {
 		static bool IsImage(string file) { return ImageExtensions.Contains(Path.GetExtension(file).ToLowerInvariant()); }
 		static string LastPart(string path) { int i = path.LastIndexOf('/'); return i < 0 ? path : path.Substring(i + 1); }
 
-		// Without a type and without a file, the folder names tell textures, materials and sounds from prefabs.
+		// Without a type and without a file, the folder names tell textures, materials and motions from prefabs.
 		static Type GuessType(string path) {
 			string[] folders = path.ToLowerInvariant().Split('/');
 			for (int i = 0; i < folders.Length - 1; i++) {
 				string f = folders[i];
 				if (f == "texture" || f == "textures" || f == "image" || f == "images" || f == "tex") return typeof(Texture2D);
 				if (f == "material" || f == "materials") return typeof(Material);
-				if (f == "sound" || f == "sounds" || f == "audio" || f == "bgm" || f == "se" || f == "voice") return typeof(AudioClip);
+				if (f == "motion" || f == "motions" || f == "animation" || f == "animations") return typeof(AnimationClip);
 			}
 			return typeof(GameObject);
 		}
