@@ -79,6 +79,7 @@ namespace UnityEngine {
 			}
 			if (value is Array arr && type.IsArray) {
 				Type et = type.GetElementType();
+				if (!Serializable(et)) return false;
 				var copy = Array.CreateInstance(et, arr.Length);
 				for (int i = 0; i < arr.Length; i++)
 					if (TryCopy(arr.GetValue(i), et, map, depth + 1, out object e)) copy.SetValue(e, i);
@@ -88,13 +89,14 @@ namespace UnityEngine {
 			Type vt = value.GetType();
 			if (vt.IsGenericType && vt.GetGenericTypeDefinition() == typeof(List<>)) {
 				Type et = vt.GetGenericArguments()[0];
+				if (!Serializable(et)) return false;
 				var list = (IList)Activator.CreateInstance(vt);
 				foreach (object item in (IList)value)
 					list.Add(TryCopy(item, et, map, depth + 1, out object e) ? e : null);
 				result = list;
 				return true;
 			}
-			if (vt.IsDefined(typeof(SerializableAttribute), false) && !vt.IsGenericType && vt.IsClass) {
+			if (SerializableClass(vt)) {
 				object copy = RuntimeHelpers.GetUninitializedObject(vt);
 				ConstructorInfo ctor = vt.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
 				try { ctor?.Invoke(copy, null); } catch (Exception) { }
@@ -105,6 +107,20 @@ namespace UnityEngine {
 				return true;
 			}
 			return false;
+		}
+
+		// Types whose values Unity keeps in a serialized field.
+		static bool Serializable(Type t) {
+			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+			if (typeof(Delegate).IsAssignableFrom(t)) return false;
+			if (t.IsValueType) return true;
+			if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
+			return SerializableClass(t);
+		}
+		static bool SerializableClass(Type t) {
+			return t.IsClass && !t.IsAbstract && !t.IsGenericType && t.IsSerializable && t.Assembly != typeof(object).Assembly
+				&& !(t.Namespace ?? "").StartsWith("System");
 		}
 
 		// Assets (textures, materials, scriptable objects): a field-by-field copy.
