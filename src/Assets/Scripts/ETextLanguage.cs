@@ -1,0 +1,2 @@
+// Same concept as Language.
+global using ETextLanguage = Language;

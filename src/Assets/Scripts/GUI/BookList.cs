@@ -1,0 +1,7 @@
+/// <summary>
+/// The books of one BOOK_TYPE.
+/// </summary>
+public class BookList
+{
+	public BookData[]	list;
+}

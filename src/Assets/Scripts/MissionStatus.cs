@@ -1,0 +1,6 @@
+public enum MissionStatus
+{
+	Challenge = 0,
+	Cleared,
+	GotReward,
+}

@@ -1,0 +1,5 @@
+public enum QuestKind
+{
+	Standard = 0,
+	Route,
+}

@@ -1,0 +1,5 @@
+public enum QuestKindPrm
+{
+	None = 0,
+	Free,
+}

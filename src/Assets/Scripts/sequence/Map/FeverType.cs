@@ -1,0 +1,6 @@
+public enum FeverType
+{
+	None = 0,
+	Fever,
+	GreatFever,
+}

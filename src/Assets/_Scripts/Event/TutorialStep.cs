@@ -1,0 +1,2 @@
+// The tutorial step enum is TutorialManager.TutorialStep.
+global using TutorialStep = TutorialManager.TutorialStep;

@@ -1,0 +1,4 @@
+public enum CoverFeverMode
+{
+	DEFAULT = 0,
+}

@@ -1,0 +1,28 @@
+// Item ids of the itemlist master (1..17 follow ItemTreasureBox._itemIconName).
+public enum ItemCode
+{
+	STAMINA_01		= 1,
+	GUTS_01			= 2,
+	REVIVAL_01		= 3,
+	STAMINA_02		= 4,
+	GUTS_02			= 5,
+	REVIVAL_02		= 6,
+	TICKET_01		= 7,
+	TICKET_02		= 8,
+	TICKET_03		= 9,
+	RING_01			= 13,
+	STATUE_01		= 14,
+	EXP_BOOSTER		= 15,
+	GOLD_BOOSTER	= 16,
+	MASTERPIECE		= 17,
+	RARE_POINT		= 18,
+	SR_SELECT_SCROLL,
+	FRIEND_TICKET,
+	PERMANENT_STONE,
+	PLAYER_EXP,
+	CHARACTER_EXP,
+	BONUS_TICKET,
+	GAUNTLET_COIN,
+	MEDAL,
+	FORTUNE_TICKET	= 810001,
+}

@@ -1,0 +1,6 @@
+public enum TreasureBoxType
+{
+	card = 0,
+	stone,
+	event_point,
+}
