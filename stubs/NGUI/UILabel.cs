@@ -24,6 +24,10 @@ public class UILabel : UIWidget, IDumpable
 	[SerializeField] bool mShrinkToFit = false;
 	[SerializeField] int mLineHeight = 0;
 
+	/// The game's NGUI build lets a label localize its own text; the stand-in holds no string table, so this is only a flag
+	/// (on, as in the game's prefabs, so that callers that check it set the text themselves).
+	public bool Localize = true;
+
 	string mProcessedText;
 	bool mShouldBeProcessed = true;
 	Vector2 mSize = Vector2.zero;
@@ -161,10 +165,6 @@ public class UILabel : UIWidget, IDumpable
 		if (string.IsNullOrEmpty(t)) return Vector2.one;
 		Vector2 v = UIFont.Measure(t, mEncoding);
 		return new Vector2(Mathf.Max(v.x, 1f), Mathf.Max(v.y, 1f));
-	}
-
-	public override void MakePixelPerfect() {
-		base.MakePixelPerfect();
 	}
 
 	public string DumpText() {
