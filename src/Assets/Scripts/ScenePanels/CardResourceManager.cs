@@ -71,9 +71,4 @@ public class CardResourceManager : MonoBehaviour
 			AssetBundleManager.Get().ReleaseObject( IconBundlePath, texName, true );
 		}
 	}
-
-	void OnDestroy()
-	{
-		UnloadResouces( (int)RESOURCE_DEPTH.System, true );
-	}
 }
