@@ -84,8 +84,17 @@ public class ServerProvider : MonoBehaviour {
 			}
 		}
 
+		// processError: the provider retries and shows the error itself; the answer is passed on when the window closes
 		ErrorRetry retry = processError ? ErrorRetry.Normal : ErrorRetry.Never;
 		yield return StartCoroutine(request(secureHost() + ApiLogin, form, retry, true, (Dictionary<string, object> dict, string text) => {
+			DP_RESULT result = getResult(dict);
+			if (processError && result != DP_RESULT.OK) {
+				string message = WebClient.isServerError(result) ? AppInit.serverErrorMsg : Text.Get("SeqTitle_1136");
+				SequenceManager.SetErrorWindow((bool close) => {
+					cb(dict);
+				}, message, Text.Get("U_Panel_Common_17"), null);
+				return;
+			}
 			cb(dict);
 		}));
 	}
