@@ -46,8 +46,10 @@ public static class FacebookClass
 
 	public static void Init()
 	{
-		_initialized = true;
-		_loginStatus = IsLoggedIn() ? FBLoginResult.Success : FBLoginResult.None;
+		FB.Init( () => {
+			_initialized = true;
+			_loginStatus = IsLoggedIn() ? FBLoginResult.Success : FBLoginResult.None;
+		} );
 	}
 
 	public static bool IsLoggedIn()
