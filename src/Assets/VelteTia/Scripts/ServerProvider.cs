@@ -37,6 +37,13 @@ public class ServerProvider : MonoBehaviour {
 	private int _nextHandle = 1;
 	private Dictionary<int, DownloadInfo> _downloads = new Dictionary<int, DownloadInfo>();
 
+	void Awake() {
+		// a language change asked for new master data before the game was closed
+		if (PlayerPrefs.GetInt("forceupdate", 0) == 1) {
+			forceUpdate = true;
+		}
+	}
+
 	public string ServerHost {
 		get { return _serverHost; }
 		set { _serverHost = value; }
