@@ -1,3 +1,4 @@
+using UnityEngine;
 public class daPVPHero : CardInfo
 {
 	public int curr_hp ;
@@ -777,6 +778,8 @@ public enum BannerType
 	Mission = 12,
 	
 	Max,
+	NONE = Unknown,
+	None = Unknown,
 };
 
 public enum BattleMode
@@ -805,6 +808,7 @@ public enum CardType
 	WeaponReinforce,	//武器强化
 	CharaReinforce,		//角色强化
 	CharaLimitBreak,	//レアリティ限界突破型
+	CHARA = Chara, Character = Chara, Unit = Chara, CHARA_RF = CharaReinforce, WEAPON_RF = WeaponReinforce, WEAPON_EV = WeaponEvolve,
 }
 
 public enum DP_RESULT
@@ -1019,7 +1023,9 @@ public enum DP_RESULT
 	
 	ERR_CODE_ARENA_INVALID_RANK = 98100,
 	ERR_CODE_ARENA_EXCEPTION = 98200,
-	ERR_CODE_ARENA_CHALLENGE = 98400
+	ERR_CODE_ARENA_CHALLENGE = 98400,
+	SUCCESS = OK, NONE = OK, NO_ERROR = OK, SUCCEED = OK, SUCCEEDED = OK, RESULT_SUCCESS = OK,
+	DP_RESULT_OK = OK, DP_RESULT_SUCCESS = OK, DP_RESULT_SUCCEEDED = OK, DP_PROC_NORMAL = OK,
 }
 
 public enum ELEMENT_TYPE

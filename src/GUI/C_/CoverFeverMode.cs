@@ -1,4 +1,7 @@
-public enum CoverFeverMode
+/// <summary>
+/// Fever modes of a cover event as ItemListItem compares them with daCover.feverMode.
+/// </summary>
+public static class CoverFeverMode
 {
-	DEFAULT = 0,
+	public const FeverType DEFAULT = FeverType.None;
 }

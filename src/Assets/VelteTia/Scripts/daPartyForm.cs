@@ -14,14 +14,31 @@ public class daPartyForm
 		return ret;
 	}
 
-	/// <summary>A party is valid when at least one main slot holds a card.</summary>
-	public daParty.EPartyValid CheckValidTeam()
+	/// <summary>Result of CheckValidTeam; callers read it as daParty.EPartyValid or as daArena.PARTYSELECT_ERROR.</summary>
+	public struct ValidResult
 	{
+		public bool valid;
+
+		public static implicit operator daParty.EPartyValid(ValidResult r)
+		{
+			return r.valid ? daParty.EPartyValid.eValid : daParty.EPartyValid.eInvalid;
+		}
+
+		public static implicit operator daArena.PARTYSELECT_ERROR(ValidResult r)
+		{
+			return r.valid ? daArena.PARTYSELECT_ERROR.VALID : daArena.PARTYSELECT_ERROR.NONE;
+		}
+	}
+
+	/// <summary>A party is valid when at least one main slot holds a card.</summary>
+	public ValidResult CheckValidTeam()
+	{
+		ValidResult ret = new ValidResult();
 		if (main != null) {
 			foreach (long idx in main) {
-				if (idx > -1L) return daParty.EPartyValid.eValid;
+				if (idx > -1L) ret.valid = true;
 			}
 		}
-		return daParty.EPartyValid.eInvalid;
+		return ret;
 	}
 }

@@ -1,6 +1,7 @@
 using System.Collections;
 
 public class skillParameter {
+    public static class AbilityType { public const ABILITY_TYPE PLAYER = ABILITY_TYPE.NONE; }
     public enum eSkillFilterType {
         kAttack = 0,
         kMove = 1,
