@@ -62,7 +62,10 @@ namespace UnityEngine {
 
 		public static void DontDestroyOnLoad(Object target) {
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-			if (go != null) go.transform.root.gameObject.m_KeepOnLoad = true;
+			if (!Alive(go)) return;
+			// Scene contents are made as children of the scene root here; a kept object becomes a root of its own.
+			if (go.transform.parent != null) go.transform.SetParent(null, true);
+			go.m_KeepOnLoad = true;
 		}
 
 		// ---- Find ----
