@@ -66,6 +66,11 @@ namespace UnityEngine {
 				Component found = t.gameObject.FindComponent(ft);
 				if (found != null) { f.SetValue(c, found); return; }
 			}
+			// A scene's root class is never made again inside another object: the live one is used, if any.
+			if (Scene.IsRootType(ft)) {
+				f.SetValue(c, Object.FindObjectOfType(ft));
+				return;
+			}
 			if (!Lifecycle.CanAdd(ft) || s_Filling.Contains(ft) || s_Depth >= MaxDepth) return;
 			GameObject child = NewChild(c, f.Name);
 			f.SetValue(c, Lifecycle.Add(child, ft, true));

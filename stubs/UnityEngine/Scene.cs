@@ -50,6 +50,12 @@ namespace UnityEngine {
 			s_Scenes[name] = rootType;
 		}
 
+		internal static bool IsRootType(Type t) {
+			if (Filler.IsStandIn(t)) return false;
+			foreach (Type r in s_Scenes.Values) if (r != null && (r == t || r.IsSubclassOf(t))) return true;
+			return false;
+		}
+
 		internal static AsyncOperation RequestLoad(string name, bool additive) {
 			var op = new AsyncOperation();
 			s_Loads.Add(new Load { name = name, additive = additive, op = op });
