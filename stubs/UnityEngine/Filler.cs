@@ -9,7 +9,9 @@ using System.Reflection;
 namespace UnityEngine {
 	internal static class Filler {
 		const int MaxDepth = 6;
-		static int s_Depth;
+		// Most objects one filling may make (a guard against wide hierarchies).
+		const int MaxObjects = 3000;
+		static int s_Depth, s_Made;
 		static readonly List<Type> s_Filling = new List<Type>();
 
 		// Types of the stand-in assemblies keep their own defaults (e.g. an NGUI button's target is its own object).
@@ -35,6 +37,7 @@ namespace UnityEngine {
 		internal static void Fill(Component c) {
 			Type type = c.GetType();
 			if (s_Depth >= MaxDepth || s_Filling.Contains(type)) return;
+			if (s_Depth == 0) s_Made = 0;
 			s_Depth++;
 			s_Filling.Add(type);
 			try {
@@ -60,6 +63,7 @@ namespace UnityEngine {
 				return;
 			}
 			if (!IsObjectType(ft) || Object.Alive(value as Object)) return;
+			if (s_Made >= MaxObjects) return;
 			if (ft == typeof(GameObject)) { f.SetValue(c, NewChild(c, f.Name)); return; }
 			if (ft == typeof(Transform)) { f.SetValue(c, NewChild(c, f.Name).transform); return; }
 			for (Transform t = c.transform; t != null; t = t.parent) {
@@ -77,6 +81,7 @@ namespace UnityEngine {
 		}
 
 		static GameObject NewChild(Component owner, string name) {
+			s_Made++;
 			var go = new GameObject(name);
 			go.m_Prefab = true;
 			go.transform.SetParentSilently(owner.transform);
