@@ -47,6 +47,8 @@ namespace UnityEngine {
 					Finish();
 					return;
 				}
+				// Stopped from inside (StopAllCoroutines, its object destroyed or deactivated).
+				if (m_Done) return;
 				if (!moved) { m_Stack.Pop(); continue; }
 				object y = top.Current;
 				switch (y) {
