@@ -65,9 +65,10 @@ namespace UnityEngine {
 
 		// Runs the level loads asked for during the frame.
 		internal static void ProcessLoads() {
-			while (s_Loads.Count > 0) {
-				Load l = s_Loads[0];
-				s_Loads.RemoveAt(0);
+			// Loads asked for while loading wait for the next frame's end, as in Unity.
+			var loads = s_Loads.ToArray();
+			s_Loads.Clear();
+			foreach (Load l in loads) {
 				LoadNow(l.name, l.additive);
 				l.op.m_Done = true;
 			}
