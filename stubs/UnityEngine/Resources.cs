@@ -80,11 +80,12 @@ namespace UnityEngine {
 			string full = Path.Combine(Root, path);
 			string dir = Path.GetDirectoryName(full), baseName = Path.GetFileName(full);
 			if (!Directory.Exists(dir)) return null;
+			if (File.Exists(full)) return full;
 			foreach (string f in Directory.GetFiles(dir, baseName + ".*"))
 				if (Path.GetFileNameWithoutExtension(f) == baseName && !f.EndsWith(".meta") && !f.EndsWith(".cs")) return f;
 			return null;
 		}
-		static bool IsText(string file) { return TextExtensions.Contains(Path.GetExtension(file).ToLowerInvariant()); }
+		static bool IsText(string file) { string e = Path.GetExtension(file).ToLowerInvariant(); return e == "" || TextExtensions.Contains(e); }
 		static bool IsImage(string file) { return ImageExtensions.Contains(Path.GetExtension(file).ToLowerInvariant()); }
 		static string LastPart(string path) { int i = path.LastIndexOf('/'); return i < 0 ? path : path.Substring(i + 1); }
 
