@@ -21,7 +21,6 @@ namespace UnityEngine {
 		public float dopplerLevel { get; set; } = 1f;
 		public float minDistance { get; set; } = 1f;
 		public float maxDistance { get; set; } = 500f;
-		public AudioRolloffMode rolloffMode { get; set; }
 
 		public bool isPlaying { get { Advance(); return m_Playing; } }
 		public float time {
@@ -63,5 +62,4 @@ namespace UnityEngine {
 		public static bool pause { get; set; }
 	}
 
-	public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
 }

@@ -45,7 +45,6 @@ namespace UnityEngine {
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 		public bool detectCollisions { get; set; } = true;
 		public void AddForce(Vector3 force) { }
-		public void AddForce(Vector3 force, ForceMode mode) { }
 		public void AddTorque(Vector3 torque) { }
 		public void MovePosition(Vector3 position) { transform.position = position; }
 		public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
@@ -53,5 +52,4 @@ namespace UnityEngine {
 		public void WakeUp() { }
 	}
 
-	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
 }

@@ -58,7 +58,6 @@ namespace UnityEngine {
 		public static Gyroscope gyro { get { return s_Gyro; } }
 		public static DeviceOrientation deviceOrientation { get { return DeviceOrientation.Unknown; } }
 		public static bool compensateSensors { get; set; } = true;
-		public static IMECompositionMode imeCompositionMode { get; set; }
 		public static string compositionString { get { return ""; } }
 		public static Vector2 compositionCursorPos { get; set; }
 		public static void ResetInputAxes() { }
@@ -85,5 +84,4 @@ namespace UnityEngine {
 		public Quaternion attitude { get { return Quaternion.identity; } }
 	}
 
-	public enum IMECompositionMode { Auto = 0, On = 1, Off = 2 }
 }

@@ -6,10 +6,8 @@ namespace UnityEngine {
 		public float range { get; set; } = 10f;
 		public float spotAngle { get; set; } = 30f;
 		public int cullingMask { get; set; } = -1;
-		public LightType type { get; set; } = LightType.Point;
 	}
 
-	public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
 
 	public sealed class GUIText : Behaviour, IDumpable {
 		public string text { get; set; } = "";

@@ -19,7 +19,6 @@ namespace UnityEngine {
 		public float gravityModifier { get; set; }
 		public int maxParticles { get; set; } = 1000;
 		public int particleCount { get { return 0; } }
-		public ParticleSystemSimulationSpace simulationSpace { get; set; }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 
 		float Elapsed { get { return (Time.time - m_Start) * playbackSpeed; } }
@@ -64,5 +63,4 @@ namespace UnityEngine {
 		}
 	}
 
-	public enum ParticleSystemSimulationSpace { Local = 0, World = 1 }
 }

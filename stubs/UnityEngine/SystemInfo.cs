@@ -20,7 +20,6 @@ namespace UnityEngine {
 		}
 		public static string deviceModel { get { return "StandIn Phone"; } }
 		public static string deviceName { get { return "standin"; } }
-		public static DeviceType deviceType { get { return DeviceType.Handheld; } }
 		public static string operatingSystem { get { return "Android OS 4.4.2 / API-19"; } }
 		public static string processorType { get { return "ARMv7"; } }
 		public static int processorCount { get { return 4; } }
@@ -43,5 +42,4 @@ namespace UnityEngine {
 		public static bool SupportsRenderTextureFormat(RenderTextureFormat format) { return true; }
 	}
 
-	public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
 }

@@ -127,7 +127,6 @@ namespace UnityEngine {
 		public AudioClip GetAudioClip(bool threeD) { return AudioClip.Create(m_Url, 44100, 1, 44100, threeD, false); }
 		public AudioClip GetAudioClip(bool threeD, bool stream) { return GetAudioClip(threeD); }
 		public AssetBundle assetBundle { get { Finish(); return m_Error == null ? new AssetBundle(m_Url) : null; } }
-		public ThreadPriority threadPriority { get; set; }
 		public void LoadImageIntoTexture(Texture2D tex) {
 			if (tex == null) return;
 			if (!tex.LoadImage(bytes)) tex.Resize(8, 8);
@@ -153,5 +152,4 @@ namespace UnityEngine {
 		public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return new WWW(url); }
 	}
 
-	public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
 }
