@@ -1,14 +1,11 @@
 // Stand-in for UnityEngine.RenderTexture and UnityEngine.Graphics (Unity engine): no drawing happens.
 namespace UnityEngine {
 	public class RenderTexture : Texture {
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) {
+		public RenderTexture(int width, int height, int depth) {
 			m_Width = width; m_Height = height;
 			this.depth = depth;
-			this.format = format;
 		}
 		public int depth { get; set; }
-		public RenderTextureFormat format { get; set; }
 		public bool isPowerOfTwo { get; set; }
 		public bool useMipMap { get; set; }
 		public int antiAliasing { get; set; } = 1;
@@ -19,11 +16,8 @@ namespace UnityEngine {
 		public void DiscardContents() { }
 		public static RenderTexture GetTemporary(int width, int height) { return new RenderTexture(width, height, 0); }
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return new RenderTexture(width, height, depthBuffer); }
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) { return new RenderTexture(width, height, depthBuffer, format); }
 		public static void ReleaseTemporary(RenderTexture temp) { }
 	}
-
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7 }
 
 	public static class Graphics {
 		public static void Blit(Texture source, RenderTexture dest) { }

@@ -39,7 +39,6 @@ namespace UnityEngine {
 		public static bool supportsImageEffects { get { return true; } }
 		public static bool supportsShadows { get { return false; } }
 		public static int supportedRenderTargetCount { get { return 1; } }
-		public static bool SupportsRenderTextureFormat(RenderTextureFormat format) { return true; }
 	}
 
 }
