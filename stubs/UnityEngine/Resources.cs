@@ -17,6 +17,7 @@ namespace UnityEngine {
 		internal static void Reset() {
 			foreach (Object o in s_Cache.Values) if (o is GameObject go) Lifecycle.DestroyNow(go);
 			s_Cache.Clear();
+			lock (s_Files) s_Files.Clear();
 		}
 
 		public static Object Load(string path) { return Load(path, null); }
@@ -76,7 +77,15 @@ namespace UnityEngine {
 			return go;
 		}
 
+		static readonly Dictionary<string, string> s_Files = new Dictionary<string, string>();
 		static string FindFile(string path) {
+			string key = Root + "|" + path;
+			lock (s_Files) {
+				if (!s_Files.TryGetValue(key, out string file)) s_Files[key] = file = LookUp(path);
+				return file;
+			}
+		}
+		static string LookUp(string path) {
 			string full = Path.Combine(Root, path);
 			string dir = Path.GetDirectoryName(full), baseName = Path.GetFileName(full);
 			if (!Directory.Exists(dir)) return null;
