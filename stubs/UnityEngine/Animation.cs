@@ -9,7 +9,13 @@ namespace UnityEngine {
 	public sealed class Animation : Behaviour, IEnumerable {
 		readonly List<AnimationState> m_States = new List<AnimationState>();
 
-		public AnimationClip clip { get; set; }
+		AnimationClip m_Clip;
+
+		// The default clip; without prefab content, a clip of the default length.
+		public AnimationClip clip {
+			get { return m_Clip ?? (m_Clip = new AnimationClip { name = "default" }); }
+			set { m_Clip = value; }
+		}
 		public bool playAutomatically { get; set; } = true;
 		public WrapMode wrapMode { get; set; }
 		public bool animatePhysics { get; set; }
@@ -22,16 +28,13 @@ namespace UnityEngine {
 			if (name == null) return null;
 			AnimationState s = m_States.FirstOrDefault(x => x.name == name);
 			if (s == null && create) {
-				AnimationClip c = clip != null && clip.name == name ? clip : new AnimationClip { name = name };
+				AnimationClip c = m_Clip != null && m_Clip.name == name ? m_Clip : new AnimationClip { name = name };
 				s = new AnimationState(this, c, name);
 				m_States.Add(s);
 			}
 			return s;
 		}
-		AnimationState DefaultState() {
-			if (clip == null) clip = new AnimationClip { name = "default" };
-			return State(clip.name, true);
-		}
+		AnimationState DefaultState() { return State(clip.name, true); }
 
 		public bool isPlaying { get { return m_States.Any(s => s.IsPlaying); } }
 		public bool IsPlaying(string name) { AnimationState s = State(name, false); return s != null && s.IsPlaying; }
@@ -84,7 +87,8 @@ namespace UnityEngine {
 		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame, bool addLoopFrame) { AddClip(clip, newName); }
 		public void RemoveClip(string clipName) { m_States.RemoveAll(s => s.name == clipName); }
 		public void RemoveClip(AnimationClip clip) { m_States.RemoveAll(s => s.clip == clip); }
-		public AnimationClip GetClip(string name) { return State(name, false)?.clip; }
+		// A clip the prefab would have held: made with the default length when the name is new.
+		public AnimationClip GetClip(string name) { return State(name, true)?.clip; }
 		public int GetClipCount() { return m_States.Count; }
 		public void SyncLayer(int layer) { }
 
