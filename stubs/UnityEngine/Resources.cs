@@ -17,6 +17,7 @@ namespace UnityEngine {
 		internal static void Reset() {
 			foreach (Object o in s_Cache.Values) if (o is GameObject go) Lifecycle.DestroyNow(go);
 			s_Cache.Clear();
+			lock (s_Files) s_Files.Clear();
 		}
 
 		public static Object Load(string path) { return Load(path, null); }
@@ -76,15 +77,24 @@ namespace UnityEngine {
 			return go;
 		}
 
+		static readonly Dictionary<string, string> s_Files = new Dictionary<string, string>();
 		static string FindFile(string path) {
+			string key = Root + "|" + path;
+			lock (s_Files) {
+				if (!s_Files.TryGetValue(key, out string file)) s_Files[key] = file = LookUp(path);
+				return file;
+			}
+		}
+		static string LookUp(string path) {
 			string full = Path.Combine(Root, path);
 			string dir = Path.GetDirectoryName(full), baseName = Path.GetFileName(full);
 			if (!Directory.Exists(dir)) return null;
+			if (File.Exists(full)) return full;
 			foreach (string f in Directory.GetFiles(dir, baseName + ".*"))
 				if (Path.GetFileNameWithoutExtension(f) == baseName && !f.EndsWith(".meta") && !f.EndsWith(".cs")) return f;
 			return null;
 		}
-		static bool IsText(string file) { return TextExtensions.Contains(Path.GetExtension(file).ToLowerInvariant()); }
+		static bool IsText(string file) { string e = Path.GetExtension(file).ToLowerInvariant(); return e == "" || TextExtensions.Contains(e); }
 		static bool IsImage(string file) { return ImageExtensions.Contains(Path.GetExtension(file).ToLowerInvariant()); }
 		static string LastPart(string path) { int i = path.LastIndexOf('/'); return i < 0 ? path : path.Substring(i + 1); }
 
