@@ -61,9 +61,10 @@ public class CardInfo
 	/// </summary>
 	public void update()
 	{
+		if (!IsMasterReady()) return;
 		switch (type) {
 			case CardType.Chara: {
-				charaParameter cp = (DataManager.chara != null) ? DataManager.chara.get(ID) : null;
+				charaParameter cp = DataManager.chara.get(ID);
 				if (cp == null) break;
 				rarity = cp.rarity;
 				if (maxlv_now <= 0) maxlv_now = cp.maxlv;
@@ -74,25 +75,35 @@ public class CardInfo
 				break;
 			}
 			case CardType.CharaReinforce: {
-				charaReinParam rp = (DataManager.chara != null) ? DataManager.chara.getReinforce(ID) : null;
+				charaReinParam rp = DataManager.chara.getReinforce(ID);
 				if (rp != null) rarity = rp.rarity;
 				break;
 			}
 			case CardType.CharaLimitBreak: {
-				charaLimitBreakParam lp = (DataManager.chara != null) ? DataManager.chara.getLimitBreak(ID) : null;
+				charaLimitBreakParam lp = DataManager.chara.getLimitBreak(ID);
 				if (lp != null) rarity = lp.rarity;
 				break;
 			}
 			case CardType.WeaponEvolve: {
-				weaponEvolve ev = (DataManager.weapon != null) ? DataManager.weapon.getEvolve(ID) : null;
+				weaponEvolve ev = DataManager.weapon.getEvolve(ID);
 				if (ev != null) rarity = ev.rarity;
 				break;
 			}
 			case CardType.WeaponReinforce: {
-				weaponReinforce rf = (DataManager.weapon != null) ? DataManager.weapon.getReinforce(ID) : null;
+				weaponReinforce rf = DataManager.weapon.getReinforce(ID);
 				if (rf != null) rarity = rf.rarity;
 				break;
 			}
+		}
+	}
+
+	// the masters live in DataManager, which may not be created yet (e.g. a card made before login)
+	private static bool IsMasterReady()
+	{
+		try {
+			return DataManager.chara != null && DataManager.weapon != null;
+		} catch (System.NullReferenceException) {
+			return false;
 		}
 	}
 
