@@ -5,7 +5,7 @@ using UnityEngine;
 
 /// <summary>
 /// The asset-bundle files the server delivers (deliver list: "files": { "Folder": ["name.ext", ...] })
-/// and which of them are already stored under FileLoader.GetDocumentsPath()/Bundle.
+/// and which of them AssetBundleManager has already stored under FileLoader.GetDocumentsPath()/Bundle.
 /// </summary>
 public class daFile
 {
@@ -91,7 +91,8 @@ public class daFile
 	private bool isLocalFileExists(string folder, string file)
 	{
 		if (string.IsNullOrEmpty(_dataPath)) updateDataFilePath();
-		return File.Exists(Path.Combine(Path.Combine(_dataPath, folder), file));
+		// AssetBundleManager keeps a downloaded bundle as Bundle/<folder>/<name><BundleExt>
+		return File.Exists(Path.Combine(Path.Combine(_dataPath, folder), Path.GetFileNameWithoutExtension(file) + AssetBundleManager.BundleExt));
 	}
 
 	/// <summary>
