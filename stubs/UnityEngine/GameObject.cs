@@ -81,8 +81,18 @@ namespace UnityEngine {
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(Type type) {
 			Component c = FindComponent(type);
-			if (c == null && m_Prefab && !m_Destroyed && Lifecycle.CanAdd(type)) c = Lifecycle.Add(this, type, true);
+			if (c == null && m_Prefab && !m_Destroyed && Lifecycle.CanAdd(type) && CalledFromGame()) c = Lifecycle.Add(this, type, true);
 			return c;
+		}
+		// True when the nearest caller outside the engine stand-in is game code (NGUI and plugin stand-ins look
+		// components up without making them).
+		static bool CalledFromGame() {
+			foreach (var frame in new System.Diagnostics.StackTrace(2, false).GetFrames()) {
+				Type t = frame.GetMethod()?.DeclaringType;
+				if (t == null || t.Assembly == typeof(GameObject).Assembly) continue;
+				return !Filler.IsStandIn(t);
+			}
+			return true;
 		}
 		public Component GetComponent(string type) {
 			Type t = TypeFinder.Find(type);
