@@ -63,7 +63,7 @@ namespace UnityEngine {
 				return;
 			}
 			if (!IsObjectType(ft) || Object.Alive(value as Object)) return;
-			if (s_Made >= MaxObjects) return;
+			if (s_Made >= MaxObjects || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour)) return;
 			if (ft == typeof(GameObject)) { f.SetValue(c, NewChild(c, f.Name)); return; }
 			if (ft == typeof(Transform)) { f.SetValue(c, NewChild(c, f.Name).transform); return; }
 			for (Transform t = c.transform; t != null; t = t.parent) {
