@@ -25,8 +25,10 @@ namespace UnityEngine {
 			m_Width = Math.Max(0, width);
 			m_Height = Math.Max(0, height);
 			this.format = format;
-			m_Pixels = new Color[m_Width * m_Height];
 		}
+
+		// Pixels are kept only once something reads or writes them.
+		Color[] Pixels { get { return m_Pixels ?? (m_Pixels = new Color[m_Width * m_Height]); } }
 
 		public TextureFormat format { get; private set; }
 		public int mipmapCount { get { return 1; } }
@@ -41,36 +43,38 @@ namespace UnityEngine {
 		public Color GetPixel(int x, int y) {
 			if (m_Width == 0 || m_Height == 0) return new Color(0f, 0f, 0f, 0f);
 			x = Math.Clamp(x, 0, m_Width - 1); y = Math.Clamp(y, 0, m_Height - 1);
-			return m_Pixels[y * m_Width + x];
+			return Pixels[y * m_Width + x];
 		}
 		public void SetPixel(int x, int y, Color color) {
-			if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = color;
+			if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) Pixels[y * m_Width + x] = color;
 		}
-		public Color[] GetPixels() { return (Color[])m_Pixels.Clone(); }
+		public Color[] GetPixels() { return (Color[])Pixels.Clone(); }
 		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) {
 			var r = new Color[blockWidth * blockHeight];
 			for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = GetPixel(x + i, y + j);
 			return r;
 		}
 		public Color32[] GetPixels32() {
-			var r = new Color32[m_Pixels.Length];
-			for (int i = 0; i < r.Length; i++) r[i] = m_Pixels[i];
+			Color[] p = Pixels;
+			var r = new Color32[p.Length];
+			for (int i = 0; i < r.Length; i++) r[i] = p[i];
 			return r;
 		}
-		public void SetPixels(Color[] colors) { if (colors != null) Array.Copy(colors, m_Pixels, Math.Min(colors.Length, m_Pixels.Length)); }
+		public void SetPixels(Color[] colors) { if (colors != null) Array.Copy(colors, Pixels, Math.Min(colors.Length, Pixels.Length)); }
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors) {
 			for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
 		}
 		public void SetPixels32(Color32[] colors) {
 			if (colors == null) return;
-			for (int i = 0; i < Math.Min(colors.Length, m_Pixels.Length); i++) m_Pixels[i] = colors[i];
+			Color[] p = Pixels;
+			for (int i = 0; i < Math.Min(colors.Length, p.Length); i++) p[i] = colors[i];
 		}
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		public bool Resize(int width, int height) {
 			m_Width = width; m_Height = height;
-			m_Pixels = new Color[width * height];
+			m_Pixels = null;
 			return true;
 		}
 		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Resize(width, height); }
