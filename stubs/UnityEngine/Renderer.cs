@@ -2,7 +2,7 @@
 namespace UnityEngine {
 	public class Renderer : Component {
 		Material[] m_Materials = new Material[0];
-		bool m_Instanced;
+		[System.NonSerialized] bool m_Instanced;
 
 		public bool enabled { get; set; } = true;
 		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
