@@ -2,8 +2,8 @@
 // simulated time, silent.
 namespace UnityEngine {
 	public sealed class AudioSource : Behaviour {
-		bool m_Playing;
-		float m_Time, m_Stamp;
+		[System.NonSerialized] bool m_Playing;
+		[System.NonSerialized] float m_Time, m_Stamp;
 
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;

@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.ParticleSystem (Unity engine): play state over simulated time (duration 1 s, not looping), no particles.
 namespace UnityEngine {
 	public sealed class ParticleSystem : Component {
-		bool m_Playing, m_Paused;
-		float m_Start;
+		[System.NonSerialized] bool m_Playing, m_Paused;
+		[System.NonSerialized] float m_Start;
 
 		public float duration { get; set; } = 1f;
 		public bool loop { get; set; }
