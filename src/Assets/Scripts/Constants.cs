@@ -139,6 +139,8 @@ public class Constants
 	public const int		SECONDS_IN_DAY				= 86400;
 
 	public const int		ABILITY_TYPE_FLAG_MAX		= 71;
+	public const int		JOB_TYPE_MASK				= 0x1f;
+	public const JOB_TYPE	JOB_TYPE_SWORD = JOB_TYPE.WARRIOR, JOB_TYPE_SHIELD = JOB_TYPE.SHIELD, JOB_TYPE_GUN = JOB_TYPE.ARCHERY, JOB_TYPE_TECHNIC = JOB_TYPE.WIZARD, JOB_TYPE_HEALER = JOB_TYPE.HEALER;
 
 
 	// キャラカードの職業プレートのテーブル

@@ -38,7 +38,8 @@ public class PanelHelperSelect : MonoBehaviour
         CheckChara,
         Decide,
         Exit,
-        FadeWait
+        FadeWait,
+        Max
     }
 
     private static readonly int[] _jobSort = new int[] { 0, 2, 3, 4, 1 };

@@ -408,7 +408,7 @@ public class SeqOption : MonoBehaviour
         if (this._type == SeqOption.ContentsType.Scenario && this._panelScenario != null)
         {
             this.EnableBackButton(false);
-            if (this._panelScenario.GetMenuType() == PanelScenario.MenuType.Top)
+            if (this._panelScenario.GetMenuType() == PanelScenarioBase.MenuType.SelectEpisode)
             {
                 this._panelBook.FlipPage(PanelPageEffect.PageSide.LeftSide, PanelBook.BookPageType.White, 0.2f);
                 this._panelBook.StartPageFadeIn(0.2f, 0f, 0.3f);

@@ -12,6 +12,7 @@ public class BattleManager : MonoBehaviour
     kNormal,
     kBattle2,
     kBattle3,
+    SMALL = kNormal,
   }
   public eBattleFieldType _kBattleFieldType;
 

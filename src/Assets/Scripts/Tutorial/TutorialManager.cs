@@ -35,6 +35,10 @@ public static class TutorialManager
 		DirectToPresent,		// SRガチャ
 		
 		Max,
+
+		// names used by screens of other versions
+		Intro = IntroDrama, Begin = IntroDrama, Battle_End = TutorialQuest_2, PlaceQuest_1 = SelectRouteQuest, PlaceQuest_2 = MainQuest_1_1,
+		CutinMap = TownEvent_IntroToMainQuest, FIRST_HELPER = TownEvent_HelperActive, TutorialShop = Max,
 	}
 
 	// パート

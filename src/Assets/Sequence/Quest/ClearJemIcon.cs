@@ -16,6 +16,7 @@ public class ClearJemIcon : MonoBehaviour {
         Center,
         Right,
         Max,
+        UpMiddle = Center, DownLeft = Left, DownRight = Right,
     }
 
     public UISprite _fillIcon;

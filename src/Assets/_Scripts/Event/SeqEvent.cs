@@ -45,7 +45,7 @@ public class SeqEvent : MonoBehaviour {
 
 
 
-	public static void SetDramaInfo(int questID, int chapter, bool isBattleAfter, daDrama dramaData, string nextSeqName)
+	public static void SetDramaInfo(int questID, int chapter, bool isBattleAfter, daDrama dramaData, string nextSeqName = null)
 	{
 		_info.questID			= questID;
 		_info.chapter			= chapter;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using Text = UIDataManager.Text;
+// using Text = UIDataManager.Text;
 
 public class PanelWorldMap : MonoBehaviour
 {

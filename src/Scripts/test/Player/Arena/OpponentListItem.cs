@@ -30,7 +30,7 @@ public class OpponentListItem : MonoBehaviour {
         _jobIcon.spriteName = Constants.JOB_ICON_TABLE[(int)charaParam.jobtype];
 
         string TextureName = string.Format("cha_2d_icon_{0:D5}", arenaCardData.card_id);
-        _IconTexture.mainTexture = Text.Language == Text.LanguageType.ENGLISH ?
+        _IconTexture.mainTexture = Text.Language == Language.ENGLISH ?
 			Resources.Load("2D/Texture/Card/cha_2d_icon_empty") as Texture2D :
 			Resources.Load("2D/Texture/Card/cha_2d_icon_empty_fr") as Texture2D;
         AssetBundleManager.Get().LoadRequest(typeof(Texture2D), "Bundle/Card_Icon", TextureName);

@@ -109,7 +109,7 @@ public class ItemComposeResource : MonoBehaviour
 
     public bool IsPartyMember()
     {
-        if ((_memberData._type == PartyManager.CharacterType.Main) ||
+        if ((_memberData._type == PartyManager.CharacterType.Party) ||
             (_memberData._type == PartyManager.CharacterType.Sub))
         {
             return true;

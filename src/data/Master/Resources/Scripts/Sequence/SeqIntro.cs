@@ -141,7 +141,7 @@ public class SeqIntro : MonoBehaviour
 		else
 		{
 			// チュートリアル開始
-			TutorialManager.StartTutorial(nowTutorialStep);
+			TutorialManager.StartTutorial(nowTutorialStep, false);
 			_state = SeqIntro.SeqState.LoadingDramaData;
 		}
 	}
@@ -264,7 +264,7 @@ public class SeqIntro : MonoBehaviour
 						_nullIntroEvent.gameObject.SetActive(false);
 						SoundManager.GetBgmPlayer().FadeOut( 4.0f );
 
-						TutorialManager.StartTutorial(TutorialManager.TutorialStep.IntroDrama);
+						TutorialManager.StartTutorial(TutorialManager.TutorialStep.IntroDrama, false);
 						_state = SeqIntro.SeqState.LoadingDramaData;
 						_step++;
 						}, 0 );
@@ -337,8 +337,8 @@ public class SeqIntro : MonoBehaviour
 						DataManager.accessor.proceedTutorial( delegate(DP_RESULT res) {
 							SequenceManager.FinishTransition();
 							SequenceManager.ShowProgressIcon( false );
-							TutorialManager.StartTutorial(TutorialManager.TutorialStep.IntroEnd);
-							TutorialManager.NextTutorialSequence();
+							TutorialManager.StartTutorial(TutorialManager.TutorialStep.IntroEnd, false);
+							TutorialManager.NextTutorialSequence(true);
 							SeqReward.ClearNewCardList();
 							_state = SeqIntro.SeqState.Max;
 						}, 2);
