@@ -66,7 +66,7 @@ public class SideCharaItem : MonoBehaviour
 		_charaBehavior = chara;
 		if ((Object)_charaBehavior == (Object)null)
 		{
-			DebugUtils.Assert(b: false, "Character not found!\n");
+			DebugUtils.Assert(condition: false, "Character not found!\n");
 			base.gameObject.SetActive(value: false);
 			return;
 		}

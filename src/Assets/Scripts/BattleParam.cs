@@ -837,7 +837,7 @@ public class BattleParam
 	}
 
 	//---------------------------
-	internal	void		CreatePlayer(CardInfo info, bool bHelper, bool bFriend, bool bNPC )
+	internal	void		CreatePlayer(CardInfo info, bool bHelper, bool bFriend, bool bNPC = false )
 	{
 		DebugUtils.Assert(info != null, "CardInfo is null");
 
@@ -1371,7 +1371,7 @@ public class BattleParam
 	}
 
 	//アビリティデータ取得
-	internal skillParameter GetAbility( ABILITY_TYPE type, CharaBehavior target )
+	internal skillParameter GetAbility( ABILITY_TYPE type, CharaBehavior target = null )
 	{
 		if( this._abilityHaveFlag.Get((int)type) == false ){
 			return null;
@@ -1472,7 +1472,7 @@ public class BattleParam
 	}
 
 	//アビリティデータ取得(パラメータ0で比較)
-	internal skillParameter GetAbility_Param0( ABILITY_TYPE type, CharaBehavior target, bool bHigh )
+	internal skillParameter GetAbility_Param0( ABILITY_TYPE type, CharaBehavior target = null, bool bHigh = true )
 	{
 		if( this._abilityHaveFlag.Get((int)type) == false ){
 			return null;
@@ -1499,7 +1499,7 @@ public class BattleParam
 		return ret;
 	}
 	//アビリティデータ取得(パラメータ0で比較)
-	internal skillParameter GetAbility_Param0( ABILITY_TYPE type, ATTACK_FLAG flag, bool bHigh )
+	internal skillParameter GetAbility_Param0( ABILITY_TYPE type, ATTACK_FLAG flag, bool bHigh = true )
 	{
 		if( this._abilityHaveFlag.Get((int)type) == false ){
 			return null;
@@ -1527,7 +1527,7 @@ public class BattleParam
 	}
 
 	//アビリティデータ取得(パラメータ1で比較)
-	internal skillParameter GetAbility_Param1( ABILITY_TYPE type, CharaBehavior target, bool bHigh )
+	internal skillParameter GetAbility_Param1( ABILITY_TYPE type, CharaBehavior target = null, bool bHigh = true )
 	{
 		if( this._abilityHaveFlag.Get((int)type) == false ){
 			return null;

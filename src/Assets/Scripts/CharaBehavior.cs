@@ -956,7 +956,7 @@ public class CharaBehavior : MonoBehaviour {
 		_transform.position = pos;
 	}
 
-	public float MoveTo(Vector3 target, bool force) {
+	public float MoveTo(Vector3 target, bool force = false) {
 		Vector3 vec = target - _transform.position;
 		float move_speed = _param.moveSpeed * BattleManager.GetDeltaTime();
 		move_speed *= _charaStatus._walkRate * _charaStatus.GetSupportMove() * _param.getAbilityMoveRate() * _param.statusMov;
@@ -978,7 +978,7 @@ public class CharaBehavior : MonoBehaviour {
 	}
 		
 	
-	public void RequestMoveTarget(Vector3 pos, bool force, bool jump) {
+	public void RequestMoveTarget(Vector3 pos, bool force = false, bool jump = false) {
 		_isMoveReq = true;
 		_moveTarget = pos;
 		_moveTargetJumpReq = jump;
@@ -2358,7 +2358,7 @@ public class CharaBehavior : MonoBehaviour {
 		return rate;
 	}
 
-	public void setMutate(CharaBehavior chara, float attack, float move, float guard, float hp) {
+	public void setMutate(CharaBehavior chara, float attack = 1f, float move = 1f, float guard = 1f, float hp = 1f) {
 		_mutateWork._bMutate = true;
 		_mutateWork._bCharaChange = false;
 		_mutateWork._nCount = 0;

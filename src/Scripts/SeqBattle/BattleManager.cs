@@ -915,7 +915,7 @@ public class BattleManager : MonoBehaviour
   }
 
   // HUDやキャラを生成/破棄する場合に呼ぶ
-  public virtual void addCharaBehavior(CharaBehavior chr, bool bActive)
+  public virtual void addCharaBehavior(CharaBehavior chr, bool bActive = true)
   {
     if (!_aChara.Contains(chr))
     {
@@ -1373,7 +1373,7 @@ public class BattleManager : MonoBehaviour
     return resultF;
   }
 
-  public List<CharaBehavior> GetMemberList(eCharaType type, bool onlyActive, bool onlyVisible, bool onlyAlive, bool onlyInGround)
+  public List<CharaBehavior> GetMemberList(eCharaType type, bool onlyActive, bool onlyVisible = false, bool onlyAlive = true, bool onlyInGround = false)
   {
     List<CharaBehavior> hitlist = new List<CharaBehavior>(10);
 
@@ -1401,7 +1401,7 @@ public class BattleManager : MonoBehaviour
     return hitlist;
   }
 
-  public int GetMemberCount(eCharaType type, bool onlyActive, bool onlyVisible, bool onlyAlive, bool onlyInGround)
+  public int GetMemberCount(eCharaType type, bool onlyActive, bool onlyVisible, bool onlyAlive, bool onlyInGround = false)
   {
     int ret = 0;
     List<CharaBehavior> a = GetAllCharaList( type );

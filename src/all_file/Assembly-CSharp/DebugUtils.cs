@@ -26,7 +26,7 @@ public class DebugUtils
 	}
 
 	[Conditional("DISP_DEBUG_LOG")]
-	public static void Log (string log, eDebugLogLevel level)
+	public static void Log (string log, eDebugLogLevel level = eDebugLogLevel.Normal)
 	{
 
 	}
@@ -46,7 +46,7 @@ public class DebugUtils
 		}
 	}
 
-	public static void Assert(bool condition, string msg)
+	public static void Assert(bool condition, string msg = "")
 	{
 		if (!condition)
 		{

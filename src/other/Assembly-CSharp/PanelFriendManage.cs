@@ -145,7 +145,7 @@ public class PanelFriendManage : MonoBehaviour
 							{
 								closeItem();
 							}
-						}, PanelCommonDialog.TitleType.CommonBase, Text.Get("PanelFriendManage_657"), SeqFriend.GetFriendErrMsg(res, Text.Get("FriendListItem_652")), is_sendMessage: true, is_vertical: false);
+						}, PanelCommonDialog.TitleType.CommonBase, Text.Get("PanelFriendManage_657"), SeqFriend.GetFriendErrMsg(res, Text.Get("FriendListItem_652")), true, false);
 						_cmnDialog.SetOKButtonTxt(Text.Get("U_Panel_Common_17"));
 					}
 				}
@@ -178,7 +178,7 @@ public class PanelFriendManage : MonoBehaviour
 				_cmnDialog.SetCommonDialog(delegate
 				{
 					_cmnDialog.Dismiss(true);
-				}, PanelCommonDialog.TitleType.CommonBase, Text.Get("FriendListItem_09"), Text.Get("FriendListItem_13"), is_sendMessage: true, is_vertical: false);
+				}, PanelCommonDialog.TitleType.CommonBase, Text.Get("FriendListItem_09"), Text.Get("FriendListItem_13"), true, false);
 				for (int i = 0; i < DataManager.user.friendList.Length; i++)
 				{
 					for (int j = 0; j < friendarray.Length; j++)
@@ -214,7 +214,7 @@ public class PanelFriendManage : MonoBehaviour
 				_cmnDialog.SetCommonDialog(delegate
 				{
 					_cmnDialog.Dismiss(true);
-				}, PanelCommonDialog.TitleType.CommonBase, Text.Get("FriendListItem_09"), Text.Get("FriendListItem_12"), is_sendMessage: true, is_vertical: false);
+				}, PanelCommonDialog.TitleType.CommonBase, Text.Get("FriendListItem_09"), Text.Get("FriendListItem_12"), true, false);
 				for (int i = 0; i < DataManager.user.friendList.Length; i++)
 				{
 					for (int j = 0; j < friendarray.Length; j++)

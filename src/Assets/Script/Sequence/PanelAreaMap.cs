@@ -302,7 +302,7 @@ public class PanelAreaMap : MonoBehaviour
 					if (!(this == null))
 					{
 						SoundManager.GetSePlayer().PlaySE("SE_TOUCH");
-						_commonDialog.Dismiss(isImmediate: true);
+						_commonDialog.Dismiss(true);
 						_commonDialog = null;
 						ClearSelectedState();
 					}
@@ -461,11 +461,11 @@ public class PanelAreaMap : MonoBehaviour
 				landmarkIcon.Initialize(base.gameObject, place, _dragObj.target);
 				if (num4 == place.placeId)
 				{
-					landmarkIcon.SetNextIcon(isNext: true, _rootMapItems);
+					landmarkIcon.SetNextIcon(true, _rootMapItems);
 				}
 				else
 				{
-					landmarkIcon.SetNextIcon(isNext: false, null);
+					landmarkIcon.SetNextIcon(false, null);
 				}
 				if (!SequenceManager.IsTutorial())
 				{
@@ -659,11 +659,11 @@ public class PanelAreaMap : MonoBehaviour
 				landmarkIcon.Initialize(base.gameObject, place, _dragObj.target);
 				if (num4 == place.placeId)
 				{
-					landmarkIcon.SetNextIcon(isNext: true, _rootMapItems);
+					landmarkIcon.SetNextIcon(true, _rootMapItems);
 				}
 				else
 				{
-					landmarkIcon.SetNextIcon(isNext: false, null);
+					landmarkIcon.SetNextIcon(false, null);
 				}
 				if (!SequenceManager.IsTutorial())
 				{
@@ -1003,7 +1003,7 @@ public class PanelAreaMap : MonoBehaviour
 						openPathRatio = _targetList[index].GetRatio();
 					}
 				}
-				path.SetOpenPathRatio(openPathRatio, animated: false);
+				path.SetOpenPathRatio(openPathRatio, false);
 			}
 			_lastFromId = path.GetFromID();
 			_lastToId = path.GetToID();
@@ -1031,7 +1031,7 @@ public class PanelAreaMap : MonoBehaviour
 			if (!(this == null))
 			{
 				SoundManager.GetSePlayer().PlaySE("SE_TOUCH");
-				_commonDialog.Dismiss(isImmediate: true);
+				_commonDialog.Dismiss(true);
 				_commonDialog = null;
 				SeqMap._currentAreaID = -1;
 				SeqMap._currentTownID = -1;
@@ -1075,7 +1075,7 @@ public class PanelAreaMap : MonoBehaviour
 					CreateCommonDialog();
 					_commonDialog.SetCommonDialog(delegate(bool res)
 					{
-						_commonDialog.Dismiss(isImmediate: true);
+						_commonDialog.Dismiss(true);
 					}, PanelCommonDialog.TitleType.None, string.Empty, Text.Get("PVP_Gauntlet_Wipeout"), true, false);
 					return;
 				}
@@ -1140,7 +1140,7 @@ public class PanelAreaMap : MonoBehaviour
 				{
 					if (result)
 					{
-						_cmnDialog.Dismiss(isImmediate: true);
+						_cmnDialog.Dismiss(true);
 					}
 				}, PanelCommonDialog.TitleType.None, string.Empty, text, true, false);
 				break;
@@ -1161,7 +1161,7 @@ public class PanelAreaMap : MonoBehaviour
 				{
 					if (result)
 					{
-						_cmnDialog.Dismiss(isImmediate: true);
+						_cmnDialog.Dismiss(true);
 					}
 				}, PanelCommonDialog.TitleType.None, string.Empty, text, true, false);
 				break;
@@ -1208,10 +1208,10 @@ public class PanelAreaMap : MonoBehaviour
 
 	public void ExecGauntletTreasure(GauntletTreasureIcon landmark)
 	{
-		SequenceManager.ShowProgressIcon(isVisible: true);
+		SequenceManager.ShowProgressIcon(true);
 		DataManager.accessor.getPVPTreasure(delegate(object[] res)
 		{
-			SequenceManager.ShowProgressIcon(isVisible: false);
+			SequenceManager.ShowProgressIcon(false);
 			DP_RESULT dP_RESULT = (DP_RESULT)res[0];
 			Dictionary<string, object> dictionary = res[1] as Dictionary<string, object>;
 			if (dP_RESULT == DP_RESULT.SUCCESS)
@@ -1243,7 +1243,7 @@ public class PanelAreaMap : MonoBehaviour
 				}
 				if (_currentGauntletPath != null)
 				{
-					_currentGauntletPath.SetOpenPathRatio(1f, animated: true);
+					_currentGauntletPath.SetOpenPathRatio(1f, true);
 					_effectState = EffectState.CharaMovingGauntlet;
 					_charaIcon.AnimateCharacter();
 				}
@@ -1267,7 +1267,7 @@ public class PanelAreaMap : MonoBehaviour
 				{
 					if (result)
 					{
-						_cmnDialog.Dismiss(isImmediate: true);
+						_cmnDialog.Dismiss(true);
 						seqMap.OnTapExit();
 					}
 				}, PanelCommonDialog.TitleType.CommonBase, text, text2, true, false);
@@ -1558,10 +1558,10 @@ public class PanelAreaMap : MonoBehaviour
 	private void ExecTreasure()
 	{
 		QuestDigest selectedQuest = GetSelectedQuest();
-		SequenceManager.ShowProgressIcon(isVisible: true);
+		SequenceManager.ShowProgressIcon(true);
 		DataManager.accessor.getTreasure(delegate
 		{
-			SequenceManager.ShowProgressIcon(isVisible: false);
+			SequenceManager.ShowProgressIcon(false);
 			DebugUtils.Assert(this != null, "Lambda execution , Object is NULL");
 			if (!(this == null))
 			{
@@ -1598,7 +1598,7 @@ public class PanelAreaMap : MonoBehaviour
 	private void WalkToGoalPt()
 	{
 		MapPath path = _currentTarget.GetPath();
-		path.SetOpenPathRatio(1f, animated: true);
+		path.SetOpenPathRatio(1f, true);
 		_effectState = EffectState.CharaMoving;
 		_charaIcon.AnimateCharacter();
 	}

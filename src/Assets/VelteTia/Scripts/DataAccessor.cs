@@ -4021,7 +4021,7 @@ public class DataAccessor : MonoBehaviour {
         }, null, ErrorRetry.Normal));
     }
 
-    public void bindAccountToFacebook(Action<DP_RESULT> resultCallBack, bool bindFb) {
+    public void bindAccountToFacebook(Action<DP_RESULT> resultCallBack, bool bindFb = false) {
         string fb_access_token = FB.AccessToken;
         WWWForm param = new WWWForm();
         param.AddField("fb_access_token", fb_access_token);

@@ -177,7 +177,7 @@ public class PanelCommonDialog : MonoBehaviour
 		CreateMsgWindow( titleType, title, message, okButton, cancelButton, alignment, size, fontsize);
 	}
 
-	public void SetCommonDialog( System.Action<bool> callback, TitleType titleType, string title, string message, bool okButton, bool cancelButton )
+	public void SetCommonDialog( System.Action<bool> callback, TitleType titleType, string title, string message, bool okButton, bool cancelButton = false )
 	{
 		TextAlignment alignment = TextAlignment.Center;
 

@@ -32,7 +32,7 @@ public class CharacterFactory : MonoBehaviour
 	}
 
 	// リクエストリストに、リソースデータを積み上げる
-	public static List<cLoadRequestData> LoadCharacter(int charaid, int weaponid, bool isCacheable, eCharaType motionType, bool isDownloadOnly )
+	public static List<cLoadRequestData> LoadCharacter(int charaid, int weaponid, bool isCacheable, eCharaType motionType, bool isDownloadOnly = false )
 	{
 		charaParameter chara = DataManager.chara.get(charaid);
 		List<int> dummyCIDList = new List<int>();

@@ -245,7 +245,7 @@ public static class SequenceManager
 		return _onBlock;
 	}
 	public static void ShowTouchPlease( bool show ) { _loadingTransition.ShowTouchPlease( show ); }
-	public static void SetErrorWindow( Action<bool> callback, string message, string okMsg, string cancelMsg ) {
+	public static void SetErrorWindow( Action<bool> callback, string message, string okMsg, string cancelMsg = null ) {
 		SystemWindow.SetErrorWindow(callback, message, okMsg, cancelMsg);
 	}
 

@@ -544,7 +544,7 @@ public class GroundManager : MonoBehaviour {
         _bgColorMode = eBgColorMode.Normal;
     }
 
-    public void SetColorMode(eBgColorMode mode, Color bgCol, Color chrCol, float time, CharaBehavior ignoreChara)
+    public void SetColorMode(eBgColorMode mode, Color bgCol, Color chrCol, float time = 0f, CharaBehavior ignoreChara = null)
     {
         _bgColorMode = mode;
         _bgColorTarget = bgCol;

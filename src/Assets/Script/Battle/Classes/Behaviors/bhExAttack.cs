@@ -133,7 +133,7 @@ public class bhExAttack : baseBehavior
 	}
 	
 	// others.
-	internal static BattleBossPattern think_attack( BattleParam btlParam, bool bAllRandom ){
+	internal static BattleBossPattern think_attack( BattleParam btlParam, bool bAllRandom = false ){
 		List<BattleBossPattern>	list = btlParam.getListPattern();
 		
 		int	hp = btlParam.hp;

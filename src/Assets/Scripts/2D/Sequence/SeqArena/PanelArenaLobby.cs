@@ -603,10 +603,10 @@ public class PanelArenaLobby : MonoBehaviour
 		m_bgID = place.bg;
 		RequestBGLoad();
 		m_placeName.text = place.name;
-		SequenceManager.ShowProgressIcon(visible: true);
+		SequenceManager.ShowProgressIcon(true);
 		DataManager.accessor.ArenaGetInfo(delegate(DP_RESULT result)
 		{
-			SequenceManager.ShowProgressIcon(visible: false);
+			SequenceManager.ShowProgressIcon(false);
 			if (result == DP_RESULT.SUCCEED)
 			{
 				_partyManager = DataManager.arenaInfo.GetPartyManager();
@@ -725,10 +725,10 @@ public class PanelArenaLobby : MonoBehaviour
 			{
 				m_prysmaRefresh = DataManager.gameinfo.arena.refresh_battle_cost;
 				_cmnDialog.Dismiss(true);
-				SequenceManager.ShowProgressIcon(visible: true);
+				SequenceManager.ShowProgressIcon(true);
 				DataManager.accessor.ArenaRefreshBattleCount(delegate(DP_RESULT res)
 				{
-					SequenceManager.ShowProgressIcon(visible: false);
+					SequenceManager.ShowProgressIcon(false);
 					if (res == DP_RESULT.SUCCEED)
 					{
 						EventTracker.TrackEvent("Colosseum:", "Refresh BattleCount", 1L);
@@ -780,7 +780,7 @@ public class PanelArenaLobby : MonoBehaviour
 			if (result)
 			{
 				_cmnDialog.Dismiss(true);
-				SequenceManager.ShowProgressIcon(visible: true);
+				SequenceManager.ShowProgressIcon(true);
 				DataManager.accessor.ArenaChallengerRefresh(delegate(DP_RESULT res)
 				{
 					if (res == DP_RESULT.SUCCEED)
@@ -821,7 +821,7 @@ public class PanelArenaLobby : MonoBehaviour
 					}
 					DataManager.accessor.ArenaGetInfo(delegate(DP_RESULT result1)
 					{
-						SequenceManager.ShowProgressIcon(visible: false);
+						SequenceManager.ShowProgressIcon(false);
 						if (result1 == DP_RESULT.SUCCEED)
 						{
 							_partyManager = DataManager.arenaInfo.GetPartyManager();

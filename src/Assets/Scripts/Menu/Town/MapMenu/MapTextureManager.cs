@@ -54,7 +54,7 @@ public class MapTextureManager : MonoBehaviour
 	/// <summary>
 	/// アイコン用テクスチャ作成.
 	/// </summary>
-	public void CreateIconTextures(List<int> idList, List<string> spIconList)
+	public void CreateIconTextures(List<int> idList, List<string> spIconList = null)
 	{
 		this.UnloadResources();
 

@@ -267,7 +267,7 @@ public class FirstDesc
 	}
 	
     static System.Action<DP_RESULT> acu;
-    static public void ShowFirstDesc(System.Action resultCallBack, eFirstDescID id, GameObject parent, bool resetPosition)
+    static public void ShowFirstDesc(System.Action resultCallBack, eFirstDescID id, GameObject parent, bool resetPosition = false)
     {
 		GameObject prefab_parent = NGUITools.AddChild(
 			parent , 

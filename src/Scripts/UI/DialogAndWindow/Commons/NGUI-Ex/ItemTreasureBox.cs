@@ -476,7 +476,7 @@ public class ItemTreasureBox : MonoBehaviour {
 		_animName = string.Format("TreasurBox{0:D2}Light", 1);
 	}
 	
-	public void StartAnimation(float delay)
+	public void StartAnimation(float delay = 0f)
 	{
 		StartAnimation(delay, true);
 	}
