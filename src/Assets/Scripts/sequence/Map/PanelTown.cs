@@ -51,7 +51,8 @@ public class PanelTown : MonoBehaviour
 	private QuestDigest		_selectedQuest;
 	private PanelRaidBossWindow	_raidWindow;
 	private bool			_loadingBG;
-	private bool			_playingClearEffect;
+	private bool			_playingClearEffect;	// a quest of the list was cleared (QuestClear follows)
+	private bool			_stepEffectReady;		// the list items have step effects to play
 
 	public static void ClearStaticValues()
 	{
@@ -90,9 +91,9 @@ public class PanelTown : MonoBehaviour
 				}
 			}
 			if( ! playing ) {
+				_setQuestEffect = false;
 				if( _playingClearEffect ) {
 					_playingClearEffect = false;
-					_setQuestEffect = false;
 					_state = LandmarkState.QuestClear;
 				}
 				else {
@@ -116,16 +117,23 @@ public class PanelTown : MonoBehaviour
 			}
 		}
 
-		daPlaceInfo place = null;
-		if( ! SeqMap.isRaidTown ) {
-			place = DataManager.map.getAreaInfo( areaID ).getPlace( townID );
-		}
+		daPlaceInfo place = GetPlace();
 		_txtPlaceName.text = ( place != null ) ? place.name : Text.Get( "PanelTown_Raid" );
 		RequestBGLoad( place );
 
 		_btnRaidExit.SetActive( SeqMap.isRaidTown );
 		_btnBar.SetActive( ! SeqMap.isRaidTown );
 		ResetQuestList();
+	}
+
+	// the place of this town (none for the raid town)
+	private daPlaceInfo GetPlace()
+	{
+		if( SeqMap.isRaidTown ) {
+			return null;
+		}
+		daAreaInfo area = DataManager.map.getAreaInfo( _areaID );
+		return ( area != null ) ? area.getPlace( _townID ) : null;
 	}
 
 	private void RequestBGLoad( daPlaceInfo place )
@@ -152,6 +160,7 @@ public class PanelTown : MonoBehaviour
 	{
 		ClearListItems();
 		_playingClearEffect = false;
+		_stepEffectReady = false;
 
 		if( SeqMap.isRaidTown ) {
 			if( DataManager.raid.raidEventList != null ) {
@@ -165,7 +174,7 @@ public class PanelTown : MonoBehaviour
 			}
 		}
 		else {
-			daPlaceInfo place = DataManager.map.getAreaInfo( _areaID ).getPlace( _townID );
+			daPlaceInfo place = GetPlace();
 			QuestDigest[] quests = ( place != null ) ? place.getQuests() : null;
 			if( quests != null ) {
 				foreach( QuestDigest digest in quests ) {
@@ -175,13 +184,13 @@ public class PanelTown : MonoBehaviour
 					item.InitQuestItem( _texManager, gameObject, digest );
 					_questItems.Add( item );
 					if( _setQuestEffect && item.SetStepEffect() ) {
-						_playingClearEffect = true;
+						_stepEffectReady = true;
 					}
 				}
 			}
 		}
 		_listRoot.Reposition();
-		if( _playingClearEffect ) {
+		if( _stepEffectReady ) {
 			_state = LandmarkState.PlayingEffects;
 		}
 	}
@@ -213,8 +222,9 @@ public class PanelTown : MonoBehaviour
 		if( _state == LandmarkState.Max ) {
 			_state = LandmarkState.PlayingEffects;
 		}
-		for( int i = 0 ; i < _questItems.Count ; ++i ) {
-			if( _playingClearEffect ) {
+		if( _stepEffectReady ) {
+			_stepEffectReady = false;
+			for( int i = 0 ; i < _questItems.Count ; ++i ) {
 				_questItems[i].PlayStepEffect( 0.1f * i );
 			}
 		}
