@@ -14,6 +14,7 @@ public class SeqShop : MonoBehaviour
 		Loading,
 		Select,
 		Purchasing,		// waiting for the store billing
+		Committing,		// the server confirms the paid purchase
 		Buying,			// waiting for the server
 		Result,
 		Exit,
@@ -74,10 +75,20 @@ public class SeqShop : MonoBehaviour
 			}
 			break;
 		case SeqState.Purchasing:
-			if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.FINISHED ) {
+			// the store answers: paid or not
+			if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.Success ) {
+				_state = SeqState.Committing;
+				PurchaseDelegate.ExecTransactionCommit();
+			}
+			else if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.Fail ) {
+				ShowResult( Text.Get( "PanelCoinShop_1102" ) );
+			}
+			break;
+		case SeqState.Committing:
+			if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.CommitSuccess ) {
 				ShowResult( Text.Get( "PanelCoinShop_1101" ) );
 			}
-			else if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.FAILED ) {
+			else if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.CommitFail ) {
 				ShowResult( Text.Get( "PanelCoinShop_1102" ) );
 			}
 			break;

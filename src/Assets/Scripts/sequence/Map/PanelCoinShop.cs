@@ -8,6 +8,7 @@ public class PanelCoinShop : MonoBehaviour
 		Loading,
 		Select,
 		Purchasing,
+		Committing,		// the server confirms the paid purchase
 		Result,
 	}
 
@@ -76,10 +77,20 @@ public class PanelCoinShop : MonoBehaviour
 			}
 			break;
 		case ShopState.Purchasing:
-			if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.FINISHED ) {
+			// the store answers: paid or not
+			if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.Success ) {
+				_state = ShopState.Committing;
+				PurchaseDelegate.ExecTransactionCommit();
+			}
+			else if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.Fail ) {
+				ShowResult( Text.Get( "PanelCoinShop_1102" ) );
+			}
+			break;
+		case ShopState.Committing:
+			if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.CommitSuccess ) {
 				ShowResult( Text.Get( "PanelCoinShop_1101" ) );
 			}
-			else if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.FAILED ) {
+			else if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.CommitFail ) {
 				ShowResult( Text.Get( "PanelCoinShop_1102" ) );
 			}
 			break;

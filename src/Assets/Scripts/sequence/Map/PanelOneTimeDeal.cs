@@ -6,6 +6,7 @@ public class PanelOneTimeDeal : MonoBehaviour
 		Idle,
 		Select,
 		Purchasing,
+		Committing,		// the server confirms the paid purchase
 		Result,
 	}
 
@@ -76,11 +77,21 @@ public class PanelOneTimeDeal : MonoBehaviour
 			}
 			break;
 		case DealState.Purchasing:
-			if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.FINISHED ) {
+			// the store answers: paid or not
+			if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.Success ) {
+				_state = DealState.Committing;
+				PurchaseDelegate.ExecTransactionCommit();
+			}
+			else if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.Fail ) {
+				ShowResult( Text.Get( "PanelCoinShop_1102" ) );
+			}
+			break;
+		case DealState.Committing:
+			if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.CommitSuccess ) {
 				_purchased = true;
 				ShowResult( Text.Get( "PanelCoinShop_1101" ) );
 			}
-			else if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.FAILED ) {
+			else if( PurchaseDelegate.GetPurchaseStatus() == PurchaseDelegate.ePurchaseStatus.CommitFail ) {
 				ShowResult( Text.Get( "PanelCoinShop_1102" ) );
 			}
 			break;
