@@ -21,6 +21,7 @@ public class PanelLvUpChara : MonoBehaviour
 	private float		_counter;
 	private bool		_isShowing;
 	private bool		_isDone;
+	private float		_lastTapTime = -1f;
 
 	public void SetLevelUpInfo( CharaResultInfo info )
 	{
@@ -83,6 +84,31 @@ public class PanelLvUpChara : MonoBehaviour
 
 	void OnClick()
 	{
+		Tap();
+	}
+
+	void OnEnable()
+	{
+		FingerGestures.OnFingerTap += LvUpChara_OnFingerTap;
+	}
+
+	void OnDisable()
+	{
+		FingerGestures.OnFingerTap -= LvUpChara_OnFingerTap;
+	}
+
+	private void LvUpChara_OnFingerTap( int fingerIndex, Vector2 fingerPos )
+	{
+		Tap();
+	}
+
+	// a touch on the screen (one per frame)
+	private void Tap()
+	{
+		if( _lastTapTime == Time.time ) {
+			return;
+		}
+		_lastTapTime = Time.time;
 		if( ! _isShowing || _counter < _waitTime ) {
 			return;
 		}

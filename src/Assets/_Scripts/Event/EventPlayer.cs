@@ -50,6 +50,7 @@ public class EventPlayer : MonoBehaviour
 	private float		_tapCounter;
 	private bool		_autoNext;
 	private List<string>	_backLog = new List<string>();
+	private float		_lastTapTime = -1f;
 
 	void Awake()
 	{
@@ -305,6 +306,31 @@ public class EventPlayer : MonoBehaviour
 	// a touch on the drama
 	void OnClick()
 	{
+		Tap();
+	}
+
+	void OnEnable()
+	{
+		FingerGestures.OnFingerTap += EventPlayer_OnFingerTap;
+	}
+
+	void OnDisable()
+	{
+		FingerGestures.OnFingerTap -= EventPlayer_OnFingerTap;
+	}
+
+	private void EventPlayer_OnFingerTap( int fingerIndex, Vector2 fingerPos )
+	{
+		Tap();
+	}
+
+	// a touch on the screen (one per frame)
+	private void Tap()
+	{
+		if( _lastTapTime == Time.time ) {
+			return;
+		}
+		_lastTapTime = Time.time;
 		if( _state != PlayState.Text ) {
 			return;
 		}

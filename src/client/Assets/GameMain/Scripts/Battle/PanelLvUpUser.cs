@@ -14,6 +14,7 @@ public class PanelLvUpUser : MonoBehaviour
 	private float		_counter;
 	private bool		_isShowing;
 	private bool		_isDone;
+	private float		_lastTapTime = -1f;
 
 	public void SetLevelUpInfo( daBattleEarning earning )
 	{
@@ -49,6 +50,31 @@ public class PanelLvUpUser : MonoBehaviour
 
 	void OnClick()
 	{
+		Tap();
+	}
+
+	void OnEnable()
+	{
+		FingerGestures.OnFingerTap += LvUpUser_OnFingerTap;
+	}
+
+	void OnDisable()
+	{
+		FingerGestures.OnFingerTap -= LvUpUser_OnFingerTap;
+	}
+
+	private void LvUpUser_OnFingerTap( int fingerIndex, Vector2 fingerPos )
+	{
+		Tap();
+	}
+
+	// a touch on the screen (one per frame)
+	private void Tap()
+	{
+		if( _lastTapTime == Time.time ) {
+			return;
+		}
+		_lastTapTime = Time.time;
 		if( ! _isShowing || _counter < _waitTime ) {
 			return;
 		}
