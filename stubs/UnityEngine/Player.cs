@@ -41,17 +41,21 @@ namespace UnityEngine {
 		public static void Frame() {
 			Time.Advance();
 			Input.BeginFrame();
-			Lifecycle.RunStarts();
-			Lifecycle.Run("FixedUpdate");
-			Lifecycle.Run("Update");
-			Invokes.Run();
-			Coroutines.Run(false);
-			Lifecycle.RunStarts();
-			Lifecycle.Run("LateUpdate");
-			Coroutines.Run(true);
-			Lifecycle.ProcessDestroys();
-			Scene.ProcessLoads();
+			Phase(Lifecycle.RunStarts);
+			Phase(() => Lifecycle.Run("FixedUpdate"));
+			Phase(() => Lifecycle.Run("Update"));
+			Phase(Invokes.Run);
+			Phase(() => Coroutines.Run(false));
+			Phase(Lifecycle.RunStarts);
+			Phase(() => Lifecycle.Run("LateUpdate"));
+			Phase(() => Coroutines.Run(true));
+			Phase(Lifecycle.ProcessDestroys);
+			Phase(Scene.ProcessLoads);
 			Input.EndFrame();
+		}
+		// Whatever goes wrong in one phase is logged and recorded; the frame goes on.
+		static void Phase(Action phase) {
+			try { phase(); } catch (Exception e) { Messages.Report(e); }
 		}
 
 		public static void Run(float seconds) {
