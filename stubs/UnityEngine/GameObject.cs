@@ -112,7 +112,10 @@ namespace UnityEngine {
 		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
 		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 		public Component GetComponentInChildren(Type type, bool includeInactive) {
-			return GetComponentsInChildren(type, includeInactive).FirstOrDefault();
+			Component c = GetComponentsInChildren(type, includeInactive).FirstOrDefault();
+			// As with GetComponent: the prefab would have held it (here, on this object).
+			if (c == null && m_Prefab && !m_Destroyed && m_ActiveChain && Lifecycle.CanAdd(type) && CalledFromGame()) c = Lifecycle.Add(this, type, true);
+			return c;
 		}
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) {
