@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.ParticleSystem (Unity engine): play state over simulated time (duration 1 s, not looping), no particles.
 namespace UnityEngine {
 	public sealed class ParticleSystem : Component {
-		bool m_Playing, m_Paused;
-		float m_Start;
+		[System.NonSerialized] bool m_Playing, m_Paused;
+		[System.NonSerialized] float m_Start;
 
 		public float duration { get; set; } = 1f;
 		public bool loop { get; set; }
@@ -19,7 +19,6 @@ namespace UnityEngine {
 		public float gravityModifier { get; set; }
 		public int maxParticles { get; set; } = 1000;
 		public int particleCount { get { return 0; } }
-		public ParticleSystemSimulationSpace simulationSpace { get; set; }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 
 		float Elapsed { get { return (Time.time - m_Start) * playbackSpeed; } }
@@ -64,5 +63,4 @@ namespace UnityEngine {
 		}
 	}
 
-	public enum ParticleSystemSimulationSpace { Local = 0, World = 1 }
 }
