@@ -146,7 +146,6 @@ namespace UnityEngine {
 		void Advance() {
 			float now = Time.time;
 			if (!m_Playing) { m_Stamp = now; return; }
-			if (!m_Owner.enabled) { m_Stamp = now; return; }
 			m_Time += (now - m_Stamp) * m_Speed;
 			m_Stamp = now;
 			WrapMode mode = Mode;
