@@ -98,6 +98,8 @@ public class UIWidget : MonoBehaviour
 		cachedTransform.localPosition = pos;
 	}
 
+	public bool UpdateGeometry(UIPanel p, bool forceVisible) { return UpdateGeometry(); }
+
 	public bool UpdateGeometry() {
 		bool changed = mChanged;
 		mChanged = false;
