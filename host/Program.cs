@@ -68,7 +68,9 @@ public static class Program
 			Player.Run(w.Length > 1 ? float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture) : 1f);
 			return true;
 		case "until":
-			if (!Player.RunUntil(() => Application.loadedLevelName == w[1], 120f))
+			// Some waits of the game are on the real clock (DateTime.Now), so this one is bounded by a real minute.
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			if (!Player.RunUntil(() => Application.loadedLevelName == w[1] || clock.Elapsed.TotalSeconds > 60, float.MaxValue) || clock.Elapsed.TotalSeconds > 60)
 				Console.WriteLine("until: scene " + w[1] + " not reached; now " + Application.loadedLevelName);
 			return true;
 		case "dump":

@@ -8,16 +8,20 @@ namespace UnityEngine {
 		internal string ClassName { get; }
 
 		public void Call(string methodName, params object[] args) { }
-		public T Call<T>(string methodName, params object[] args) { return default(T); }
+		public T Call<T>(string methodName, params object[] args) { return Plain<T>(methodName); }
 		public void CallStatic(string methodName, params object[] args) { }
-		public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
-		public T Get<T>(string fieldName) { return default(T); }
+		public T CallStatic<T>(string methodName, params object[] args) { return Plain<T>(methodName); }
+		public T Get<T>(string fieldName) { return Plain<T>(fieldName); }
 		public void Set<T>(string fieldName, T val) { }
-		public T GetStatic<T>(string fieldName) { return default(T); }
+		public T GetStatic<T>(string fieldName) { return Plain<T>(fieldName); }
 		public void SetStatic<T>(string fieldName, T val) { }
 		public IntPtr GetRawObject() { return IntPtr.Zero; }
 		public IntPtr GetRawClass() { return IntPtr.Zero; }
 		public void Dispose() { }
+		// A Java object answer is another plain object (so calls on it go on doing nothing); anything else the default.
+		static T Plain<T>(string name) {
+			return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(name) : default(T);
+		}
 	}
 
 	public class AndroidJavaClass : AndroidJavaObject {

@@ -18,6 +18,10 @@ public class PanelDorbetorLogo : MonoBehaviour
 		_counter = 0.0f;
 		_isDorbetorLogoDone = true;
 		_isGalnovoLogoDone = false;
+		_tweenLogo.eventReceiver = gameObject;
+		_tweenLogo.callWhenFinished = "DoneFadeLogo";
+		_galnovoLogo.eventReceiver = gameObject;
+		_galnovoLogo.callWhenFinished = "DoneFadeGalnovoLogo";
 	}
 
 	/////////////////////////////////////////////
