@@ -89,3 +89,73 @@ public class EngineUtilityTests
 		Assert.True(www.hasError());
 	}
 }
+
+public class GameUtilityTests
+{
+	[Fact]
+	public void PairsSortByTheirDistance()
+	{
+		var list = new List<chUtils.Pair<CharaBehavior, float>> {
+			new chUtils.Pair<CharaBehavior, float>(null, 3f),
+			new chUtils.Pair<CharaBehavior, float>(null, 1f),
+			new chUtils.Pair<CharaBehavior, float>(null, 2f),
+		};
+		list.Sort(new chUtils.CompareFindList());
+		Assert.Equal(new[] { 1f, 2f, 3f }, list.ConvertAll(p => p.Length));
+		list[0].Length = 9f;
+		Assert.Equal(9f, list[0].Length);
+	}
+
+	[Fact]
+	public void ConstantsSetAndReadFlags()
+	{
+		long flags = Constants.AddAttackFlag(Constants.AddAttackFlag(0, ATTACK_FLAG.FIRE), ATTACK_FLAG.POISON);
+		Assert.True(Constants.GetAttackFlag(flags, ATTACK_FLAG.POISON));
+		Assert.False(Constants.GetAttackFlag(flags, ATTACK_FLAG.ICE));
+		Assert.Equal("FIRE POISON ", Constants.getAttackFlagString(flags));
+		Assert.Equal(ELEMENT_TYPE.GREEN, Constants.GetJobMana(JOB_TYPE.HEALER));
+		Assert.True(Constants.isSkillAttackForEnemy(SKILL_TYPE.SHOOT_SPREAD));
+		Assert.False(Constants.isSkillAttackForEnemy(SKILL_TYPE.LOCKED_HEAL));
+		Assert.True(Constants.isSkillLockType(SKILL_TYPE.LOCKED_HEAL));
+	}
+
+	[Fact]
+	public void ResizeAssetResizesOnlyOnAnIPadScreen()
+	{
+		foreach (bool iPad in new[] { false, true }) {
+			Engine.Fresh();
+			Screen.SetResolution(iPad ? 1024 : 960, iPad ? 768 : 640, true);
+			var asset = new GameObject("frame");
+			asset.transform.localPosition = new Vector3(1f, 2f, 7f);
+			var resize = new GameObject("resize").AddComponent<ResizeAsset>();
+			Set(resize, "m_UIAssets", new[] { asset });
+			Set(resize, "m_scale", new[] { new Vector3(2f, 3f, 0f) });
+			Set(resize, "m_position", new[] { new Vector3(5f, 6f, 0f) });
+			Player.Frame();
+			Assert.Equal(iPad ? new Vector3(2f, 3f, 1f) : Vector3.one, asset.transform.localScale);
+			Assert.Equal(iPad ? new Vector3(5f, 6f, 7f) : new Vector3(1f, 2f, 7f), asset.transform.localPosition);
+		}
+	}
+
+	[Fact]
+	public void TextureManagerLoadsAFileOnce()
+	{
+		string dir = Engine.Fresh();
+		string path = System.IO.Path.Combine(dir, "face.jpg");
+		System.IO.File.WriteAllBytes(path, new byte[] { 1, 2, 3 });
+		var manager = new GameObject("textures").AddComponent<TextureManager>();
+		Assert.Equal(0, manager.LoadTexture(path));
+		Assert.Equal(0, manager.LoadTexture(path));
+		Assert.True(manager.IsExist("face"));
+		Assert.True(Player.RunUntil(() => manager.GetTexture("face") != null, 5f));
+		Assert.Equal(0, manager.GetIndex("face"));
+		Assert.Same(manager.GetTexture("face"), manager.GetTexture(0));
+		manager.UnloadAll();
+		Assert.False(manager.IsExist("face"));
+	}
+
+	static void Set(object target, string field, object value)
+	{
+		target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+	}
+}

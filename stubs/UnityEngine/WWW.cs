@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.WWW (Unity engine): real HTTP with HttpClient. Host names are mapped through WWW.HostMap (e.g. to
+// Stand-in for UnityEngine.WWW (Unity engine): real HTTP with HttpClient, and file:// URLs read from disk. Host names are mapped through WWW.HostMap (e.g. to
 // the server stand-in on 127.0.0.1); any other host than 127.0.0.1/localhost fails without going out. A request is done
 // in the frame after the one that made it (the frame waits for the answer), so runs repeat exactly.
 using System;
@@ -41,6 +41,12 @@ namespace UnityEngine {
 
 		async Task Send(string url, byte[] postData, Dictionary<string, string> headers, WWWForm form) {
 			try {
+				if (url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) {
+					string path = Uri.UnescapeDataString(url.Substring(7));
+					if (System.IO.File.Exists(path)) m_Bytes = System.IO.File.ReadAllBytes(path);
+					else m_Error = "Couldn't open file " + path;
+					return;
+				}
 				string target = MapUrl(url, out string error);
 				if (target == null) { m_Error = error; return; }
 				var request = new HttpRequestMessage(postData != null || form != null ? HttpMethod.Post : HttpMethod.Get, target);

@@ -7,14 +7,10 @@ public class PanelMainMenu : MonoBehaviour
 	{
 		Party,
 		Compose,
-		Friend,
-		Present,
-		Shop,
-		Option,
 		Max,
 	}
 
-	private static readonly string[] _sequenceNames = { "Party", "Compose", "Friend", "Present", "Shop", "Option" };
+	private static readonly string[] _sequenceNames = { "Party", "Compose" };
 
 	public GameObject	_nullPanel;
 	public GameObject	_btnMenu;			// opens / closes the menu
