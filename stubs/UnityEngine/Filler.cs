@@ -1,6 +1,6 @@
 // Part of the engine stand-in: stands in for scene and prefab contents by filling the serialized object fields of a
 // component that a scene or a prefab creates (see DESIGN.md): parents' components are reused, else a child object named
-// after the field is made and filled the same way; arrays and lists of them start empty.
+// after the field is made and filled the same way; arrays and lists (of serializable elements) start empty.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -34,6 +34,11 @@ namespace UnityEngine {
 
 		static bool IsObjectType(Type t) { return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t); }
 
+		// Element types Unity serializes in an array or list (which it never leaves null).
+		static bool IsSerializable(Type t) {
+			return IsObjectType(t) || t.IsValueType || t == typeof(string) || t.IsDefined(typeof(SerializableAttribute), false);
+		}
+
 		internal static void Fill(Component c) {
 			Type type = c.GetType();
 			if (s_Depth >= MaxDepth || s_Filling.Contains(type)) return;
@@ -55,11 +60,11 @@ namespace UnityEngine {
 			Type ft = f.FieldType;
 			object value = f.GetValue(c);
 			if (ft.IsArray) {
-				if (value == null && ft.GetArrayRank() == 1 && IsObjectType(ft.GetElementType())) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+				if (value == null && ft.GetArrayRank() == 1 && IsSerializable(ft.GetElementType())) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
 				return;
 			}
 			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) {
-				if (value == null && IsObjectType(ft.GetGenericArguments()[0])) f.SetValue(c, Activator.CreateInstance(ft));
+				if (value == null && IsSerializable(ft.GetGenericArguments()[0])) f.SetValue(c, Activator.CreateInstance(ft));
 				return;
 			}
 			if (!IsObjectType(ft) || Object.Alive(value as Object)) return;
