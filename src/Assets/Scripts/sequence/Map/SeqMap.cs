@@ -179,6 +179,7 @@ public class SeqMap : MonoBehaviour {
 		_touchBlock.enabled = false;
 		_notifyMode = NotifyMode.CheckEntry;
 		_staminaDisp = -1;
+		if (_sideCover.Length == 0) _sideCover = new GameObject[] { NGUITools.AddChild(gameObject), NGUITools.AddChild(gameObject) };	// the scene's two side covers
 		
 		ShowDebugMenu();
 	}
