@@ -32,11 +32,21 @@ namespace UnityEngine {
 				if (ps.Length == 0) { if (noArgs == null) noArgs = m; }
 				else if (ps.Length == 1 && oneArg == null) {
 					Type pt = ps[0].ParameterType;
-					bool fits = value == null ? (!pt.IsValueType || Nullable.GetUnderlyingType(pt) != null || !hasValue) : pt.IsInstanceOfType(value);
+					bool fits = value == null ? (!pt.IsValueType || Nullable.GetUnderlyingType(pt) != null || !hasValue) : pt.IsInstanceOfType(value) || Parse(value, pt) != null;
 					if (fits) oneArg = m;
 				}
 			}
 			return hasValue ? (oneArg ?? noArgs) : (noArgs ?? oneArg);
+		}
+
+		// A text argument (as the host sends it) read as a number, bool or enum parameter; null when it does not read.
+		static object Parse(object value, Type pt) {
+			if (!(value is string text)) return null;
+			try {
+				if (pt.IsEnum) return Enum.Parse(pt, text, true);
+				if (pt.IsPrimitive) return Convert.ChangeType(text, pt, System.Globalization.CultureInfo.InvariantCulture);
+			} catch (Exception) { }
+			return null;
 		}
 
 		internal static object Invoke(MethodInfo m, object target, object value, bool hasValue) {
@@ -44,7 +54,7 @@ namespace UnityEngine {
 			object[] args = null;
 			if (ps.Length == 1) {
 				Type pt = ps[0].ParameterType;
-				args = new[] { value ?? (pt.IsValueType ? Activator.CreateInstance(pt) : null) };
+				args = new[] { value == null || pt.IsInstanceOfType(value) ? value ?? (pt.IsValueType ? Activator.CreateInstance(pt) : null) : Parse(value, pt) };
 			}
 			return Call(m, target, args);
 		}
