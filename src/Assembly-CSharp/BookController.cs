@@ -22,6 +22,7 @@ public class BookController : MonoBehaviour
 		
 		_bookEdgeR.SetActive(false);
 		_openAnim.Play();
+		Invoke("SetReadyFlg", _openAnim.clip.length * 0.5f); // the open clip's animation event
 	}
 	
 	public void HideCover()

@@ -16,6 +16,11 @@ public class PanelLanguageSetting : MonoBehaviour
 		private void Start ()
 		{
 			this.language = (int)Text.Language;
+			for(int i = this._btnLanguage.Length; i <= (int)Language.GERMAN; i++) {	// the prefab's buttons "<language>_<n>" (English, French, German)
+				UIButtonMessage msg = NGUITools.AddChild(this.gameObject).AddComponent<UIButtonMessage>(); msg.name = (Language)i + "_" + i; msg.target = this.gameObject; msg.functionName = "SelectLanguage";
+				this._btnLanguage = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Append(this._btnLanguage, msg.gameObject.AddComponent<UIButton>()));
+				this._btnLanguageBG = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Append(this._btnLanguageBG, msg.gameObject.AddComponent<UISprite>()));
+			}
 			
 			foreach(var bg in this._btnLanguageBG)
 			{

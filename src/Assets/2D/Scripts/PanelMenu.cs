@@ -80,6 +80,13 @@ public class PanelMenu : MonoBehaviour {
 	
 	void Awake(){
 		_parentObj = null;
+		if( _nullPanels.Length == 0 ){	// the prefab's pages (one per MenuType), option pages, and menu buttons "<type>_<n>" with their frames
+			_nullPanels = new GameObject[(int)MenuType.Max]; _optionPanels = new GameObject[4]; _menuFrame = new UISprite[(int)MenuType.Top];
+			for(int i=0;i<_nullPanels.Length;i++){ _nullPanels[i] = NGUITools.AddChild(gameObject); _nullPanels[i].name = "_nullPanel" + (MenuType)i; }
+			for(int i=0;i<_optionPanels.Length;i++){ _optionPanels[i] = NGUITools.AddChild(gameObject); _optionPanels[i].name = "_optionPanel" + (OptionType)i; }
+			_inputUserName.eventReceiver = _inputHeroName.eventReceiver = gameObject; _inputUserName.functionName = "OnSubmitUser"; _inputHeroName.functionName = "OnSubmitHero";
+			for(int i=0;i<_menuFrame.Length;i++){ GameObject btn = NGUITools.AddChild(_menuListGrid.gameObject); btn.name = (MenuType)i + "_" + i; _menuFrame[i] = btn.AddComponent<UISprite>(); UIButtonMessage msg = btn.AddComponent<UIButtonMessage>(); msg.target = gameObject; msg.functionName = "SelectMenu"; }
+		}
 
 		_panelItemList = null;
 		_panelSetting = null;

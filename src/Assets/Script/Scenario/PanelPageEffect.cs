@@ -23,6 +23,10 @@ public class PanelPageEffect : MonoBehaviour
 	void Awake()
 	{
 		_effectAnim = null;
+		if( _pageFader.Length == 0 ) { // the prefab's four page sprites (dark, white; left, right)
+			_pageFader = new NGUISpriteFader[ 4 ];
+			for( int i = 0 ; i < 4 ; ++i ) { _pageFader[ i ] = NGUITools.AddChild( _nullPages ).AddComponent<NGUISpriteFader>(); _pageFader[ i ]._sprite = _pageFader[ i ].gameObject.AddComponent<UISprite>(); }
+		}
 		DisableAll();
 		_animName = string.Empty;
 	}

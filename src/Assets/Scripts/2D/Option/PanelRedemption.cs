@@ -41,6 +41,7 @@ public class PanelRedemption : MonoBehaviour {
 
 	public	void	BringIn()
 	{
+		_tweener.eventReceiver = redemptionCode.eventReceiver = gameObject; _tweener.callWhenFinished = "TweenEventReceiver";	// as the prefab sets them
 		_tweener.Play (true);
 	}
 
