@@ -4,7 +4,9 @@
 // Routing is by path only (any Host header is accepted); a leading "/en" or "/fr" (ServerHost language
 // prefix) is removed first. Then, in this order:
 //   data/files/<path>        served as it is (CDN files: V2/dlc/localtextV2.csv, imageconfig2.txt, ...)
-//   data/api/<path>.json     an API answer (e.g. /quest/entry -> data/api/quest/entry.json)
+//   data/api/<path>.json     an API answer (e.g. /quest/entry -> data/api/quest/entry.json); where a file
+//                            data/api/<path>@<field>=<value>.json exists for a field sent with that (alphanumeric)
+//                            value, that file answers instead (/user/transfer@pass=secret1.json)
 //   <path> with an extension 404
 //   /web/...                 a small HTML page naming the page
 //   anything else            {"res":0,"body":[]}
@@ -172,6 +174,10 @@ public class GameServer : IDisposable {
 		string rel = string.Join("/", path.Split('/').Where(p => p.Length > 0 && p != "." && p != ".."));
 		string file = Path.Combine(_dataDir, "files", rel);
 		string api = Path.Combine(_dataDir, "api", rel + ".json");
+		foreach (var kv in fields) {
+			string variant = Path.Combine(_dataDir, "api", rel + "@" + kv.Key + "=" + kv.Value[0] + ".json");
+			if (rel.Length > 0 && kv.Value[0].All(char.IsLetterOrDigit) && File.Exists(variant)) { api = variant; break; }
+		}
 		if (rel.Length > 0 && File.Exists(file)) {
 			content = File.ReadAllBytes(file);
 			type = ContentType(file);
