@@ -32,8 +32,10 @@ public class UILabel : UIWidget, IDumpable
 	bool mShouldBeProcessed = true;
 	Vector2 mSize = Vector2.zero;
 
+	// A prefab's label always has a font; one without gets a shared blank font (as atlases are blank placeholders).
+	static UIFont s_BlankFont;
 	public UIFont font {
-		get { return mFont; }
+		get { return mFont != null ? mFont : ((object)s_BlankFont != null ? s_BlankFont : (s_BlankFont = new UIFont())); }
 		set { if (mFont != value) { mFont = value; Invalidate(); } }
 	}
 
