@@ -23,6 +23,8 @@ public class PanelExistingUser : MonoBehaviour
 	public void Initialize( GameObject seqObj )
 	{
 		_seqObj = seqObj;
+		_tweenPanel.eventReceiver = gameObject;	// as the prefab set it
+		_tweenPanel.callWhenFinished = "TweenEventReceiver";
 		_tweenPanel.Play(true);
 		_isPlayingTween = true;
 

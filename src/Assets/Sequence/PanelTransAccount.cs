@@ -29,6 +29,8 @@ public class PanelTransAccount : MonoBehaviour
 	public void Initialize( GameObject seqObj )
 	{
 		_seqObj = seqObj;
+		_tweenPanel.eventReceiver = _inputID.eventReceiver = _inputPassword.eventReceiver = gameObject;	// as the prefab set them
+		_tweenPanel.callWhenFinished = "TweenEventReceiver"; _inputID.functionName = "SetID"; _inputPassword.functionName = "SetPassword";
 		_id = string.Empty;
 		_password = string.Empty;
 

@@ -91,6 +91,7 @@ public class PanelCommonDialog : MonoBehaviour
 		_destroyOnDismiss = false;
 		_decided = false;
 		_panelTweener = _nullPanel.GetComponent< UITweener >();
+		_panelTweener.eventReceiver = gameObject; _panelTweener.callWhenFinished = "TweenEventReceiver";	// as the prefab set it
 		_texBanner = null;
 		_okButtonTxt = Text.Get( "U_Panel_Common_17" );
 		_cancelButtonTxt = "CANCEL";
