@@ -70,6 +70,7 @@ public class PanelSettings : MonoBehaviour {
 	void Awake()
 	{
 		_panelFacebook = null;
+		FacebookBtn.GetComponent<UIButtonMessage>().target = gameObject;	// as the prefab sets it
 		_bInit = false;
 		_currentVoice = null;
 
