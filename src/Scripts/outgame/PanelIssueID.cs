@@ -23,6 +23,7 @@ public class PanelIssueID : MonoBehaviour
 	void Start ()
 	{
 		_inProgress = false;
+		_firstPass.eventReceiver = _secondPass.eventReceiver = gameObject; _firstPass.functionName = "SetFirstPassword"; _secondPass.functionName = "SetSecondPassword";	// as the prefab sets them
 
 		_txtID.text = Text.Get("PanelIssueID_882");
 		_btnCopyID.isEnabled = false;
