@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.SystemInfo (Unity engine): an Android phone; the device id is stable per data folder.
+// Stand-in for UnityEngine.SystemInfo (Unity engine): an Android phone; the device id is kept in the data folder.
 using System;
 using System.IO;
 
@@ -9,7 +9,9 @@ namespace UnityEngine {
 				string file = Path.Combine(Application.persistentDataPath, "device-id.txt");
 				try {
 					if (File.Exists(file)) return File.ReadAllText(file).Trim();
-					string id = Guid.NewGuid().ToString("N");
+					// Made from the folder's path, so that runs repeat exactly.
+					byte[] hash = System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(Path.GetFullPath(Application.persistentDataPath)));
+					string id = Convert.ToHexString(hash, 0, 16).ToLowerInvariant();
 					Directory.CreateDirectory(Application.persistentDataPath);
 					File.WriteAllText(file, id);
 					return id;
