@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Material and UnityEngine.Shader (Unity engine): named properties kept in dictionaries, no drawing.
+// Stand-in for UnityEngine.Material (Unity engine): named properties kept in a dictionary, no drawing.
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -43,21 +43,5 @@ namespace UnityEngine {
 		public string[] shaderKeywords { get; set; } = new string[0];
 		public void EnableKeyword(string keyword) { if (System.Array.IndexOf(shaderKeywords, keyword) < 0) shaderKeywords = new List<string>(shaderKeywords) { keyword }.ToArray(); }
 		public void DisableKeyword(string keyword) { shaderKeywords = System.Array.FindAll(shaderKeywords, k => k != keyword); }
-	}
-
-	public sealed class Shader : Object {
-		static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
-
-		public static Shader Find(string name) {
-			if (name == null) return null;
-			lock (s_Shaders) {
-				if (!s_Shaders.TryGetValue(name, out Shader s)) s_Shaders[name] = s = new Shader { name = name };
-				return s;
-			}
-		}
-		public static int PropertyToID(string name) { return name == null ? 0 : name.GetHashCode(); }
-		public static void WarmupAllShaders() { }
-		public bool isSupported { get { return true; } }
-		public int renderQueue { get { return 2000; } }
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Mesh (Unity engine): vertex data kept as given.
+// Stand-in for UnityEngine.Mesh and UnityEngine.MeshFilter (Unity engine): vertex data kept as given.
 namespace UnityEngine {
 	public sealed class Mesh : Object {
 		int[] m_Triangles = new int[0];
@@ -22,5 +22,11 @@ namespace UnityEngine {
 		public void MarkDynamic() { }
 		public int[] GetTriangles(int submesh) { return m_Triangles; }
 		public void SetTriangles(int[] triangles, int submesh) { this.triangles = triangles; }
+	}
+
+	public sealed class MeshFilter : Component {
+		Mesh m_Mesh;
+		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
+		public Mesh mesh { get { return m_Mesh ?? (m_Mesh = new Mesh()); } set { m_Mesh = value; } }
 	}
 }

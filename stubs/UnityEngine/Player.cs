@@ -5,11 +5,6 @@ using System.Linq;
 using System.Text;
 
 namespace UnityEngine {
-	// A component that shows text in Player.Dump (a label's text, a sprite's name, an input's value).
-	public interface IDumpable {
-		string DumpText();
-	}
-
 	public static class Player {
 		// Exceptions thrown by game code (Update, coroutines, messages...), as logged.
 		public static readonly List<string> Errors = new List<string>();

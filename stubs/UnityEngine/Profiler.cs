@@ -1,6 +1,5 @@
-// Stand-in for UnityEngine.Profiler and UnityEngine.StackTraceUtility (Unity engine).
+// Stand-in for UnityEngine.Profiler (Unity engine): memory figures from the .NET heap.
 using System;
-using System.Diagnostics;
 
 namespace UnityEngine {
 	public static class Profiler {
@@ -12,10 +11,5 @@ namespace UnityEngine {
 		public static void BeginSample(string name) { }
 		public static void BeginSample(string name, Object targetObject) { }
 		public static void EndSample() { }
-	}
-
-	public static class StackTraceUtility {
-		public static string ExtractStackTrace() { return new StackTrace(1, true).ToString(); }
-		public static string ExtractStringFromException(object exception) { return exception?.ToString() ?? ""; }
 	}
 }

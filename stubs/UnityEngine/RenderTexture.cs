@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.RenderTexture and UnityEngine.Graphics (Unity engine): no drawing happens.
+// Stand-in for UnityEngine.RenderTexture (Unity engine): a size, no drawing.
 namespace UnityEngine {
 	public class RenderTexture : Texture {
 		public RenderTexture(int width, int height, int depth) {
@@ -17,15 +17,5 @@ namespace UnityEngine {
 		public static RenderTexture GetTemporary(int width, int height) { return new RenderTexture(width, height, 0); }
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return new RenderTexture(width, height, depthBuffer); }
 		public static void ReleaseTemporary(RenderTexture temp) { }
-	}
-
-	public static class Graphics {
-		public static void Blit(Texture source, RenderTexture dest) { }
-		public static void Blit(Texture source, RenderTexture dest, Material mat) { }
-		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
-		public static void Blit(Texture source, Material mat) { }
-		public static void Blit(Texture source, Material mat, int pass) { }
-		public static void DrawTexture(Rect screenRect, Texture texture) { }
-		public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Renderer, MeshRenderer, SkinnedMeshRenderer, MeshFilter and LineRenderer (Unity engine): materials and flags, no drawing.
+// Stand-in for UnityEngine.Renderer, MeshRenderer, SkinnedMeshRenderer and LineRenderer (Unity engine): materials and flags, no drawing.
 namespace UnityEngine {
 	public class Renderer : Component {
 		Material[] m_Materials = new Material[0];
@@ -48,12 +48,6 @@ namespace UnityEngine {
 		public bool updateWhenOffscreen { get; set; }
 		public Bounds localBounds { get; set; }
 		public void BakeMesh(Mesh mesh) { }
-	}
-
-	public sealed class MeshFilter : Component {
-		Mesh m_Mesh;
-		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
-		public Mesh mesh { get { return m_Mesh ?? (m_Mesh = new Mesh()); } set { m_Mesh = value; } }
 	}
 
 	public sealed class LineRenderer : Renderer {

@@ -1,0 +1,21 @@
+// Stand-in for UnityEngine.Rigidbody (Unity engine): a body that nothing moves.
+namespace UnityEngine {
+	public class Rigidbody : Component {
+		public bool isKinematic { get; set; }
+		public bool useGravity { get; set; } = true;
+		public float mass { get; set; } = 1f;
+		public float drag { get; set; }
+		public float angularDrag { get; set; } = 0.05f;
+		public Vector3 velocity { get; set; }
+		public Vector3 angularVelocity { get; set; }
+		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
+		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
+		public bool detectCollisions { get; set; } = true;
+		public void AddForce(Vector3 force) { }
+		public void AddTorque(Vector3 torque) { }
+		public void MovePosition(Vector3 position) { transform.position = position; }
+		public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
+		public void Sleep() { }
+		public void WakeUp() { }
+	}
+}
