@@ -10,7 +10,6 @@ using UnityEngine;
 
 public static class NativePlugin
 {
-	static int s_IssuedUUIDs;
 
 	// Keeps the screen awake while true; no screen here.
 	public static void AvoidIdleTimer(bool avoid)
@@ -37,15 +36,17 @@ public static class NativePlugin
 		return true;
 	}
 
-	// Answers (true, uuid) at once. reissue makes a new one. A new UUID depends only on how many this process has
-	// made, so runs from a fresh data folder repeat exactly.
+	// Answers (true, uuid) at once. reissue makes a new one. A new UUID depends only on how many were made for this
+	// data folder (kept beside it), so runs from a fresh data folder repeat exactly and a reissued one differs.
 	public static void GetUUID(bool reissue, Action<bool, string> callback)
 	{
 		string uuid = PlayerPrefs.HasKey("UUID") ? PlayerPrefs.GetString("UUID") : string.Empty;
 		if (reissue || string.IsNullOrEmpty(uuid))
 		{
 			byte[] bytes = new byte[16];
-			new System.Random(0x5EED + s_IssuedUUIDs++).NextBytes(bytes);
+			int issued = PlayerPrefs.GetInt("NativePlugin.IssuedUUIDs", 0);
+			PlayerPrefs.SetInt("NativePlugin.IssuedUUIDs", issued + 1);
+			new System.Random(0x5EED + issued).NextBytes(bytes);
 			bytes[7] = (byte)((bytes[7] & 0x0F) | 0x40);
 			bytes[8] = (byte)((bytes[8] & 0x3F) | 0x80);
 			uuid = new Guid(bytes).ToString();
