@@ -77,6 +77,10 @@ public static class Program
 			Console.WriteLine("scene " + Application.loadedLevelName);
 			Console.Write(Player.Dump());
 			return true;
+		case "load":
+			// What the editor does on opening a scene while the game runs: the debug scenes, which no route reaches.
+			Application.LoadLevel(w[1]);
+			break;
 		case "key":
 			Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]));
 			break;
