@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
 	public class Material : Object {
-		readonly Dictionary<string, object> m_Props = new Dictionary<string, object>();
+		internal readonly Dictionary<string, object> m_Props = new Dictionary<string, object>();
 
 		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source) {

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Renderer, MeshRenderer, SkinnedMeshRenderer, MeshFilter and LineRenderer (Unity engine): materials and flags, no drawing.
 namespace UnityEngine {
-	public class Renderer : Component {
+	public class Renderer : Component, IDumpable {
 		Material[] m_Materials = new Material[0];
 		[System.NonSerialized] bool m_Instanced;
 
@@ -30,6 +30,14 @@ namespace UnityEngine {
 		public Material[] materials {
 			get { Instance(); return (Material[])m_Materials.Clone(); }
 			set { sharedMaterials = value; m_Instanced = true; }
+		}
+		// The screen as text: the texture and the colour given to its material.
+		public string DumpText() {
+			Material m = m_Materials.Length > 0 ? m_Materials[0] : null;
+			if (m == null) return null;
+			string s = m.mainTexture != null ? "texture " + m.mainTexture.name : null;
+			if (m.m_Props.ContainsKey("_Color")) s = (s == null ? "" : s + " ") + "color " + m.color;
+			return s;
 		}
 		void Instance() {
 			if (m_Instanced) return;
