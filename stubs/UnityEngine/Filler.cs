@@ -36,7 +36,7 @@ namespace UnityEngine {
 
 		// Element types Unity serializes in an array or list (which it never leaves null).
 		static bool IsSerializable(Type t) {
-			return IsObjectType(t) || t.IsValueType || t == typeof(string) || t.IsDefined(typeof(SerializableAttribute), false);
+			return typeof(Object).IsAssignableFrom(t) || t.IsValueType || t == typeof(string) || t.IsDefined(typeof(SerializableAttribute), false);
 		}
 
 		internal static void Fill(Component c) {
