@@ -19,6 +19,12 @@ public class UITexture : UIWidget, IDumpable
 		set { mShader = value; mChanged = true; }
 	}
 
+	// A texture widget of a scene draws with a material: one is made when the widget was given none.
+	public override Material material {
+		get { if (mMat == null) mMat = new Material(shader ?? Shader.Find("Unlit/Transparent Colored")) { name = "UITexture" }; return mMat; }
+		set { base.material = value; }
+	}
+
 	public string DumpText() {
 		Texture t = mainTexture;
 		return (t != null) ? "texture " + t.name : null;
