@@ -1,5 +1,5 @@
-// Stand-in for WebViewer (the game's native in-app browser plugin): a web view is an empty object named
-// "WebViewObject"; its URL is recorded in Urls and printed, never loaded.
+// Stand-in for WebViewer (the game's native in-app browser plugin): a web view is an object named
+// "WebViewObject" that shows its URL; the URL is recorded in Urls and printed (again on Reload), never loaded.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -17,6 +17,7 @@ public static class WebViewer
 		Urls.Add(url);
 		Console.WriteLine("[webview] " + url);
 		s_Instance = new GameObject("WebViewObject");
+		s_Instance.AddComponent<WebViewObject>().url = url;
 		return s_Instance;
 	}
 
@@ -34,4 +35,18 @@ public static class WebViewer
 		if (s_Instance != null) UnityEngine.Object.Destroy(s_Instance);
 		s_Instance = null;
 	}
+}
+
+// The web view's object: its page (in the screen dump) and the Reload message that the game sends it.
+public class WebViewObject : MonoBehaviour, IDumpable
+{
+	public string url;
+
+	void Reload()
+	{
+		WebViewer.Urls.Add(url);
+		Console.WriteLine("[webview] reload " + url);
+	}
+
+	public string DumpText() { return url; }
 }
