@@ -15,6 +15,7 @@ public class SampleGUIViewer : MonoBehaviour
 	{
 		_myTrans = gameObject.transform;
 		_uiTex = gameObject.GetComponent<UITexture>();
+		if (_sampleTex.Length == 0) _sampleTex = new Texture2D[] { new Texture2D(640, 960) { name = "sample_gui_01" }, new Texture2D(960, 640) { name = "sample_gui_02" } };	// the scene's sample screens
 
 		_uiTex.material.mainTexture = _sampleTex[_texIndex];
 		_rotAngle = 0;
