@@ -57,6 +57,8 @@ public class CardListItem : MonoBehaviour
 		_txtName.text = ( data._cardName != null ) ? data._cardName : string.Empty;
 		_txtLv.text = "Lv" + card.lv;
 		_txtPrice.text = card.sellPrice.ToString( "#,0" ) + "G";
+		charaParameter param = DataManager.chara.get( card.ID );
+		_txtCost.text = ( param != null ) ? param.cost.ToString() : string.Empty;
 		_newTag.SetActive( card.is_new );
 		_texName = string.Format( "cha_2d_icon_{0:D5}", card.ID );
 	}
@@ -124,6 +126,7 @@ public class CardListItem : MonoBehaviour
 		_partyIdx = idx;
 		bool show = ( type == PartyManager.CharacterType.Party || type == PartyManager.CharacterType.Sub ) && GetCardInfo() != null;
 		_partyTag.SetActive( show );
+		_txtPartyTag.text = string.Empty;
 		if( show ) {
 			string tag = ( type == PartyManager.CharacterType.Party ) ? Text.Get( "Common_Party" ) : Text.Get( "Common_Sub" );
 			_txtPartyTag.text = isMainParty ? NGUIFontColorTag.red + tag + NGUIFontColorTag.close : tag;
