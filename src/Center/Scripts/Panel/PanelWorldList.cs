@@ -100,6 +100,7 @@ public class PanelWorldList : MonoBehaviour
 
         _miniMapTexList = new List<Texture2D>();
         _bannerTexList = new List<Texture2D>();
+        if(_tweenDetail.Length == 0) MakeBookPages();
 
         _nullTabTxt.SetActive(true);
         _nullTabNext.SetActive(false);
@@ -108,6 +109,21 @@ public class PanelWorldList : MonoBehaviour
         {
             _nextWorldIcon[i].SetActive(false);
         }
+    }
+
+    // The prefab's book: three pages (Top, Main, Btm) and two mini maps
+    private void MakeBookPages()
+    {
+        _tweenDetail = new TweenScale[3]; _bannerTex = new UITexture[3]; _homeName = new UILabel[3]; _homeNameShadow = new UILabel[3]; _homeDetail = new UILabel[3]; _nextWorldIcon = new GameObject[3];
+        for(int i = 0;i < 3;i++)
+        {
+            GameObject page = NGUITools.AddChild(_springBook.gameObject); page.name = "_page" + (DetailType)i;
+            _tweenDetail[i] = page.AddComponent<TweenScale>(); _bannerTex[i] = NGUITools.AddChild<UITexture>(page);
+            _homeName[i] = NGUITools.AddChild<UILabel>(page); _homeNameShadow[i] = NGUITools.AddChild<UILabel>(page); _homeDetail[i] = NGUITools.AddChild<UILabel>(page);
+            _homeName[i].name = "_homeName"; _homeNameShadow[i].name = "_homeNameShadow"; _homeDetail[i].name = "_homeDetail"; _nextWorldIcon[i] = NGUITools.AddChild(page); _nextWorldIcon[i].name = "_nextWorldIcon";
+        }
+        _miniMapTex = new UITexture[] { NGUITools.AddChild<UITexture>(_springBook.gameObject), NGUITools.AddChild<UITexture>(_springBook.gameObject) };
+        _tweenMiniMap = new TweenAlpha[] { _miniMapTex[0].gameObject.AddComponent<TweenAlpha>(), _miniMapTex[1].gameObject.AddComponent<TweenAlpha>() };
     }
 
     private void OnEnable()
