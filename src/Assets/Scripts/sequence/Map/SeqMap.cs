@@ -180,6 +180,9 @@ public class SeqMap : MonoBehaviour {
 		_notifyMode = NotifyMode.CheckEntry;
 		_staminaDisp = -1;
 		if (_sideCover.Length == 0) _sideCover = new GameObject[] { NGUITools.AddChild(gameObject), NGUITools.AddChild(gameObject) };	// the scene's two side covers
+		if (XMPPWrapper.inst == null) gameObject.AddComponent<XMPPWrapper>();	// the scene's chat notifier
+		NGUITools.AddChild(gameObject).AddComponent<MapTextureManager>().gameObject.name = "MapTextureManager";	// scene objects the panels find by name
+		NGUITools.AddChild(gameObject).AddComponent<UIRoot>().gameObject.name = "MapBase_Root";
 		
 		ShowDebugMenu();
 	}
