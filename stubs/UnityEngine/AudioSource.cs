@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.AudioSource and UnityEngine.AudioListener (Unity engine): play state and time advancing with
 // simulated time, silent.
 namespace UnityEngine {
-	public sealed class AudioSource : Behaviour {
+	public sealed class AudioSource : Behaviour, IDumpable {
 		[System.NonSerialized] bool m_Playing;
 		[System.NonSerialized] float m_Time, m_Stamp;
 
@@ -42,6 +42,11 @@ namespace UnityEngine {
 		public void Pause() { Advance(); m_Playing = false; }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
+
+		// In Player.Dump: the clip that plays and its volume.
+		public string DumpText() {
+			return isPlaying && clip != null ? "playing " + clip.name + " vol=" + volume.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) : null;
+		}
 
 		void Advance() {
 			float now = Time.time;
