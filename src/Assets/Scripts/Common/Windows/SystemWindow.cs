@@ -190,6 +190,7 @@ public class SystemWindow : MonoBehaviour {
 	{
 		_onShow = true;
 		_callback = elem.callback;
+		_tweenPanel.eventReceiver = gameObject; _tweenPanel.callWhenFinished = "TweenEventReceiver";	// as the prefab set it
 
 		bool showButton = true;
 		if (elem.okButton == null && elem.cancelButton == null)
