@@ -28,6 +28,7 @@ public class AreaIcon : MonoBehaviour
 		_nextIcon = null;
 		_areaInfo = null;
 		_isOpen = false;
+		if (_questNum.transform.parent == transform) _questNum.transform.parent = _nullCounter;	// the prefab's counter holds the number
 	}
 
 	public void Initialize(GameObject parent, daAreaInfo info) {

@@ -47,6 +47,7 @@ public class LandmarkIcon : MonoBehaviour
 		this._dragObj = this._sprite.gameObject.GetComponent<UIDragObject>();
 		this._nextIcon = null;
 		this._nullEventEffect.SetActive(false);
+		if (this._questNum.transform.parent == this.transform) this._questNum.transform.parent = this._nullCounter;	// the prefab's counter holds the number
 	}
 
 	/// <summary>
