@@ -84,6 +84,13 @@ public static class Program
 		case "tap":
 		case "type":
 			GameObject go = w.Length > 1 ? Player.Find(w[1]) : null;
+			// A name with spaces ("HelperInfoItem 00"): words are joined to it while no object has the shorter name.
+			while (go == null && rest != null) {
+				string[] more = rest.Split(new[] { ' ' }, 2);
+				w[1] += " " + more[0];
+				rest = more.Length > 1 ? more[1] : null;
+				go = Player.Find(w[1]);
+			}
 			if (go == null)
 				Console.WriteLine(w[0] + ": no active object " + (w.Length > 1 ? w[1] : ""));
 			else if (w[0] == "tap")
