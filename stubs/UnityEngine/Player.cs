@@ -20,6 +20,7 @@ namespace UnityEngine {
 			Input.Reset();
 			Resources.Reset();
 			Application.Reset(dataPath);
+			lock (AndroidJavaObject.Calls) AndroidJavaObject.Calls.Clear();
 			PlayerPrefs.Reload();
 			lock (Errors) Errors.Clear();
 		}
