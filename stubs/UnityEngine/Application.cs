@@ -12,6 +12,7 @@ namespace UnityEngine {
 
 		// The URLs the game asked to open (nothing is opened).
 		public static readonly List<string> OpenedUrls = new List<string>();
+		// Set by Quit; at the end of that frame the scripts get OnApplicationQuit (the host may then stop).
 		public static bool QuitRequested { get; private set; }
 
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);

@@ -21,6 +21,7 @@ namespace UnityEngine {
 			Resources.Reset();
 			Application.Reset(dataPath);
 			PlayerPrefs.Reload();
+			s_QuitSent = false;
 			lock (Errors) Errors.Clear();
 		}
 
@@ -47,6 +48,22 @@ namespace UnityEngine {
 			Phase(Lifecycle.ProcessDestroys);
 			Phase(Scene.ProcessLoads);
 			Input.EndFrame();
+			if (Application.QuitRequested && !s_QuitSent) {
+				s_QuitSent = true;
+				Phase(() => Broadcast("OnApplicationQuit", null, false));
+			}
+		}
+		static bool s_QuitSent;
+
+		// The app going to the background (true) or coming back (false): OnApplicationPause to every active script.
+		public static void Pause(bool paused) { Phase(() => Broadcast("OnApplicationPause", paused, true)); }
+
+		static void Broadcast(string message, object value, bool hasValue) {
+			foreach (MonoBehaviour mb in Lifecycle.s_Behaviours.ToArray()) {
+				if (mb.m_Destroyed || !mb.m_GameObject.activeInHierarchy) continue;
+				var m = Messages.FindMethod(mb.GetType(), message, value, hasValue);
+				if (m != null) Messages.Invoke(m, mb, value, hasValue);
+			}
 		}
 		// Whatever goes wrong in one phase is logged and recorded; the frame goes on.
 		static void Phase(Action phase) {
