@@ -15,6 +15,8 @@
 //   a string "${name}" becomes the query/form field "name" ("${int:name}" as a number; a member whose field
 //   is absent is left out); "${now}" / "${now+N}" is the current unix time (plus N seconds) as a number;
 //   an object {"$json": X} becomes the JSON text of X as a string (battleInfo.eneset etc.);
+//   an object {"$ints": "name", "size": N, "fill": F} becomes the array of every value of the field "name" as
+//   numbers, filled with F up to N elements (a member holding it is left out when the field is absent);
 //   an array element naming a field that was sent several times (/present/recv?p=1&p=2) is repeated per value.
 // The project copies data/ to ServerData/ beside the built assembly (new GameServer(<bin>/ServerData)).
 using System;
@@ -265,6 +267,15 @@ public class GameServer : IDisposable {
 				obj.Remove("$json");
 				return JsonValue.Create(Transform(inner, multi, field)?.ToJsonString(JsonOptions) ?? "null");
 			}
+			if (obj.ContainsKey("$ints")) {
+				// every value of the field as a number, filled up to "size" with "fill"
+				var list = new JsonArray();
+				if (multi.TryGetValue(obj["$ints"].GetValue<string>(), out var vals))
+					foreach (var v in vals) list.Add(JsonValue.Create(long.TryParse(v, out var n) ? n : 0));
+				int size = obj.ContainsKey("size") ? obj["size"].GetValue<int>() : 0;
+				while (list.Count < size) list.Add(obj["fill"]?.DeepClone());
+				return list;
+			}
 			var result = new JsonObject();
 			foreach (var key in obj.Select(kv => kv.Key).ToList()) {
 				var child = obj[key];
@@ -309,6 +320,7 @@ public class GameServer : IDisposable {
 	}
 
 	static string FieldName(JsonNode node) {
+		if (node is JsonObject o && o.ContainsKey("$ints")) return o["$ints"].GetValue<string>();
 		if (!(node is JsonValue val) || !val.TryGetValue<string>(out var s)) return null;
 		if (!s.StartsWith("${") || !s.EndsWith("}")) return null;
 		string expr = s.Substring(2, s.Length - 3);
