@@ -36,7 +36,7 @@ namespace UnityEngine {
 
 		// Element types Unity serializes in an array or list (which it never leaves null).
 		static bool IsSerializable(Type t) {
-			return IsObjectType(t) || t.IsValueType || t == typeof(string) || t.IsDefined(typeof(SerializableAttribute), false);
+			return typeof(Object).IsAssignableFrom(t) || t.IsValueType || t == typeof(string) || t.IsDefined(typeof(SerializableAttribute), false);
 		}
 
 		internal static void Fill(Component c) {
@@ -61,6 +61,10 @@ namespace UnityEngine {
 			object value = f.GetValue(c);
 			if (ft.IsArray) {
 				if (value == null && ft.GetArrayRank() == 1 && IsSerializable(ft.GetElementType())) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+				// Elements of a serializable class are never null in Unity (an initializer's new T[n] gets n instances).
+				Type et = ft.GetElementType();
+				if (value is Array a && a.Rank == 1 && !et.IsValueType && !IsObjectType(et) && et != typeof(string) && et.IsDefined(typeof(SerializableAttribute), false) && et.GetConstructor(Type.EmptyTypes) != null)
+					for (int i = 0; i < a.Length; i++) if (a.GetValue(i) == null) a.SetValue(Activator.CreateInstance(et), i);
 				return;
 			}
 			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) {
