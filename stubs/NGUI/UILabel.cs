@@ -33,7 +33,8 @@ public class UILabel : UIWidget, IDumpable
 	Vector2 mSize = Vector2.zero;
 
 	public UIFont font {
-		get { return mFont; }
+		// A prefab's label always holds a font; one that was given none measures with a font of its own object.
+		get { if (mFont == null && this != null) mFont = GetComponent<UIFont>() ?? gameObject.AddComponent<UIFont>(); return mFont; }
 		set { if (mFont != value) { mFont = value; Invalidate(); } }
 	}
 
