@@ -81,7 +81,7 @@ namespace UnityEngine {
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(Type type) {
 			Component c = FindComponent(type);
-			if (c == null && m_Prefab && !m_Destroyed && Lifecycle.CanAdd(type) && CalledFromGame()) c = Lifecycle.Add(this, type, true);
+			if (c == null && m_Prefab && !m_Destroyed && Lifecycle.CanAdd(type) && CalledFromGame()) Lifecycle.WakeInstance(c = Lifecycle.Add(this, type, true));
 			return c;
 		}
 		// True when the nearest caller outside the engine stand-in is game code (NGUI and plugin stand-ins look

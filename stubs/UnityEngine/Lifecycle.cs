@@ -53,6 +53,15 @@ namespace UnityEngine {
 			return c;
 		}
 
+		// A script that a prefab instance held woke when the instance was made (active), even where the instance now
+		// sits under an inactive parent: one added later (GetComponent on a prefab instance) wakes the same way.
+		internal static void WakeInstance(Component c) {
+			if (c is MonoBehaviour mb && !mb.m_Awoken && !mb.m_Destroyed && mb.m_GameObject.m_ActiveSelf && mb.m_GameObject.m_InSceneRoot && !mb.m_GameObject.activeInHierarchy) {
+				mb.m_Awoken = true;
+				Messages.CallLifecycle(mb, "Awake");
+			}
+		}
+
 		internal static void Suspend() { s_Suspend++; }
 		internal static void Resume(GameObject go) {
 			if (go != null) s_Queued.Add(go);
