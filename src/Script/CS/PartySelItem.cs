@@ -60,6 +60,23 @@ public class PartySelItem : MonoBehaviour
         _texEmpty = null;
 		_idList = new int[ _iconNum ];
 		_partyIdx = 0;
+		if ( _charaIcon[ 0 ] == null ) MakeSlots();
+	}
+
+	// The prefab's seven character slots (the empty icon hidden) and its two party number labels
+	void MakeSlots()
+	{
+		for ( int i = 0; i < _iconNum; ++i )
+		{
+			GameObject slot = NGUITools.AddChild( gameObject );
+			slot.name = "_slot" + i;
+			_charaIcon[ i ] = NGUITools.AddChild<UITexture>( slot ); _charaIconEmpty[ i ] = NGUITools.AddChild<UISprite>( slot ); _charaPlate[ i ] = NGUITools.AddChild<UISprite>( slot );
+			_charaJob[ i ] = NGUITools.AddChild<UISprite>( slot ); _charaLevel[ i ] = NGUITools.AddChild<UILabel>( slot ); _charaStat[ i ] = NGUITools.AddChild<UILabel>( slot );
+			_charaIconEmpty[ i ].gameObject.SetActive( false );
+			_charaIcon[ i ].name = "_charaIcon"; _charaIconEmpty[ i ].name = "_charaIconEmpty"; _charaPlate[ i ].name = "_charaPlate"; _charaJob[ i ].name = "_charaJob"; _charaLevel[ i ].name = "_charaLevel"; _charaStat[ i ].name = "_charaStat";
+		}
+		if ( _txtPartyNo.Length == 0 ) _txtPartyNo = new UILabel[] { NGUITools.AddChild<UILabel>( gameObject ), NGUITools.AddChild<UILabel>( gameObject ) };
+		_txtPartyNo[ 0 ].name = _txtPartyNo[ 1 ].name = "_txtPartyNo";
 	}
 
 	void OnDestroy()
