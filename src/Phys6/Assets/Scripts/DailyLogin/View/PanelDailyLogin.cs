@@ -70,6 +70,7 @@ public class PanelDailyLogin : MonoBehaviour
         _reqCreateList = false;
 
         _treasureList = new List<DailyLoginBox>();
+        _tweener.eventReceiver = gameObject; _tweener.callWhenFinished = "TweenEventReceiver";	// as the prefab set it
         created = 0;
         countdown = 0.2f;
 
