@@ -25,7 +25,8 @@ public class UIImageButton : MonoBehaviour
 	}
 
 	protected virtual void OnEnable() {
-		if (target == null) target = NGUITools.FindInChildren<UISprite>(gameObject);
+		// A prefab's image button always shows a sprite: one made without gets its own.
+		if (target == null) target = NGUITools.FindInChildren<UISprite>(gameObject) ?? gameObject.AddComponent<UISprite>();
 		UpdateImage();
 	}
 
