@@ -101,6 +101,7 @@ public class PanelWorldList : MonoBehaviour
         _miniMapTexList = new List<Texture2D>();
         _bannerTexList = new List<Texture2D>();
         if(_tweenDetail.Length == 0) MakeBookPages();
+        if(_springBook.eventReceiver == null) { _springBook.eventReceiver = gameObject; _springBook.callWhenFinished = "FinishSpringBook"; }
 
         _nullTabTxt.SetActive(true);
         _nullTabNext.SetActive(false);
@@ -120,9 +121,10 @@ public class PanelWorldList : MonoBehaviour
             GameObject page = NGUITools.AddChild(_springBook.gameObject); page.name = "_page" + (DetailType)i;
             _tweenDetail[i] = page.AddComponent<TweenScale>(); _bannerTex[i] = NGUITools.AddChild<UITexture>(page);
             _homeName[i] = NGUITools.AddChild<UILabel>(page); _homeNameShadow[i] = NGUITools.AddChild<UILabel>(page); _homeDetail[i] = NGUITools.AddChild<UILabel>(page);
-            _homeName[i].name = "_homeName"; _homeNameShadow[i].name = "_homeNameShadow"; _homeDetail[i].name = "_homeDetail"; _nextWorldIcon[i] = NGUITools.AddChild(page); _nextWorldIcon[i].name = "_nextWorldIcon";
+            _homeName[i].name = "_homeName"; _homeNameShadow[i].name = "_homeNameShadow"; _homeDetail[i].name = "_homeDetail"; _bannerTex[i].name = "_bannerTex"; _nextWorldIcon[i] = NGUITools.AddChild(page); _nextWorldIcon[i].name = "_nextWorldIcon";
         }
         _miniMapTex = new UITexture[] { NGUITools.AddChild<UITexture>(_springBook.gameObject), NGUITools.AddChild<UITexture>(_springBook.gameObject) };
+        _miniMapTex[0].name = _miniMapTex[1].name = "_miniMapTex";
         _tweenMiniMap = new TweenAlpha[] { _miniMapTex[0].gameObject.AddComponent<TweenAlpha>(), _miniMapTex[1].gameObject.AddComponent<TweenAlpha>() };
     }
 
