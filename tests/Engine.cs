@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using UnityEngine;
 
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+// Tests that drive the engine in this process share its statics: they run one at a time in the collection "Engine";
+// the host runs are processes of their own and run beside them.
+[assembly: Xunit.CollectionBehavior(MaxParallelThreads = 4)]
 
 // Starts the engine stand-in afresh for a test: no objects, time at zero, an empty data folder.
 static class Engine

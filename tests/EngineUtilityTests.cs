@@ -3,6 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
+[Xunit.Collection("Engine")]
 public class EngineUtilityTests
 {
 	[Fact]
@@ -90,6 +91,7 @@ public class EngineUtilityTests
 	}
 }
 
+[Xunit.Collection("Engine")]
 public class GameUtilityTests
 {
 	[Fact]

@@ -2,6 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
+[Xunit.Collection("Engine")]
 public class TextTests
 {
 	[Fact]

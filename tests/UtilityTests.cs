@@ -1,6 +1,7 @@
 using System;
 using Xunit;
 
+[Xunit.Collection("Engine")]
 public class UtilityTests
 {
 	[Fact]
