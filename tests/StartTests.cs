@@ -13,6 +13,7 @@ public class StartTests
 		string screen = Host.Run(Title + "dump");
 		Assert.Contains("scene TitleTop", screen);
 		Assert.Contains("_txtVersion  ver 2.0.20", screen);
+		Assert.DoesNotContain("_nullDebugButtons", screen);
 		Assert.DoesNotContain("Exception", screen);
 	}
 
