@@ -64,7 +64,10 @@ namespace UnityEngine {
 				// Elements of a serializable class are never null in Unity (an initializer's new T[n] gets n instances).
 				Type et = ft.GetElementType();
 				if (value is Array a && a.Rank == 1 && !et.IsValueType && !IsObjectType(et) && et != typeof(string) && et.IsDefined(typeof(SerializableAttribute), false) && et.GetConstructor(Type.EmptyTypes) != null)
-					for (int i = 0; i < a.Length; i++) if (a.GetValue(i) == null) a.SetValue(Activator.CreateInstance(et), i);
+					for (int i = 0; i < a.Length; i++) {
+						if (a.GetValue(i) == null) a.SetValue(Activator.CreateInstance(et), i);
+						FillPlain(c, a.GetValue(i));
+					}
 				return;
 			}
 			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) {
@@ -87,6 +90,17 @@ namespace UnityEngine {
 			if (!Lifecycle.CanAdd(ft) || s_Filling.Contains(ft) || s_Depth >= MaxDepth) return;
 			GameObject child = NewChild(c, f.Name);
 			f.SetValue(c, Lifecycle.Add(child, ft, true));
+		}
+
+		// The object fields of a serializable class's instance held by a component: children of the component's object.
+		static void FillPlain(Component c, object o) {
+			foreach (FieldInfo f in o.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+				if (!IsSerialized(f) || s_Made >= MaxObjects || Object.Alive(f.GetValue(o) as Object)) continue;
+				if (f.FieldType == typeof(GameObject)) f.SetValue(o, NewChild(c, f.Name));
+				else if (f.FieldType == typeof(Transform)) f.SetValue(o, NewChild(c, f.Name).transform);
+				else if (typeof(Component).IsAssignableFrom(f.FieldType) && Lifecycle.CanAdd(f.FieldType) && !s_Filling.Contains(f.FieldType) && s_Depth < MaxDepth)
+					f.SetValue(o, Lifecycle.Add(NewChild(c, f.Name), f.FieldType, true));
+			}
 		}
 
 		static GameObject NewChild(Component owner, string name) {
