@@ -75,7 +75,8 @@ namespace UnityEngine {
 		}
 		public Component AddComponent(Type componentType) {
 			if (m_Destroyed) return null;
-			return Lifecycle.Add(this, componentType, m_Prefab);
+			// As in Unity, an added component holds only what its own code gives it (no scene or prefab contents).
+			return Lifecycle.Add(this, componentType, false);
 		}
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }

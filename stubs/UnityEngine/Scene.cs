@@ -90,7 +90,7 @@ namespace UnityEngine {
 			if (root == null) return;
 			var rootObject = new GameObject(root.Name);
 			rootObject.m_Prefab = true;
-			rootObject.AddComponent(root);
+			Lifecycle.Add(rootObject, root, true);
 		}
 	}
 }
