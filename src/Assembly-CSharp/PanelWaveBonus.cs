@@ -56,6 +56,7 @@ public class PanelWaveBonus : MonoBehaviour
 
 	private void Awake()
 	{
+		if (_drumObject.Length == 0) { _drumObject = new GameObject[] { NGUITools.AddChild<UISprite>(gameObject).gameObject, NGUITools.AddChild<UISprite>(gameObject).gameObject, NGUITools.AddChild<UISprite>(gameObject).gameObject }; }	// the prefab's three drums
 		_flagList = BattleManager.Get().GetActiveManaList(false);
 		_flagList.Add(ELEMENT_TYPE.MAX);
 		_forceStop = true;

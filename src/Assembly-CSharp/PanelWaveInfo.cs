@@ -19,6 +19,8 @@ public class PanelWaveInfo : MonoBehaviour
 	private void Awake()
 	{
 		_myAnim = base.animation;
+		if (_digit2Num.Length == 0) { _digit2Num = new UISprite[] { NGUITools.AddChild<UISprite>(base.gameObject), NGUITools.AddChild<UISprite>(base.gameObject) }; }	// the prefab's two-digit sprites
+		if (_digit2Max.Length == 0) { _digit2Max = new UISprite[] { NGUITools.AddChild<UISprite>(base.gameObject), NGUITools.AddChild<UISprite>(base.gameObject) }; }
 		_deleteFlag = false;
 	}
 

@@ -146,6 +146,8 @@ public class BattleManager : MonoBehaviour
 
   protected virtual void Awake()
 	{
+    // the scene's groups and managers (the scene held them)
+    foreach( string g in new string[]{ "Group_Chara", "Group_Enemy", "Group_Bullet", "Group_Other", "Group_Effect" } ){ if( null == GameObject.Find( g ) ){ new GameObject( g ); } }
     _Group_Chara = GameObject.Find("Group_Chara").transform;
     _Group_Enemy = GameObject.Find("Group_Enemy").transform;
     _Group_Bullet = GameObject.Find("Group_Bullet").transform;
@@ -192,6 +194,7 @@ public class BattleManager : MonoBehaviour
     if( _DataManager_battle.getBattleMode() == BattleMode.RaidBoss ){
       _limitTime = _DataManager_battle.timeLimit;
     }
+    if( null == EnemyManager.Get() ){ GetComponent<CameraManager>(); GetComponent<BattleEffectManager>(); GetComponent<GroundManager>(); GetComponent<PlayerManager>(); DestroyImmediate( GetComponent<EnemyManager>()._waveBonus.gameObject ); GetComponent<InterfaceManager>(); }
   }
   public static BattleManager Get()
   {

@@ -29,6 +29,8 @@ public class PanelManaGage : MonoBehaviour {
 
 
 	void Awake(){
+		if( _nullManaPos.Length == 0 ){ _nullManaPos = new Transform[10];	// the gauge's slots (the prefab held them)
+			for( int i=0 ; i<_nullManaPos.Length ; i++){ _nullManaPos[i] = NGUITools.AddChild( gameObject ).transform; _nullManaPos[i].localPosition = new Vector3( 0f, -60f*i, 0f ); } }
 
 		// ゲージ配列の取得
 		Vector3 topPos = _nullManaPos[0].position;

@@ -490,13 +490,13 @@ public class CharacterFactory : MonoBehaviour
 	{
 		string main_str = type == eCharaType.PLAYER ? "r_weapon_pos$" : "l_weapon_pos$";
 		Transform modelWeaponNode = getNodeFromName(main_str,trans);
-		return modelWeaponNode;
+		return modelWeaponNode ?? trans;	// a model without weapon bones holds it at its root
 	}
 	public static Transform getSubWeaponNode(eCharaType type , Transform trans)
 	{
 		string main_str = type == eCharaType.PLAYER ? "l_weapon_pos$" : "r_weapon_pos$";
 		Transform modelWeaponNode = getNodeFromName(main_str,trans);
-		return modelWeaponNode;
+		return modelWeaponNode ?? trans;	// a model without weapon bones holds it at its root
 	}
 	//まさに再帰
 	public static Transform getNodeFromName(string match_str , Transform trans)

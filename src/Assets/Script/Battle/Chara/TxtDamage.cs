@@ -35,6 +35,7 @@ public class TxtDamage : MonoBehaviour {
 		_scale = 1.0f;
 		_moveType = eMoveType.Normal;
         gameObject.SetActive(false);
+		if (_dispTime <= 0.0f) { _dispTime = 1.0f; }	// the prefab's display time
     }
 
     void Update() {

@@ -52,7 +52,7 @@ public class bhSkillCheck : baseBehavior
 		else
 		{
 			// 最初の５秒経たないとスキルを使わない
-			if (_battleManager.GetBattleTime() < 5f)
+			if (_pvpEnemyManager == null || _battleManager.GetBattleTime() < 5f)	// no mana pool for quest enemies
 			{
 				return false;
 			}
