@@ -130,6 +130,8 @@ namespace UnityEngine {
 				if (!includeInactive && !go.m_ActiveChain) continue;
 				result.AddRange(go.GetComponents(type));
 			}
+			// As with GetComponentInChildren: the prefab would have held one.
+			if (result.Count == 0 && m_Prefab && !m_Destroyed && (includeInactive || m_ActiveChain) && Lifecycle.CanAdd(type) && CalledFromGame()) result.Add(Lifecycle.Add(this, type, true));
 			return result.ToArray();
 		}
 		// True when the root of this object is in the scene (templates are not).
