@@ -93,6 +93,8 @@ public class PanelBattleGUI : MonoBehaviour
 	public void Awake()
 	{
 		_txtWaveInfo.text = " ";
+		if (_treasurePos.Length == 0) { _treasurePos = new Transform[4];	// the four treasure slots of the HUD (the scene held them)
+			for (int i = 0; i < _treasurePos.Length; i++) { _treasurePos[i] = NGUITools.AddChild(_nullTreasure).transform; _treasurePos[i].localPosition = new Vector3(-300f + 60f * i, 280f, 0f); } }
 		_autolabel.text = Text.Get("BattleParam_104");
 		_battlelabel.text = Text.Get("BattleParam_105");
 

@@ -384,6 +384,11 @@ public class CharaBehavior : MonoBehaviour {
 
 	public virtual void FixedUpdate() {
 		BattleManager.eBattleSeq battleSeq = _battleManager.GetBattleSequence();
+		if(!IsAlive() && _isActive && battleSeq == BattleManager.eBattleSeq.Battle && !isResurrecting()) {	// defeated: the dead motion, then off the field
+			if(_state != eCharaState.Dead) { SetState(eCharaState.Dead); ExecDeadBonus(); }
+			else if(!isStatePlaying(eCharaState.Dead)) { _battleManager.deleteCharaBehavior(this, false); }
+			return;
+		}
 		if(battleSeq == BattleManager.eBattleSeq.Battle &&
 		   (_charaStatus.isStop() || _charaStatus.isSteelGuard() || isMutating() || isResurrecting() || isThrown())) {
 			// AI処理を止める
