@@ -90,6 +90,17 @@ public class PanelResultWin : MonoBehaviour
 
     private void Awake()
     {
+        if (this._nullWinPlate.Length == 0)	// the prefab's logo plates (en, fr), result panels and the three bonus marks
+        {
+            GameObject g = gameObject;
+            this._nullWinPlate = new GameObject[] { NGUITools.AddChild(g), NGUITools.AddChild(g) };
+            this._nullResultPanel = new GameObject[] { NGUITools.AddChild(g), NGUITools.AddChild(g) };
+            this._LogoAnimation = new Animation[] { NGUITools.AddChild<Animation>(g), NGUITools.AddChild<Animation>(g) };
+            this._bonusObjectOn = new GameObject[] { NGUITools.AddChild(g), NGUITools.AddChild(g), NGUITools.AddChild(g) };
+            this._bonusObjectOff = new GameObject[] { NGUITools.AddChild(g), NGUITools.AddChild(g), NGUITools.AddChild(g) };
+            this._bonusTitle = new UISprite[] { NGUITools.AddChild<UISprite>(g), NGUITools.AddChild<UISprite>(g), NGUITools.AddChild<UISprite>(g) };
+            this._bonusTweener = new UITweener[] { NGUITools.AddChild<TweenScale>(g), NGUITools.AddChild<TweenScale>(g), NGUITools.AddChild<TweenScale>(g) };
+        }
         for (int i = 0; i < this._nullWinPlate.Length; i++)
         {
             this._nullWinPlate[i].SetActive(false);
