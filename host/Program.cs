@@ -77,6 +77,10 @@ public static class Program
 			Console.WriteLine("scene " + Application.loadedLevelName);
 			Console.Write(Player.Dump());
 			return true;
+		case "load":
+			// Loads a scene that no code of the game loads, as the editor can (the data of the running game stays).
+			Application.LoadLevel(w[1]);
+			break;
 		case "key":
 			Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]));
 			break;
