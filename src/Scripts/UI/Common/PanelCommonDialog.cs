@@ -90,6 +90,7 @@ public class PanelCommonDialog : MonoBehaviour
 	{
 		_destroyOnDismiss = false;
 		_decided = false;
+		for( int i = _titleBaseItems.Length; i < 3; i++ ) { System.Array.Resize( ref _titleBaseItems, i + 1 ); _titleBaseItems[i] = NGUITools.AddChild( _nullTitleBase.gameObject ).transform; }	// the title bar and its two ends, as the prefab held them
 		_panelTweener = _nullPanel.GetComponent< UITweener >();
 		_panelTweener.eventReceiver = gameObject; _panelTweener.callWhenFinished = "TweenEventReceiver";	// as the prefab set it
 		_texBanner = null;
