@@ -20,7 +20,7 @@ public class PanelFriendNotice : MonoBehaviour
 	void Awake () {
 		_isPanelIn = true;
 		
-		_myTweener = GetComponent<UITweener>();
+		_myTweener = GetComponent<UITweener>(); _myTweener.eventReceiver = gameObject; _myTweener.callWhenFinished = "TweenEventReceiver"; // the prefab's tween reports to the page
 		_btnAcceptAll.isEnabled = false;
 		_btnRejectAll.isEnabled = false;
 		_adjustBtnFlg = false;

@@ -17,7 +17,7 @@ public class PanelFriendSearch : MonoBehaviour
 	
 	void Awake () {
 		_isPanelIn = true;
-		_myTweener = GetComponent<UITweener>();
+		_myTweener = GetComponent<UITweener>(); _myTweener.eventReceiver = gameObject; _myTweener.callWhenFinished = "TweenEventReceiver"; _inputID.eventReceiver = gameObject; // the prefab's tween and input report to the page
 		bool useSearchID = DataManager.gameinfo.settings.review;
 	}
 	

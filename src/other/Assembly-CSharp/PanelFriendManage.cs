@@ -25,7 +25,7 @@ public class PanelFriendManage : MonoBehaviour
 	private void Awake()
 	{
 		_isPanelIn = true;
-		_myTweener = GetComponent<UITweener>();
+		_myTweener = GetComponent<UITweener>(); _myTweener.eventReceiver = gameObject; _myTweener.callWhenFinished = "TweenEventReceiver"; // the prefab's tween reports to the page
 		_apSendAll.isEnabled = false;
 		_apGetAll.isEnabled = false;
 	}

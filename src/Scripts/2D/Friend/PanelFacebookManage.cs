@@ -41,7 +41,7 @@ public class PanelFacebookManage : MonoBehaviour
 	void Awake()
 	{
 		_isPanelIn = true;
-		_myTweener = GetComponent<UITweener>();
+		_myTweener = GetComponent<UITweener>(); _myTweener.eventReceiver = gameObject; _myTweener.callWhenFinished = "TweenEventReceiver"; // the prefab's tween reports to the page
 	}
 	
 	public void Initialize()

@@ -89,6 +89,12 @@ public class FriendListItem : MonoBehaviour {
 		_myInfo = info;
 		_eventReciever = owner;
 		_apFriend = apfriend;
+		if (_buttons.Length == 0) { // the prefab's buttons: 0 remove/accept, 1 reject; the AP prefab adds 2 send AP, 3 get AP
+			_buttons = new GameObject[apfriend ? 4 : 2]; _buttonLabel = new UILabel[apfriend ? 3 : 2];
+			for (int i = 0; i < _buttons.Length; i++) { _buttons[i] = NGUITools.AddChild(gameObject); _buttons[i].name = "_buttons" + i; }
+			for (int i = 0; i < _buttonLabel.Length; i++) _buttonLabel[i] = NGUITools.AddChild<UILabel>(_buttons[apfriend && i > 0 ? i + 1 : i]);
+			if (apfriend) _APButtons = new UIButton[] { _buttons[2].AddComponent<UIButton>(), _buttons[3].AddComponent<UIButton>() };
+		}
 		if(_apFriend){
 			_APButtons[0].isEnabled = true;
 			_APButtons[1].isEnabled = true;
