@@ -9,6 +9,7 @@ public class TweenScalePrompt : MonoBehaviour
 
 	private void Awake()
 	{
+		TweenScale tween = GetComponent<TweenScale>(); tween.from = Vector3.zero; tween.eventReceiver = gameObject; tween.callWhenFinished = "TweenCallback"; tween.enabled = false; // the prefab's scale tween reports to the prompt
 		GetComponent<UITweener>().gameObject.SetActive(value: true);
 	}
 

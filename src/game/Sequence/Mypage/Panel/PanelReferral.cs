@@ -41,6 +41,7 @@ public class PanelReferral : MonoBehaviour
         _isReferralListActive = false;
         _isPanelIn = false;
         _myTweener = GetComponent<UITweener>();
+        _referalList.SetActive(false); _blackLayer.SetActive(false); _panelReferAFriend.gameObject.SetActive(false); // hidden in the prefab until opened
     }
 
     private void UpdateReferrerUIInfo()

@@ -28,6 +28,13 @@ public class PannelReferAFriend : MonoBehaviour
         }
     }
 
+    private void Awake()
+    {
+        // as the prefab holds them: the prompts with their scripts, hidden with the touch block until pushed
+        _referAFriendInput.GetComponent<PromptEnterCode>(); _promptConfirmAFriend.GetComponent<PromptConfirmFriend>();
+        _touchBlock.SetActive(false); _referAFriendInput.SetActive(false); _promptConfirmAFriend.SetActive(false);
+    }
+
     private void ReferralFinishedProgram()
     {
         this.gameObject.SetActive(false);
