@@ -26,6 +26,7 @@ public class PanelDisplayProfile : MonoBehaviour
 	void Awake()
 	{
 		_isGenerated = false;
+		_myTweener.eventReceiver = gameObject; _myTweener.callWhenFinished = "TweenEventReceiver"; _inputID.eventReceiver = gameObject; // the prefab's tween and input report to the panel
 	}
 	
 	//UI演出呼び出し用関数
