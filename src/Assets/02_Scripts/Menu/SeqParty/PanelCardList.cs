@@ -294,6 +294,7 @@ public class PanelCardList : MonoBehaviour
 			break;
 		case PartyManager.ListType.Compose_Base:
 			SoundManager.GetSePlayer().PlaySE( "SE_FIX" );
+			_partyManager.ChangeTypeCompose( card, PartyManager.ComposeType.Base );
 			_seqObj.SendMessage( "SetBaseCharacter", card, SendMessageOptions.DontRequireReceiver );
 			break;
 		case PartyManager.ListType.Compose_Resource:
