@@ -69,6 +69,9 @@ public class PanelCardList : MonoBehaviour
 		case PartyManager.ListType.Party_Other:
 			members = _partyManager.GetOtherMember( partyIdx, sort, filter );
 			break;
+		case PartyManager.ListType.Party_Select:
+			members = _partyManager.GetPartySelectMember( partyIdx, sort, filter );
+			break;
 		case PartyManager.ListType.Compose_Base:
 			members = _partyManager.GetComposeBaseList( sort, filter );
 			break;
@@ -81,6 +84,9 @@ public class PanelCardList : MonoBehaviour
 		}
 
 		GameObject prefab = Resources.Load( "2D/Prefab/Party/CardListItem" ) as GameObject;
+		if( members == null ) {
+			members = new List<PartyManager.MemberData>();	// the managers answer null for an empty list
+		}
 		for( int i = 0 ; i < members.Count ; ++i ) {
 			GameObject obj = NGUITools.AddChild( _listRoot.gameObject, prefab );
 			obj.name = string.Format( "CardListItem_{0:D3}", i );
