@@ -77,6 +77,10 @@ public static class Program
 			Console.WriteLine("scene " + Application.loadedLevelName);
 			Console.Write(Player.Dump());
 			return true;
+		case "screentap":
+			// A touch on the screen as the gesture plugin reports it (result, reveal and drama screens wait on it).
+			FingerGestures.RaiseTap(0, new Vector2(Screen.width / 2f, Screen.height / 2f));
+			break;
 		case "key":
 			Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]));
 			break;
