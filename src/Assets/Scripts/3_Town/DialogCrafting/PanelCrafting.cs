@@ -116,6 +116,7 @@ public class PanelCrafting : MonoBehaviour
 		if(_nullCommonDialog == null)
 		{
 			_nullCommonDialog = GameObject.Find("Null_CommonDialog");
+			if(_nullCommonDialog == null) _nullCommonDialog = GameObject.Find("_nullCommonDialog");	// the map scene's dialog node, as the scene stand-in names it
 		}
 	}
 
@@ -176,6 +177,7 @@ public class PanelCrafting : MonoBehaviour
 
 	public void Initialize(int areaID, int townID)
 	{
+		if(_gageVal.Length == 0) { _gageAtk = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform); _gageCritical = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform); _gageGuard = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform); _gageVal = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild<UILabel>(gameObject)); }	// the prefab's three gauges (max, up, current) and values
 		if(_mapTexManager == null)
 		{
 			GameObject managerObj = GameObject.Find("MapTextureManager");

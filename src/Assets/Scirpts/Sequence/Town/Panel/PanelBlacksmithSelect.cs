@@ -162,6 +162,7 @@ public class PanelBlacksmithSelect : MonoBehaviour
 			if (obj != null)
 			{
 				//オブジェクトのスクリプト取得
+				obj.name = "CraftCharaItem_" + _craftCharaList.Count;
 				CraftCharaItem item = obj.GetComponent<CraftCharaItem>();
 
                 daCraftingWeapon wepClass = DataManager.craftingInfo.GetWeaponByWeaponID(craftingID);
