@@ -94,6 +94,7 @@ public class SeqIntro : MonoBehaviour
 		// LOAD DRAMA DATA
 		switch( Text.Language )
 		{
+			case Language.ENGLISH:
 			case Language.JAPANESE:
 				_dramaTxt = Resources.Load("Data/Drama/main0-Av01") as TextAsset;
 				break;
