@@ -25,6 +25,8 @@ namespace UnityEngine {
 		// Unity's GameObject.Find: an active object by name, or by a path "a/b/c" from a root object.
 		internal static GameObject Find(string name) {
 			if (string.IsNullOrEmpty(name)) return null;
+			// "PATH/.." names the parent of the active object at PATH (the dialog whose panel is shown)
+			if (name.EndsWith("/..")) { GameObject child = Find(name.Substring(0, name.Length - 3)); return child != null && child.transform.parent != null ? child.transform.parent.gameObject : null; }
 			if (name.IndexOf('/') < 0) return AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 			string path = name.TrimStart('/');
 			int cut = path.IndexOf('/');
