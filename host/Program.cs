@@ -81,6 +81,10 @@ public static class Program
 			// What the editor does on opening a scene while the game runs: the debug scenes, which no route reaches.
 			Application.LoadLevel(w[1]);
 			break;
+		case "screentap":
+			// A touch on the screen as the gesture plugin reports it (result, reveal and drama screens wait on it).
+			FingerGestures.RaiseTap(0, new Vector2(Screen.width / 2f, Screen.height / 2f));
+			break;
 		case "key":
 			Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]));
 			break;
