@@ -41,6 +41,7 @@ public class PanelCraftingDialog : MonoBehaviour
 	private void Awake()
 	{
 		_isPlayingTween = false;
+		_tweener.eventReceiver = gameObject; _tweener.callWhenFinished = "TweenEventReceiver";	// as the prefab set it
 	}
 
 	public void Initialize(int weaponID, int itemcount, int countNeeded, MapTextureManager manager, bool isFinished, System.Action<bool> callback)

@@ -21,6 +21,7 @@ public class PanelBlacksmithSelect : MonoBehaviour
 	
 	private void Start()
 	{
+		_tweener.eventReceiver = gameObject; _tweener.callWhenFinished = "TweenEventReceiver";	// as the prefab set it
 	}
 
 	private void Update()
