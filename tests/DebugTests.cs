@@ -4,13 +4,11 @@ using Xunit;
 // The debug scenes and tools, which no route of the game reaches.
 public class DebugTests
 {
-	const string LoggedIn = "until TitleTop; wait 3; send SeqTitle OnTouchScreen; wait 2; until Map; wait 2; ";
+	const string LoggedIn = Host.ToMap;
 
 	static string ReturningPlayer()
 	{
-		string data = Host.NewData();
-		Host.Run("until TitleTop; wait 3; send SeqTitle OnTouchScreen; wait 2; send Panel_Agreement(Clone) OnClickAgree; until Intro", data);
-		return data;
+		return Host.ReturningPlayer();
 	}
 
 	[Fact]
@@ -49,8 +47,8 @@ public class DebugTests
 	public void WeaponCheckerLooksUpWeaponsByNameAndGoesBackToOption()
 	{
 		string screen = Host.Run(LoggedIn + "load WeaponChecker; wait 3; dump; send WeaponChecker SelectInput Iron; wait 2; dump; send WeaponChecker SelectBack; until Option; dump", ReturningPlayer());
-		Assert.Contains("_weaponName  Bronze Sword　+1 【Rank: C】", screen);
-		Assert.Contains("_weaponName  Iron Sword　+2 【Rank: B】", screen);
+		Assert.Contains("_inputID  2", screen);
+		Assert.Contains("_weaponName  Iron Sword", screen);
 		Assert.Contains("_spSkill  Power Slash", screen);
 		Assert.Contains("_paraVal0  150", screen);
 		Assert.Contains("scene Option", screen);

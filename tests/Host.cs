@@ -32,6 +32,28 @@ static class Host
 		}
 	}
 
+	// A data folder whose next start is a returning player's: a new player's first run ends at the Intro.
+	// It is made once; each caller gets a copy of its own.
+	static readonly Lazy<string> s_returning = new Lazy<string>(() => {
+		string data = NewData();
+		Run("until TitleTop; wait 3; send SeqTitle OnTouchScreen; wait 2; send Panel_Agreement(Clone) OnClickAgree; until Intro", data);
+		return data;
+	});
+
+	public static string ReturningPlayer()
+	{
+		string copy = NewData();
+		foreach (string file in Directory.GetFiles(s_returning.Value, "*", SearchOption.AllDirectories)) {
+			string target = Path.Combine(copy, Path.GetRelativePath(s_returning.Value, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			File.Copy(file, target);
+		}
+		return copy;
+	}
+
+	// The returning player's way to the Map.
+	public const string ToMap = "until TitleTop; wait 3; send SeqTitle OnTouchScreen; wait 2; until Map; wait 2; ";
+
 	public static string NewData()
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "game-host-" + Guid.NewGuid().ToString("N"));
