@@ -19,6 +19,7 @@ public class PanelQuestDigest : MonoBehaviour
     {
         _questIcons = new List<QuestDigestItem>();
         _dragCollider = _listGrid.GetComponent<Collider>() as BoxCollider;
+        if (_dragCollider == null) _dragCollider = _listGrid.gameObject.AddComponent<BoxCollider>();   // the prefab's drag area
     }
 
 
