@@ -196,6 +196,7 @@ public class TargetIcon : MonoBehaviour
 		if (_targetInfo == null) {
 			_targetInfo		= NGUITools.AddChild(gameObject, Resources.Load("2D/Prefab/Map/TargetInfo") as GameObject);
 			_targetInfo.name= "TargetInfo";
+			if (_targetInfo.GetComponentsInChildren<UILabel>(true).Length == 0) NGUITools.AddChild<UILabel>(_targetInfo).name = "_stamina";	// the prefab's AP label
 		} else {
 			// 現在アニメーションを止める
 			_targetInfo.gameObject.SampleAnimation(_targetInfo.gameObject.animation.clip, 0f);
