@@ -265,7 +265,8 @@ public class PanelTown : MonoBehaviour
 			_texBG.mainTexture = null;
 		}
 		_nullPanel.SetActive( false );
-		_state = LandmarkState.Max;
+		// leaving the town (destroy): the map waits for the out animation, which has none here, to end
+		_state = destroy ? LandmarkState.PlayingEffects : LandmarkState.Max;
 	}
 
 	public void HidePlaceName( bool hide )
