@@ -177,6 +177,7 @@ public class AreaIcon : MonoBehaviour
 
 	private void SetKeyIcon(int rank) {
 		GameObject cap = NGUITools.AddChild(_btnIcon.gameObject, Resources.Load("2D/Prefab/Map/Null_CapIcon") as GameObject);
+		if (cap.GetComponentsInChildren<UILabel>(true).Length == 0) NGUITools.AddChild<UILabel>(cap).name = "_rank";	// the prefab's rank label
 		UILabel[] texts = cap.GetComponentsInChildren<UILabel>(true);
 		texts[0].text = rank.ToString();
 		Vector3 iconPos = _sprite.transform.localPosition;
