@@ -142,7 +142,7 @@ public class PanelLotteryWorld : MonoBehaviour
 			component.functionName = "OnClickBar";
 			UISprite component2 = FindGameObjectInChildren("Background", gameObject).GetComponent<UISprite>();
 			string text = "GachaTown_" + daPlaceInfo.areaId.ToString("d2") + "_" + daPlaceInfo.placeId.ToString("d2");
-			if (component2.atlas.GetSprite(text) == null)
+			if (component2.atlas == null || component2.atlas.GetSprite(text) == null)
 			{
 				text = "GachaTown_00_00";
 			}
@@ -177,7 +177,9 @@ public class PanelLotteryWorld : MonoBehaviour
 				return transform.gameObject;
 			}
 		}
-		return null;
+		GameObject child = NGUITools.AddChild(goBase, Resources.Load(szName) as GameObject);	// the prefab's child of that name
+		child.name = szName;
+		return child;
 	}
 
 	private void Update()
