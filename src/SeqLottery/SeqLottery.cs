@@ -198,7 +198,8 @@ public class SeqLottery : MonoBehaviour
 			_btnDraw.isEnabled = true;
 			_btnDrawPremium.isEnabled = true;
 			_state = SeqState.Select;
-		}, PanelCommonDialog.TitleType.None, string.Empty, Text.Get( "SeqLottery_DrawError" ) + " (" + (int)result + ")", true, false );
+		}, PanelCommonDialog.TitleType.None, string.Empty, ( result == DP_RESULT.ERR_STONE_NOT_ENOUGH ) ? Text.Get( "SeqLottery_NotEnoughStone" ) :
+			Text.Get( "SeqLottery_DrawError" ) + " (" + (int)result + ")", true, false );
 	}
 
 	private void OnClickExit()
