@@ -21,6 +21,7 @@ public class PanelBlacksmithSelect : MonoBehaviour
 	
 	private void Start()
 	{
+		_tweener.eventReceiver = gameObject; _tweener.callWhenFinished = "TweenEventReceiver";	// as the prefab set it
 	}
 
 	private void Update()
@@ -162,6 +163,7 @@ public class PanelBlacksmithSelect : MonoBehaviour
 			if (obj != null)
 			{
 				//オブジェクトのスクリプト取得
+				obj.name = "CraftCharaItem_" + _craftCharaList.Count;
 				CraftCharaItem item = obj.GetComponent<CraftCharaItem>();
 
                 daCraftingWeapon wepClass = DataManager.craftingInfo.GetWeaponByWeaponID(craftingID);
