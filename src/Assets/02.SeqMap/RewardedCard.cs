@@ -192,6 +192,7 @@ public class RewardedCard : MonoBehaviour {
 		}
 		_effectAnim.Play("CardGet01_In");
 		_effectAnim["CardGet01_In"].time = _animStartTime;
+		SetRarityEffect();	// the event of the clip CardGet01_In
 		_animState = AnimState.In;
 		_counter -= _animStartTime;
 	}
