@@ -13,22 +13,22 @@ public class ReplayKit
 
 	private void _startRecordingReplayKit()
 	{
-
+		ReplayKitPlugin._startRecordingReplayKit();
 	}
 	
 	private void _stopRecordingReplayKit()
 	{
-
+		ReplayKitPlugin._stopRecordingReplayKit();
 	}
 
 	private void _dicardRecordingReplayKit()
 	{
-
+		ReplayKitPlugin._dicardRecordingReplayKit();
 	}
 	
 	private void _displayRecordedContentReplayKit()
 	{
-
+		ReplayKitPlugin._displayRecordedContentReplayKit();
 	}
 
 	
@@ -53,7 +53,7 @@ public class ReplayKit
 
 	public void Init()
 	{
-		isDeviceSupported = false;
+		isDeviceSupported = ReplayKitPlugin.IsAvailable;
 	}
 
 	public void StartRecording()
