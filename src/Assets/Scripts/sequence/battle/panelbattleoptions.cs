@@ -37,6 +37,7 @@ public class PanelBattleOptions : MonoBehaviour {
 	public void Initialize( GameObject seqObj )
 	{
 		_seqObj = seqObj;
+		_tweenPanel.eventReceiver = gameObject; _tweenPanel.callWhenFinished = "TweenEventReceiver";	// as the prefab set it
 		_tweenPanel.Play( true );
 		_isPlayingTween = true;
 
