@@ -48,6 +48,7 @@ public class InterfaceManager : MonoBehaviour {
             _mgr = this;
         }
 		_charaTexMgr = GetComponent<CharaTexManager>();
+		_panelBattleGUI._skillButton = _panelCharaInfo._nullSkillButton;	// one skill button: the chara info's (the scene shared it)
 		if( _tipsTexList.Length == 0 ){ _tipsTexList = new Texture[1]; _tipsTimeList = new float[]{ 5f }; }	// one tips page (the scene held the list)
 		_tipsTexture.gameObject.SetActive(false);		
     }
