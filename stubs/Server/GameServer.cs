@@ -12,7 +12,7 @@
 //   anything else            {"res":0,"body":[]}
 // In an API answer, before it is sent:
 //   a string equal to a name in data/enums.json ("RES_TYPE.USER_DATA") becomes that number;
-//   a string "${name}" becomes the query/form field "name" ("${int:name}" as a number; a member whose field
+//   a string "${name}" becomes the query/form field "name" ("${int:name}" as a number, "${int:name+N}" plus N; a member whose field
 //   is absent is left out); "${now}" / "${now+N}" is the current unix time (plus N seconds) as a number;
 //   an object {"$json": X} becomes the JSON text of X as a string (battleInfo.eneset etc.);
 //   an object {"$ints": "name", "size": N, "fill": F} becomes the array of every value of the field "name" as
@@ -310,9 +310,10 @@ public class GameServer : IDisposable {
 					return JsonValue.Create(expr.Length > 3 ? now + long.Parse(expr.Substring(3)) : now);
 				}
 				bool asInt = expr.StartsWith("int:");
-				string v = field(asInt ? expr.Substring(4) : expr);
+				int plus = asInt ? expr.IndexOf('+') : -1;
+				string v = field(FieldName(node));
 				if (v == null) return node.DeepClone();
-				if (asInt) return JsonValue.Create(long.TryParse(v, out var l) ? l : 0);
+				if (asInt) return JsonValue.Create((long.TryParse(v, out var l) ? l : 0) + (plus > 0 ? long.Parse(expr.Substring(plus + 1)) : 0));
 				return JsonValue.Create(v);
 			}
 		}
@@ -325,7 +326,9 @@ public class GameServer : IDisposable {
 		if (!s.StartsWith("${") || !s.EndsWith("}")) return null;
 		string expr = s.Substring(2, s.Length - 3);
 		if (expr.StartsWith("now")) return null;
-		return expr.StartsWith("int:") ? expr.Substring(4) : expr;
+		if (!expr.StartsWith("int:")) return expr;
+		int plus = expr.IndexOf('+');
+		return plus > 0 ? expr.Substring(4, plus - 4) : expr.Substring(4);
 	}
 
 	static void FieldNames(JsonNode node, HashSet<string> names) {
