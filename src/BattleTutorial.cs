@@ -78,7 +78,7 @@ public class BattleTutorial : MonoBehaviour
 
 		switch( TutorialManager.GetCurrentTutorialStep () ){
 		case TutorialManager.TutorialStep.TutorialQuest_1:
-			if(Text.Language == Language.JAPANESE)
+			if(Text.Language == Language.JAPANESE || Text.Language == Language.ENGLISH)
 			{	// 일본어
 				ta = Resources.Load("Data/Drama/Tutorial-Battle01") as TextAsset;
 			}
@@ -89,7 +89,7 @@ public class BattleTutorial : MonoBehaviour
 			keyId = "1";
 			break;
 		case TutorialManager.TutorialStep.TutorialQuest_2:
-			if(Text.Language == Language.JAPANESE)
+			if(Text.Language == Language.JAPANESE || Text.Language == Language.ENGLISH)
 			{	// 일본어
 				ta = Resources.Load("Data/Drama/Tutorial-Battle01") as TextAsset;
 			}
@@ -100,7 +100,7 @@ public class BattleTutorial : MonoBehaviour
 			keyId = "2";
 			break;
 		case TutorialManager.TutorialStep.MainQuest_2_1:
-			if(Text.Language == Language.JAPANESE)
+			if(Text.Language == Language.JAPANESE || Text.Language == Language.ENGLISH)
 			{	// 일본어
 				ta = Resources.Load("Data/Drama/Tutorial-Battle02") as TextAsset;
 			}
@@ -111,7 +111,7 @@ public class BattleTutorial : MonoBehaviour
 			keyId = "1";
             break;
 		case TutorialManager.TutorialStep.MainQuest_2_2:
-			if(Text.Language == Language.JAPANESE)
+			if(Text.Language == Language.JAPANESE || Text.Language == Language.ENGLISH)
 			{	// 일본어
 				ta = Resources.Load("Data/Drama/Tutorial-Battle02") as TextAsset;
 			}

@@ -229,7 +229,7 @@ public class SeqMapTutorial : MonoBehaviour {
 		string drama = string.Empty;
 		if( _partName == "C") {
 			//event_main0-C
-			if (Text.Language == Language.JAPANESE) {
+			if (Text.Language == Language.JAPANESE || Text.Language == Language.ENGLISH) {
 				drama = "Data/Drama/main0-Cv01";
 			} else if( Text.Language == Language.FRENCH) {
 				drama = "Data/Drama/main0-Cv01_FR";
@@ -237,7 +237,7 @@ public class SeqMapTutorial : MonoBehaviour {
 
 		} else {
 			//event_main0-D
-			if( Text.Language == Language.JAPANESE) {
+			if( Text.Language == Language.JAPANESE || Text.Language == Language.ENGLISH) {
 				drama = "Data/Drama/main0-Dv01";
 			} else if( Text.Language == Language.FRENCH) {
 				drama = "Data/Drama/main0-Dv01_FR";
