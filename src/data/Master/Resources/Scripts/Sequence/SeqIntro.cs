@@ -129,6 +129,7 @@ public class SeqIntro : MonoBehaviour
 		if (nowTutorialStep <= TutorialManager.TutorialStep.Intro)
 		{
 			// 遊撃隊Intro（降ってくるアニメーションから）
+			if (_nullIntroEvent.GetComponent<PanelIntroEvent>() == null) _nullIntroEvent.gameObject.AddComponent<PanelIntroEvent>();	// the timeline the scene held on the intro animation
 			_nullIntroEvent.Play();
 			SoundManager.GetBgmPlayer().Play( "BGM_PROLOGUE" );
 
