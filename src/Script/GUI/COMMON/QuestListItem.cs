@@ -101,6 +101,7 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 	private void Awake()
 	{
 		this._myTrans = base.transform;
+		if (this._colliders.Length == 0) this._colliders = new UnityEngine.Collider[] { base.gameObject.GetComponent<UnityEngine.BoxCollider>() };	// the row's button, as the prefab held it
 		this._effectState = QuestListItem.ClearEffectState.Max;
 		this._counter = 0f;
 		this._objClearEffect = new System.Collections.Generic.List<UnityEngine.GameObject>();
