@@ -114,7 +114,7 @@ public class PanelLotteryEvent : MonoBehaviour
 	{
 		_isEventDone = false;
 		TextAsset textAsset = null;
-		if (Text.Language == Language.JAPANESE)
+		if (Text.Language == Language.JAPANESE || Text.Language == Language.ENGLISH)
 		{
 			textAsset = Resources.Load("Data/Drama/LotteryEvent") as TextAsset;
 		}
