@@ -184,7 +184,7 @@ public class SeqComposeTutorial : MonoBehaviour
 		
 		//チュートリアルテキスト取得
 		string tut_path = string.Empty;
-		if( Text.Language == Language.JAPANESE )
+		if( Text.Language == Language.JAPANESE || Text.Language == Language.ENGLISH )
 		{
 			tut_path = "Data/Drama/main0-Dv01";
 		}

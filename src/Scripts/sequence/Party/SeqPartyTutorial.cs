@@ -98,7 +98,7 @@ public class SeqPartyTutorial : MonoBehaviour {
 		}
 
 		string pathName = string.Empty;
-		if( Text.Language == Language.JAPANESE) {
+		if( Text.Language == Language.JAPANESE || Text.Language == Language.ENGLISH) {
 			pathName = "Data/Drama/main0-Dv01";
 		} else if( Text.Language == Language.FRENCH) {
 			pathName = "Data/Drama/main0-Dv01_FR";
