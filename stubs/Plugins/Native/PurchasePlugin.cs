@@ -1,7 +1,8 @@
 // Stand-in for PurchasePlugin (the game's native in-app billing plugin): every purchase answers unpaid, sent by
 // name to the object given to Install as the device plugin did (OnPurchaseFailed). Only a test's own call may set
 // TestPaid, and then a purchase is paid: OnPurchaseSucceeded(transactionId), and the transaction stays pending
-// until FinishTransaction. The store knows no products (OnProductsDownloaded with an empty list).
+// until FinishTransaction. The store knows the products of its catalog (title and price, as the developer
+// registered them); each purchase attempt is printed as a "[billing]" line.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -16,6 +17,13 @@ public static class PurchasePlugin
 	static readonly List<string> s_Pending = new List<string>();
 	static readonly Dictionary<string, string> s_Products = new Dictionary<string, string>();
 
+	// The store's products: id, title, price text.
+	static readonly string[,] s_Catalog = {
+		{ "stone_010", "10 Stones", "$0.99" }, { "stone_050", "50 Stones", "$4.99" },
+		{ "eb_starter", "Early Bird Pack", "$4.99" }, { "bundle_weekend", "Weekend Bundle", "$2.99" },
+		{ "bundle_monthly", "Monthly Pack", "$9.99" },
+	};
+
 	// Names the object whose components receive the plugin's messages; resends paid, unfinished transactions.
 	public static void Install(string receiverObjectName)
 	{
@@ -23,15 +31,20 @@ public static class PurchasePlugin
 		foreach (string id in s_Pending.ToArray()) Send("OnPurchaseSucceeded", id);
 	}
 
-	// Asks the store for product details; the answer ("id\ttitle\tprice" lines) is empty: the store is not reached.
+	// Asks the store for product details; the answer holds an "id\ttitle\tprice" line per product the store knows.
 	public static void DownloadProducts(string[] productIds)
 	{
-		Send("OnProductsDownloaded", string.Empty);
+		var lines = new List<string>();
+		foreach (string id in productIds)
+			for (int i = 0; i < s_Catalog.GetLength(0); i++)
+				if (s_Catalog[i, 0] == id) lines.Add(id + "\t" + s_Catalog[i, 1] + "\t" + s_Catalog[i, 2]);
+		Send("OnProductsDownloaded", string.Join("\n", lines));
 	}
 
 	// Starts a purchase; answered at once through the receiver object.
 	public static void Buy(string productId)
 	{
+		Console.WriteLine("[billing] Buy(" + productId + "): " + (TestPaid ? "paid" : "not paid"));
 		if (!TestPaid)
 		{
 			Send("OnPurchaseFailed", "not paid");
