@@ -296,6 +296,7 @@ public class PanelVIP : MonoBehaviour
     public void Initialize(GameObject messageReceiver = null)
     {
         _msgReceiver = messageReceiver;
+        _tweener.eventReceiver = gameObject; _tweener.callWhenFinished = "TweenEventReceiver";	// as the prefab set it
         var prysmaAmt = DataManager.gameinfo.vipStatus.details.total_purchase;
         Initialize(prysmaAmt);
     }

@@ -72,6 +72,7 @@ public class PanelEarlyBird : MonoBehaviour
 		_rootObject.SetActive(false);
 		_earlyBirdPackageList = new List<EarlyBirdPackage>();
 		_isActive = false;
+		_tweener.eventReceiver = gameObject; _tweener.callWhenFinished = "TweenEventReceiver";	// as the prefab set it
 	}
 	
 	// Update is called once per frame
