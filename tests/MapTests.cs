@@ -1,0 +1,66 @@
+using Xunit;
+
+// The Map scene: home, areas, towns and starting a quest.
+public class MapTests
+{
+	const string Home = Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 5; ";
+
+	static string Run(string commands)
+	{
+		return Host.Run(Home + commands, Host.ReturningPlayer());
+	}
+
+	[Fact]
+	public void HomeShowsThePlayerTheWorldAndItsBanners()
+	{
+		string screen = Run("dump; send Panel_Home SelectPullTab; wait 3; dump; send AreaIcon_0002 Tap; wait 2; dump");
+		Assert.Contains("_playerName  Aldo", screen);
+		Assert.Contains("_labelName  Yggdra Plains", screen);
+		Assert.Contains("_labelName  Ember Coast", screen);
+		Assert.Contains("_presentNum  2", screen);
+		Assert.Contains("_bannerTex  texture banner_gacha_01", screen);
+		Assert.Contains("_homeDetail  The continent where the story begins.", screen);
+		Assert.Contains("Reach player rank [00ff00]20[-] to open the next area.", screen);
+	}
+
+	[Fact]
+	public void HomeBannersAndThePresentButtonLeadToTheirScenes()
+	{
+		Assert.Contains("scene Lottery", Run("send 001_TopBannerItem SelectEvent; until Lottery; dump"));
+		Assert.Contains("scene Present", Run("send Panel_Home SelectPresent; until Present; dump"));
+	}
+
+	[Fact]
+	public void TheAreaMapShowsPlacesRoutesAndTheirQuests()
+	{
+		string screen = Run("send AreaIcon_0001 Tap; wait 4; dump; send Landmark_3 Tap; wait 3; dump; send Panel_QuestDigest Close; wait 1; send TargetIcon_2_3_0 Tap; wait 6; dump");
+		Assert.Contains("_areaName  Yggdra Plains", screen);
+		Assert.Contains("_labelName  Misty Forest", screen);
+		Assert.Contains("TargetIcon_2_3_0", screen);
+		Assert.Contains("_placeName  Old Castle", screen);
+		Assert.Contains("_chapterLabel  1-3", screen);
+		Assert.Contains("_helperName  Lia", screen);
+	}
+
+	[Fact]
+	public void AQuestNeedsItsAPAndStartsTheBattle()
+	{
+		string screen = Run("send AreaIcon_0001 Tap; wait 4; send Landmark_1 Tap; wait 4; dump; send QuestListItem_01 Execute; wait 2; dump; send Panel_Common OK; wait 2; "
+			+ "send QuestListItem_00 Execute; wait 4; send HelperInfoItem 00 OnClickPanel; wait 3; dump; send Panel_PartyCheck(Clone) OnClickDecide; wait 1.3; dump; until Battle; dump");
+		Assert.Contains("_txtPlaceName  Harbor Town", screen);
+		Assert.Contains("_titleTxt  Dragon's Den", screen);
+		Assert.Contains("_txtMessage  Not enough AP.", screen);
+		Assert.Contains("_txtQuestName  Departure", screen);
+		Assert.Contains("_apVal  35/40", screen);
+		Assert.Contains("scene Battle", screen);
+	}
+
+	[Fact]
+	public void ExitLeadsFromTheTownBackToTheHome()
+	{
+		string screen = Run("send AreaIcon_0001 Tap; wait 4; send Landmark_1 Tap; wait 4; send SeqMap OnTapExit; wait 4; dump; send SeqMap OnTapExit; wait 4; dump");
+		int area = screen.IndexOf("_exitBtnSprite  main_gui_logo_Tophe_01");
+		Assert.True(area > 0);
+		Assert.Contains("_homeName  Yggdra", screen.Substring(area));
+	}
+}
