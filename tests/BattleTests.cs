@@ -1,0 +1,55 @@
+using Xunit;
+
+// A quest battle from the Map's quest start to its result.
+public class BattleTests
+{
+	const string Gui = "BattleManager/_panelBattleGUI";
+	const string Win = Gui + "/_parentResult/_panelResultWin(Clone)";
+	const string Lose = Gui + "/_parentResult/_panelResultLose(Clone)";
+
+	static string ToBattle(string place, string helper)
+	{
+		return Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 2; send AreaIcon_0001 Tap; wait 3; send " + place + " Tap; wait 3; send QuestListItem_00 Execute; wait 3; "
+			+ "send HelperInfoItem " + helper + " OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; until Battle; ";
+	}
+
+	[Fact]
+	public void AutoPlayWinsTheQuestAndTheResultGoesBackToTheMap()
+	{
+		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 12; send " + Gui + " OnAutoButton; wait 6; dump; wait 12; dump; wait 67; dump; screentap; wait 2; dump; "
+			+ "send " + Win + "/_nullHelperWindow/Panel_Common(Clone) OK; wait 3; dump; until Map; dump", Host.ReturningPlayer());
+		Assert.Contains("_txtWaveInfo  Wave 1/2", screen);
+		Assert.Contains("_txtWaveInfo  Wave 2/2", screen);
+		Assert.Contains("_damageTxt", screen);
+		Assert.Contains("_experience  EXP +120", screen);
+		Assert.Contains("_getGold  Gold +500G", screen);
+		Assert.Contains("_txtLvNow  13", screen);
+		Assert.Contains("[replaykit] start", screen);
+		Assert.Contains("scene Map", screen.Substring(screen.Length - 2000));
+	}
+
+	[Fact]
+	public void PauseMenuOptionsAndGivingUp()
+	{
+		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 12; send " + Gui + " OnAutoButton; send " + Gui + " OnFastPlayButton; wait 1; dump; "
+			+ "send " + Gui + " OnPauseButton; wait 2; send Panel_BattleMenu(Clone) Option; wait 2; send Panel_BattleOptions(Clone) SelectPerformance; wait 1; dump; "
+			+ "send Panel_BattleOptions(Clone) Close; wait 2; send Panel_BattleMenu(Clone) Decline; wait 2; send " + Gui + "/_battleGuiRoot/Panel_Common(Clone) OK; wait 3; dump; "
+			+ "send " + Gui + "/_parentResult/Panel_Common(Clone) OK; until Map; dump", Host.ReturningPlayer());
+		Assert.Contains("_autoSpriteBase  main_gui_button_base_10a", screen);
+		Assert.Contains("_labelOnEffects  ON", screen);
+		Assert.Contains("You gave up the quest.", screen);
+		Assert.Contains("scene Map", screen.Substring(screen.Length - 2000));
+	}
+
+	[Fact]
+	public void ALostBattleOffersAContinueForAStone()
+	{
+		string screen = Host.Run(ToBattle("Landmark_2", "00") + "wait 60; dump; send " + Lose + "/_nullContinuePanel/Panel_Common(Clone) OK; wait 3; dump; wait 60; "
+			+ "send " + Lose + "/_nullContinuePanel/Panel_Common(Clone) Cancel; wait 3; send " + Lose + " QuitGame Yes; wait 3; dump; "
+			+ "send " + Gui + "/_parentResult/Panel_Common(Clone) OK; until Map; dump", Host.ReturningPlayer());
+		Assert.Contains("_titleLabel  Party Defeated", screen);
+		Assert.Contains("_txtButtonOK  Continue", screen);
+		Assert.Contains("Give up this quest?", screen);
+		Assert.Contains("scene Map", screen.Substring(screen.Length - 2000));
+	}
+}

@@ -1,0 +1,65 @@
+using Xunit;
+
+// The present box, the reward reveal and the lottery.
+public class PresentLotteryTests
+{
+	const string ToPresent = Host.ToMap + "wait 1; send Panel_Home SelectPresent; until Present; wait 3; ";
+
+	static string Run(string commands)
+	{
+		return Host.Run(commands, Host.ReturningPlayer());
+	}
+
+	[Fact]
+	public void PresentsAreReceivedOneByOneAndAllButCards()
+	{
+		string screen = Run(ToPresent + "dump; send PresentItem_0002 OnClickReceive; wait 2; dump; send Panel_Common OK; wait 2; send SeqPresent OnClickReceiveExceptCards; wait 2; dump; send Panel_Common OK; wait 2; dump");
+		Assert.Contains("_numPresent  3 / 200", screen);
+		Assert.Contains("_txtMessage  You received 1000 Gold!", screen);
+		Assert.Contains("_numGold  13,000", screen);
+		Assert.Contains("_txtMessage  The presents other than cards have been received.", screen);
+		Assert.Contains("_numPresent  1 / 200", screen);
+	}
+
+	[Fact]
+	public void SelectedPresentsAreReceivedTogether()
+	{
+		string screen = Run(ToPresent + "send PresentItem_0001 SetCheckBoxState; send PresentItem_0002 SetCheckBoxState; wait 1; dump; send SeqPresent OnClickReceiveSelected; wait 2; dump");
+		Assert.Contains("_numSelected  2/10", screen);
+		Assert.Contains("_btnGetAll  disabled", screen);
+		Assert.Contains("_txtMessage  The presents have been received.", screen);
+	}
+
+	[Fact]
+	public void AReceivedCardIsRevealedWithItsNewcomerTalkAndCardInfo()
+	{
+		string screen = Run(ToPresent + "send PresentItem_0000 OnClickReceive; until Reward; wait 2; dump; screentap; wait 1; dump; screentap; wait 3; dump; screentap; wait 3; dump; "
+			+ "send SeqReward OnTapCompose; until Compose; wait 2; dump");
+		Assert.Contains("_charaCard  texture cha_2d_card_01002", screen);
+		Assert.Contains("Panel_NewCommer(Clone)", screen);
+		Assert.Contains("_txtDialog  I am Elaine.", screen);
+		Assert.Contains("_txtProfile  Elaine of the volunteer army.", screen);
+		Assert.Contains("scene Compose", screen);
+	}
+
+	[Fact]
+	public void TheLotteryTalksRefusesTooFewStonesAndDrawsCards()
+	{
+		string screen = Run(Host.ToMap + "wait 1; send 001_TopBannerItem SelectEvent; until Lottery; wait 3; dump; tap btnBarIcon_0; wait 3; dump; "
+			+ "screentap; wait 1; screentap; wait 1; screentap; wait 1; screentap; wait 1; send SeqLottery OnClickDrawPremium; wait 2; dump; send Panel_Common OK; wait 2; "
+			+ "send SeqLottery OnClickDraw; until Reward; wait 2; dump; screentap; wait 2; screentap; wait 2; screentap; wait 2; screentap; wait 2; dump");
+		Assert.Contains("Label  Yggdra", screen);
+		Assert.Contains("_dialogTxt  Welcome to the Harbor Town tavern, Aldo.", screen);
+		Assert.Contains("You do not have enough Soul Stones for this summon.", screen);
+		Assert.Contains("PanelGachaEffect(Clone)", screen);
+		Assert.Contains("_txtName  Merlin", screen);
+	}
+
+	[Fact]
+	public void ATreasureBoxOfTheDailyLoginOpens()
+	{
+		string screen = Run(Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 3; dump; tap DailyLoginBox_00; wait 4; dump");
+		Assert.Contains("defaultSprite  btl_gui_tresure_info_02", screen);
+		Assert.Contains("_itemSprite  main_gui_icon_stone_01", screen.Substring(screen.LastIndexOf("scene ")));
+	}
+}

@@ -1,0 +1,52 @@
+using Xunit;
+
+// The tutorial of a new player, from a fresh data folder.
+public class TutorialTests
+{
+	const string Dialog = "Panel_Common(Clone)/_nullPanel/..";
+	const string Intro = "until TitleTop; wait 3; send SeqTitle OnTouchScreen; wait 2; send Panel_Agreement(Clone) OnClickAgree; until Intro; wait 5; dump; "
+		+ "tap _tutorialDialog; wait 2; tap _tutorialDialog; wait 2; tap _tutorialDialog; wait 2; dump; send " + Dialog + " OK; wait 2; dump; "
+		+ "type _inputName admin1; send SeqIntro DecideInput; wait 1; dump; send " + Dialog + " OK; wait 2; type _inputName; send SeqIntro DecideInput; wait 1; dump; "
+		+ "send " + Dialog + " OK; wait 2; send SeqIntro SelectRandom; send SeqIntro DecideInput; wait 1; dump; send " + Dialog + " OK; wait 3; dump; ";
+
+	static string Taps(string target, int count, float wait)
+	{
+		string s = "";
+		for (int i = 0; i < count; i++)
+			s += "tap " + target + "; wait " + wait + "; ";
+		return s;
+	}
+
+	[Fact]
+	public void TheIntroChecksTheNameAndTakesARandomOne()
+	{
+		string screen = Host.Run(Intro);
+		Assert.Contains("_txtName  Pirika", screen);
+		Assert.Contains("_titleLabel  Your name", screen);
+		Assert.Contains("This name contains a word that cannot be used.", screen);
+		Assert.Contains("Names must be 1 to 6 characters long.", screen);
+		Assert.Contains("Your name will be:\\nPia\\nIs that all right?", screen);
+		Assert.Contains("_txtDialog  Pia! What a fine name for a leader.", screen);
+	}
+
+	[Fact]
+	public void TheTutorialLeadsThroughItsBattlesTheMapAndTheTownToTheTavern()
+	{
+		string battleTaps = "";
+		for (int i = 0; i < 12; i++)
+			battleTaps += "wait 5; tap Panel_Tutorial(Clone); ";
+		string screen = Host.Run(Intro + Taps("_tutorialDialog", 4, 2) + "dump; send " + Dialog + " Cancel; wait 3; until Battle; wait 3; dump; "
+			+ battleTaps + "wait 300; until Map; wait 10; dump; " + Taps("Panel_Tutorial(Clone)", 3, 2) + "dump; "
+			+ "send TargetIcon_1_2_0 Tap; wait 3; until Battle; wait 200; until Map; wait 10; " + Taps("Panel_Tutorial(Clone)", 3, 2) + "dump; "
+			+ "send Landmark_2 Tap; wait 5; " + Taps("Panel_Tutorial(Clone)", 5, 2) + "send QuestListItem_00 Execute; wait 3; until Battle; wait 200; until Map; wait 10; "
+			+ Taps("Panel_Tutorial(Clone)", 4, 2) + "send QuestListItem_01 Execute; wait 3; until Battle; wait 200; until Map; wait 10; " + Taps("Panel_Tutorial(Clone)", 2, 2) + "dump; "
+			+ "send Panel_Town OnClickBar; until Lottery; wait 5; dump");
+		Assert.Contains("_txtMessage  Do you want to skip the tutorial?", screen);
+		Assert.Contains("_txtDialog  Monsters ahead! Your units fight on their own when enemies come near.", screen);
+		Assert.Contains("_playerName  Pia", screen);
+		Assert.Contains("_txtDialog  Monsters block this road. Tap the mark to fight them.", screen);
+		Assert.Contains("_sprPointer  tutorial_finger", screen);
+		Assert.Contains("Tap the tavern.", screen);
+		Assert.Contains("_dialogTxt  Welcome to the Misty Forest tavern, Pia!", screen);
+	}
+}
