@@ -28,8 +28,22 @@ public class ArenaTeamList : MonoBehaviour
 		yield break;
 	}
 
+	// The prefab's six slots: four main and two sub characters
+	void MakeSlots()
+	{
+		m_charTex = new UITexture[6]; m_lvl = new UILabel[6]; m_plate = new UISprite[6]; m_jobIcon = new UISprite[6];
+		for (int s = 0; s < 6; s++)
+		{
+			GameObject slot = NGUITools.AddChild(gameObject);
+			slot.name = "_slot" + s;
+			m_charTex[s] = NGUITools.AddChild<UITexture>(slot); m_lvl[s] = NGUITools.AddChild<UILabel>(slot); m_plate[s] = NGUITools.AddChild<UISprite>(slot); m_jobIcon[s] = NGUITools.AddChild<UISprite>(slot);
+			m_charTex[s].name = "m_charTex"; m_lvl[s].name = "m_lvl"; m_plate[s].name = "m_plate"; m_jobIcon[s].name = "m_jobIcon";
+		}
+	}
+
     public void Init(MapTextureManager texManager)
     {
+		if (m_lvl.Length == 0) MakeSlots();
         m_texManager = texManager;
 		daPartyForm form = null;
         if(DataManager.arenaInfo.attack_party != null)
@@ -107,6 +121,7 @@ public class ArenaTeamList : MonoBehaviour
 
     public void Init(daParty party, MapTextureManager texManager)
     {
+		if (m_lvl.Length == 0) MakeSlots();
         int i;
 		//配列がnull、引数がnullはありえないはずだが何かの間違いで来た場合の処理
 		if( party == null ||

@@ -40,7 +40,21 @@ public class PanelArenaTeamDisplay : MonoBehaviour {
         UITex.mainTexture = tex;
     }
 
+    // The prefab's six slots: four main and two sub characters
+    void MakeSlots()
+    {
+    	m_charTex = new UITexture[6]; m_lvl = new UILabel[6]; m_plate = new UISprite[6]; m_jobIcon = new UISprite[6];
+    	for (int s = 0; s < 6; s++)
+    	{
+    		GameObject slot = NGUITools.AddChild(gameObject);
+    		slot.name = "_slot" + s;
+    		m_charTex[s] = NGUITools.AddChild<UITexture>(slot); m_lvl[s] = NGUITools.AddChild<UILabel>(slot); m_plate[s] = NGUITools.AddChild<UISprite>(slot); m_jobIcon[s] = NGUITools.AddChild<UISprite>(slot);
+    		m_charTex[s].name = "m_charTex"; m_lvl[s].name = "m_lvl"; m_plate[s].name = "m_plate"; m_jobIcon[s].name = "m_jobIcon";
+    	}
+    }
+
     public void Init(daParty party, MapTextureManager texManager, bool defense = true) {
+        if (m_lvl.Length == 0) MakeSlots();
 
         if (party == null || party.main == null || party.sub == null)
         {

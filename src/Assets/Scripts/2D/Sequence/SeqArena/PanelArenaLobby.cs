@@ -592,6 +592,7 @@ public class PanelArenaLobby : MonoBehaviour
 			m_texManager = original.GetComponent<MapTextureManager>();
 		}
 		m_oppObjList = new List<GameObject>();
+		if (m_lvl.Length == 0) MakeSlots();
 		m_claimButton.gameObject.SetActive(value: false);
 		if (m_CostNum != null)
 		{
@@ -631,6 +632,29 @@ public class PanelArenaLobby : MonoBehaviour
 				Transition(bringin: true);
 			}
 		});
+	}
+
+	// The prefab's six team slots, three reward slots and the two colons of the refresh time
+	private void MakeSlots()
+	{
+		m_charTex = new UITexture[6]; m_lvl = new UILabel[6]; m_plate = new UISprite[6]; m_jobIcon = new UISprite[6];
+		for (int i = 0; i < 6; i++)
+		{
+			GameObject slot = NGUITools.AddChild(base.gameObject);
+			slot.name = "_teamSlot" + i;
+			m_charTex[i] = NGUITools.AddChild<UITexture>(slot); m_lvl[i] = NGUITools.AddChild<UILabel>(slot); m_plate[i] = NGUITools.AddChild<UISprite>(slot); m_jobIcon[i] = NGUITools.AddChild<UISprite>(slot);
+			m_charTex[i].name = "m_charTex"; m_lvl[i].name = "m_lvl"; m_plate[i].name = "m_plate"; m_jobIcon[i].name = "m_jobIcon";
+		}
+		m_rewardSprite = new UISprite[3]; m_rewardCnt = new UILabel[3]; m_rewardTex = new UITexture[3];
+		for (int i = 0; i < 3; i++)
+		{
+			GameObject slot = NGUITools.AddChild(base.gameObject);
+			slot.name = "_rewardSlot" + i;
+			m_rewardSprite[i] = NGUITools.AddChild<UISprite>(slot); m_rewardCnt[i] = NGUITools.AddChild<UILabel>(slot); m_rewardTex[i] = NGUITools.AddChild<UITexture>(slot);
+			m_rewardSprite[i].name = "m_rewardSprite"; m_rewardCnt[i].name = "m_rewardCnt"; m_rewardTex[i].name = "m_rewardTex";
+		}
+		m_refreshColons = new UILabel[] { NGUITools.AddChild<UILabel>(m_refreshMin.gameObject), NGUITools.AddChild<UILabel>(m_refreshSec.gameObject) };
+		m_refreshColons[0].name = m_refreshColons[1].name = "m_refreshColon";
 	}
 
 	private void Challenge(GameObject obj)
