@@ -16,6 +16,8 @@ public class PVPManager : BattleManager
 
     protected override void Awake()
     {
+        // the scene's groups and managers (the scene held them)
+        foreach (string g in new string[] { "Group_Chara", "Group_Enemy", "Group_Bullet", "Group_Other", "Group_Effect" }) { if (null == GameObject.Find(g)) { new GameObject(g); } }
         _Group_Chara = GameObject.Find("Group_Chara").transform;
         _Group_Enemy = GameObject.Find("Group_Enemy").transform;
         _Group_Bullet = GameObject.Find("Group_Bullet").transform;
@@ -39,6 +41,7 @@ public class PVPManager : BattleManager
 
         _bBGMLoad = false;
         CheckBackground();
+        if (null == PVPEnemyManager.Get()) { GetComponent<CameraManager>(); GetComponent<BattleEffectManager>(); GetComponent<PVPGroundManager>(); GetComponent<PVPPlayerManager>(); DestroyImmediate(GetComponent<PVPEnemyManager>()._waveBonus.gameObject); GetComponent<InterfaceManager>(); }
 
     }
 
