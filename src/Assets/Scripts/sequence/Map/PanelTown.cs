@@ -447,6 +447,10 @@ public class PanelTown : MonoBehaviour
 		case PanelRaidBossWindow.SelectType.Soul_3:
 			DataManager.raid.usingSoul = ( type == PanelRaidBossWindow.SelectType.Soul_3 ) ? 3 : 1;
 			DataManager.raid.useSuperSoul = false;
+			if( DataManager.user.player.powerNow >= DataManager.raid.usingSoul ) {	// enough souls: the raid starts
+				ExecRaid();
+				break;
+			}
 			_state = LandmarkState.CheckSoul;
 			break;
 		case PanelRaidBossWindow.SelectType.SuperSoul:
