@@ -136,6 +136,7 @@ public class daShopItem
 	//アイテムが購入できるかどうかの調査に使用している
 	public bool isItemBuyable(ItemCode code)
     {
+		if (this.list == null) return false;	// the shop list is not loaded yet
 		foreach (ShopItemDesc v in this.list)
 		{
 			if (v.enable)
