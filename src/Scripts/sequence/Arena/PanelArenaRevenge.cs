@@ -34,6 +34,7 @@ public class PanelArenaRevenge : MonoBehaviour {
 
         _texManager = texManager;
         _arenaLobby = lobby;
+        if (_Parent.transform.parent == transform) { Destroy(_Parent); _Parent = transform.root.gameObject; }	// the prefab's root, which Back destroys
         _party = party;
         daParty opponent = new daParty();
         opponent.Initialize();

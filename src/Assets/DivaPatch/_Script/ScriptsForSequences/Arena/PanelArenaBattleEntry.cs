@@ -24,6 +24,7 @@ public class PanelArenaBattleEntry : MonoBehaviour {
 			_btnExit.gameObject.SetActive(false);
         _texManager = texManager;
         _arenaLobby = lobby;
+        if (_Parent.transform.parent == transform) { Destroy(_Parent); _Parent = transform.root.gameObject; }	// the prefab's root, which Back destroys
 
         _challenger = null;
         if (DataManager.arenaInfo != null) {
