@@ -82,6 +82,8 @@ namespace UnityEngine {
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(Type type) {
 			Component c = FindComponent(type);
+			// An abstract base: the prefab held the script that it is named after (its name begins with the class name).
+			if (c == null && type.IsAbstract && m_Prefab) type = TypeFinder.Derived(type, name) ?? type;
 			if (c == null && m_Prefab && !m_Destroyed && Lifecycle.CanAdd(type) && CalledFromGame()) Lifecycle.WakeInstance(c = Lifecycle.Add(this, type, true));
 			return c;
 		}

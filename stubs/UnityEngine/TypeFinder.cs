@@ -19,5 +19,19 @@ namespace UnityEngine {
 				return found;
 			}
 		}
+
+		// The concrete class derived from baseType whose name is the longest start of objectName.
+		internal static Type Derived(Type baseType, string objectName) {
+			Type best = null;
+			if (string.IsNullOrEmpty(objectName)) return null;
+			foreach (var asm in AppDomain.CurrentDomain.GetAssemblies()) {
+				Type[] types;
+				try { types = asm.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types; }
+				foreach (Type t in types)
+					if (t != null && !t.IsAbstract && baseType.IsAssignableFrom(t) && objectName.StartsWith(t.Name, StringComparison.Ordinal)
+						&& (best == null || t.Name.Length > best.Name.Length)) best = t;
+			}
+			return best;
+		}
 	}
 }
