@@ -31,6 +31,7 @@ public class PanelScenarioTop : MonoBehaviour
 	public void Initialize( GameObject seqObj , bool isScenarioReady )
 	{
 		_seqObj = seqObj;
+		for( int i = _menuSprite.Length; i < (int)MenuType.Max; i++ ) { System.Array.Resize( ref _menuSprite, i + 1 ); _menuSprite[i] = NGUITools.AddWidget<UISprite>( gameObject ); _menuSprite[i].name = ((MenuType)i).ToString(); }	// the menu frames, as the prefab held them
 		_isMenuActive = new bool[ _menuSprite.Length ];
 		bool isOpen = false;
 		for( int i = 0 ; i < (int)MenuType.Max ; ++i )
