@@ -12,6 +12,7 @@ public class SeqOption : MonoBehaviour
         this._flickBorderX = 0f;
         this._flickDelta = Vector2.zero;
         this._enableFlick = false;
+        this._uiRoot.name = "UI_Root";	// the scene's UI root, as the scene named it
     }
 
     private void Start()
