@@ -469,6 +469,7 @@ public class PanelScenario : MonoBehaviour
 		{
 			GameObject chara = NGUITools.AddChild( _nullCharaInfoPanel , Resources.Load("2D/Prefab/Party/UI_Root_CharaInfo") as GameObject );
 			Transform charaTr = chara.transform.FindChild( "Null_CharaInfo" );
+			if( charaTr == null ) charaTr = chara.GetComponentInChildren<CharaInfo>().transform;	// the prefab's chara info, as other users find it
 
 			if( Utility.CheckForIPAD() )
 			{
