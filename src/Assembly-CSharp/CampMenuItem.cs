@@ -234,6 +234,7 @@ public class CampMenuItem : MonoBehaviour
 		effectTrans.localPosition = locPos;
 		
 		Transform effTrans = effectTrans.FindChild("PostEff01");
+		if(effTrans == null) effTrans = effectTrans;	// the effect's animation, on the effect itself here
 		_effectAnim = effTrans.GetComponent<Animation>();
 		
 		if(delay > 0.0f)
