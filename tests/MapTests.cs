@@ -38,7 +38,7 @@ public class MapTests
 		Assert.Contains("_labelName  Misty Forest", screen);
 		Assert.Contains("TargetIcon_2_3_0", screen);
 		Assert.Contains("_placeName  Old Castle", screen);
-		Assert.Contains("_chapterLabel  1-3", screen);
+		Assert.Contains("_chapterLabel  1-4", screen);
 		Assert.Contains("_helperName  Lia", screen);
 	}
 
