@@ -25,7 +25,7 @@ public class BattleTests
 		Assert.Contains("_getGold  Gold +500G", screen);
 		Assert.Contains("_txtLvNow  13", screen);
 		Assert.Contains("[replaykit] start", screen);
-		Assert.Contains("scene Map", screen.Substring(screen.Length - 2000));
+		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
 	}
 
 	[Fact]
@@ -38,7 +38,7 @@ public class BattleTests
 		Assert.Contains("_autoSpriteBase  main_gui_button_base_10a", screen);
 		Assert.Contains("_labelOnEffects  ON", screen);
 		Assert.Contains("You gave up the quest.", screen);
-		Assert.Contains("scene Map", screen.Substring(screen.Length - 2000));
+		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
 	}
 
 	[Fact]
@@ -50,6 +50,6 @@ public class BattleTests
 		Assert.Contains("_titleLabel  Party Defeated", screen);
 		Assert.Contains("_txtButtonOK  Continue", screen);
 		Assert.Contains("Give up this quest?", screen);
-		Assert.Contains("scene Map", screen.Substring(screen.Length - 2000));
+		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
 	}
 }

@@ -20,7 +20,7 @@ public class ShopTests
 		Assert.Contains("_txtMessage  The purchase was not made.", screen);
 		Assert.Contains("_txtMessage  Your purchase is complete.", screen);
 		Assert.Contains("_txtStone  24", screen);
-		Assert.Contains("scene Map", screen.Substring(screen.Length - 3000));
+		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
 	}
 
 	[Fact]

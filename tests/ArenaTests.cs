@@ -1,0 +1,76 @@
+using Xunit;
+
+// The arena, the gauntlet, PVP battles and raids, from the area map.
+public class ArenaTests
+{
+	const string Area = Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 3; send Panel_DailyLogin(Clone) OnClickDailyLoginExit; wait 3; "
+		+ "send SeqMap/_nullCommonDialog/Panel_Common Cancel; wait 2; send AreaIcon_0001 Tap; wait 3; ";
+
+	static string Run(string commands)
+	{
+		return Host.Run(Area + commands, Host.ReturningPlayer());
+	}
+
+	[Fact]
+	public void TheLobbyShowsOpponentsAndRefreshesThemForGold()
+	{
+		string screen = Run("send Landmark_5 Tap; wait 3; dump; send Panel_ArenaLobby Refresh; wait 1; dump; send Panel_ArenaLobby/Panel_Common(Clone) OK; wait 3; dump; "
+			+ "send Panel_ArenaLobby ClickedLeaderBoard; wait 2; dump; send Panel_ArenaLobby ClickedHistoryBoard; wait 2; dump");
+		Assert.Contains("m_battleCount  4/5", screen);
+		Assert.Contains("_oppName  Bors", screen);
+		Assert.Contains("Refresh the opponents for 500G?", screen);
+		Assert.Contains("_oppName  Galen", screen);
+		Assert.Contains("11500G", screen);
+		Assert.Contains("Leonhart", screen);
+		Assert.Contains("m_resultLabel  Lose", screen);
+	}
+
+	[Fact]
+	public void AChallengeIsFoughtAsAPVPBattleAndGivesPoints()
+	{
+		string screen = Run("send Landmark_5 Tap; wait 3; tap m_grid/2; wait 2; send Panel_ArenaBattleEntry(Clone) EnterBattle; wait 3; until PVPTest; wait 8; "
+			+ "send _panelBattleGUI OnAutoButton; wait 400; dump");
+		Assert.Contains("_pvpOpponentLabel  Mira", screen);
+		Assert.Contains("You gained 10 points!", screen);
+	}
+
+	[Fact]
+	public void AnOpponentInBattleIsRefusedWithTheServersMessage()
+	{
+		string screen = Run("send Landmark_5 Tap; wait 3; tap m_grid/3; wait 2; send Panel_ArenaBattleEntry(Clone) EnterBattle; wait 3; dump");
+		Assert.Contains("_message  This opponent is already in a battle.", screen);
+	}
+
+	[Fact]
+	public void TheAttackTeamIsEditedAndSaved()
+	{
+		string screen = Run("send Landmark_5 Tap; wait 3; tap m_grid/1; wait 2; send Panel_ArenaBattleEntry(Clone) EditAttackTeam; until Arena; wait 3; dump; "
+			+ "tap Sub_1; wait 2; tap CardListItem_005; wait 2; dump; send SeqArena OnClickSave; wait 2; until Map; dump");
+		Assert.Contains("_txtTitle  Attack Team", screen);
+		Assert.Contains("Cecily", screen);
+		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
+	}
+
+	[Fact]
+	public void TheGauntletRegistersHeroesAndOpensItsRoad()
+	{
+		string screen = Run("send Landmark_6 Tap; wait 3; until GauntletEntry; wait 3; tap CardListItem_001; wait 1; tap CardListItem_002; wait 1; tap CardListItem_003; wait 1; dump; "
+			+ "send SeqGauntletEntry Confirm; wait 2; send Panel_GauntletConfirm(Clone) OnClickDecide; wait 3; until Map; wait 3; dump");
+		Assert.Contains("_selectedNum  3/10", screen);
+		Assert.Contains("_areaName  Gauntlet Road", screen);
+		Assert.Contains("GauntletOpp_102", screen);
+		Assert.Contains("_gauntletResetCounter  Resets 3/3", screen);
+	}
+
+	[Fact]
+	public void ARaidBossShowsItsAttackersAndStartsARaidBattle()
+	{
+		string screen = Run("dump; send Button_BossIcon Select; wait 3; send RaidListItem_00 Execute; wait 3; dump; send Panel_RaidBossWindow(Clone) Cancel; wait 3; "
+			+ "send HelperInfoItem 00 OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; wait 3; until Battle; dump");
+		Assert.Contains("_txtBossCount  1", screen);
+		Assert.Contains("_txtPlaceName  Raid Bosses", screen);
+		Assert.Contains("Found by: Bors", screen);
+		Assert.Contains("9000 damage", screen);
+		Assert.Contains("scene Battle", screen);
+	}
+}
