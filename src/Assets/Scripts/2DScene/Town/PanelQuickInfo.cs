@@ -40,6 +40,8 @@ public class PanelQuickInfo : MonoBehaviour
         _touchBlock.SetActive(false);
         _focusMissionId = -1;
         _updateMissionIcon = false;
+        if (_panelMission.Length == 0) _panelMission = new PanelMissionBase[] { NGUITools.AddChild(_tweenPanel.gameObject, Resources.Load("2D/Prefab/Map/PanelMissionNormal") as GameObject).GetComponent<PanelMissionNormal>(),
+            NGUITools.AddChild(_tweenPanel.gameObject, Resources.Load("2D/Prefab/Map/PanelMissionEvent") as GameObject).GetComponent<PanelMissionEvent>() };	// the tabs the scene held
         
         UpdateMission();
 

@@ -113,6 +113,11 @@ public class MissionListItem : MonoBehaviour {
 	void Awake()
 	{
 		_particle = null;
+		// what the prefab held: the two detail layouts, the detail window's tween, the slide and dummy tweens' receivers
+		if( _detail.Length == 0 ) _detail = new UILabel[] { NGUITools.AddChild<UILabel>( _detailWindow.gameObject ), NGUITools.AddChild<UILabel>( _detailWindow.gameObject ) };
+		if( _btnTween.tweenTarget == null ) { _btnTween.tweenTarget = _detailWindow.gameObject; _detailWindow.gameObject.AddComponent<TweenScale>().enabled = false; }
+		_itemRoot.eventReceiver = gameObject; _itemRoot.callWhenFinished = "TweenRootEnd";
+		TweenScale dummy = _dummyObj.GetComponent<TweenScale>(); dummy.eventReceiver = gameObject; dummy.callWhenFinished = "TweenDummyEnd";
 	}
 
 	/// <summary>
