@@ -25,6 +25,9 @@ public class PanelGetItem : MonoBehaviour {
     }
 
     void Awake() {
+        // the prefab's English and French animations, each with its item label
+        if (_animationObj.Length == 0) _animationObj = new GameObject[] { NGUITools.AddChild(gameObject), NGUITools.AddChild(gameObject) };
+        if (_txtItemName.Length == 0) _txtItemName = new UILabel[] { NGUITools.AddChild<UILabel>(_animationObj[0]), NGUITools.AddChild<UILabel>(_animationObj[1]) };
         _itemInfo = null;
         _msg = string.Empty;
         _counter = 0.0f;
