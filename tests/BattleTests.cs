@@ -16,7 +16,7 @@ public class BattleTests
 	[Fact]
 	public void AutoPlayWinsTheQuestAndTheResultGoesBackToTheMap()
 	{
-		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 12; send " + Gui + " OnAutoButton; wait 6; dump; wait 12; dump; wait 67; dump; screentap; wait 2; dump; "
+		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 12; send " + Gui + " OnAutoButton; wait 6; dump; wait 12; dump; wait 67; dump; screentap; wait 15; dump; screentap; wait 2; dump; "
 			+ "send " + Win + "/_nullHelperWindow/Panel_Common(Clone) OK; wait 3; dump; until Map; dump", Host.ReturningPlayer());
 		Assert.Contains("_txtWaveInfo  Wave 1/2", screen);
 		Assert.Contains("_txtWaveInfo  Wave 2/2", screen);
@@ -26,6 +26,17 @@ public class BattleTests
 		Assert.Contains("_txtLvNow  13", screen);
 		Assert.Contains("[replaykit] start", screen);
 		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
+	}
+
+	[Fact]
+	public void AWinShowsTheLevelUpsOfThePartysCharacters()
+	{
+		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 12; send " + Gui + " OnAutoButton; wait 85; dump", Host.ReturningPlayer());
+		Assert.Contains("Panel_LvUpChara(Clone)", screen);
+		Assert.Contains("_txtLvPrev  15", screen);
+		Assert.Contains("_txtLvNow  16", screen);
+		Assert.Contains("_txtAtk  300 > 330", screen);
+		Assert.Contains("_txtHp  900 > 960", screen);
 	}
 
 	[Fact]
