@@ -49,7 +49,7 @@ public class MissionTests
 	{
 		string data = Host.ReturningPlayer();
 		string screen = Host.Run(Host.ToMap + "send AreaIcon_0001 Tap; wait 4; send Landmark_1 Tap; wait 4; send QuestListItem_00 Execute; wait 4; send HelperInfoItem 00 OnClickPanel; wait 3; "
-			+ "send Panel_PartyCheck(Clone) OnClickDecide; wait 1.3; until Battle; wait 150; dump", data);
+			+ "send Panel_PartyCheck(Clone) OnClickDecide; wait 1.3; until Battle; wait 150; screentap; wait 20; dump", data);
 		Assert.Contains("_txtLvNow  13", screen);
 		Assert.Contains("s\tACH+100000001\t2", File.ReadAllText(Path.Combine(data, "playerprefs.txt")));
 	}
