@@ -54,6 +54,26 @@ public static class Program
 		return 0;
 	}
 
+	// A finger's drag: down, move begin and drag begin, a move per frame over 10 frames, drag end and up.
+	static void Drag(Vector2 from, Vector2 to)
+	{
+		FingerGestures.RaiseFingerDown(0, from);
+		Player.Frame();
+		FingerGestures.RaiseFingerMoveBegin(0, from);
+		FingerGestures.RaiseFingerDragBegin(0, from, from);
+		Vector2 last = from;
+		for (int i = 1; i <= 10; i++) {
+			Vector2 pos = Vector2.Lerp(from, to, i / 10f);
+			FingerGestures.RaiseFingerMove(0, pos);
+			FingerGestures.RaiseFingerDragMove(0, pos, pos - last);
+			last = pos;
+			Player.Frame();
+		}
+		FingerGestures.RaiseFingerDragEnd(0, to);
+		FingerGestures.RaiseFingerUp(0, to, 11f / 30f);
+		Player.Frame();
+	}
+
 	// One command of the host; false on quit.
 	public static bool Command(string line)
 	{
@@ -85,6 +105,11 @@ public static class Program
 			// A touch on the screen as the gesture plugin reports it (result, reveal and drama screens wait on it).
 			FingerGestures.RaiseTap(0, new Vector2(Screen.width / 2f, Screen.height / 2f));
 			break;
+		case "drag":
+			// A finger pressed at (X1, Y1) (screen pixels), moved to (X2, Y2) over a few frames and lifted, as the gesture plugin reports it.
+			float[] p = Array.ConvertAll(line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1..5], f => float.Parse(f, System.Globalization.CultureInfo.InvariantCulture));
+			Drag(new Vector2(p[0], p[1]), new Vector2(p[2], p[3]));
+			return true;
 		case "key":
 			Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]));
 			break;
