@@ -31,6 +31,15 @@ public class MapTests
 	}
 
 	[Fact]
+	public void HomeBannersLeadToComposeAndToAnInformationPage()
+	{
+		Assert.Contains("scene Compose", Run("send 003_TopBannerItem SelectEvent; until Compose; dump"));
+		string screen = Run("send 004_TopBannerItem SelectEvent; wait 2; dump");
+		Assert.Contains("_titleLabel  【Information】", screen);
+		Assert.Contains("WebViewObject  http://webapp.example/en/web/info/campaign", screen);
+	}
+
+	[Fact]
 	public void TheAreaMapShowsPlacesRoutesAndTheirQuests()
 	{
 		string screen = Run("send AreaIcon_0001 Tap; wait 4; dump; send Landmark_3 Tap; wait 3; dump; send Panel_QuestDigest Close; wait 1; send TargetIcon_2_3_0 Tap; wait 6; dump");
