@@ -40,6 +40,18 @@ public class MapTests
 	}
 
 	[Fact]
+	public void TheHudAndTheQuickInfoDrawerShowThePlayer()
+	{
+		string screen = Run("tap _openPlayerData; wait 2; dump");
+		Assert.Contains("_playerLv  12", screen);
+		Assert.Contains("_apVal  40/40", screen);
+		Assert.Contains("_itemNum_Stone  25", screen);
+		Assert.Contains("_itemNum_Gold  12,000", screen);
+		Assert.Contains("_ownCardNum  8/100", screen);
+		Assert.Contains("_restExpVal  800", screen);
+	}
+
+	[Fact]
 	public void TheAreaMapShowsPlacesRoutesAndTheirQuests()
 	{
 		string screen = Run("send AreaIcon_0001 Tap; wait 4; dump; send Landmark_3 Tap; wait 3; dump; send Panel_QuestDigest Close; wait 1; send TargetIcon_2_3_0 Tap; wait 6; dump");
