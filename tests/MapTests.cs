@@ -52,6 +52,15 @@ public class MapTests
 	}
 
 	[Fact]
+	public void TheCardBoxIsExpandedForAStone()
+	{
+		string screen = Run("send SeqMap ExpandCardMaxNum; wait 1; dump; send Panel_Common OK; wait 3; dump");
+		Assert.Contains("_txtMessage  Use 1 Stone to expand the unit storage?", screen);
+		Assert.Contains("100[-] -> [DC143C]105[-] Stones25", screen);
+		Assert.Contains("_txtMessage  Unit storage expanded to 105.", screen);
+	}
+
+	[Fact]
 	public void TheAreaMapShowsPlacesRoutesAndTheirQuests()
 	{
 		string screen = Run("send AreaIcon_0001 Tap; wait 4; dump; send Landmark_3 Tap; wait 3; dump; send Panel_QuestDigest Close; wait 1; send TargetIcon_2_3_0 Tap; wait 6; dump");
