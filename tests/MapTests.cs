@@ -61,6 +61,19 @@ public class MapTests
 	}
 
 	[Fact]
+	public void ALimitedDealFollowsAQuestThatLeftLittleAPAndIsNotPaid()
+	{
+		const string Win = "BattleManager/_panelBattleGUI/_parentResult/_panelResultWin(Clone)";
+		string screen = Run("send AreaIcon_0001 Tap; wait 3; send Landmark_1 Tap; wait 3; send QuestListItem_00 Execute; wait 3; send HelperInfoItem 00 OnClickPanel; wait 3; "
+			+ "send Panel_PartyCheck(Clone) OnClickDecide; until Battle; wait 12; send BattleManager/_panelBattleGUI OnAutoButton; wait 96; screentap; wait 2; "
+			+ "send " + Win + "/_nullHelperWindow/Panel_Common(Clone) OK; wait 3; until Map; wait 5; dump; send Panel_OneTimeDeal(Clone) OnClickBuy; wait 3; dump");
+		Assert.Contains("_txtName  10 Stones", screen);
+		Assert.Contains("_txtPrice  99", screen);
+		Assert.Contains("[billing] Buy(stone_010): not paid", screen);
+		Assert.Contains("_txtMessage  The purchase was not made.", screen);
+	}
+
+	[Fact]
 	public void TheAreaMapShowsPlacesRoutesAndTheirQuests()
 	{
 		string screen = Run("send AreaIcon_0001 Tap; wait 4; dump; send Landmark_3 Tap; wait 3; dump; send Panel_QuestDigest Close; wait 1; send TargetIcon_2_3_0 Tap; wait 6; dump");
