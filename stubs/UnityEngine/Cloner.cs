@@ -38,6 +38,7 @@ namespace UnityEngine {
 			map[src.transform] = dst.transform;
 			dst.m_ActiveSelf = src.m_ActiveSelf;
 			dst.m_Prefab = src.m_Prefab;
+			dst.m_PrefabRoot = src.m_PrefabRoot;
 			dst.tag = src.tag;
 			dst.layer = src.layer;
 			Transform st = src.transform, dt = dst.transform;

@@ -1,5 +1,5 @@
 // Part of the engine stand-in: stands in for scene and prefab contents by filling the serialized object fields of a
-// component that a scene or a prefab creates (see DESIGN.md): parents' components are reused, else a child object named
+// component that a scene or a prefab creates (see DESIGN.md): parents' components are reused (engine and NGUI ones only up to the prefab's top), else a child object named
 // after the field is made and filled the same way; arrays and lists (of serializable elements) start empty.
 using System;
 using System.Collections;
@@ -78,7 +78,7 @@ namespace UnityEngine {
 			if (s_Made >= MaxObjects || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour)) return;
 			if (ft == typeof(GameObject)) { f.SetValue(c, NewChild(c, f.Name)); return; }
 			if (ft == typeof(Transform)) { f.SetValue(c, NewChild(c, f.Name).transform); return; }
-			for (Transform t = c.transform; t != null; t = t.parent) {
+			for (Transform t = c.transform; t != null; t = t.gameObject.m_PrefabRoot && IsStandIn(ft) ? null : t.parent) {
 				Component found = t.gameObject.FindComponent(ft);
 				if (found != null) { f.SetValue(c, found); return; }
 			}

@@ -15,6 +15,8 @@ namespace UnityEngine {
 		internal bool m_KeepOnLoad;
 		// Scene/prefab content: GetComponent<T>() adds a missing T, and added components get their fields filled.
 		internal bool m_Prefab;
+		// A prefab's top object: its contents refer to nothing above it.
+		internal bool m_PrefabRoot;
 		string m_Tag = "Untagged";
 
 		public GameObject() : this("New Game Object") { }

@@ -74,6 +74,7 @@ namespace UnityEngine {
 			var go = new GameObject(name);
 			go.m_InScene = false;
 			go.m_Prefab = true;
+			go.m_PrefabRoot = true;
 			return go;
 		}
 
