@@ -91,4 +91,15 @@ public class FriendTests
 		Assert.Contains("MainActivity.instance.setProfileInfo(Aldo, 100001, ", screen);
 		Assert.Contains("MainActivity.instance.StartCommunityApp()", screen);
 	}
+
+	[Fact]
+	public void AFriendsCardInfoOpensFromAProfileOnTheMap()
+	{
+		const string Profile = "SeqMap/_nullCommonDialog/Panel_DisplayProfile(Clone)";
+		string screen = Host.Run(Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 3; send Panel_DailyLogin(Clone) OnClickDailyLoginExit; wait 3; send _appInit OnShowProfile 200000002; wait 2; "
+			+ "send " + Profile + " OnClickSearchButton; wait 2; send " + Profile + "/_friendList/DisplayProfileItem(Clone) OnClickIcon; wait 3; dump", Host.ReturningPlayer());
+		Assert.Contains("UI_Root_CharaInfo", screen);
+		Assert.Contains("_cardTex  texture cha_2d_card_01003", screen);
+		Assert.Contains("_txtWeaponName  Bronze Sword", screen);
+	}
 }

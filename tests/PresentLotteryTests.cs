@@ -62,4 +62,28 @@ public class PresentLotteryTests
 		Assert.Contains("defaultSprite  btl_gui_tresure_info_02", screen);
 		Assert.Contains("_itemSprite  main_gui_icon_stone_01", screen.Substring(screen.LastIndexOf("scene ")));
 	}
+
+	[Fact]
+	public void AWonBattlesTreasureBoxOpensOnTheResult()
+	{
+		const string Gui = "BattleManager/_panelBattleGUI";
+		string screen = Run(Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 2; send AreaIcon_0001 Tap; wait 3; send Landmark_1 Tap; wait 3; send QuestListItem_00 Execute; wait 3; "
+			+ "send HelperInfoItem 00 OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; until Battle; wait 12; send " + Gui + " OnAutoButton; wait 85; screentap; wait 2; "
+			+ "send " + Gui + "/_parentResult/_panelResultWin(Clone)/_nullHelperWindow/Panel_Common(Clone) OK; wait 1.5; dump");
+		Assert.Contains("Panel_TreasureBox(Clone)", screen);
+		Assert.Contains("_getNum  [FFFF00]Gold\\nx300[-]", screen);
+		Assert.Contains("_treasureGold  12,500G", screen);
+	}
+
+	[Fact]
+	public void TheGauntletsShopIsTheLotteryWithoutItsPlaceBar()
+	{
+		string screen = Run(Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 3; send Panel_DailyLogin(Clone) OnClickDailyLoginExit; wait 3; send SeqMap/_nullCommonDialog/Panel_Common Cancel; wait 2; "
+			+ "send AreaIcon_0001 Tap; wait 3; send Landmark_6 Tap; wait 3; until GauntletEntry; wait 3; tap CardListItem_001; wait 1; tap CardListItem_002; wait 1; tap CardListItem_003; wait 1; "
+			+ "send SeqGauntletEntry Confirm; wait 2; send Panel_GauntletConfirm(Clone) OnClickDecide; wait 3; until Map; wait 3; send SeqMap/_gauntletHud OnGauntletShop; until Lottery; wait 3; dump; "
+			+ "screentap; wait 1; screentap; wait 1; screentap; wait 1; screentap; wait 1; send SeqLottery OnClickDraw; until Reward; wait 2; dump");
+		Assert.Contains("_dialogTxt  Welcome to the tavern, Aldo.", screen);
+		Assert.DoesNotContain("Panel_SelectBar", screen);
+		Assert.Contains("PanelGachaEffect(Clone)", screen);
+	}
 }
