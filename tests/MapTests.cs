@@ -65,7 +65,7 @@ public class MapTests
 	{
 		const string Win = "BattleManager/_panelBattleGUI/_parentResult/_panelResultWin(Clone)";
 		string screen = Run("send AreaIcon_0001 Tap; wait 3; send Landmark_1 Tap; wait 3; send QuestListItem_00 Execute; wait 3; send HelperInfoItem 00 OnClickPanel; wait 3; "
-			+ "send Panel_PartyCheck(Clone) OnClickDecide; until Battle; wait 12; send BattleManager/_panelBattleGUI OnAutoButton; wait 96; screentap; wait 2; "
+			+ "send Panel_PartyCheck(Clone) OnClickDecide; until Battle; wait 12; send BattleManager/_panelBattleGUI OnAutoButton; wait 96; screentap; wait 15; screentap; wait 2; "
 			+ "send " + Win + "/_nullHelperWindow/Panel_Common(Clone) OK; wait 3; until Map; wait 5; dump; send Panel_OneTimeDeal(Clone) OnClickBuy; wait 3; dump");
 		Assert.Contains("_txtName  10 Stones", screen);
 		Assert.Contains("_txtPrice  99", screen);

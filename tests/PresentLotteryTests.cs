@@ -68,7 +68,7 @@ public class PresentLotteryTests
 	{
 		const string Gui = "BattleManager/_panelBattleGUI";
 		string screen = Run(Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 2; send AreaIcon_0001 Tap; wait 3; send Landmark_1 Tap; wait 3; send QuestListItem_00 Execute; wait 3; "
-			+ "send HelperInfoItem 00 OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; until Battle; wait 12; send " + Gui + " OnAutoButton; wait 85; screentap; wait 2; "
+			+ "send HelperInfoItem 00 OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; until Battle; wait 12; send " + Gui + " OnAutoButton; wait 85; screentap; wait 15; screentap; wait 2; "
 			+ "send " + Gui + "/_parentResult/_panelResultWin(Clone)/_nullHelperWindow/Panel_Common(Clone) OK; wait 1.5; dump");
 		Assert.Contains("Panel_TreasureBox(Clone)", screen);
 		Assert.Contains("_getNum  [FFFF00]Gold\\nx300[-]", screen);
