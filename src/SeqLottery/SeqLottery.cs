@@ -67,6 +67,13 @@ public class SeqLottery : MonoBehaviour
 		_nullButtons.SetActive( false );
 		UpdateStone();
 
+		// back from the tutorial draw: the tutorial goes on (the Party guidance on the map)
+		if( SequenceManager.IsTutorial() && SequenceManager.GetLastSequenceName() == "Reward" ) {
+			_state = SeqState.Exit;
+			TutorialManager.NextTutorialSequence( true );
+			return;
+		}
+
 		if( _mode == LotteryMode.Global ) {
 			GameObject obj = NGUITools.AddChild( _nullSelectBar, Resources.Load( "2D/Prefab/Lottery/Panel_SelectBar" ) as GameObject );
 			obj.name = "Panel_SelectBar";
