@@ -40,7 +40,8 @@ public class TutorialTests
 			+ "send TargetIcon_1_2_0 Tap; wait 3; until Battle; wait 200; until Map; wait 10; " + Taps("Panel_Tutorial(Clone)", 3, 2) + "dump; "
 			+ "send Landmark_2 Tap; wait 5; " + Taps("Panel_Tutorial(Clone)", 5, 2) + "send QuestListItem_00 Execute; wait 3; until Battle; wait 200; until Map; wait 10; "
 			+ Taps("Panel_Tutorial(Clone)", 4, 2) + "send QuestListItem_01 Execute; wait 3; until Battle; wait 200; until Map; wait 10; " + Taps("Panel_Tutorial(Clone)", 2, 2) + "dump; "
-			+ "send Panel_Town OnClickBar; until Lottery; wait 5; dump");
+			+ "send Panel_Town OnClickBar; until Lottery; wait 5; dump; " + "screentap; wait 2; screentap; wait 2; screentap; wait 2; screentap; wait 2; screentap; wait 2; screentap; wait 2; dump; "
+			+ "send SeqLottery OnClickDraw; wait 3; until Reward; wait 10; screentap; wait 5; screentap; wait 5; until Map; wait 10; dump");
 		Assert.Contains("_txtMessage  Do you want to skip the tutorial?", screen);
 		Assert.Contains("_txtDialog  Monsters ahead! Your units fight on their own when enemies come near.", screen);
 		Assert.Contains("_playerName  Pia", screen);
@@ -48,5 +49,8 @@ public class TutorialTests
 		Assert.Contains("_sprPointer  tutorial_finger", screen);
 		Assert.Contains("Tap the tavern.", screen);
 		Assert.Contains("_dialogTxt  Welcome to the Misty Forest tavern, Pia!", screen);
+		Assert.Contains("_dialogTxt  Fortune tellers and fighters alike drink here. Want to meet them?", screen);
+		// after the tutorial draw the tutorial goes on at the map (step MainQuest_2_1)
+		Assert.Contains("_txtDialog  Your new ally joins the party. Let us try the next quest.", screen);
 	}
 }
