@@ -53,4 +53,15 @@ public class TutorialTests
 		// after the tutorial draw the tutorial goes on at the map (step MainQuest_2_1)
 		Assert.Contains("_txtDialog  Your new ally joins the party. Let us try the next quest.", screen);
 	}
+
+	[Fact]
+	public void SkippingTheTutorialLeadsToTheWorldMap()
+	{
+		string screen = Host.Run(Intro + Taps("_tutorialDialog", 4, 2) + "send " + Dialog + " OK; wait 3; dump; send " + Dialog + " OK; wait 3; until Map; wait 10; dump");
+		Assert.Contains("_txtMessage  You will start the game without the tutorial.\\nAre you sure?", screen);
+		// the re-login's session answers the account with the tutorial done
+		Assert.Contains("_playerName  Aldo", screen);
+		Assert.Contains("_labelName  Yggdra Plains", screen);
+		Assert.DoesNotContain("Panel_Tutorial(Clone)", screen.Substring(screen.LastIndexOf("scene Map")));
+	}
 }

@@ -493,7 +493,7 @@ public static class TutorialManager
 		{
 			SeqReward.ClearNewCardList();
 			_tutorialSkipped = true;
-			DataManager.accessor.startLogin((DP_RESULT res)=>{}, false, true);
+			DataManager.accessor.startLogin((DP_RESULT login)=>{
 			DataManager.accessor.updateAllData ((DP_RESULT res) => {
 				SeqMap._currentMapType = SeqMap.MapType.World;
 				SequenceManager.ShowProgressIcon(false);
@@ -501,6 +501,7 @@ public static class TutorialManager
 				SequenceManager.ChangeSequence("Map", TransitionType.Fade);
 				EventTracker.TrackEvent("New Tutorial", "Skip Entire Tutorial", 1);
 			});
+			}, false, true);
 		});
 	}
 
