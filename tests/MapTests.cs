@@ -98,6 +98,51 @@ public class MapTests
 		Assert.Contains("scene Battle", screen);
 	}
 
+	const string WinDeparture = "send AreaIcon_0001 Tap; wait 3; send Landmark_1 Tap; wait 3; send QuestListItem_00 Execute; wait 3; send HelperInfoItem 00 OnClickPanel; wait 3; "
+		+ "send Panel_PartyCheck(Clone) OnClickDecide; until Battle; wait 12; send BattleManager/_panelBattleGUI OnAutoButton; wait 96; screentap; wait 15; screentap; wait 2; "
+		+ "send BattleManager/_panelBattleGUI/_parentResult/_panelResultWin(Clone)/_nullHelperWindow/Panel_Common(Clone) OK; wait 3; until Map; wait 5; send SeqMap OnTapExit; wait 4; ";
+
+	[Fact]
+	public void AClearedTownQuestOpensItsRewardBoxAndItsTicketRecoversAP()
+	{
+		string screen = Run("send AreaIcon_0001 Tap; wait 3; send Landmark_2 Tap; wait 3; send QuestListItem_01 Execute; wait 3; send HelperInfoItem 00 OnClickPanel; wait 3; "
+			+ "send Panel_PartyCheck(Clone) OnClickDecide; until Battle; wait 12; send BattleManager/_panelBattleGUI OnAutoButton; wait 96; screentap; wait 15; screentap; wait 2; "
+			+ "send BattleManager/_panelBattleGUI/_parentResult/_panelResultWin(Clone)/_nullHelperWindow/Panel_Common(Clone) OK; wait 3; until Map; wait 6; dump; "
+			+ "send Panel_GetItem Tap; wait 2; send QuestListItem_02 Execute; wait 2; dump; send Panel_Common OK; wait 4; dump");
+		Assert.Contains("Sprite  main_gui_Progress_Fill_01", screen);
+		Assert.Contains("Label  1 x Masterpiece Ticket", screen);
+		Assert.Contains("Panel_GetItem_Info(Clone)  Quest reward obtained!", screen);
+		Assert.Contains("_txtMessage  [ff0000]Not enough AP.[-]\\nUse a Masterpiece ticket to recover AP?\\n(Owned: 1)", screen);
+		string last = screen.Substring(screen.LastIndexOf("scene "));
+		Assert.Contains("_apVal  40/40", last);
+		Assert.Contains("HelperInfoItem 00", last);
+	}
+
+	[Fact]
+	public void AQuestAboveTheAPLeftIsPaidWithAStone()
+	{
+		string screen = Run(WinDeparture + "send Landmark_2 Tap; wait 4; send QuestListItem_02 Execute; wait 2; dump; send Panel_Common OK; wait 4; dump");
+		Assert.Contains("_apVal  37/42", screen);
+		Assert.Contains("_txtMessage  [ff0000]Not enough AP.[-]\\nUse a Stone to recover AP?\\n(Owned: 25)", screen);
+		string last = screen.Substring(screen.LastIndexOf("scene "));
+		Assert.Contains("_apVal  42/42", last);
+		Assert.Contains("HelperInfoItem 00", last);
+	}
+
+	[Fact]
+	public void WithTooFewStonesTheAPCheckLeadsToTheStoneShop()
+	{
+		string screen = Run("send Panel_DailyLogin(Clone) OnClickDailyLoginExit; wait 3; send 002_TopBannerItem SelectEvent; until Shop; wait 3; send SeqShop OnClickTabItem; wait 1; "
+			+ "tap Item_01; wait 1; send Panel_Common OK; wait 3; send Panel_Common OK; wait 2; send SeqShop OnClickExit; until Map; wait 3; "
+			+ WinDeparture + "send Landmark_2 Tap; wait 4; send QuestListItem_02 Execute; wait 2; dump; send Panel_Common OK; wait 4; dump; tap Item_0; wait 2; dump");
+		Assert.Contains("_txtMessage  [ff0000]Not enough AP.[-]\\nYou have no item to recover AP.", screen);
+		Assert.Contains("_txtButtonOK  Shop", screen);
+		Assert.Contains("Item_0  10 Stones  99", screen);
+		Assert.Contains("_txtStone  5", screen);
+		Assert.Contains("[billing] Buy(stone_010): not paid", screen);
+		Assert.Contains("_txtMessage  The purchase was not made.", screen);
+	}
+
 	[Fact]
 	public void ExitLeadsFromTheTownBackToTheHome()
 	{

@@ -76,6 +76,17 @@ public class PresentLotteryTests
 	}
 
 	[Fact]
+	public void ARoutesTreasureBoxOpensOnTheAreaMap()
+	{
+		string screen = Run(Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 5; send AreaIcon_0001 Tap; wait 4; dump; send TargetIcon_1_2_0 Tap; wait 1; dump; wait 3; dump; send Panel_GetItem Tap; wait 2; dump");
+		Assert.Contains("_baseIcon  main_gui_MapButtonBase_02", screen);
+		Assert.Contains("_itemNum  x 2", screen);
+		Assert.Contains("Label  2 x AP Potion", screen);
+		Assert.Contains("Panel_GetItem_Info(Clone)  Item obtained!", screen);
+		Assert.DoesNotContain("Panel_GetItem", screen.Substring(screen.LastIndexOf("scene ")));
+	}
+
+	[Fact]
 	public void TheGauntletsShopIsTheLotteryWithoutItsPlaceBar()
 	{
 		string screen = Run(Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 3; send Panel_DailyLogin(Clone) OnClickDailyLoginExit; wait 3; send SeqMap/_nullCommonDialog/Panel_Common Cancel; wait 2; "
