@@ -40,6 +40,18 @@ public class MapTests
 	}
 
 	[Fact]
+	public void TheEventBannerPlaysTheEventsOpeningDramaAndLeadsToItsArea()
+	{
+		string screen = Run("dump; send 006_TopBannerItem SelectEvent; until Event; wait 2; dump; screentap; wait 2; screentap; wait 2; screentap; until Map; wait 5; dump");
+		Assert.Contains("_bannerTex  texture banner_travel_event_01", screen);
+		Assert.Contains("_txtDialog  Lanterns light the square tonight, Aldo.", screen);
+		string last = screen.Substring(screen.LastIndexOf("scene "));
+		Assert.StartsWith("scene Map", last);
+		Assert.Contains("_labelName  Lantern Square", last);
+		Assert.Contains("_txtCoverName  Lantern Festival", last);
+	}
+
+	[Fact]
 	public void TheHudAndTheQuickInfoDrawerShowThePlayer()
 	{
 		string screen = Run("tap _openPlayerData; wait 2; dump");
