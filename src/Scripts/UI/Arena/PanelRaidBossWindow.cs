@@ -88,6 +88,7 @@ public class PanelRaidBossWindow : MonoBehaviour
 	void Awake()
 	{
 		_panelScrollText = _scrollPanel.gameObject.GetComponent<UIPanel>();
+		_tweener.eventReceiver = gameObject; _tweener.callWhenFinished = "TweenEnd";	// the prefab's tween hand-over
 		
 		_panelWindow.SetActive( false );
 		_scrollPanel.gameObject.SetActive( false );

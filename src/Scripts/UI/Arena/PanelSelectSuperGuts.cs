@@ -12,6 +12,7 @@ public class PanelSelectSuperGuts : MonoBehaviour
 	// -------------------------------------------------- 初期化
 	void Awake()
 	{
+		_tweener.eventReceiver = gameObject; _tweener.callWhenFinished = "TweenEventReceiver";	// the prefab's tween hand-over
 		_tweener.Play( false );
 		_tweener.gameObject.SetActive( false );
 		_decided = false;

@@ -332,6 +332,7 @@ public class PanelTown : MonoBehaviour
 	{
 		if( _selectedRaidInfo != null ) {
 			OpenRaidWindow( _selectedRaidInfo );
+			_raidWindow.EnableButtons();
 		}
 		else {
 			_state = LandmarkState.Update;
