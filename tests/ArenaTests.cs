@@ -73,4 +73,31 @@ public class ArenaTests
 		Assert.Contains("9000 damage", screen);
 		Assert.Contains("scene Battle", screen);
 	}
+
+	[Fact]
+	public void AQuestThatFindsARaidBossPlaysItsAppearanceAndTheBossIsFoughtWithASuperSoul()
+	{
+		string screen = Run("send Landmark_1 Tap; wait 3; send QuestListItem_02 Execute; wait 3; send HelperInfoItem 00 OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; until Battle; wait 12; "
+			+ "send BattleManager/_panelBattleGUI OnAutoButton; wait 96; screentap; wait 15; screentap; wait 2; until Map; wait 5; dump; send Panel_RaidBoss_start(Clone) FinishEffect; wait 3; dump; "
+			+ "send _nullEventEffect/Panel_Common OK; wait 3; dump; send Button_BossIcon Select; wait 3; send RaidListItem_01 Execute; wait 3; dump; send PanelSelectSuperGuts OnSelect; wait 3; "
+			+ "send Panel_Town/Panel_Common OK; wait 3; dump; send Panel_Common/_nullPanel/.. OK; wait 3; send HelperInfoItem 00 OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; until Battle; dump");
+		Assert.Contains("_bossInfo  Goblin Chief\\nLv: 25", screen);
+		Assert.Contains("_titleLabel  Raid bosses", screen);
+		Assert.Contains("_txtBossCount  2", screen);
+		Assert.Contains("_discoverer  Found by: Aldo", screen);
+		Assert.Contains("_scrollText_L  Attackers\\nNo attackers yet", screen);
+		Assert.Contains("_txtMessage  Super Soul can be used.", screen);
+		Assert.StartsWith("scene Battle", screen.Substring(screen.LastIndexOf("scene ")));
+	}
+
+	[Fact]
+	public void TheRaidWindowSaysWhenThereIsNoSuperSoulAndCloses()
+	{
+		string screen = Run("send Button_BossIcon Select; wait 3; send RaidListItem_00 Execute; wait 3; send PanelSelectSuperGuts OnSelect; wait 3; dump; send Panel_Town/Panel_Common OK; wait 3; dump; "
+			+ "send Panel_Common/_nullPanel/.. OK; wait 3; send Panel_RaidBossWindow(Clone) Close; wait 3; dump");
+		Assert.Contains("_txtTitle  Use the Super Soul (ATK x1)", screen);
+		Assert.Contains("_titleLabel  Super Soul", screen);
+		Assert.Contains("_txtMessage  [00ff00]You have no Super Soul.[-]", screen);
+		Assert.DoesNotContain("Panel_RaidBossWindow", screen.Substring(screen.LastIndexOf("scene ")));
+	}
 }
