@@ -31,6 +31,7 @@ public class ClearJemIcon : MonoBehaviour {
 	// Use this for initialization
 	public void Initialize (IconState state, JemPosType posType) {
 
+	    if (string.IsNullOrEmpty(_fillIcon.spriteName)) _fillIcon.spriteName = "main_gui_clear_jem_01";	// the jewel, as the prefab held it
 	    _effectAnim = this.gameObject.GetComponent<Animation>();
         _effectAnim.enabled = false;
 
