@@ -46,4 +46,63 @@ public class EventTests
 		Assert.Contains("_txtCardNum  0/0", screen);
 		Assert.Contains("_txtPlaceName  Misty Forest", screen);
 	}
+
+	[Fact]
+	public void ACharacterQuestClearFillsItsJewelAmongTheCharactersQuests()
+	{
+		string screen = Run(Home + "send SeqMap/_nullCommonDialog/Panel_Common Cancel; wait 3; send AreaIcon_0001 Tap; wait 5; send Landmark_2 Tap; wait 5; send QuestListItem_02 Execute; wait 5; "
+			+ "send HelperInfoItem 00 OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; until Event; wait 5; tap _eventPlayer; wait 5; tap _eventPlayer; until Battle; until Event; wait 5; "
+			+ "tap _eventPlayer; wait 2; dump; until Map; wait 1; dump");
+		Assert.Contains("_questTitle  Garth's Story", screen);
+		Assert.Contains("_charaTex  texture cha_2d_whole_01001", screen);
+		Assert.Contains("_nullClearIcon3_0\n        ClearJem(Clone)\n          _fillIcon  main_gui_clear_jem_01\n          _iconBase\n", screen);
+		Assert.Contains("_nullClearIcon3_1\n        ClearJem(Clone)\n          _fillIcon  main_gui_clear_jem_01\n          _iconBase\n          _nullEffect\n", screen);
+		Assert.Contains("_nullClearIcon3_2\n        ClearJem(Clone)\n          _fillIcon\n", screen);
+		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
+	}
+
+	[Fact]
+	public void ASideQuestClearMarksItsEpisodeInTheSideStory()
+	{
+		string screen = Run(Home + "send SeqMap/_nullCommonDialog/Panel_Common Cancel; wait 3; send AreaIcon_0001 Tap; wait 5; send Landmark_2 Tap; wait 5; send QuestListItem_03 Execute; wait 5; "
+			+ "send HelperInfoItem 00 OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; until Event; wait 5; dump; tap _eventPlayer; wait 5; tap _eventPlayer; until Battle; until Event; wait 5; "
+			+ "dump; tap _eventPlayer; until Option; wait 3; dump");
+		Assert.Contains("_txtDialog  The caravan never reached the forest.", screen);
+		Assert.Contains("_txtDialog  The caravan is safe at last.", screen);
+		Assert.Contains("MainMenuItem_001\n              _btnSprite  main_gui_sel_box_01a\n              _txtLabel  Episode 2\\nThe Lost Caravan", screen);
+		Assert.Contains("Scenario_Comp(Clone)", screen);
+	}
+
+	[Fact]
+	public void TheSideStoryListsItsEpisodeAndReplaysAClearedQuest()
+	{
+		string screen = Run(ToOption + "tap Story_3; wait 3; send PanelScenarioTop(Clone) SideStory; wait 3; dump; send MainMenuItem_000 Select; wait 3; dump; "
+			+ "send MainMenuItem_000 Select; wait 1; send MainMenuItem_000 Select; wait 5; dump");
+		Assert.Contains("_txtLabel  The Caravan", screen);
+		Assert.Contains("_txtLabel  Episode 1\\nA Merchant's Request", screen);
+		Assert.Contains("_btnSprite  main_gui_sel_box_01c\n              _txtLabel  Episode 2\\nThe Lost Caravan", screen);
+		Assert.Contains("_txtDialog  A merchant asks for guards on the road.", screen);
+	}
+
+	[Fact]
+	public void TheChronicleShowsAStoryEventsResultAndReplaysItsOpening()
+	{
+		string screen = Run(ToOption + "tap Story_3; wait 3; send PanelScenarioTop(Clone) Chronicle; wait 3; dump; send EventMenuItem_000 Select; wait 3; dump; send EventMenuItem_000 Select; wait 5; dump");
+		Assert.Contains("_txtLabel  The Merchant Road", screen);
+		Assert.Contains("_txtLabel  Rescued", screen);
+		Assert.Contains("_txtRankNum  3", screen);
+		Assert.Contains("_txtEventDigest  Aldo brought the caravan home.", screen);
+		Assert.Contains("_txtDialog  The merchants wait at the gate.", screen);
+	}
+
+	[Fact]
+	public void TheCampaignPageGoesToItsCurrentQuest()
+	{
+		string screen = Run(ToOption + "tap Story_3; wait 3; send PanelScenarioTop(Clone) Campaign; wait 3; dump; send CampainMenuItem_000 Select; wait 3; send CampainMenuItem_000 Select; wait 1; dump; "
+			+ "send PanelCampaign(Clone) OnClickGo; until Map; wait 3; dump");
+		Assert.Contains("_txtLabel  Harvest Festival", screen);
+		Assert.Contains("_txtLabel  The Festival Night", screen);
+		Assert.Contains("_txtQuestPlace  Misty Forest", screen);
+		Assert.Contains("_txtPlaceName  Misty Forest", screen.Substring(screen.LastIndexOf("scene ")));
+	}
 }
