@@ -42,7 +42,7 @@ public class MapTests
 	[Fact]
 	public void TheEventBannerPlaysTheEventsOpeningDramaAndLeadsToItsArea()
 	{
-		string screen = Run("dump; send 006_TopBannerItem SelectEvent; until Event; wait 2; dump; screentap; wait 2; screentap; wait 2; screentap; until Map; wait 5; dump");
+		string screen = Run("dump; send 008_TopBannerItem SelectEvent; until Event; wait 2; dump; screentap; wait 2; screentap; wait 2; screentap; until Map; wait 5; dump");
 		Assert.Contains("_bannerTex  texture banner_travel_event_01", screen);
 		Assert.Contains("_txtDialog  Lanterns light the square tonight, Aldo.", screen);
 		string last = screen.Substring(screen.LastIndexOf("scene "));
@@ -117,10 +117,10 @@ public class MapTests
 	[Fact]
 	public void AClearedTownQuestOpensItsRewardBoxAndItsTicketRecoversAP()
 	{
-		string screen = Run("send AreaIcon_0001 Tap; wait 3; send Landmark_2 Tap; wait 3; send QuestListItem_01 Execute; wait 3; send HelperInfoItem 00 OnClickPanel; wait 3; "
+		string screen = Run("send AreaIcon_0001 Tap; wait 3; send Landmark_2 Tap; wait 3; send QuestListItem_04 Execute; wait 3; send HelperInfoItem 00 OnClickPanel; wait 3; "
 			+ "send Panel_PartyCheck(Clone) OnClickDecide; until Battle; wait 12; send BattleManager/_panelBattleGUI OnAutoButton; wait 96; screentap; wait 15; screentap; wait 2; "
 			+ "send BattleManager/_panelBattleGUI/_parentResult/_panelResultWin(Clone)/_nullHelperWindow/Panel_Common(Clone) OK; wait 3; until Map; wait 6; dump; "
-			+ "send Panel_GetItem Tap; wait 2; send QuestListItem_02 Execute; wait 2; dump; send Panel_Common OK; wait 4; dump");
+			+ "send Panel_GetItem Tap; wait 2; send QuestListItem_05 Execute; wait 2; dump; send Panel_Common OK; wait 4; dump");
 		Assert.Contains("Sprite  main_gui_Progress_Fill_01", screen);
 		Assert.Contains("Label  1 x Masterpiece Ticket", screen);
 		Assert.Contains("Panel_GetItem_Info(Clone)  Quest reward obtained!", screen);
@@ -133,7 +133,7 @@ public class MapTests
 	[Fact]
 	public void AQuestAboveTheAPLeftIsPaidWithAStone()
 	{
-		string screen = Run(WinDeparture + "send Landmark_2 Tap; wait 4; send QuestListItem_02 Execute; wait 2; dump; send Panel_Common OK; wait 4; dump");
+		string screen = Run(WinDeparture + "send Landmark_2 Tap; wait 4; send QuestListItem_05 Execute; wait 2; dump; send Panel_Common OK; wait 4; dump");
 		Assert.Contains("_apVal  37/42", screen);
 		Assert.Contains("_txtMessage  [ff0000]Not enough AP.[-]\\nUse a Stone to recover AP?\\n(Owned: 25)", screen);
 		string last = screen.Substring(screen.LastIndexOf("scene "));
@@ -146,7 +146,7 @@ public class MapTests
 	{
 		string screen = Run("send Panel_DailyLogin(Clone) OnClickDailyLoginExit; wait 3; send 002_TopBannerItem SelectEvent; until Shop; wait 3; send SeqShop OnClickTabItem; wait 1; "
 			+ "tap Item_01; wait 1; send Panel_Common OK; wait 3; send Panel_Common OK; wait 2; send SeqShop OnClickExit; until Map; wait 3; "
-			+ WinDeparture + "send Landmark_2 Tap; wait 4; send QuestListItem_02 Execute; wait 2; dump; send Panel_Common OK; wait 4; dump; tap Item_0; wait 2; dump");
+			+ WinDeparture + "send Landmark_2 Tap; wait 4; send QuestListItem_05 Execute; wait 2; dump; send Panel_Common OK; wait 4; dump; tap Item_0; wait 2; dump");
 		Assert.Contains("_txtMessage  [ff0000]Not enough AP.[-]\\nYou have no item to recover AP.", screen);
 		Assert.Contains("_txtButtonOK  Shop", screen);
 		Assert.Contains("Item_0  10 Stones  99", screen);
