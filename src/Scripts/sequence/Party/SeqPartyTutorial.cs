@@ -92,6 +92,7 @@ public class SeqPartyTutorial : MonoBehaviour {
 	}
 	
 	public void StartTutorial(){
+		_panelPartyList = _seqParty._panelPartyList; _panelCardList = _seqParty._panelCardList; _partyList = _panelPartyList._dragPanel;	// the scene's hand-over
 		if (_panelTutorial == null) {
 			GameObject obj = NGUITools.AddChild (this.gameObject, Resources.Load ("2D/Prefab/Tutorial/Panel_Tutorial") as GameObject);
 			_panelTutorial = obj.GetComponent<PanelTutorialDialog> ();
