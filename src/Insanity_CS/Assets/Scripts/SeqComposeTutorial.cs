@@ -174,6 +174,7 @@ public class SeqComposeTutorial : MonoBehaviour
 	/// </summary>
 	public void StartTutorial()
 	{
+		_panelCardList = transform.parent.GetComponent<SeqCompose>()._panelCardList;	// the scene's hand-over
 		if( _panelTutorial == null )
 		{
 			GameObject prefabTut = Resources.Load("2D/Prefab/Tutorial/Panel_Tutorial") as GameObject;
