@@ -37,6 +37,7 @@ public class PanelEndTutorialLogin : MonoBehaviour
 	public void Initialize(GameObject seqObj)
 	{
 		_seqObj = seqObj;
+		_funcToCall = _funcToCall ?? "CloseFacebookMessage";	// the prefab's value
 		_tweenPanel.Play(true);
 		_isPlayingTween = true;
 		_markForDeletion = true;
