@@ -30,7 +30,7 @@ public class TutorialTests
 	}
 
 	[Fact]
-	public void TheTutorialLeadsThroughItsBattlesTheMapAndTheTownToTheTavern()
+	public void TheTutorialLeadsThroughItsBattlesTheMapTheTavernThePartyAndComposeToItsEnd()
 	{
 		string battleTaps = "";
 		for (int i = 0; i < 12; i++)
@@ -41,7 +41,18 @@ public class TutorialTests
 			+ "send Landmark_2 Tap; wait 5; " + Taps("Panel_Tutorial(Clone)", 5, 2) + "send QuestListItem_00 Execute; wait 3; until Battle; wait 200; until Map; wait 10; "
 			+ Taps("Panel_Tutorial(Clone)", 4, 2) + "send QuestListItem_01 Execute; wait 3; until Battle; wait 200; until Map; wait 10; " + Taps("Panel_Tutorial(Clone)", 2, 2) + "dump; "
 			+ "send Panel_Town OnClickBar; until Lottery; wait 5; dump; " + "screentap; wait 2; screentap; wait 2; screentap; wait 2; screentap; wait 2; screentap; wait 2; screentap; wait 2; dump; "
-			+ "send SeqLottery OnClickDraw; wait 3; until Reward; wait 10; screentap; wait 5; screentap; wait 5; until Map; wait 10; dump");
+			+ "send SeqLottery OnClickDraw; wait 3; until Reward; wait 10; screentap; wait 5; screentap; wait 5; until Map; wait 10; dump; "
+			+ "tap Panel_Tutorial(Clone); wait 2; send QuestListItem_02 Execute; wait 3; until Battle; wait 200; until Map; wait 10; dump; "
+			+ Taps("Panel_Tutorial(Clone)", 2, 2) + "tap Btn_Party; until Party; wait 5; " + Taps("Panel_Tutorial(Clone)", 2, 2) + "tap SeqParty/_panelPartyList/_uiTable/NullPartyItem_5/EmptyBox; wait 3; "
+			+ "tap SeqParty/_panelCardList/_listRoot/CardListItem_006; wait 3; dump; " + Taps("Panel_Tutorial(Clone)", 2, 3) + "until Map; wait 10; dump; "
+			+ "tap Panel_Tutorial(Clone); wait 2; send QuestListItem_03 Execute; wait 3; until Battle; wait 200; until Map; wait 10; " + Taps("Panel_Tutorial(Clone)", 2, 2) + "dump; "
+			+ Taps("Panel_Tutorial(Clone)", 3, 2) + "tap Btn_Compose; until Compose; wait 5; " + "tap Panel_Tutorial(Clone); wait 2; send SeqCompose SelectBase; wait 2; "
+			+ "tap SeqCompose/_panelCardList/_listRoot/CardListItem_000; wait 4; " + Taps("Panel_Tutorial(Clone)", 2, 2) + "send SeqCompose SelectResource; wait 3; tap Panel_Tutorial(Clone); wait 2; "
+			+ "tap SeqCompose/_panelCardList/_listRoot/CardListItem_001; wait 2; send SeqCompose DecideResources; wait 3; tap Panel_Tutorial(Clone); wait 2; send SeqCompose Execute; wait 2; "
+			+ "send SeqCompose/_nullCommonDialog/Panel_Common OK; until ComposeResult; wait 8; screentap; wait 5; dump; screentap; wait 3; screentap; until Compose; wait 5; dump; "
+			+ Taps("Panel_Tutorial(Clone)", 2, 2) + "until Map; wait 10; " + Taps("Panel_Tutorial(Clone)", 2, 2) + "send SeqMap OnTapExit; wait 5; send SeqMap OnTapExit; wait 5; "
+			+ Taps("Panel_Tutorial(Clone)", 2, 2) + "dump; send Panel_Common(Clone)/_nullPanel/.. OK; wait 2; " + Taps("Panel_Tutorial(Clone)", 2, 2)
+			+ "send Panel_Home SelectPresent; until Present; wait 3; send SeqPresent Back; until Map; wait 10; dump; send Panel_EndTutorialLogin(Clone) OnClose; wait 3; dump");
 		Assert.Contains("_txtMessage  Do you want to skip the tutorial?", screen);
 		Assert.Contains("_txtDialog  Monsters ahead! Your units fight on their own when enemies come near.", screen);
 		Assert.Contains("_playerName  Pia", screen);
@@ -52,6 +63,19 @@ public class TutorialTests
 		Assert.Contains("_dialogTxt  Fortune tellers and fighters alike drink here. Want to meet them?", screen);
 		// after the tutorial draw the tutorial goes on at the map (step MainQuest_2_1)
 		Assert.Contains("_txtDialog  Your new ally joins the party. Let us try the next quest.", screen);
+		// the main quest after the tavern: the party guidance, the compose guidance and the tutorial's end
+		Assert.Contains("_txtDialog  You can choose who fights in your party.", screen);
+		Assert.Contains("_txtDialog  Choose your new ally from the tavern.", screen);
+		Assert.Contains("_txtDialog  With the new party, take on the next quest!", screen);
+		Assert.Contains("_txtDialog  Units grow stronger when you compose them with others.", screen);
+		Assert.Contains("_txtLvNow  16", screen);
+		Assert.Contains("_txtDialog  Your unit grew stronger! Compose often to raise your units.", screen);
+		Assert.Contains("_txtDialog  Tap the present box to receive it.", screen);
+		Assert.Contains("_txtMessage  A reward for finishing the tutorial has been sent to your present box.", screen);
+		Assert.Contains("_descLabel  Tutorial complete!\\nLog in with Facebook to keep your progress safe.", screen);
+		string end = screen.Substring(screen.LastIndexOf("scene Map"));
+		Assert.DoesNotContain("Panel_Tutorial(Clone)", end);
+		Assert.DoesNotContain("Panel_EndTutorialLogin(Clone)", end);
 	}
 
 	[Fact]
