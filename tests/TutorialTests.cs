@@ -88,4 +88,16 @@ public class TutorialTests
 		Assert.Contains("_labelName  Yggdra Plains", screen);
 		Assert.DoesNotContain("Panel_Tutorial(Clone)", screen.Substring(screen.LastIndexOf("scene Map")));
 	}
+
+	[Fact]
+	public void FirstTimeExplanationsShowOnlyTheFirstTime()
+	{
+		string screen = Host.Run(Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 3; send Panel_DailyLogin(Clone) OnClickDailyLoginExit; wait 3; send SeqMap/_nullCommonDialog/Panel_Common OK; until Option; wait 5; dump; "
+			+ "send Panel_Common OK; wait 1; tap Story_3; wait 3; dump; send Panel_Common OK; wait 1; tap OptionsList_1; wait 1; tap Story_3; wait 3; dump", Host.ReturningPlayer());
+		Assert.Contains("_titleLabel  Data download", screen);
+		Assert.Contains("_txtMessage  Download the motion and voice data here in advance\\nto make loading faster. A Wi-Fi connection is recommended.", screen);
+		Assert.Contains("_txtMessage  [ff0000]Replay the story you have seen[-]\\nhere at any time.\\nNew chapters are added as you clear main quests.", screen);
+		// the story page opened again: the explanation was read
+		Assert.DoesNotContain("Panel_Common", screen.Substring(screen.LastIndexOf("scene Option")));
+	}
 }
