@@ -34,17 +34,17 @@ namespace UnityEngine {
 		}
 		public static int allCamerasCount { get { return allCameras.Length; } }
 
-		// Orthographic view: the screen's height spans 2 * orthographicSize world units around the camera position.
+		// Orthographic view: the screen's height spans 2 * orthographicSize world units around the camera position, along its axes.
 		float UnitsPerPixel { get { return pixelHeight == 0f ? 1f : 2f * orthographicSize / pixelHeight; } }
 		public Vector3 ScreenToWorldPoint(Vector3 p) {
 			Vector3 c = transform.position;
 			float u = UnitsPerPixel;
-			return new Vector3(c.x + (p.x - pixelWidth * 0.5f - rect.x * Screen.width) * u, c.y + (p.y - pixelHeight * 0.5f - rect.y * Screen.height) * u, c.z + p.z);
+			return c + transform.rotation * new Vector3((p.x - pixelWidth * 0.5f - rect.x * Screen.width) * u, (p.y - pixelHeight * 0.5f - rect.y * Screen.height) * u, p.z);
 		}
 		public Vector3 WorldToScreenPoint(Vector3 p) {
-			Vector3 c = transform.position;
+			Vector3 d = Quaternion.Inverse(transform.rotation) * (p - transform.position);
 			float u = UnitsPerPixel;
-			return new Vector3((p.x - c.x) / u + pixelWidth * 0.5f + rect.x * Screen.width, (p.y - c.y) / u + pixelHeight * 0.5f + rect.y * Screen.height, p.z - c.z);
+			return new Vector3(d.x / u + pixelWidth * 0.5f + rect.x * Screen.width, d.y / u + pixelHeight * 0.5f + rect.y * Screen.height, d.z);
 		}
 		public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
 		public Vector3 ViewportToScreenPoint(Vector3 p) { return new Vector3(p.x * Screen.width, p.y * Screen.height, p.z); }

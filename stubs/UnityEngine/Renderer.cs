@@ -12,7 +12,8 @@ namespace UnityEngine {
 		public int sortingLayerID { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
 		public int lightmapIndex { get; set; } = -1;
-		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+		// The model's art is a blank placeholder: a unit box at the object, scaled by its transform.
+		public virtual Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
 
 		public Material sharedMaterial {
 			get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
