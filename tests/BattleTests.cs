@@ -63,4 +63,29 @@ public class BattleTests
 		Assert.Contains("Give up this quest?", screen);
 		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
 	}
+
+	[Fact]
+	public void ADragSelectsACharacterAndMovesItToAnotherSquare()
+	{
+		// Robin stands at screen (780, 349); the drag drops him on the square at (660, 405), where he stands at (660, 434) four seconds later.
+		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 12; drag 780 349 660 405; dump; wait 4; drag 540 349 540 349; dump; drag 660 434 660 434; dump", Host.ReturningPlayer());
+		Assert.Contains("SE_CHARA_SELECT  playing", screen);
+		Assert.Contains("SE_CHARA_MOVE_OK  playing", screen);
+		Assert.Contains("_charaIcon  texture cha_2d_face_07015", screen);
+		Assert.Contains("_charaIcon  texture cha_2d_face_01003", screen.Substring(screen.LastIndexOf("scene ")));
+	}
+
+	[Fact]
+	public void AFriendsManaAbilityLetsTheLeaderUseHisSpecialSkillWithItsCutIn()
+	{
+		string screen = Host.Run(ToBattle("Landmark_1", "02") + "wait 12; send " + Gui + " OnPauseButton; wait 2; send Panel_BattleMenu(Clone) Option; wait 2; "
+			+ "send Panel_BattleOptions(Clone) SelectPerformance; wait 1; send Panel_BattleOptions(Clone) Close; wait 2; send Panel_BattleMenu(Clone) Accept; wait 2; dump; "
+			+ "send BattleManager OnClickSpSkill; dump; wait 2.5; dump; wait 1; dump", Host.ReturningPlayer());
+		Assert.Contains("_skillBtnEffect", screen);
+		Assert.Contains("jem_eff_1(Clone)", screen);
+		Assert.Contains("_charaSprites  texture cha_2d_whole_07015", screen);
+		Assert.Contains("VOICE_07015_2", screen);
+		Assert.Contains("SE_HISSATSU_HIT_01", screen);
+		Assert.Contains("_nullSkillButton  disabled", screen.Substring(screen.LastIndexOf("scene ")));
+	}
 }
