@@ -65,13 +65,16 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void ADragSelectsACharacterAndMovesItToAnotherSquare()
+	public void ADragSelectsACharacterAndMovesItToAnotherSquareAndAFlickSelectsTheNext()
 	{
 		// Robin stands at screen (780, 349); the drag drops him on the square at (660, 405), where he stands at (660, 434) four seconds later.
-		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 12; drag 780 349 660 405; dump; wait 4; drag 540 349 540 349; dump; drag 660 434 660 434; dump", Host.ReturningPlayer());
+		// A flick to the right on the character info (its FlickCollider under the finger) selects the member after the leader.
+		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 12; drag 780 349 660 405; dump; wait 4; drag 540 349 540 349; dump; "
+			+ "tap FlickCollider; drag 300 300 450 300; wait 1; dump; drag 660 434 660 434; dump", Host.ReturningPlayer());
 		Assert.Contains("SE_CHARA_SELECT  playing", screen);
 		Assert.Contains("SE_CHARA_MOVE_OK  playing", screen);
 		Assert.Contains("_charaIcon  texture cha_2d_face_07015", screen);
+		Assert.Contains("_charaIcon  texture cha_2d_face_01001", screen);
 		Assert.Contains("_charaIcon  texture cha_2d_face_01003", screen.Substring(screen.LastIndexOf("scene ")));
 	}
 

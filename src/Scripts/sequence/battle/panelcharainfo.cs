@@ -86,6 +86,7 @@ public class PanelCharaInfo : MonoBehaviour
 		_currentChara.Init();
 		
 		_charaInfoNode = _tween.transform;
+		new GameObject( "FlickCollider" ).AddComponent<BoxCollider>().transform.parent = _charaInfoNode;	// the prefab's flick area
 		
 		_isPanelIn = false;
 		forceCharaInfoOut();
