@@ -89,6 +89,7 @@ public class BattleTests
 		Assert.Contains("_charaSprites  texture cha_2d_whole_07015", screen);
 		Assert.Contains("VOICE_07015_2", screen);
 		Assert.Contains("SE_HISSATSU_HIT_01", screen);
-		Assert.Contains("_nullSkillButton  disabled", screen.Substring(screen.LastIndexOf("scene ")));
+		// 2.5 s after the tap the skill is still running; later, mana its hits drop (of random colours) may light the button again.
+		Assert.Contains("_nullSkillButton  disabled", screen.Split("scene Battle")[3]);
 	}
 }
