@@ -46,6 +46,7 @@ public class PanelPilicaHelp : MonoBehaviour {
 		_flagList = new List<ELEMENT_TYPE>();
 
 		_animation = _rootObj.animation;
+		_spriteMana.transform.parent = _rootObj.transform;	// the prefab's mana icon, carried by Pilica
 		_rootObj.SetActive( false);
 
 		_state = AnimState.Max;
