@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 // A quest battle from the Map's quest start to its result.
@@ -16,8 +17,16 @@ public class BattleTests
 	[Fact]
 	public void AutoPlayWinsTheQuestAndTheResultGoesBackToTheMap()
 	{
-		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 12; send " + Gui + " OnAutoButton; wait 6; dump; wait 12; dump; wait 67; dump; screentap; wait 15; dump; screentap; wait 2; dump; "
+		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 7; dump; wait 2; dump; wait 1; dump; wait 2; send " + Gui + " OnAutoButton; wait 6; dump; wait 12; dump; wait 67; dump; screentap; wait 15; dump; screentap; wait 2; dump; "
 			+ "send " + Win + "/_nullHelperWindow/Panel_Common(Clone) OK; wait 3; dump; until Map; dump", Host.ReturningPlayer());
+		// The wave bonus slot spins, its drums stop, and each drum that stopped on a colour gives that mana.
+		string[] dumps = screen.Split("scene Battle");
+		Assert.Contains("Panel_WaveBonus(Clone)", dumps[1]);
+		Assert.Contains("SE_SLOT_SPIN  playing", dumps[1]);
+		Assert.Contains("SE_SLOT_HIT  playing", dumps[2]);
+		int colours = Regex.Matches(dumps[2], @"\n        Sprite  btl_gui_jem_(blue|green|purple|red|yellow)_03").Count;
+		Assert.InRange(colours, 1, 3);
+		Assert.Equal(colours, Regex.Matches(dumps[3], @"\n      jem_b_1\(Clone\)").Count);
 		Assert.Contains("_txtWaveInfo  Wave 1/2", screen);
 		Assert.Contains("_txtWaveInfo  Wave 2/2", screen);
 		Assert.Contains("_damageTxt", screen);
@@ -37,6 +46,17 @@ public class BattleTests
 		Assert.Contains("_txtLvNow  16", screen);
 		Assert.Contains("_txtAtk  300 > 330", screen);
 		Assert.Contains("_txtHp  900 > 960", screen);
+	}
+
+	[Fact]
+	public void InABossWavePilicaTellsSheIsComingAndBringsMana()
+	{
+		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 45; dump; wait 3; dump; wait 5.5; dump", Host.ReturningPlayer());
+		string[] dumps = screen.Split("scene Battle");
+		Assert.Contains("Panel_PilicaMessage(Clone)  Pilica is coming with mana! Use it for a Skill!", dumps[1]);
+		Assert.Matches(@"_rootObj\n +_spriteMana  btl_gui_jem_", dumps[2]);
+		Assert.DoesNotContain("_rootObj", dumps[3]);
+		Assert.Equal(Regex.Matches(dumps[2], @"\n      jem_b_1\(Clone\)").Count + 1, Regex.Matches(dumps[3], @"\n      jem_b_1\(Clone\)").Count);
 	}
 
 	[Fact]
