@@ -222,6 +222,9 @@ public class PanelTown : MonoBehaviour
 		if( _state == LandmarkState.Max ) {
 			_state = LandmarkState.PlayingEffects;
 		}
+		if( lastMode == LastMode.AfterRaid && _selectedRaidInfo != null ) {	// back from a raid: its boss's window again
+			OpenRaidWindow( _selectedRaidInfo );
+		}
 		if( _stepEffectReady ) {
 			_stepEffectReady = false;
 			for( int i = 0 ; i < _questItems.Count ; ++i ) {
