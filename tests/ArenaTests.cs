@@ -100,4 +100,23 @@ public class ArenaTests
 		Assert.Contains("_txtMessage  [00ff00]You have no Super Soul.[-]", screen);
 		Assert.DoesNotContain("Panel_RaidBossWindow", screen.Substring(screen.LastIndexOf("scene ")));
 	}
+
+	[Fact]
+	public void AFullSoulRaidSpendsTheSoulsAndAPotionThenAStoneRecoverThem()
+	{
+		const string Raid = "send HelperInfoItem 00 OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; until Battle; wait 12; send BattleManager/_panelBattleGUI OnAutoButton; wait 96; "
+			+ "screentap; wait 15; screentap; wait 2; until Map; wait 5; ";
+		const string OneSoul = "send Panel_RaidBossWindow(Clone) Cancel; wait 3; dump; send Panel_Common OK; wait 3; send Panel_HelperSelect OnClickHelperSelectExit; wait 4; ";
+		string[] dumps = Run("send Button_BossIcon Select; wait 3; send RaidListItem_00 Execute; wait 3; send Panel_RaidBossWindow(Clone) OK; wait 3; " + Raid + "dump; " + OneSoul + "dump; "
+			+ "send Panel_RaidBossWindow(Clone) OK; wait 3; " + Raid + OneSoul + "tap _openPlayerData; wait 2; dump").Split("scene Map");
+		Assert.Equal(6, dumps.Length);
+		Assert.DoesNotContain("_soulIcon", dumps[1]);
+		Assert.Contains("_nullTimer", dumps[1]);
+		Assert.Contains("_txtMessage  [ff0000]Not enough BP.[-]\\nUse a BP Potion to recover BP?\\n(Owned: 1)", dumps[2]);
+		Assert.Contains("_soulIcon", dumps[3]);
+		Assert.DoesNotContain("_nullTimer", dumps[3]);
+		Assert.Contains("_txtMessage  [ff0000]Not enough BP.[-]\\nUse a Stone to recover BP?\\n(Owned: 25)", dumps[4]);
+		Assert.Contains("_soulIcon", dumps[5]);
+		Assert.Contains("_itemNum_Stone  24", dumps[5]);
+	}
 }
