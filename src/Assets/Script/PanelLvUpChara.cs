@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class PanelLvUpChara : MonoBehaviour
+public class PanelLvUpChara : PanelLvUpBase
 {
 	// characters whose level-up opened a new character quest (shown later on the map)
 	public static List<CharaResultInfo> _newQuestCharaList = new List<CharaResultInfo>();
@@ -14,14 +14,6 @@ public class PanelLvUpChara : MonoBehaviour
 	public UILabel		_txtAtk;
 	public UILabel		_txtHp;
 	public UILabel		_txtNewQuest;
-
-	// time before a touch is accepted
-	public float		_waitTime = 1.0f;
-
-	private float		_counter;
-	private bool		_isShowing;
-	private bool		_isDone;
-	private float		_lastTapTime = -1f;
 
 	public void SetLevelUpInfo( CharaResultInfo info )
 	{
@@ -47,10 +39,7 @@ public class PanelLvUpChara : MonoBehaviour
 			SetCharaTex( info.charaTex );
 		}
 
-		SoundManager.GetSePlayer().PlaySE( "SE_FIX" );
-		_counter = 0f;
-		_isShowing = true;
-		_isDone = false;
+		StartShowing();
 	}
 
 	public void SetCharaTex( Texture tex )
@@ -62,59 +51,5 @@ public class PanelLvUpChara : MonoBehaviour
 	public void HideInfoPanel()
 	{
 		_nullInfoPanel.SetActive( false );
-	}
-
-	public bool IsDone()
-	{
-		return _isDone;
-	}
-
-	void Update()
-	{
-		if( ! _isShowing ) {
-			return;
-		}
-		if( _counter < _waitTime ) {
-			_counter += Time.deltaTime;
-			if( _counter >= _waitTime ) {
-				SequenceManager.ShowTouchPlease( true );
-			}
-		}
-	}
-
-	void OnClick()
-	{
-		Tap();
-	}
-
-	void OnEnable()
-	{
-		FingerGestures.OnFingerTap += LvUpChara_OnFingerTap;
-	}
-
-	void OnDisable()
-	{
-		FingerGestures.OnFingerTap -= LvUpChara_OnFingerTap;
-	}
-
-	private void LvUpChara_OnFingerTap( int fingerIndex, Vector2 fingerPos )
-	{
-		Tap();
-	}
-
-	// a touch on the screen (one per frame)
-	private void Tap()
-	{
-		if( _lastTapTime == Time.time ) {
-			return;
-		}
-		_lastTapTime = Time.time;
-		if( ! _isShowing || _counter < _waitTime ) {
-			return;
-		}
-		SoundManager.GetSePlayer().PlaySE( "SE_TOUCH" );
-		SequenceManager.ShowTouchPlease( false );
-		_isShowing = false;
-		_isDone = true;
 	}
 }
