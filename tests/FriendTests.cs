@@ -34,7 +34,7 @@ public class FriendTests
 		Assert.Contains("_friendReqNum  2", screen);
 		Assert.Contains("_friendReqNum  1", screen);
 		Assert.Contains("SeqFriend_6774/5", screen);
-		Assert.Contains("_txtMessage  PanelFriendNotice_660", screen);
+		Assert.Contains("_txtMessage  Your friend list is full.", screen);
 	}
 
 	[Fact]
@@ -48,7 +48,7 @@ public class FriendTests
 		Assert.Contains("[clipboard] Friend ID:100000001", screen);
 		Assert.Contains("_txtMessage  SeqFriend_681", screen);
 		Assert.Contains("_friendName  Bors", screen);
-		Assert.Contains("_txtMessage  PanelFriendSearch_671", screen);
+		Assert.Contains("_txtMessage  Your friend request has been sent.", screen);
 	}
 
 	[Fact]
@@ -81,7 +81,7 @@ public class FriendTests
 			+ "send SeqMap/_nullCommonDialog/Panel_DisplayProfile(Clone)/_friendList/DisplayProfileItem(Clone) OnClickAccept; wait 1; dump", Host.ReturningPlayer());
 		Assert.Contains("_inputID  200000002", screen);
 		Assert.Contains("_friendName  Bors", screen);
-		Assert.Contains("BorsPanelFriendSearch_669", screen);
+		Assert.Contains("Bors\\nSend this player a friend request?", screen);
 	}
 
 	[Fact]
