@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -19,5 +22,21 @@ public class TextTests
 		Assert.Equal("Sur le disque", Text.Get("PanelAgreement_Title"));
 		Assert.Equal("NoSuchKey", Text.Get("NoSuchKey"));
 		Text.Language = Language.ENGLISH;
+	}
+
+	// Text.Get answers a missing key with the key itself, so a screen that asks for one shows the key.
+	[Fact]
+	public void EveryKeyTheCodeAsksForHasItsLineInBothCopiesOfTheText()
+	{
+		string root = AppContext.BaseDirectory;
+		while (!File.Exists(Path.Combine(root, "Game.sln")))
+			root = Path.GetDirectoryName(root);
+		byte[] text = File.ReadAllBytes(Path.Combine(root, "src/Assets/Resources/localtext.txt"));
+		Assert.Equal(text, File.ReadAllBytes(Path.Combine(root, "stubs/Server/data/files/V2/dlc/localtextV2.csv")));
+		var keys = System.Text.Encoding.UTF8.GetString(text).Split('\n').Select(line => line.Split('^')[0]).ToHashSet();
+		var missing = Directory.GetFiles(Path.Combine(root, "src"), "*.cs", SearchOption.AllDirectories)
+			.SelectMany(file => Regex.Matches(File.ReadAllText(file), @"Text\.Get\s*\(\s*""([^""]*)""\s*\)").Select(m => m.Groups[1].Value))
+			.Where(key => !keys.Contains(key)).Distinct().OrderBy(key => key, StringComparer.Ordinal).ToList();
+		Assert.Empty(missing);
 	}
 }
