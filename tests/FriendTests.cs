@@ -23,7 +23,7 @@ public class FriendTests
 		Assert.Contains("_sortBtnSprite  main_gui_sort_01", screen);
 		Assert.Contains("Label  24hrs", screen);
 		Assert.Contains("_apLabel  45/40", screen);
-		Assert.Contains("SeqFriend_6772/5", screen);
+		Assert.Contains("Friends 2/5", screen);
 	}
 
 	[Fact]
@@ -33,7 +33,7 @@ public class FriendTests
 			+ "send SeqFriend/_panelNotice OnClickAcceptAll; wait 1; send Panel_Common(Clone) OK; wait 2; send SeqFriend/_panelNotice OnClickAcceptAll; wait 1; dump");
 		Assert.Contains("_friendReqNum  2", screen);
 		Assert.Contains("_friendReqNum  1", screen);
-		Assert.Contains("SeqFriend_6774/5", screen);
+		Assert.Contains("Friends 4/5", screen);
 		Assert.Contains("_txtMessage  Your friend list is full.", screen);
 	}
 
@@ -46,7 +46,7 @@ public class FriendTests
 			+ "send " + Search + "/_friendList/FriendlListItem(Clone) OnClickAccept; wait 1; send Panel_Common(Clone) OK; wait 2; dump");
 		Assert.Contains("_myIDText  100,000,001", screen);
 		Assert.Contains("[clipboard] Friend ID:100000001", screen);
-		Assert.Contains("_txtMessage  SeqFriend_681", screen);
+		Assert.Contains("_txtMessage  No player has this ID.", screen);
 		Assert.Contains("_friendName  Bors", screen);
 		Assert.Contains("_txtMessage  Your friend request has been sent.", screen);
 	}
