@@ -19,7 +19,7 @@ public class PanelOneTimeDeal : MonoBehaviour
 	public UIButton		_btnBuy;
 	public UIButton		_btnClose;
 
-	// receives OnOneTimeDealClose(bool purchased)
+	// receives GoToNextNotification when the deal closes
 	public GameObject	_owner;
 
 	private shopStoneInfo	_packageInfo;
@@ -144,8 +144,9 @@ public class PanelOneTimeDeal : MonoBehaviour
 	private void Close()
 	{
 		_state = DealState.Idle;
+		DataManager.accessor.confirmLimitedDeal( _purchased );
 		if( _owner != null ) {
-			_owner.SendMessage( "OnOneTimeDealClose", _purchased, SendMessageOptions.DontRequireReceiver );
+			_owner.SendMessage( "GoToNextNotification", SendMessageOptions.DontRequireReceiver );
 		}
 		Destroy( gameObject );
 	}
