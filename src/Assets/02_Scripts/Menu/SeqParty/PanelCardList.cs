@@ -70,6 +70,9 @@ public class PanelCardList : MonoBehaviour
 			members = _partyManager.GetOtherMember( partyIdx, sort, filter );
 			break;
 		case PartyManager.ListType.Party_Select:
+		case PartyManager.ListType.Gauntlet_Select:
+		case PartyManager.ListType.Arena_Def_Select:
+		case PartyManager.ListType.Arena_Atk_Select:
 			members = _partyManager.GetPartySelectMember( partyIdx, sort, filter );
 			break;
 		case PartyManager.ListType.Compose_Base:
