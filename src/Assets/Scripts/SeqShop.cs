@@ -133,9 +133,10 @@ public class SeqShop : MonoBehaviour
 		GameObject prefab = Resources.Load( "2D/Prefab/Shop/Item_Shop" ) as GameObject;
 		if( tab == ShopTab.Stone ) {
 			if( DataManager.shop.purchase != null && DataManager.shop.purchase.list != null ) {
+				PurchaseDelegate.DownloadProducts( DataManager.shop.purchase.GetItems() );
 				foreach( shopStoneInfo info in DataManager.shop.purchase.list ) {
 					_stoneList.Add( info );
-					AddItem( prefab, info.name + "  " + info.price );
+					AddItem( prefab, info.name + "  " + PurchaseDelegate.GetPrice( info.id ) );
 				}
 			}
 		}
@@ -179,6 +180,10 @@ public class SeqShop : MonoBehaviour
 		}
 
 		ShopItemDesc desc = _itemList[index];
+		if( DataManager.user.player.soulStone < desc.price ) {
+			ShowResult( Text.Get( "SeqMapStatusCheck_865" ) );
+			return;
+		}
 		ShowConfirm( desc );
 	}
 
