@@ -29,6 +29,7 @@ public class SeqLottery : MonoBehaviour
 	public UIButton		_btnDrawPremium;
 	public UIButton		_btnExit;
 	public UILabel		_txtStone;
+	public UILabel		_txtPremiumPrice;
 	public GameObject	_nullCommonDialog;
 
 	private SeqState			_state;
@@ -112,6 +113,7 @@ public class SeqLottery : MonoBehaviour
 	private void UpdateStone()
 	{
 		_txtStone.text = DataManager.user.player.soulStone.ToString();
+		_txtPremiumPrice.text = DataManager.gp_gachaone.ToString();
 	}
 
 	// from PanelSelectBar
@@ -160,6 +162,10 @@ public class SeqLottery : MonoBehaviour
 		_state = SeqState.Draw;
 		_btnDraw.isEnabled = false;
 		_btnDrawPremium.isEnabled = false;
+		if( type == 1 && DataManager.user.player.soulStone < DataManager.gp_gachaone ) {
+			ShowDrawError( DP_RESULT.ERR_STONE_NOT_ENOUGH );
+			return;
+		}
 
 		string param;
 		if( SequenceManager.IsTutorial() ) {
