@@ -74,6 +74,7 @@ public static class FacebookClass
 
 	public static void Logout()
 	{
+		FB.Logout();
 		_loginStatus = FBLoginResult.None;
 		_name = null;
 		oneClickLogin = false;
@@ -106,9 +107,14 @@ public static class FacebookClass
 	// Invites friends through the SDK's request dialog; the callback gets the invited ids
 	public static void InviteFriends( string message, string title, Action<string[]> callback )
 	{
-		if( callback != null ) {
-			callback( new string[0] );
-		}
+		FB.AppRequest( message, null, null, null, null, string.Empty, title, ( FBResult result ) => {
+			if( callback == null ) {
+				return;
+			}
+			Dictionary<string, object> answer = string.IsNullOrEmpty( result.Error ) ? MiniJSON.Json.Deserialize( result.Text ) as Dictionary<string, object> : null;
+			List<object> to = ( answer != null && answer.ContainsKey( "to" ) ) ? answer["to"] as List<object> : null;
+			callback( ( to != null ) ? to.ConvertAll( id => id.ToString() ).ToArray() : new string[0] );
+		} );
 	}
 
 	#region friends query

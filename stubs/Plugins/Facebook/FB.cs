@@ -1,5 +1,7 @@
-// Stand-in for FB (Facebook SDK for Unity, global namespace): never signed in; Login answers "not logged in"
-// through its callback, Feed does nothing.
+// Stand-in for FB (Facebook SDK for Unity, global namespace): never signed in; Login and AppRequest answer "not
+// logged in" through their callbacks, Logout has no session to end, Feed does nothing. Logout and AppRequest print
+// a "[facebook]" line.
+using System;
 using System.Collections.Generic;
 using Facebook;
 
@@ -21,6 +23,19 @@ public static class FB
 	public static void Login(string scope = "", FacebookDelegate callback = null)
 	{
 		if (callback != null) callback(new FBResult("{\"is_logged_in\":false,\"user_id\":\"\",\"access_token\":\"\"}", "not logged in"));
+	}
+
+	public static void Logout()
+	{
+		Console.WriteLine("[facebook] Logout");
+	}
+
+	// The request dialog needs a session: without one the SDK answers an error and no recipients.
+	public static void AppRequest(string message, string[] to = null, List<object> filters = null, string[] excludeIds = null, int? maxRecipients = null,
+		string data = "", string title = "", FacebookDelegate callback = null)
+	{
+		Console.WriteLine("[facebook] AppRequest(" + title + "): not logged in");
+		if (callback != null) callback(new FBResult(string.Empty, "not logged in"));
 	}
 
 	public static void Feed(
