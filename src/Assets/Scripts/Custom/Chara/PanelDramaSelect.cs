@@ -27,7 +27,20 @@ public class PanelDramaSelect : MonoBehaviour
 	private void Awake()
 	{
 		// the prefab's menu buttons (Btn_Drama_n sends Select) with their labels
-		if (_menuButton.Length == 0) { _menuButton = System.Array.ConvertAll(new int[4], i => NGUITools.AddChild<UIButton>(gameObject)); _txtMenu = new UILabel[_menuButton.Length]; for (int i = 0; i < _menuButton.Length; i++) { GameObject b = _menuButton[i].gameObject; b.name = "Btn_Drama_" + i; b.AddComponent<BoxCollider>(); UIButtonMessage m = b.AddComponent<UIButtonMessage>(); m.target = gameObject; m.functionName = "Select"; _txtMenu[i] = NGUITools.AddChild<UILabel>(b); } }
+		if (_menuButton.Length == 0)
+		{
+			_menuButton = System.Array.ConvertAll(new int[4], i => NGUITools.AddChild<UIButton>(gameObject));
+			_txtMenu = new UILabel[_menuButton.Length];
+			for (int i = 0; i < _menuButton.Length; i++)
+			{
+				GameObject b = _menuButton[i].gameObject;
+				b.name = "Btn_Drama_" + i;
+				UIButtonMessage m = b.AddComponent<UIButtonMessage>();
+				m.target = gameObject;
+				m.functionName = "Select";
+				_txtMenu[i] = NGUITools.AddChild<UILabel>(b);
+			}
+		}
 
 		_parentObj = null;
 		_btnDrama = null;
