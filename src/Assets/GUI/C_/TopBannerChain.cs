@@ -21,6 +21,15 @@ public class TopBannerChain : MonoBehaviour
 	private readonly Color	_spEpiTxtBase	= new Color(0.39f, 0f, 0f, 1f);			// 640000
 	private readonly Color	_spEpiTxtShadow	= new Color(0.43f, 0f, 0f, 1f);			// 6e0000
 
+	void Awake()
+	{
+		// the prefab's title label and its shadow
+		if (_questTitle.Length == 0) {
+			_questTitle = new UILabel[] { NGUITools.AddChild<UILabel>(gameObject), NGUITools.AddChild<UILabel>(gameObject) };
+			_questTitle[0].name = _questTitle[1].name = "_questTitle";
+		}
+	}
+
 	/// <summary>
 	/// バナー初期化
 	/// </summary>

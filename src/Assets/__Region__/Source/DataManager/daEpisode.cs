@@ -149,7 +149,7 @@ public class daEpisode
 		return _campaign;
 	}
 
-	/// <summary>Campaign index and step of a quest (-1, -1 when it is not a campaign quest).</summary>
+	/// <summary>Campaign number and step of a quest, from 1 (-1, -1 when it is not a campaign quest).</summary>
 	public void getCampaginIndex(int qid, out int index, out int step)
 	{
 		index = -1;
@@ -161,8 +161,8 @@ public class daEpisode
 				if (ep == null || ep.quest == null) continue;
 				int s = System.Array.IndexOf(ep.quest, qid);
 				if (s >= 0) {
-					index = i;
-					step = s;
+					index = i + 1;
+					step = s + 1;
 					return;
 				}
 			}
