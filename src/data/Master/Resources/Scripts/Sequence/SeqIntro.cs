@@ -59,7 +59,9 @@ public class SeqIntro : MonoBehaviour
 		TextAsset bannedTextResource = Resources.Load( "CC_Black_Listed_Words" ) as TextAsset;
 		_bannedText = bannedTextResource.text.Split( '\n' );
 
-		// name
+		// name: the field submits to OnSubmitName, as the prefab wired it
+		_inputName.eventReceiver = gameObject;
+		_inputName.functionName = "OnSubmitName";
 		if( FB.IsLoggedIn && FacebookClass.IsNameObtained() && FacebookClass.GetName().Length <= 6) {
 			_randomNames = new string[] { FacebookClass.GetName(),
 				Text.Get( "SeqIntro_1158" ), Text.Get( "SeqIntro_1159" ), Text.Get( "SeqIntro_1160" ), Text.Get( "SeqIntro_1161" ),
