@@ -9,6 +9,16 @@ public class DailyLoginBox : MonoBehaviour
     public string _textureName;
     bool isAnimating;
 
+    void Awake()
+    {
+        // the box is its own button, as in the prefab
+        if (button.gameObject != gameObject)
+        {
+            Destroy(button.gameObject);
+            button = gameObject.AddComponent<UIButton>();
+        }
+    }
+
     void Start()
     {
         
