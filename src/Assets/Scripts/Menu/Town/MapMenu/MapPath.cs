@@ -182,6 +182,13 @@ public class MapPath : MonoBehaviour
 		SoundManager.GetSePlayer().PlaySE("SE_ROUTE_OPEN");
 
 		GameObject _effObj = NGUITools.AddChild( this.gameObject, Resources.Load("2D/Prefab/Map/MapPath_effect") as GameObject);
+		// the prefab's base under Null_Base
+		if (_effObj.transform.Find("Null_Base/Base") == null)
+		{
+			GameObject _nullBase = NGUITools.AddChild(_effObj);
+			_nullBase.name = "Null_Base";
+			NGUITools.AddChild(_nullBase).name = "Base";
+		}
 
 		Transform _baseObj = _effObj.transform.Find("Null_Base/Base");
 		Vector3 _scale = _baseObj.localScale;
