@@ -48,6 +48,7 @@ public class ArenaTests
 			+ "tap Sub_1; wait 2; tap CardListItem_005; wait 2; dump; send SeqArena OnClickSave; wait 2; until Map; dump");
 		Assert.Contains("_txtTitle  Attack Team", screen);
 		Assert.Contains("Cecily", screen);
+		Assert.DoesNotContain("Whetstone", screen);
 		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
 	}
 
@@ -55,11 +56,18 @@ public class ArenaTests
 	public void TheGauntletRegistersHeroesAndOpensItsRoad()
 	{
 		string screen = Run("send Landmark_6 Tap; wait 3; until GauntletEntry; wait 3; tap CardListItem_001; wait 1; tap CardListItem_002; wait 1; tap CardListItem_003; wait 1; dump; "
-			+ "send SeqGauntletEntry Confirm; wait 2; send Panel_GauntletConfirm(Clone) OnClickDecide; wait 3; until Map; wait 3; dump");
+			+ "send SeqGauntletEntry Confirm; wait 2; send Panel_GauntletConfirm(Clone) OnClickDecide; wait 3; until Map; wait 3; dump; "
+			+ "send GauntletOpp_102 Tap; wait 3; send GauntletList_00 OnClickIcon; wait 1; send GauntletList_01 OnClickIcon; wait 1; send Panel_GauntletBattleEntry(Clone) OnClickDecide; wait 2; "
+			+ "send Panel_GauntletBattleEntry(Clone)/_nullCommonDialog/Panel_Common OK; until PVPTest; wait 8; send _panelBattleGUI OnAutoButton; wait 400; screentap; wait 5; screentap; until Map; wait 5; "
+			+ "send GauntletTreasureIcon_104 Tap; wait 5; dump");
 		Assert.Contains("_selectedNum  3/10", screen);
+		Assert.DoesNotContain("Whetstone", screen);
+		Assert.DoesNotContain("Iron Sword Plans", screen);
 		Assert.Contains("_areaName  Gauntlet Road", screen);
 		Assert.Contains("GauntletOpp_102", screen);
 		Assert.Contains("_gauntletResetCounter  Resets 3/3", screen);
+		Assert.Contains("Panel_GetItem_Info(Clone)  Quest reward obtained!", screen);
+		Assert.DoesNotContain("Exception", screen);
 	}
 
 	[Fact]

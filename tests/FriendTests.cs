@@ -58,6 +58,7 @@ public class FriendTests
 		Assert.Contains("quantity  x 3", screen);
 		Assert.Contains("iconSprite  main_gui_icon_stone_01", screen);
 		Assert.Contains("iconTexture  texture cha_2d_icon_01003", screen);
+		Assert.Contains("[facebook] AppRequest(Invite your friends!): not logged in", screen);
 	}
 
 	[Fact]

@@ -19,6 +19,8 @@ public class MapTests
 		Assert.Contains("_labelName  Ember Coast", screen);
 		Assert.Contains("_presentNum  2", screen);
 		Assert.Contains("_bannerTex  texture banner_gacha_01", screen);
+		Assert.Contains("_questTitle  1-1. Festival Lanterns", screen);
+		Assert.Contains("_questTitle  1-2. The Lost Caravan", screen);
 		Assert.Contains("_homeDetail  The continent where the story begins.", screen);
 		Assert.Contains("Reach player rank [00ff00]20[-] to open the next area.", screen);
 	}
@@ -54,13 +56,14 @@ public class MapTests
 	[Fact]
 	public void TheHudAndTheQuickInfoDrawerShowThePlayer()
 	{
-		string screen = Run("tap _openPlayerData; wait 2; dump");
+		string screen = Run("tap _openPlayerData; wait 2; dump; tap Tab_MissionNormal; wait 2; dump");
 		Assert.Contains("_playerLv  12", screen);
 		Assert.Contains("_apVal  40/40", screen);
 		Assert.Contains("_itemNum_Stone  25", screen);
 		Assert.Contains("_itemNum_Gold  12,000", screen);
 		Assert.Contains("_ownCardNum  8/100", screen);
 		Assert.Contains("_restExpVal  800", screen);
+		Assert.Contains("_title  Clear 3 quests", screen);
 	}
 
 	[Fact]
@@ -78,11 +81,14 @@ public class MapTests
 		const string Win = "BattleManager/_panelBattleGUI/_parentResult/_panelResultWin(Clone)";
 		string screen = Run("send AreaIcon_0001 Tap; wait 3; send Landmark_1 Tap; wait 3; send QuestListItem_00 Execute; wait 3; send HelperInfoItem 00 OnClickPanel; wait 3; "
 			+ "send Panel_PartyCheck(Clone) OnClickDecide; until Battle; wait 12; send BattleManager/_panelBattleGUI OnAutoButton; wait 96; screentap; wait 15; screentap; wait 2; "
-			+ "send " + Win + "/_nullHelperWindow/Panel_Common(Clone) OK; wait 3; until Map; wait 5; dump; send Panel_OneTimeDeal(Clone) OnClickBuy; wait 3; dump");
+			+ "send " + Win + "/_nullHelperWindow/Panel_Common(Clone) OK; wait 3; until Map; wait 5; dump; send Panel_OneTimeDeal(Clone) OnClickBuy; wait 3; dump; "
+			+ "send Panel_OneTimeDeal(Clone)/Panel_Common(Clone) OK; wait 1; send Panel_OneTimeDeal(Clone) OnClickClose; wait 3; "
+			+ "tap SeqMap/_mainMenu/_nullMenuItems/Btn_Party; until Party; wait 2; send SeqParty OnClickMap; until Map; wait 5; dump");
 		Assert.Contains("_txtName  10 Stones", screen);
 		Assert.Contains("_txtPrice  99", screen);
 		Assert.Contains("[billing] Buy(stone_010): not paid", screen);
 		Assert.Contains("_txtMessage  The purchase was not made.", screen);
+		Assert.DoesNotContain("Panel_OneTimeDeal", screen.Substring(screen.LastIndexOf("scene ")));
 	}
 
 	[Fact]

@@ -41,9 +41,11 @@ public class OptionTests
 	[Fact]
 	public void FacebookLoginFromTheSettingsStaysLoggedOut()
 	{
-		string screen = Run(Settings + "tap FacebookBtn; wait 2; dump; send Panel_Facebook(Clone) OnClickAccept; wait 3; dump");
+		string screen = Run(Settings + "tap FacebookBtn; wait 2; dump; send Panel_Facebook(Clone) OnClickAccept; wait 3; dump; "
+			+ "send Panel_Setting(Clone) PromptFacebookLogout; wait 2; send Panel_Facebook(Clone) OnClickAccept; wait 3");
 		Assert.Contains("_titleLabel  Facebook Login", screen);
 		Assert.Contains("FacebookBtnLabel  Login", screen.Substring(screen.LastIndexOf("scene ")));
+		Assert.Contains("[facebook] Logout", screen);
 	}
 
 	[Fact]

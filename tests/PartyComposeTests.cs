@@ -46,6 +46,16 @@ public class PartyComposeTests
 	}
 
 	[Fact]
+	public void ALockedDramaDoesNotPlay()
+	{
+		string screen = Run(ToParty + "send SeqParty/_panelPartyList/_uiTable/NullPartyItem_1/CardListItem_Main_1 OnClickInfo; wait 3; tap SeqParty/_nullCharaInfo/UI_Root_CharaInfo/PlayDrama; wait 2; "
+			+ "tap Btn_Drama_1; wait 3; dump");
+		Assert.Contains("Btn_Drama_1  disabled", screen);
+		Assert.Contains("Label  Garth's Story\\nGarth's Trial", screen);
+		Assert.DoesNotContain("_txtDialog", screen);
+	}
+
+	[Fact]
 	public void PartyAndComposeLeadToEachOtherAndBackToTheMap()
 	{
 		string screen = Run(ToParty + "send SeqParty OnClickCompose; until Compose; wait 2; send SeqCompose GoToParty; until Party; wait 2; send SeqParty OnClickMap; until Map; wait 2; dump");

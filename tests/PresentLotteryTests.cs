@@ -58,9 +58,10 @@ public class PresentLotteryTests
 	[Fact]
 	public void ATreasureBoxOfTheDailyLoginOpens()
 	{
-		string screen = Run(Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 3; dump; tap DailyLoginBox_00; wait 4; dump");
+		string screen = Run(Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 3; dump; tap DailyLoginBox_00; wait 4; tap DailyLoginBox_01; wait 2; dump");
 		Assert.Contains("defaultSprite  btl_gui_tresure_info_02", screen);
 		Assert.Contains("_itemSprite  main_gui_icon_stone_01", screen.Substring(screen.LastIndexOf("scene ")));
+		Assert.DoesNotContain("Exception", screen);
 	}
 
 	[Fact]

@@ -16,11 +16,24 @@ public class ShopTests
 		string screen = Run("send 002_TopBannerItem SelectEvent; until Shop; wait 3; dump; tap Item_00; wait 2; dump; send Panel_Common OK; wait 2; send SeqShop OnClickTabItem; wait 1; "
 			+ "tap Item_00; wait 1; send Panel_Common OK; wait 3; dump; send Panel_Common OK; wait 2; dump; send SeqShop OnClickExit; until Map; dump");
 		Assert.Contains("_txtStone  25", screen);
+		Assert.Contains("Item_00  10 Stones  $0.99", screen);
 		Assert.Contains("[billing] Buy(stone_010): not paid", screen);
 		Assert.Contains("_txtMessage  The purchase was not made.", screen);
 		Assert.Contains("_txtMessage  Your purchase is complete.", screen);
 		Assert.Contains("_txtStone  24", screen);
 		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
+	}
+
+	[Fact]
+	public void AnItemAndThePremiumDrawDearerThanTheStonesHeldAreRefused()
+	{
+		string screen = Run("send 002_TopBannerItem SelectEvent; until Shop; wait 3; send SeqShop OnClickTabItem; wait 1; tap Item_01; wait 1; send Panel_Common OK; wait 3; send Panel_Common OK; wait 2; "
+			+ "tap Item_01; wait 1; dump; send Panel_Common OK; wait 2; send SeqShop OnClickExit; until Map; wait 3; send 001_TopBannerItem SelectEvent; until Lottery; wait 3; tap btnBarIcon_0; wait 3; "
+			+ "screentap; wait 1; screentap; wait 1; screentap; wait 1; screentap; wait 1; send SeqLottery OnClickDrawPremium; wait 2; dump");
+		Assert.Contains("_txtStone  5", screen);
+		Assert.Contains("_txtMessage  Not enough Stones.", screen);
+		Assert.Contains("_txtPremiumPrice  10", screen);
+		Assert.Contains("_txtMessage  You do not have enough Soul Stones for this summon.", screen);
 	}
 
 	[Fact]

@@ -6,7 +6,7 @@ public class TutorialTests
 	const string Dialog = "Panel_Common(Clone)/_nullPanel/..";
 	const string Intro = "until TitleTop; wait 3; send SeqTitle OnTouchScreen; wait 2; send Panel_Agreement(Clone) OnClickAgree; until Intro; wait 5; dump; "
 		+ "tap _tutorialDialog; wait 2; tap _tutorialDialog; wait 2; tap _tutorialDialog; wait 2; dump; send " + Dialog + " OK; wait 2; dump; "
-		+ "type _inputName admin1; send SeqIntro DecideInput; wait 1; dump; send " + Dialog + " OK; wait 2; type _inputName; send SeqIntro DecideInput; wait 1; dump; "
+		+ "type _inputName admin1; send SeqIntro DecideInput; wait 1; dump; send " + Dialog + " OK; wait 2; type _inputName Alexandra; type _inputName; send SeqIntro DecideInput; wait 1; dump; "
 		+ "send " + Dialog + " OK; wait 2; send SeqIntro SelectRandom; send SeqIntro DecideInput; wait 1; dump; send " + Dialog + " OK; wait 3; dump; ";
 
 	static string Taps(string target, int count, float wait)
@@ -25,6 +25,7 @@ public class TutorialTests
 		Assert.Contains("_titleLabel  Your name", screen);
 		Assert.Contains("This name contains a word that cannot be used.", screen);
 		Assert.Contains("Names must be 1 to 6 characters long.", screen);
+		Assert.Contains("_inputName  Alexandra", screen);
 		Assert.Contains("Your name will be:\\nPia\\nIs that all right?", screen);
 		Assert.Contains("_txtDialog  Pia! What a fine name for a leader.", screen);
 	}
