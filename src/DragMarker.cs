@@ -161,7 +161,11 @@ public class DragMarker : MonoBehaviour
         _SoundSEPlayer      = SoundManager.GetSePlayer();
         _groundManager      = GroundManager.Get();
         _battleManager      = BattleManager.Get();
-        _ground.tag = "Ground"; _ground.transform.parent = null; _ground.transform.position = new Vector3(4.5f, 0f, 2.25f); _ground.transform.localScale = new Vector3(9f, 0f, 4.5f); // the scene's field
+        // the scene's field
+        _ground.tag = "Ground";
+        _ground.transform.parent = null;
+        _ground.transform.position = new Vector3(4.5f, 0f, 2.25f);
+        _ground.transform.localScale = new Vector3(9f, 0f, 4.5f);
 
         _bStartInit         = true;
     }

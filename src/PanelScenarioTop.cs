@@ -31,7 +31,13 @@ public class PanelScenarioTop : MonoBehaviour
 	public void Initialize( GameObject seqObj , bool isScenarioReady )
 	{
 		_seqObj = seqObj;
-		for( int i = _menuSprite.Length; i < (int)MenuType.Max; i++ ) { System.Array.Resize( ref _menuSprite, i + 1 ); _menuSprite[i] = NGUITools.AddWidget<UISprite>( gameObject ); _menuSprite[i].name = ((MenuType)i).ToString(); }	// the menu frames, as the prefab held them
+		// the menu frames, as the prefab held them
+		for( int i = _menuSprite.Length; i < (int)MenuType.Max; i++ )
+		{
+			System.Array.Resize( ref _menuSprite, i + 1 );
+			_menuSprite[i] = NGUITools.AddWidget<UISprite>( gameObject );
+			_menuSprite[i].name = ((MenuType)i).ToString();
+		}
 		_isMenuActive = new bool[ _menuSprite.Length ];
 		bool isOpen = false;
 		for( int i = 0 ; i < (int)MenuType.Max ; ++i )

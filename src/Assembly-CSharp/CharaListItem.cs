@@ -30,7 +30,13 @@ public class CharaListItem : MonoBehaviour
 	public void Initialize(PanelCharacter owner, CardResourceManager texManager)
 	{
 		_texManager = texManager;
-		for(int i = _checkBox.Length; i < 3; i++) { System.Array.Resize(ref _checkBox, i + 1); _checkBox[i] = NGUITools.AddWidget<UISprite>(_nullItemRoot); _checkBox[i].name = "_checkBox" + i; }	// the quest boxes, as the prefab held them
+		// the quest boxes, as the prefab held them
+		for(int i = _checkBox.Length; i < 3; i++)
+		{
+			System.Array.Resize(ref _checkBox, i + 1);
+			_checkBox[i] = NGUITools.AddWidget<UISprite>(_nullItemRoot);
+			_checkBox[i].name = "_checkBox" + i;
+		}
 		_myTrans = transform;
 		_listPanel = owner;
 		_charaID = 0;

@@ -92,7 +92,13 @@ public class PanelSpSkillCutIn : MonoBehaviour
 	{
 		InterfaceManager interface_manager = InterfaceManager.Get();
 		CharaTexManager tex_manager = interface_manager.GetCharaTexManager();
-		if (_charaSprites == null || _charaSprites.Length == 0) { _charaSprites = new UITexture[] { NGUITools.AddChild<UITexture>(_nullCutIn) }; _charaSprites[0].name = "_charaSprites"; _animationTime = 2f; } // the prefab's character picture and play time
+		// the prefab's character picture and play time
+		if (_charaSprites == null || _charaSprites.Length == 0)
+		{
+			_charaSprites = new UITexture[] { NGUITools.AddChild<UITexture>(_nullCutIn) };
+			_charaSprites[0].name = "_charaSprites";
+			_animationTime = 2f;
+		}
 		Texture loadedTex = tex_manager.GetBodyTexture(param.cid);
 		while (loadedTex == null)
 		{

@@ -56,7 +56,15 @@ public class PanelWaveBonus : MonoBehaviour
 
 	private void Awake()
 	{
-		if (_drumObject.Length == 0) { _drumObject = new GameObject[] { NGUITools.AddChild<UISprite>(gameObject).gameObject, NGUITools.AddChild<UISprite>(gameObject).gameObject, NGUITools.AddChild<UISprite>(gameObject).gameObject }; }	// the prefab's three drums
+		// the prefab's three drums
+		if (_drumObject.Length == 0)
+		{
+			_drumObject = new GameObject[] {
+				NGUITools.AddChild<UISprite>(gameObject).gameObject,
+				NGUITools.AddChild<UISprite>(gameObject).gameObject,
+				NGUITools.AddChild<UISprite>(gameObject).gameObject
+			};
+		}
 		_flagList = BattleManager.Get().GetActiveManaList(false);
 		_flagList.Add(ELEMENT_TYPE.MAX);
 		_forceStop = true;

@@ -9,7 +9,12 @@ public class TweenScalePrompt : MonoBehaviour
 
 	private void Awake()
 	{
-		TweenScale tween = GetComponent<TweenScale>(); tween.from = Vector3.zero; tween.eventReceiver = gameObject; tween.callWhenFinished = "TweenCallback"; tween.enabled = false; // the prefab's scale tween reports to the prompt
+		// the prefab's scale tween reports to the prompt
+		TweenScale tween = GetComponent<TweenScale>();
+		tween.from = Vector3.zero;
+		tween.eventReceiver = gameObject;
+		tween.callWhenFinished = "TweenCallback";
+		tween.enabled = false;
 		GetComponent<UITweener>().gameObject.SetActive(value: true);
 	}
 

@@ -3,9 +3,20 @@ using UnityEngine;
 public class CharaMotionList : ScriptableObject
 {
 	// column types of a motionlist CSV row (_motionID, then the 17 names), and the row count
-	public static readonly string[] _dataType = { "INT", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING" };
+	public static readonly string[] _dataType = {
+		"INT", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING",
+		"STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING", "STRING"
+	};
 	public static int _dataSize = 256;
-	public void SetData(object[] p) { string[] n = { "_motionID", "_charaType", "_boneType", "_wait", "_waitWarn", "_walk", "_walkWarn", "_atk", "_atk2", "_shot", "_shot2", "_guard", "_stun", "_collision", "_dmg_s", "_dmg_l", "_death", "_win" }; for (int i = 0; i < n.Length && i < p.Length; i++) GetType().GetField(n[i]).SetValue(this, p[i]); }
+	public void SetData(object[] p) {
+		string[] n = {
+			"_motionID", "_charaType", "_boneType", "_wait", "_waitWarn", "_walk", "_walkWarn", "_atk", "_atk2",
+			"_shot", "_shot2", "_guard", "_stun", "_collision", "_dmg_s", "_dmg_l", "_death", "_win"
+		};
+		for( int i = 0; i < n.Length && i < p.Length; i++ ) {
+			GetType().GetField( n[i] ).SetValue( this, p[i] );
+		}
+	}
 
 	public int _motionID;
 	public string _charaType;

@@ -266,9 +266,29 @@ public class CharaInfo : MonoBehaviour {
 	/// </summary>
 	void Awake() {
 		// the prefab's side menu buttons (each sends its own name), detail rows, ability icons (each in its own item) and weapon ability label
-		if( _menuButtons.Length == 0 ) { _menuButtons = new GameObject[(int)ButtonType.Max]; for( int i = 0; i < _menuButtons.Length; i++ ) { GameObject b = _menuButtons[i] = NGUITools.AddChild( gameObject ); b.name = ((ButtonType)i).ToString(); b.AddComponent<BoxCollider>(); b.AddComponent<UIButton>(); UIButtonMessage m = b.AddComponent<UIButtonMessage>(); m.target = gameObject; m.functionName = b.name; } }
-		if( _nullDetail.Length == 0 ) { _nullDetail = System.Array.ConvertAll( new int[(int)DetailType.Max], i => NGUITools.AddChild( gameObject ).transform ); _detailBase = System.Array.ConvertAll( _nullDetail, t => NGUITools.AddChild( t.gameObject ).transform ); }
-		if( _abilityIcon.Length == 0 ) { _nullAbilityItem = System.Array.ConvertAll( new int[3], i => NGUITools.AddChild( gameObject ) ); _abilityIcon = System.Array.ConvertAll( _nullAbilityItem, g => { g.AddComponent<BoxCollider>(); return NGUITools.AddChild<UISprite>( g ); } ); }
+		if( _menuButtons.Length == 0 ) {
+			_menuButtons = new GameObject[(int)ButtonType.Max];
+			for( int i = 0; i < _menuButtons.Length; i++ ) {
+				GameObject b = _menuButtons[i] = NGUITools.AddChild( gameObject );
+				b.name = ((ButtonType)i).ToString();
+				b.AddComponent<BoxCollider>();
+				b.AddComponent<UIButton>();
+				UIButtonMessage m = b.AddComponent<UIButtonMessage>();
+				m.target = gameObject;
+				m.functionName = b.name;
+			}
+		}
+		if( _nullDetail.Length == 0 ) {
+			_nullDetail = System.Array.ConvertAll( new int[(int)DetailType.Max], i => NGUITools.AddChild( gameObject ).transform );
+			_detailBase = System.Array.ConvertAll( _nullDetail, t => NGUITools.AddChild( t.gameObject ).transform );
+		}
+		if( _abilityIcon.Length == 0 ) {
+			_nullAbilityItem = System.Array.ConvertAll( new int[3], i => NGUITools.AddChild( gameObject ) );
+			_abilityIcon = System.Array.ConvertAll( _nullAbilityItem, g => {
+				g.AddComponent<BoxCollider>();
+				return NGUITools.AddChild<UISprite>( g );
+			} );
+		}
 		if( _weaponAbilityName.Length == 0 ) _weaponAbilityName = new UILabel[] { NGUITools.AddChild<UILabel>( gameObject ) };
 		if( _weaponAbilityIcon.transform.parent == transform ) { GameObject g = NGUITools.AddChild( gameObject ); g.AddComponent<BoxCollider>(); _weaponAbilityIcon.transform.parent = g.transform; }
 		_cam2d = null;

@@ -17,7 +17,11 @@ public class PanelFriendSearch : MonoBehaviour
 	
 	void Awake () {
 		_isPanelIn = true;
-		_myTweener = GetComponent<UITweener>(); _myTweener.eventReceiver = gameObject; _myTweener.callWhenFinished = "TweenEventReceiver"; _inputID.eventReceiver = gameObject; // the prefab's tween and input report to the page
+		// the prefab's tween and input report to the page
+		_myTweener = GetComponent<UITweener>();
+		_myTweener.eventReceiver = gameObject;
+		_myTweener.callWhenFinished = "TweenEventReceiver";
+		_inputID.eventReceiver = gameObject;
 		bool useSearchID = DataManager.gameinfo.settings.review;
 	}
 	

@@ -73,7 +73,12 @@ public class PartySelItem : MonoBehaviour
 			_charaIcon[ i ] = NGUITools.AddChild<UITexture>( slot ); _charaIconEmpty[ i ] = NGUITools.AddChild<UISprite>( slot ); _charaPlate[ i ] = NGUITools.AddChild<UISprite>( slot );
 			_charaJob[ i ] = NGUITools.AddChild<UISprite>( slot ); _charaLevel[ i ] = NGUITools.AddChild<UILabel>( slot ); _charaStat[ i ] = NGUITools.AddChild<UILabel>( slot );
 			_charaIconEmpty[ i ].gameObject.SetActive( false );
-			_charaIcon[ i ].name = "_charaIcon"; _charaIconEmpty[ i ].name = "_charaIconEmpty"; _charaPlate[ i ].name = "_charaPlate"; _charaJob[ i ].name = "_charaJob"; _charaLevel[ i ].name = "_charaLevel"; _charaStat[ i ].name = "_charaStat";
+			_charaIcon[ i ].name = "_charaIcon";
+			_charaIconEmpty[ i ].name = "_charaIconEmpty";
+			_charaPlate[ i ].name = "_charaPlate";
+			_charaJob[ i ].name = "_charaJob";
+			_charaLevel[ i ].name = "_charaLevel";
+			_charaStat[ i ].name = "_charaStat";
 		}
 		if ( _txtPartyNo.Length == 0 ) _txtPartyNo = new UILabel[] { NGUITools.AddChild<UILabel>( gameObject ), NGUITools.AddChild<UILabel>( gameObject ) };
 		_txtPartyNo[ 0 ].name = _txtPartyNo[ 1 ].name = "_txtPartyNo";

@@ -194,7 +194,16 @@ public class BattleManager : MonoBehaviour
     if( _DataManager_battle.getBattleMode() == BattleMode.RaidBoss ){
       _limitTime = _DataManager_battle.timeLimit;
     }
-    if( null == EnemyManager.Get() ){ transform.position = new Vector3( 4.5f, 8f, -5.75f ); transform.eulerAngles = new Vector3( 45f, 0f, 0f ); GetComponent<CameraManager>().GetCamera().orthographicSize = 4f; GetComponent<BattleEffectManager>(); GetComponent<GroundManager>(); GetComponent<PlayerManager>(); DestroyImmediate( GetComponent<EnemyManager>()._waveBonus.gameObject ); GetComponent<InterfaceManager>(); }
+    if( null == EnemyManager.Get() ){
+      transform.position = new Vector3( 4.5f, 8f, -5.75f );
+      transform.eulerAngles = new Vector3( 45f, 0f, 0f );
+      GetComponent<CameraManager>().GetCamera().orthographicSize = 4f;
+      GetComponent<BattleEffectManager>();
+      GetComponent<GroundManager>();
+      GetComponent<PlayerManager>();
+      DestroyImmediate( GetComponent<EnemyManager>()._waveBonus.gameObject );
+      GetComponent<InterfaceManager>();
+    }
   }
   public static BattleManager Get()
   {

@@ -89,7 +89,12 @@ public class PanelIssueID : MonoBehaviour
 	// 外部から初期化（ID開示などがあった場合の初期化用）
 	public void Initialize ()
 	{
-		if (_firstPass.label == null) { _firstPass.label = NGUITools.AddChild(_firstPass.gameObject).AddComponent<UILabel>(); _secondPass.label = NGUITools.AddChild(_secondPass.gameObject).AddComponent<UILabel>(); }	// the inputs' labels, as the prefab held them
+		// the inputs' labels, as the prefab held them
+		if (_firstPass.label == null)
+		{
+			_firstPass.label = NGUITools.AddChild(_firstPass.gameObject).AddComponent<UILabel>();
+			_secondPass.label = NGUITools.AddChild(_secondPass.gameObject).AddComponent<UILabel>();
+		}
 		_firstPass.label.password = false;
 		firstPassDefault = Text.Get("PanelIssueID_887");
 		_firstPass.label.text = firstPassDefault;

@@ -34,7 +34,14 @@ public class WeaponInfo
 	public void Initialize( GameObject parentObj, CardInfo info )
 	{
 		_parentObj = parentObj;
-		if( _gageVal.Length == 0 ) { _gageAtk = Array.ConvertAll( new int[3], i => NGUITools.AddChild( gameObject ).transform ); _gageCritical = Array.ConvertAll( new int[3], i => NGUITools.AddChild( gameObject ).transform ); _gageGuard = Array.ConvertAll( new int[3], i => NGUITools.AddChild( gameObject ).transform ); _gageVal = Array.ConvertAll( new int[3], i => NGUITools.AddChild<UILabel>( gameObject ) ); }	// the prefab's three gauges (max, current, bar) and values
+		// the prefab's three gauges (max, current, bar) and values
+		if( _gageVal.Length == 0 )
+		{
+			_gageAtk = Array.ConvertAll( new int[3], i => NGUITools.AddChild( gameObject ).transform );
+			_gageCritical = Array.ConvertAll( new int[3], i => NGUITools.AddChild( gameObject ).transform );
+			_gageGuard = Array.ConvertAll( new int[3], i => NGUITools.AddChild( gameObject ).transform );
+			_gageVal = Array.ConvertAll( new int[3], i => NGUITools.AddChild<UILabel>( gameObject ) );
+		}
 
 		// 武器IDをもとに武器のパラメータを引き出し.
 		weaponParameter wp = null;

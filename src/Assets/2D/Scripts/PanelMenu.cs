@@ -85,7 +85,14 @@ public class PanelMenu : MonoBehaviour {
 			for(int i=0;i<_nullPanels.Length;i++){ _nullPanels[i] = NGUITools.AddChild(gameObject); _nullPanels[i].name = "_nullPanel" + (MenuType)i; }
 			for(int i=0;i<_optionPanels.Length;i++){ _optionPanels[i] = NGUITools.AddChild(gameObject); _optionPanels[i].name = "_optionPanel" + (OptionType)i; }
 			_inputUserName.eventReceiver = _inputHeroName.eventReceiver = gameObject; _inputUserName.functionName = "OnSubmitUser"; _inputHeroName.functionName = "OnSubmitHero";
-			for(int i=0;i<_menuFrame.Length;i++){ GameObject btn = NGUITools.AddChild(_menuListGrid.gameObject); btn.name = (MenuType)i + "_" + i; _menuFrame[i] = btn.AddComponent<UISprite>(); UIButtonMessage msg = btn.AddComponent<UIButtonMessage>(); msg.target = gameObject; msg.functionName = "SelectMenu"; }
+			for(int i=0;i<_menuFrame.Length;i++){
+				GameObject btn = NGUITools.AddChild(_menuListGrid.gameObject);
+				btn.name = (MenuType)i + "_" + i;
+				_menuFrame[i] = btn.AddComponent<UISprite>();
+				UIButtonMessage msg = btn.AddComponent<UIButtonMessage>();
+				msg.target = gameObject;
+				msg.functionName = "SelectMenu";
+			}
 		}
 
 		_panelItemList = null;

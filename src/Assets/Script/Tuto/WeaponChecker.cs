@@ -50,7 +50,19 @@ public class WeaponChecker : MonoBehaviour
 		_rotAngle = 0.0f;
 		_rotDirection = 1;
 		_isCancelingLoad = false;
-		if (_paraVal.Length == 0) { _paraVal = new UILabel[3]; _paraGage = new Transform[3]; for (int i = 0; i < 3; i++) { _paraVal[i] = NGUITools.AddChild<UILabel>(gameObject); _paraVal[i].name = "_paraVal" + i; _paraGage[i] = NGUITools.AddChild(gameObject).transform; _paraGage[i].name = "_paraGage" + i; } }	// the scene's attack, critical and guard gauges
+		// the scene's attack, critical and guard gauges
+		if (_paraVal.Length == 0)
+		{
+			_paraVal = new UILabel[3];
+			_paraGage = new Transform[3];
+			for (int i = 0; i < 3; i++)
+			{
+				_paraVal[i] = NGUITools.AddChild<UILabel>(gameObject);
+				_paraVal[i].name = "_paraVal" + i;
+				_paraGage[i] = NGUITools.AddChild(gameObject).transform;
+				_paraGage[i].name = "_paraGage" + i;
+			}
+		}
 
 		InitWeaponData();
 	}

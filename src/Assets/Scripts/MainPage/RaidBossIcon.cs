@@ -39,7 +39,12 @@ public class RaidBossIcon : MonoBehaviour
 	{
 		//表示状態の設定
 		ShowButton(true);
-		if (_raidEffect.Length == 0) { _raidEffect = new GameObject[] { NGUITools.AddChild(gameObject), NGUITools.AddChild(gameObject) }; _raidEffect[0].name = _raidEffect[1].name = "_raidEffect"; }	// the prefab's two clear effects
+		// the prefab's two clear effects
+		if (_raidEffect.Length == 0)
+		{
+			_raidEffect = new GameObject[] { NGUITools.AddChild(gameObject), NGUITools.AddChild(gameObject) };
+			_raidEffect[0].name = _raidEffect[1].name = "_raidEffect";
+		}
 		_parentObj = parent;
 		_curSoulNum = -1;
 		_soulFillTime = -1;

@@ -251,7 +251,12 @@ public class PanelCharacter : PanelScenarioBase
 		if( _filterSelectRoll == null ) {
 			GameObject go = NGUITools.AddChild( _nullSortDrum, Resources.Load( "2D/Prefab/Scenario/Panel_ScenarioDrum" ) as GameObject ) as GameObject;
 			go.name = "Panel_ScenarioDrum";
-			foreach( string n in new string[] { "Null_SortListMain", "Null_SortListCV", "Null_SortListIllust" } ) if( go.transform.FindChild( n ) == null ) NGUITools.AddChild( go, Resources.Load( "2D/Prefab/Common/Panel_DrumRoll" ) as GameObject ).name = n;	// the three drums, as the prefab held them
+			// the three drums, as the prefab held them
+			foreach( string n in new string[] { "Null_SortListMain", "Null_SortListCV", "Null_SortListIllust" } ) {
+				if( go.transform.FindChild( n ) == null ) {
+					NGUITools.AddChild( go, Resources.Load( "2D/Prefab/Common/Panel_DrumRoll" ) as GameObject ).name = n;
+				}
+			}
 
 			// メインフィルタ
 			Transform trMainFilter = go.transform.FindChild( "Null_SortListMain" );

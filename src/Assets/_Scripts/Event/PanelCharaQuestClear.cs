@@ -42,8 +42,17 @@ public class PanelCharaQuestClear : MonoBehaviour {
 	void Awake()
 	{
 		_effectAnim.gameObject.SetActive(false);
-		for (int i = _nullClearIcon2.Length; i < 2; i++) { System.Array.Resize(ref _nullClearIcon2, i + 1); _nullClearIcon2[i] = NGUITools.AddChild(gameObject); _nullClearIcon2[i].name = "_nullClearIcon2_" + i; }	// the jewel places, as the prefab held them
-		for (int i = _nullClearIcon3.Length; i < 3; i++) { System.Array.Resize(ref _nullClearIcon3, i + 1); _nullClearIcon3[i] = NGUITools.AddChild(gameObject); _nullClearIcon3[i].name = "_nullClearIcon3_" + i; }
+		// the jewel places, as the prefab held them
+		for (int i = _nullClearIcon2.Length; i < 2; i++) {
+			System.Array.Resize(ref _nullClearIcon2, i + 1);
+			_nullClearIcon2[i] = NGUITools.AddChild(gameObject);
+			_nullClearIcon2[i].name = "_nullClearIcon2_" + i;
+		}
+		for (int i = _nullClearIcon3.Length; i < 3; i++) {
+			System.Array.Resize(ref _nullClearIcon3, i + 1);
+			_nullClearIcon3[i] = NGUITools.AddChild(gameObject);
+			_nullClearIcon3[i].name = "_nullClearIcon3_" + i;
+		}
 		_clearEffect			= null;
 		_clearAnim				= null;
 		_jemIcons				= null;
@@ -252,7 +261,14 @@ public class PanelCharaQuestClear : MonoBehaviour {
 		}
 
 		_clearEffect				= NGUITools.AddChild(gameObject, Resources.Load("2D/Prefab/Common/Clear_Logo") as GameObject);
-		PanelDefeatBonus logo		= _clearEffect.GetComponent<PanelDefeatBonus>(); for (int i = logo.animObj.Length; i <= (int)Text.Language; i++) { System.Array.Resize(ref logo.animObj, i + 1); logo.animObj[i] = NGUITools.AddChild(_clearEffect); logo.animObj[i].name = "Logo_" + i; logo.animObj[i].AddComponent<Animation>(); }	// the logo of each language, as the prefab held them
+		PanelDefeatBonus logo		= _clearEffect.GetComponent<PanelDefeatBonus>();
+		// the logo of each language, as the prefab held them
+		for (int i = logo.animObj.Length; i <= (int)Text.Language; i++) {
+			System.Array.Resize(ref logo.animObj, i + 1);
+			logo.animObj[i] = NGUITools.AddChild(_clearEffect);
+			logo.animObj[i].name = "Logo_" + i;
+			logo.animObj[i].AddComponent<Animation>();
+		}
 		Vector3 pos					= _clearEffect.transform.localPosition;
 		pos.z						= -2.0f;
 		_clearEffect.transform.localPosition	= pos;

@@ -84,7 +84,14 @@ public class DisplayProfileItem : MonoBehaviour {
 	{
 		_myInfo					= info;
 		_eventReciever			= owner;
-		for (int i = _buttons.Length; i < 2; i++) { System.Array.Resize(ref _buttons, i + 1); System.Array.Resize(ref _buttonLabel, i + 1); _buttons[i] = NGUITools.AddChild(gameObject); _buttons[i].name = "_buttons" + i; _buttonLabel[i] = NGUITools.AddChild<UILabel>(_buttons[i]); } // the prefab's two buttons with their labels
+		// the prefab's two buttons with their labels
+		for (int i = _buttons.Length; i < 2; i++) {
+			System.Array.Resize(ref _buttons, i + 1);
+			System.Array.Resize(ref _buttonLabel, i + 1);
+			_buttons[i] = NGUITools.AddChild(gameObject);
+			_buttons[i].name = "_buttons" + i;
+			_buttonLabel[i] = NGUITools.AddChild<UILabel>(_buttons[i]);
+		}
 		_iconTexName			= string.Format("cha_2d_icon_{0:D5}", info.card.ID);
 		Object obj				= Resources.Load("2D/Texture/Common/cha_2d_icon_Blank");
 		_charaIcon.mainTexture	= obj as Texture2D;

@@ -121,7 +121,12 @@ public class PanelWorldList : MonoBehaviour
             GameObject page = NGUITools.AddChild(_springBook.gameObject); page.name = "_page" + (DetailType)i;
             _tweenDetail[i] = page.AddComponent<TweenScale>(); _bannerTex[i] = NGUITools.AddChild<UITexture>(page);
             _homeName[i] = NGUITools.AddChild<UILabel>(page); _homeNameShadow[i] = NGUITools.AddChild<UILabel>(page); _homeDetail[i] = NGUITools.AddChild<UILabel>(page);
-            _homeName[i].name = "_homeName"; _homeNameShadow[i].name = "_homeNameShadow"; _homeDetail[i].name = "_homeDetail"; _bannerTex[i].name = "_bannerTex"; _nextWorldIcon[i] = NGUITools.AddChild(page); _nextWorldIcon[i].name = "_nextWorldIcon";
+            _homeName[i].name = "_homeName";
+            _homeNameShadow[i].name = "_homeNameShadow";
+            _homeDetail[i].name = "_homeDetail";
+            _bannerTex[i].name = "_bannerTex";
+            _nextWorldIcon[i] = NGUITools.AddChild(page);
+            _nextWorldIcon[i].name = "_nextWorldIcon";
         }
         _miniMapTex = new UITexture[] { NGUITools.AddChild<UITexture>(_springBook.gameObject), NGUITools.AddChild<UITexture>(_springBook.gameObject) };
         _miniMapTex[0].name = _miniMapTex[1].name = "_miniMapTex";

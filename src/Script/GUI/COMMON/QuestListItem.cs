@@ -102,7 +102,12 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 	{
 		this._myTrans = base.transform;
 		if (this._colliders.Length == 0) this._colliders = new UnityEngine.Collider[] { base.gameObject.GetComponent<UnityEngine.BoxCollider>() };	// the row's button, as the prefab held it
-		if (this._clearIcon.Length == 0) { this._clearIcon = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild<UISprite>(base.gameObject)); this._clearIconTex = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild<UITexture>(base.gameObject)); }	// the step icons the prefab held
+		// the step icons the prefab held
+		if (this._clearIcon.Length == 0)
+		{
+			this._clearIcon = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild<UISprite>(base.gameObject));
+			this._clearIconTex = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild<UITexture>(base.gameObject));
+		}
 		this._effectState = QuestListItem.ClearEffectState.Max;
 		this._counter = 0f;
 		this._objClearEffect = new System.Collections.Generic.List<UnityEngine.GameObject>();

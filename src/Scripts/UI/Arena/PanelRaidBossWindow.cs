@@ -220,8 +220,34 @@ public class PanelRaidBossWindow : MonoBehaviour
 		}
 		
 		// テキストサイズ指定
-		if( _scrollPanel.verticalScrollBar == null ) { _scrollPanel.verticalScrollBar = NGUITools.AddChild<UIScrollBar>( _scrollPanel.gameObject ); _scrollPanel.verticalScrollBar.background = NGUITools.AddChild<UISprite>( _scrollPanel.verticalScrollBar.gameObject ); }	// the prefab's scroll bar
-		if( _button.Length == 0 ) { _nullBtnPos = new Transform[3]; for( int i = 0; i < 3; ++i ) { _nullBtnPos[i] = NGUITools.AddChild( _panelWindow ).transform; _nullBtnPos[i].name = "_nullBtnPos"; } _button = new UIButton[2]; _btnLabel = new UILabel[2]; _btnDetail = new UILabel[2]; for( int i = 0; i < 2; ++i ) { _button[i] = NGUITools.AddChild<UIButton>( _btnRoot.gameObject ); _button[i].name = "_button" + i; _btnLabel[i] = NGUITools.AddChild<UILabel>( _button[i].gameObject ); _btnDetail[i] = NGUITools.AddChild<UILabel>( _button[i].gameObject ); _btnLabel[i].name = "_btnLabel"; _btnDetail[i].name = "_btnDetail"; } }	// the prefab's button places, two buttons with their labels
+		// the prefab's scroll bar
+		if( _scrollPanel.verticalScrollBar == null )
+		{
+			_scrollPanel.verticalScrollBar = NGUITools.AddChild<UIScrollBar>( _scrollPanel.gameObject );
+			_scrollPanel.verticalScrollBar.background = NGUITools.AddChild<UISprite>( _scrollPanel.verticalScrollBar.gameObject );
+		}
+		// the prefab's button places, two buttons with their labels
+		if( _button.Length == 0 )
+		{
+			_nullBtnPos = new Transform[3];
+			for( int i = 0; i < 3; ++i )
+			{
+				_nullBtnPos[i] = NGUITools.AddChild( _panelWindow ).transform;
+				_nullBtnPos[i].name = "_nullBtnPos";
+			}
+			_button = new UIButton[2];
+			_btnLabel = new UILabel[2];
+			_btnDetail = new UILabel[2];
+			for( int i = 0; i < 2; ++i )
+			{
+				_button[i] = NGUITools.AddChild<UIButton>( _btnRoot.gameObject );
+				_button[i].name = "_button" + i;
+				_btnLabel[i] = NGUITools.AddChild<UILabel>( _button[i].gameObject );
+				_btnDetail[i] = NGUITools.AddChild<UILabel>( _button[i].gameObject );
+				_btnLabel[i].name = "_btnLabel";
+				_btnDetail[i].name = "_btnDetail";
+			}
+		}
 		Vector3  baseScale    = _transTxtBase.localScale;
 		Vector4  panelClip    = _panelScrollText.clipRange;
 		Vector3  barBackScale = _scrollPanel.verticalScrollBar.background.transform.localScale;

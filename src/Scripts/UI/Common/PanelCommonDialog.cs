@@ -90,8 +90,17 @@ public class PanelCommonDialog : MonoBehaviour
 	{
 		_destroyOnDismiss = false;
 		_decided = false;
-		for( int i = _titleBaseItems.Length; i < 3; i++ ) { System.Array.Resize( ref _titleBaseItems, i + 1 ); _titleBaseItems[i] = NGUITools.AddChild( _nullTitleBase.gameObject ).transform; }	// the title bar and its two ends, as the prefab held them
-		foreach( UIButton b in new UIButton[]{ _buttonOK, _buttonCancel } ) { if( b.transform.Find( "Background" ) == null ) NGUITools.AddChild( b.gameObject ).name = "Background"; }	// the buttons' backgrounds, as the prefab held them
+		// the title bar and its two ends, as the prefab held them
+		for( int i = _titleBaseItems.Length; i < 3; i++ ) {
+			System.Array.Resize( ref _titleBaseItems, i + 1 );
+			_titleBaseItems[i] = NGUITools.AddChild( _nullTitleBase.gameObject ).transform;
+		}
+		// the buttons' backgrounds, as the prefab held them
+		foreach( UIButton b in new UIButton[]{ _buttonOK, _buttonCancel } ) {
+			if( b.transform.Find( "Background" ) == null ) {
+				NGUITools.AddChild( b.gameObject ).name = "Background";
+			}
+		}
 		_panelTweener = _nullPanel.GetComponent< UITweener >();
 		_panelTweener.eventReceiver = gameObject; _panelTweener.callWhenFinished = "TweenEventReceiver";	// as the prefab set it
 		_texBanner = null;

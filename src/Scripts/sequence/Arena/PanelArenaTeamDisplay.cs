@@ -48,7 +48,10 @@ public class PanelArenaTeamDisplay : MonoBehaviour {
     	{
     		GameObject slot = NGUITools.AddChild(gameObject);
     		slot.name = "_slot" + s;
-    		m_charTex[s] = NGUITools.AddChild<UITexture>(slot); m_lvl[s] = NGUITools.AddChild<UILabel>(slot); m_plate[s] = NGUITools.AddChild<UISprite>(slot); m_jobIcon[s] = NGUITools.AddChild<UISprite>(slot);
+    		m_charTex[s] = NGUITools.AddChild<UITexture>(slot);
+    		m_lvl[s] = NGUITools.AddChild<UILabel>(slot);
+    		m_plate[s] = NGUITools.AddChild<UISprite>(slot);
+    		m_jobIcon[s] = NGUITools.AddChild<UISprite>(slot);
     		m_charTex[s].name = "m_charTex"; m_lvl[s].name = "m_lvl"; m_plate[s].name = "m_plate"; m_jobIcon[s].name = "m_jobIcon";
     	}
     }

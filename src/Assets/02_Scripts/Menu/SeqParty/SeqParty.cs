@@ -141,7 +141,14 @@ public class SeqParty
 		}
 
 		// パーティ選択部分.
-		if( _curPartyType.Length == 0 ) _curPartyType = new UILabel[] { NGUITools.AddChild<UILabel>( _btnSelectParty.gameObject ), NGUITools.AddChild<UILabel>( _btnSelectParty.gameObject ) };	// the scene's two labels
+		// the scene's two labels
+		if( _curPartyType.Length == 0 )
+		{
+			_curPartyType = new UILabel[] {
+				NGUITools.AddChild<UILabel>( _btnSelectParty.gameObject ),
+				NGUITools.AddChild<UILabel>( _btnSelectParty.gameObject )
+			};
+		}
 		_curPartyType[0].text = Text.Get( "Common_Party" ) + "\n" + PartyManager._noStr[_curPartyIdx];
 		_curPartyType[1].text = Text.Get( "Common_Party" ) + "\n" + PartyManager._noStr[_curPartyIdx];
 		

@@ -41,7 +41,15 @@ public class PVPManager : BattleManager
 
         _bBGMLoad = false;
         CheckBackground();
-        if (null == PVPEnemyManager.Get()) { GetComponent<CameraManager>(); GetComponent<BattleEffectManager>(); GetComponent<PVPGroundManager>(); GetComponent<PVPPlayerManager>(); DestroyImmediate(GetComponent<PVPEnemyManager>()._waveBonus.gameObject); GetComponent<InterfaceManager>(); }
+        if (null == PVPEnemyManager.Get())
+        {
+            GetComponent<CameraManager>();
+            GetComponent<BattleEffectManager>();
+            GetComponent<PVPGroundManager>();
+            GetComponent<PVPPlayerManager>();
+            DestroyImmediate(GetComponent<PVPEnemyManager>()._waveBonus.gameObject);
+            GetComponent<InterfaceManager>();
+        }
 
     }
 

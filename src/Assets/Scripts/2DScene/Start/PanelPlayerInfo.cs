@@ -25,7 +25,16 @@ public class PanelPlayerInfo : MonoBehaviour
     {
         //初期状態は非表示にしておく．
         _nullPanel.SetActive(false);
-        if (_itemNum.Length == 0) { _itemNum = new UILabel[(int)ValType.Max]; for (int i = 0; i < _itemNum.Length; i++) { _itemNum[i] = NGUITools.AddChild<UILabel>(_nullPanel); _itemNum[i].name = "_itemNum_" + (ValType)i; } }	// the labels the scene held
+        // the labels the scene held
+        if (_itemNum.Length == 0)
+        {
+            _itemNum = new UILabel[(int)ValType.Max];
+            for (int i = 0; i < _itemNum.Length; i++)
+            {
+                _itemNum[i] = NGUITools.AddChild<UILabel>(_nullPanel);
+                _itemNum[i].name = "_itemNum_" + (ValType)i;
+            }
+        }
 
         //メインのトランスフォームを取得しておく
         _myTrans = transform;

@@ -40,8 +40,14 @@ public class PanelQuickInfo : MonoBehaviour
         _touchBlock.SetActive(false);
         _focusMissionId = -1;
         _updateMissionIcon = false;
-        if (_panelMission.Length == 0) _panelMission = new PanelMissionBase[] { NGUITools.AddChild(_tweenPanel.gameObject, Resources.Load("2D/Prefab/Map/PanelMissionNormal") as GameObject).GetComponent<PanelMissionNormal>(),
-            NGUITools.AddChild(_tweenPanel.gameObject, Resources.Load("2D/Prefab/Map/PanelMissionEvent") as GameObject).GetComponent<PanelMissionEvent>() };	// the tabs the scene held
+        // the tabs the scene held
+        if (_panelMission.Length == 0)
+        {
+            _panelMission = new PanelMissionBase[] {
+                NGUITools.AddChild(_tweenPanel.gameObject, Resources.Load("2D/Prefab/Map/PanelMissionNormal") as GameObject).GetComponent<PanelMissionNormal>(),
+                NGUITools.AddChild(_tweenPanel.gameObject, Resources.Load("2D/Prefab/Map/PanelMissionEvent") as GameObject).GetComponent<PanelMissionEvent>()
+            };
+        }
         // the prefab's tabs send OnTapTab, which tells them apart by name; the event tab is _tabEventMission
         foreach (string tabName in new string[] { "Tab_PlayerInfo", "Tab_MissionNormal", "Tab_MissionEvent" })
         {

@@ -177,7 +177,14 @@ public class PanelCrafting : MonoBehaviour
 
 	public void Initialize(int areaID, int townID)
 	{
-		if(_gageVal.Length == 0) { _gageAtk = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform); _gageCritical = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform); _gageGuard = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform); _gageVal = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild<UILabel>(gameObject)); }	// the prefab's three gauges (max, up, current) and values
+		// the prefab's three gauges (max, up, current) and values
+		if(_gageVal.Length == 0)
+		{
+			_gageAtk = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform);
+			_gageCritical = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform);
+			_gageGuard = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform);
+			_gageVal = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild<UILabel>(gameObject));
+		}
 		if(_mapTexManager == null)
 		{
 			GameObject managerObj = GameObject.Find("MapTextureManager");

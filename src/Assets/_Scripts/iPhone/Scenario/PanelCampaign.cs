@@ -62,7 +62,13 @@ public class PanelCampaign : PanelScenarioBase
 		_charaIconTex = new List<Texture2D>();
 
 		_charaIconName = new string[3];
-		for (int i = _txtRelations.Length; i < 3; i++) { System.Array.Resize(ref _txtRelations, i + 1); _txtRelations[i] = NGUITools.AddWidget<UILabel>(gameObject); _txtRelations[i].name = "_txtRelations" + i; }	// the relation labels, as the prefab held them
+		// the relation labels, as the prefab held them
+		for (int i = _txtRelations.Length; i < 3; i++)
+		{
+			System.Array.Resize(ref _txtRelations, i + 1);
+			_txtRelations[i] = NGUITools.AddWidget<UILabel>(gameObject);
+			_txtRelations[i].name = "_txtRelations" + i;
+		}
 
 		_dummyIcon = Resources.Load("2D/Texture/Common/cha_2d_icon_Blank") as Texture2D;
 		_dummyCard = Resources.Load("2D/Texture/Card/card_reverse_v00_00") as Texture2D;

@@ -72,7 +72,17 @@ public class PanelReferralListItem : MonoBehaviour
         // Update rank.
         int rankIndex = 0;
         int playerLevel = _referalData.lv;
-        for (int i = _labelTitle.Length; i < userReferralRewardList.Count; i++) { System.Array.Resize(ref _labelTitle, i + 1); System.Array.Resize(ref _spriteRank, i + 1); _labelTitle[i] = NGUITools.AddChild<UILabel>(gameObject); _labelTitle[i].name = "_labelTitle" + i; _spriteRank[i] = NGUITools.AddChild(_labelTitle[i].gameObject); _spriteRank[i].name = "_spriteRank"; _spriteRank[i].SetActive(false); } // the prefab's rank rows, each with its hidden check
+        // the prefab's rank rows, each with its hidden check
+        for (int i = _labelTitle.Length; i < userReferralRewardList.Count; i++)
+        {
+            System.Array.Resize(ref _labelTitle, i + 1);
+            System.Array.Resize(ref _spriteRank, i + 1);
+            _labelTitle[i] = NGUITools.AddChild<UILabel>(gameObject);
+            _labelTitle[i].name = "_labelTitle" + i;
+            _spriteRank[i] = NGUITools.AddChild(_labelTitle[i].gameObject);
+            _spriteRank[i].name = "_spriteRank";
+            _spriteRank[i].SetActive(false);
+        }
 
         foreach(var userReferralRewardInfo in userReferralRewardList)
         {

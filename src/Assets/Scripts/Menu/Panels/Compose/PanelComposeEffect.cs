@@ -40,7 +40,15 @@ public class PanelComposeEffect : MonoBehaviour
     void Awake()
     {
         // the prefab's success logo per language and its resource card slots
-        if (_nullSuccessEffect.Length == 0) _nullSuccessEffect = System.Array.ConvertAll(new int[System.Enum.GetValues(typeof(Language)).Length], i => { GameObject g = NGUITools.AddChild(gameObject); g.AddComponent<Animation>(); return g; });
+        if (_nullSuccessEffect.Length == 0)
+        {
+            _nullSuccessEffect = System.Array.ConvertAll(new int[System.Enum.GetValues(typeof(Language)).Length], i =>
+            {
+                GameObject g = NGUITools.AddChild(gameObject);
+                g.AddComponent<Animation>();
+                return g;
+            });
+        }
         if (_resourceCardTex.Length == 0) _resourceCardTex = System.Array.ConvertAll(new int[SeqCompose._maxComposeResourceNum], i => NGUITools.AddChild<UITexture>(gameObject));
         _nullCardEffect.SetActive(false);
         _nullParticle.SetActive(false);

@@ -75,7 +75,14 @@ public class PanelWeaponEffect : MonoBehaviour
     private void Awake()
     {
         // the prefab's three gauges (attack, critical, guard) with their values, and four parameter tags
-        if (_gageVal.Length == 0) { _gageMax = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform); _gageCurrent = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform); _gageUp = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform); _gageVal = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild<UILabel>(gameObject)); _nullParaTag = System.Array.ConvertAll(new int[4], i => NGUITools.AddChild(gameObject)); }
+        if (_gageVal.Length == 0)
+        {
+            _gageMax = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform);
+            _gageCurrent = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform);
+            _gageUp = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild(gameObject).transform);
+            _gageVal = System.Array.ConvertAll(new int[3], i => NGUITools.AddChild<UILabel>(gameObject));
+            _nullParaTag = System.Array.ConvertAll(new int[4], i => NGUITools.AddChild(gameObject));
+        }
         _composeResult = null;
 
         _weaponModelBefore = null;

@@ -27,8 +27,16 @@ public class PanelWebLinks : MonoBehaviour {
 	{
 		_webDialog = null;
 		if( _panelMenu.transform.childCount == 0 ) {	// the prefab's page buttons "<page>_<n>" and its redemption button
-			for( int i = 0; i < (int)WebPageType.Max; i++ ) { UIButtonMessage msg = NGUITools.AddChild( _panelMenu.gameObject ).AddComponent<UIButtonMessage>(); msg.name = (WebPageType)i + "_" + i; msg.target = gameObject; msg.functionName = "OnSelectMenu"; }
-			UIButtonMessage redeem = NGUITools.AddChild( _panelMenu.gameObject ).AddComponent<UIButtonMessage>(); redeem.name = "Redemption"; redeem.target = gameObject; redeem.functionName = "OnSelectRedemption";
+			for( int i = 0; i < (int)WebPageType.Max; i++ ) {
+				UIButtonMessage msg = NGUITools.AddChild( _panelMenu.gameObject ).AddComponent<UIButtonMessage>();
+				msg.name = (WebPageType)i + "_" + i;
+				msg.target = gameObject;
+				msg.functionName = "OnSelectMenu";
+			}
+			UIButtonMessage redeem = NGUITools.AddChild( _panelMenu.gameObject ).AddComponent<UIButtonMessage>();
+			redeem.name = "Redemption";
+			redeem.target = gameObject;
+			redeem.functionName = "OnSelectRedemption";
 		}
 	}
 
