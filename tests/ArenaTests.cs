@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 // The arena, the gauntlet, PVP battles and raids, from the area map.
@@ -63,15 +64,21 @@ public class ArenaTests
 	}
 
 	[Fact]
-	public void ARaidBossShowsItsAttackersAndStartsARaidBattle()
+	public void ARaidBossShowsItsAttackersAndInItsBossWavePilicaTellsSheIsComingAndBringsMana()
 	{
 		string screen = Run("dump; send Button_BossIcon Select; wait 3; send RaidListItem_00 Execute; wait 3; dump; send Panel_RaidBossWindow(Clone) Cancel; wait 3; "
-			+ "send HelperInfoItem 00 OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; wait 3; until Battle; dump");
+			+ "send HelperInfoItem 00 OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; wait 3; until Battle; wait 8; send BattleManager/_panelBattleGUI OnAutoButton; "
+			+ "wait 41.75; dump; wait 3.25; dump; wait 6; dump");
 		Assert.Contains("_txtBossCount  1", screen);
 		Assert.Contains("_txtPlaceName  Raid Bosses", screen);
 		Assert.Contains("Found by: Bors", screen);
 		Assert.Contains("9000 damage", screen);
-		Assert.Contains("scene Battle", screen);
+		// 22 s into the boss wave Pilica flies in (her message 2 s before) and drops a mana of hers
+		string[] dumps = screen.Split("scene Battle");
+		Assert.Contains("Panel_PilicaMessage(Clone)  Pilica is coming with mana! Use it for a Skill!", dumps[1]);
+		Assert.Matches(@"_rootObj\n +_spriteMana  btl_gui_jem_", dumps[2]);
+		Assert.DoesNotContain("_rootObj", dumps[3]);
+		Assert.Equal(Regex.Matches(dumps[2], @"\n      jem_b_1\(Clone\)").Count + 1, Regex.Matches(dumps[3], @"\n      jem_b_1\(Clone\)").Count);
 	}
 
 	[Fact]

@@ -17,7 +17,7 @@ public class BattleTests
 	[Fact]
 	public void AutoPlayWinsTheQuestAndTheResultGoesBackToTheMap()
 	{
-		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 7; dump; wait 2; dump; wait 1; dump; wait 2; send " + Gui + " OnAutoButton; wait 6; dump; wait 12; dump; wait 67; dump; screentap; wait 15; dump; screentap; wait 2; dump; "
+		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 5; dump; wait 2; dump; wait 1; dump; wait 2; send " + Gui + " OnAutoButton; wait 4; dump; wait 12; dump; wait 35; dump; screentap; wait 15; dump; screentap; wait 2; dump; "
 			+ "send " + Win + "/_nullHelperWindow/Panel_Common(Clone) OK; wait 3; dump; until Map; dump", Host.ReturningPlayer());
 		// The wave bonus slot spins, its drums stop, and each drum that stopped on a colour gives that mana.
 		string[] dumps = screen.Split("scene Battle");
@@ -38,9 +38,10 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void AWinShowsTheLevelUpsOfThePartysCharacters()
+	public void AtTopSpeedAWinShowsTheLevelUpsOfThePartysCharactersSooner()
 	{
-		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 12; send " + Gui + " OnAutoButton; wait 85; dump", Host.ReturningPlayer());
+		// At normal speed the level-ups show 37 s after the auto button; at x2.7 they show after 28 s.
+		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 12; send " + Gui + " OnAutoButton; send " + Gui + " OnFastPlayButton; send " + Gui + " OnFastPlayButton; wait 32; dump", Host.ReturningPlayer());
 		Assert.Contains("Panel_LvUpChara(Clone)", screen);
 		Assert.Contains("_txtLvPrev  15", screen);
 		Assert.Contains("_txtLvNow  16", screen);
@@ -49,23 +50,16 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void InABossWavePilicaTellsSheIsComingAndBringsMana()
-	{
-		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 45; dump; wait 3; dump; wait 5.5; dump", Host.ReturningPlayer());
-		string[] dumps = screen.Split("scene Battle");
-		Assert.Contains("Panel_PilicaMessage(Clone)  Pilica is coming with mana! Use it for a Skill!", dumps[1]);
-		Assert.Matches(@"_rootObj\n +_spriteMana  btl_gui_jem_", dumps[2]);
-		Assert.DoesNotContain("_rootObj", dumps[3]);
-		Assert.Equal(Regex.Matches(dumps[2], @"\n      jem_b_1\(Clone\)").Count + 1, Regex.Matches(dumps[3], @"\n      jem_b_1\(Clone\)").Count);
-	}
-
-	[Fact]
 	public void PauseMenuOptionsAndGivingUp()
 	{
 		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 12; send " + Gui + " OnAutoButton; send " + Gui + " OnFastPlayButton; wait 1; dump; "
-			+ "send " + Gui + " OnPauseButton; wait 2; send Panel_BattleMenu(Clone) Option; wait 2; send Panel_BattleOptions(Clone) SelectPerformance; wait 1; dump; "
+			+ "send " + Gui + " OnPauseButton; wait 2; dump; wait 10; dump; send Panel_BattleMenu(Clone) Option; wait 2; send Panel_BattleOptions(Clone) SelectPerformance; wait 1; dump; "
 			+ "send Panel_BattleOptions(Clone) Close; wait 2; send Panel_BattleMenu(Clone) Decline; wait 2; send " + Gui + "/_battleGuiRoot/Panel_Common(Clone) OK; wait 3; dump; "
 			+ "send " + Gui + "/_parentResult/Panel_Common(Clone) OK; until Map; dump", Host.ReturningPlayer());
+		// 10 s in the pause menu move no one and hit no one: the battle field looks the same.
+		string[] dumps = screen.Split("scene Battle");
+		Assert.Contains("Panel_BattleMenu(Clone)", dumps[2]);
+		Assert.Equal(dumps[2].Substring(dumps[2].IndexOf("\nBattleManager")), dumps[3].Substring(dumps[3].IndexOf("\nBattleManager")));
 		Assert.Contains("_autoSpriteBase  main_gui_button_base_10a", screen);
 		Assert.Contains("_labelOnEffects  ON", screen);
 		Assert.Contains("You gave up the quest.", screen);
@@ -89,7 +83,7 @@ public class BattleTests
 	{
 		// Robin stands at screen (780, 349); the drag drops him on the square at (660, 405), where he stands at (660, 434) four seconds later.
 		// A flick to the right on the character info (its FlickCollider under the finger) selects the member after the leader.
-		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 12; drag 780 349 660 405; dump; wait 4; drag 540 349 540 349; dump; "
+		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 9; drag 780 349 660 405; dump; wait 4; drag 540 349 540 349; dump; "
 			+ "tap FlickCollider; drag 300 300 450 300; wait 1; dump; drag 660 434 660 434; dump", Host.ReturningPlayer());
 		Assert.Contains("SE_CHARA_SELECT  playing", screen);
 		Assert.Contains("SE_CHARA_MOVE_OK  playing", screen);

@@ -39,7 +39,8 @@ namespace UnityEngine {
 			Time.Advance();
 			Input.BeginFrame();
 			Phase(Lifecycle.RunStarts);
-			Phase(() => Lifecycle.Run("FixedUpdate"));
+			// FixedUpdate once per fixed step of scaled time, as in Unity.
+			while (Time.NextFixedStep()) Phase(() => Lifecycle.Run("FixedUpdate"));
 			Phase(() => Lifecycle.Run("Update"));
 			Phase(Invokes.Run);
 			Phase(() => Coroutines.Run(false));
