@@ -57,8 +57,9 @@ public class PartyComposeTests
 	public void ComposingPaysGoldAndRaisesTheLevel()
 	{
 		string screen = Run(ToCompose + "send SeqCompose SelectBase; wait 2; tap " + Cards + "CardListItem_000; wait 2; send SeqCompose SelectResource; wait 2; tap " + Cards + "CardListItem_002; wait 2; "
-			+ "send SeqCompose DecideResources; wait 2; dump; send SeqCompose Execute; wait 2; send SeqCompose/_nullCommonDialog/Panel_Common OK; until ComposeResult; wait 8; screentap; wait 5; dump; "
+			+ "send SeqCompose DecideResources; wait 2; dump; send SeqCompose Execute; wait 2; send SeqCompose/_nullCommonDialog/Panel_Common OK; until ComposeResult; wait 2; screentap; wait 6; screentap; wait 5; dump; "
 			+ "screentap; wait 3; screentap; until Compose; wait 3; dump");
+		// a tap while the experience gauge fills does not end the run: what its handler throws is logged and the result goes on
 		Assert.Contains("_txtReqGoldVal  1,500G", screen);
 		Assert.Contains("Panel_LvUpChara(Clone)", screen);
 		Assert.Contains("_txtLv  Lv16/50", screen);

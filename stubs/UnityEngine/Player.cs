@@ -67,6 +67,9 @@ namespace UnityEngine {
 				if (m != null) Messages.Invoke(m, mb, value, hasValue);
 			}
 		}
+		// An exception from game code that a stand-in called (a plugin's event handler): logged and recorded, as in a frame.
+		public static void Report(Exception e) { Messages.Report(e); }
+
 		// Whatever goes wrong in one phase is logged and recorded; the frame goes on.
 		static void Phase(Action phase) {
 			try { phase(); } catch (Exception e) { Messages.Report(e); }
