@@ -93,10 +93,11 @@ public class FriendTests
 	}
 
 	[Fact]
-	public void AFriendsCardInfoOpensFromAProfileOnTheMap()
+	public void AFriendsCardInfoOpensFromAProfileInTheParty()
 	{
-		const string Profile = "SeqMap/_nullCommonDialog/Panel_DisplayProfile(Clone)";
-		string screen = Host.Run(Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 3; send Panel_DailyLogin(Clone) OnClickDailyLoginExit; wait 3; send _appInit OnShowProfile 200000002; wait 2; "
+		// the profile deep link shown in the Party scene; its card info finds the scene's camera by name
+		const string Profile = "SeqParty/_nullCharaInfo/Panel_DisplayProfile(Clone)";
+		string screen = Host.Run(Host.ToMap + "send AreaIcon_0001 Tap; wait 5; tap SeqMap/_mainMenu/_nullMenuItems/Btn_Party; until Party; wait 2; send _appInit OnShowProfile 200000002; wait 2; "
 			+ "send " + Profile + " OnClickSearchButton; wait 2; send " + Profile + "/_friendList/DisplayProfileItem(Clone) OnClickIcon; wait 3; dump", Host.ReturningPlayer());
 		Assert.Contains("UI_Root_CharaInfo", screen);
 		Assert.Contains("_cardTex  texture cha_2d_card_01003", screen);

@@ -85,7 +85,6 @@ public class SeqFriend : MonoBehaviour
 	{
 		_currentPage = PageType.Default;
 		foreach (MonoBehaviour page in new MonoBehaviour[] { _panelManage, _panelNotice, _panelSearch, _panelFacebookManage, _panelReferral }) page.gameObject.SetActive(false); // the scene holds the pages inactive until a tab brings one in
-		NGUITools.AddChild(gameObject).AddComponent<Camera>().gameObject.name = "Camera"; // the scene's UI camera, found by name
 		for (int i = _tabButton.Length; i < 5; i++) { System.Array.Resize(ref _tabButton, i + 1); _tabButton[i] = NGUITools.AddChild<UIButton>(gameObject); _tabButton[i].name = "_tabButton" + i; } // the scene's five tabs (PageType order)
 		_chatButton.GetComponent<Collider>().enabled = true;
 		_chatButton.isEnabled = true;

@@ -89,6 +89,8 @@ namespace UnityEngine {
 			Application.s_LoadedLevelName = name;
 			Application.s_LoadedLevel = s_Order.IndexOf(name);
 			Time.MarkLevelLoad();
+			// Each scene holds its NGUI camera, the object named "Camera" that panels find by name.
+			new GameObject("Camera").AddComponent<Camera>();
 			if (root == null) return;
 			var rootObject = new GameObject(root.Name);
 			rootObject.m_Prefab = true;

@@ -183,7 +183,6 @@ public class SeqMap : MonoBehaviour {
 		if (XMPPWrapper.inst == null) gameObject.AddComponent<XMPPWrapper>();	// the scene's chat notifier
 		NGUITools.AddChild(gameObject).AddComponent<MapTextureManager>().gameObject.name = "MapTextureManager";	// scene objects the panels find by name
 		NGUITools.AddChild(gameObject).AddComponent<UIRoot>().gameObject.name = "MapBase_Root";
-		NGUITools.AddChild(gameObject).AddComponent<Camera>().gameObject.name = "Camera";
 		
 		ShowDebugMenu();
 	}
