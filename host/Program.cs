@@ -19,9 +19,15 @@ public static class Program
 		{ "WebDebugViewer", "WebDebugViewer" }, { "WeaponChecker", "WeaponChecker" },
 	};
 
+	// Clips whose end the code waits for past the default length, as the prefabs hold them: the summon effect jumps to
+	// 3.9 s, "just before the next scene", on a tap.
+	static readonly (string, float)[] Clips = { ("GachaAuthor01", 4f) };
+
 	public static GameServer Boot(string dataPath)
 	{
 		Player.Reset(dataPath);
+		foreach (var (name, length) in Clips)
+			Player.RegisterClip(name, length);
 		var game = typeof(DebugUtils).Assembly;
 		for (int i = 0; i < Scenes.GetLength(0); i++) {
 			Type root = Scenes[i, 1] == null ? null : game.GetType(Scenes[i, 1]);

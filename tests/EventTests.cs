@@ -66,7 +66,7 @@ public class EventTests
 	{
 		string screen = Run(Home + "send SeqMap/_nullCommonDialog/Panel_Common Cancel; wait 3; send AreaIcon_0001 Tap; wait 5; send Landmark_2 Tap; wait 5; send QuestListItem_03 Execute; wait 5; "
 			+ "send HelperInfoItem 00 OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; until Event; wait 5; dump; tap _eventPlayer; wait 5; tap _eventPlayer; until Battle; until Event; wait 5; "
-			+ "dump; tap _eventPlayer; until Option; wait 3; dump");
+			+ "dump; tap _eventPlayer; until Option; wait 4.25; dump");
 		Assert.Contains("_txtDialog  The caravan never reached the forest.", screen);
 		Assert.Contains("_txtDialog  The caravan is safe at last.", screen);
 		Assert.Contains("MainMenuItem_001\n              _btnSprite  main_gui_sel_box_01a\n              _txtLabel  Episode 2\\nThe Lost Caravan", screen);

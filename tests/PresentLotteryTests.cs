@@ -47,11 +47,15 @@ public class PresentLotteryTests
 	{
 		string screen = Run(Host.ToMap + "wait 1; send 001_TopBannerItem SelectEvent; until Lottery; wait 3; dump; tap btnBarIcon_0; wait 3; dump; "
 			+ "screentap; wait 1; screentap; wait 1; screentap; wait 1; screentap; wait 1; send SeqLottery OnClickDrawPremium; wait 2; dump; send Panel_Common OK; wait 2; "
-			+ "send SeqLottery OnClickDraw; until Reward; wait 2; dump; screentap; wait 2; screentap; wait 2; screentap; wait 2; screentap; wait 2; dump");
+			+ "send SeqLottery OnClickDraw; until Reward; wait 2; dump; wait 4; dump; screentap; wait 2; screentap; wait 2; screentap; wait 2; screentap; wait 2; dump");
 		Assert.Contains("Label  Yggdra", screen);
 		Assert.Contains("_dialogTxt  Welcome to the Harbor Town tavern, Aldo.", screen);
 		Assert.Contains("You do not have enough Soul Stones for this summon.", screen);
-		Assert.Contains("PanelGachaEffect(Clone)", screen);
+		// the summon effect plays by itself to the drawn card, with no tap
+		string[] dumps = screen.Split("scene Reward");
+		Assert.Contains("PanelGachaEffect(Clone)", dumps[1]);
+		Assert.DoesNotContain("PanelGachaEffect(Clone)", dumps[2]);
+		Assert.Contains("_charaCard  texture cha_2d_card_01005", dumps[2]);
 		Assert.Contains("_txtName  Merlin", screen);
 	}
 
@@ -78,7 +82,7 @@ public class PresentLotteryTests
 	[Fact]
 	public void ARoutesTreasureBoxOpensOnTheAreaMap()
 	{
-		string screen = Run(Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 5; send AreaIcon_0001 Tap; wait 4; dump; send TargetIcon_1_2_0 Tap; wait 1; dump; wait 3; dump; send Panel_GetItem Tap; wait 2; dump");
+		string screen = Run(Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 5; send AreaIcon_0001 Tap; wait 4; dump; send TargetIcon_1_2_0 Tap; wait 1.75; dump; wait 2.25; dump; send Panel_GetItem Tap; wait 2; dump");
 		Assert.Contains("_baseIcon  main_gui_MapButtonBase_02", screen);
 		Assert.Contains("_itemNum  x 2", screen);
 		Assert.Contains("Label  2 x AP Potion", screen);

@@ -10,11 +10,13 @@ namespace UnityEngine {
 		readonly List<AnimationState> m_States = new List<AnimationState>();
 
 		AnimationClip m_Clip;
+		// m_Clip is a stand-in for the prefab's default clip, not yet named; whether the component was last seen on.
+		[NonSerialized] bool m_Unnamed, m_On;
 
-		// The default clip; without prefab content, a clip of the default length.
+		// The default clip; without prefab content, a clip of the default length, which takes the name of the first clip the code names.
 		public AnimationClip clip {
-			get { return m_Clip ?? (m_Clip = new AnimationClip { name = "default" }); }
-			set { m_Clip = value; }
+			get { if (m_Clip == null) { m_Clip = new AnimationClip { name = "default" }; m_Unnamed = true; } return m_Clip; }
+			set { m_Clip = value; m_Unnamed = false; }
 		}
 		public bool playAutomatically { get; set; } = true;
 		public WrapMode wrapMode { get; set; }
@@ -27,6 +29,11 @@ namespace UnityEngine {
 		AnimationState State(string name, bool create) {
 			if (name == null) return null;
 			AnimationState s = m_States.FirstOrDefault(x => x.name == name);
+			if (s == null && create && m_Unnamed && name != m_Clip.name) {
+				AnimationState d = m_States.FirstOrDefault(x => x.clip == m_Clip);
+				clip = new AnimationClip { name = name };
+				if (d != null) { d.name = name; d.clip = m_Clip; s = d; }
+			}
 			if (s == null && create) {
 				AnimationClip c = m_Clip != null && m_Clip.name == name ? m_Clip : new AnimationClip { name = name };
 				s = new AnimationState(this, c, name);
@@ -93,6 +100,13 @@ namespace UnityEngine {
 		public void SyncLayer(int layer) { }
 
 		public IEnumerator GetEnumerator() { return m_States.ToArray().GetEnumerator(); }
+
+		// As in Unity, the default clip plays when the component comes on (its object active) if playAutomatically.
+		internal void Sync() {
+			bool on = m_Enabled && !m_Destroyed && m_GameObject.activeInHierarchy;
+			if (on && !m_On && playAutomatically) Play();
+			m_On = on;
+		}
 	}
 
 	public sealed class AnimationState {
@@ -109,7 +123,7 @@ namespace UnityEngine {
 		}
 
 		public string name { get; set; }
-		public AnimationClip clip { get; private set; }
+		public AnimationClip clip { get; internal set; }
 		public float length { get { return clip.length; } }
 		public float speed { get { return m_Speed; } set { Advance(); m_Speed = value; } }
 		float m_Speed = 1f;

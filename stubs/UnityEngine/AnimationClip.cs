@@ -6,9 +6,11 @@ namespace UnityEngine {
 		// Length of the clips that no prefab content gives.
 		internal const float DefaultLength = 1f;
 		readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
-		float m_Length = DefaultLength;
+		// Lengths of clips that the prefabs held, by name, as the host registers them.
+		internal static readonly Dictionary<string, float> s_Lengths = new Dictionary<string, float>();
+		float? m_Length;
 
-		public float length { get { return m_Length; } set { m_Length = value; } }
+		public float length { get { return m_Length ?? (name != null && s_Lengths.TryGetValue(name, out float l) ? l : DefaultLength); } set { m_Length = value; } }
 		public float frameRate { get; set; } = 30f;
 		public WrapMode wrapMode { get; set; }
 		public bool legacy { get; set; } = true;

@@ -86,10 +86,13 @@ namespace UnityEngine {
 			foreach (Transform t in go.transform.SelfAndDescendants())
 				foreach (Component c in t.gameObject.m_Components.ToArray())
 					if (c is MonoBehaviour mb) Sync(mb);
+					else if (c is Animation a) a.Sync();
 		}
 		internal static void EnabledChanged(Behaviour b) {
 			if (b is MonoBehaviour mb && b.m_GameObject != null) {
 				if (s_Suspend > 0) s_Queued.Add(b.m_GameObject); else Sync(mb);
+			} else if (b is Animation a && b.m_GameObject != null) {
+				if (s_Suspend > 0) s_Queued.Add(b.m_GameObject); else a.Sync();
 			}
 		}
 

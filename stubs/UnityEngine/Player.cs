@@ -27,6 +27,8 @@ namespace UnityEngine {
 		}
 
 		public static void RegisterScene(string name, Type rootType) { Scene.RegisterScene(name, rootType); }
+		// The length of an animation clip that the prefabs hold (others last AnimationClip.DefaultLength).
+		public static void RegisterClip(string name, float length) { AnimationClip.s_Lengths[name] = length; }
 
 		// Loads a scene at once (as the first scene of the build is loaded at start).
 		public static void LoadScene(string name) {
