@@ -97,7 +97,7 @@ public static class Program
 			// Some waits of the game are on the real clock (DateTime.Now), so this one is bounded by a real minute.
 			var clock = System.Diagnostics.Stopwatch.StartNew();
 			if (!Player.RunUntil(() => Application.loadedLevelName == w[1] || clock.Elapsed.TotalSeconds > 60, float.MaxValue) || clock.Elapsed.TotalSeconds > 60)
-				Console.WriteLine("until: scene " + w[1] + " not reached; now " + Application.loadedLevelName);
+				Console.WriteLine("until: " + w[1] + " not loaded within a minute (loaded: " + Application.loadedLevelName + ")");
 			return true;
 		case "dump":
 			Console.WriteLine("scene " + Application.loadedLevelName);

@@ -26,21 +26,22 @@ public class DebugTests
 	[Fact]
 	public void SampleGUIViewerPagesThroughItsScreens()
 	{
-		string screen = Host.Run("wait 1; dump; send SampleGUIViewer Next; dump; send SampleGUIViewer Rotate; send SampleGUIViewer Next; dump; send SampleGUIViewer Back; until Map", null, "SampleGUIViewer");
+		string screen = Host.Run(LoggedIn + "load SampleGUIViewer; wait 1; dump; send SampleGUIViewer Next; dump; send SampleGUIViewer Rotate; send SampleGUIViewer Next; dump; send SampleGUIViewer Back; until Map; dump", ReturningPlayer());
 		int first = screen.IndexOf("SampleGUIViewer  texture sample_gui_01");
 		int second = screen.IndexOf("SampleGUIViewer  texture sample_gui_02");
 		Assert.True(first >= 0 && second > first);
 		Assert.True(screen.LastIndexOf("SampleGUIViewer  texture sample_gui_01") > second);
+		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
 	}
 
 	[Fact]
 	public void WebDebugViewerOnlyRecordsItsTestPages()
 	{
-		string screen = Host.Run("wait 1; dump; send WebDebugViewer OnClickLot; send WebDebugViewer OnClickReload; dump; send WebDebugViewer OnClickFull; wait 1; dump; send WebDebugViewer OnClickBack; until TitleTop; dump", null, "WebDebugViewer");
+		string screen = Host.Run(LoggedIn + "load WebDebugViewer; wait 1; dump; send WebDebugViewer OnClickLot; send WebDebugViewer OnClickReload; dump; send WebDebugViewer OnClickFull; wait 1; dump; send WebDebugViewer OnClickBack; until TitleTop; dump", ReturningPlayer());
 		Assert.Contains("_inputLotWeb  http://192.168.0.1/web_test/test/gacha.html", screen);
 		Assert.Contains("[webview] reload http://192.168.0.1/web_test/test/gacha.html", screen);
 		Assert.Contains("WebViewObject  http://192.168.0.1/web_test/test/full.html", screen);
-		Assert.Contains("scene TitleTop", screen);
+		Assert.StartsWith("scene TitleTop", screen.Substring(screen.LastIndexOf("scene ")));
 	}
 
 	[Fact]
