@@ -19,9 +19,15 @@ public static class Program
 		{ "WebDebugViewer", "WebDebugViewer" }, { "WeaponChecker", "WeaponChecker" },
 	};
 
+	// Clips whose end the code waits for past the default length, as the prefabs hold them: the summon effect jumps to
+	// 3.9 s, "just before the next scene", on a tap.
+	static readonly (string, float)[] Clips = { ("GachaAuthor01", 4f) };
+
 	public static GameServer Boot(string dataPath)
 	{
 		Player.Reset(dataPath);
+		foreach (var (name, length) in Clips)
+			Player.RegisterClip(name, length);
 		var game = typeof(DebugUtils).Assembly;
 		for (int i = 0; i < Scenes.GetLength(0); i++) {
 			Type root = Scenes[i, 1] == null ? null : game.GetType(Scenes[i, 1]);
@@ -91,7 +97,7 @@ public static class Program
 			// Some waits of the game are on the real clock (DateTime.Now), so this one is bounded by a real minute.
 			var clock = System.Diagnostics.Stopwatch.StartNew();
 			if (!Player.RunUntil(() => Application.loadedLevelName == w[1] || clock.Elapsed.TotalSeconds > 60, float.MaxValue) || clock.Elapsed.TotalSeconds > 60)
-				Console.WriteLine("until: scene " + w[1] + " not reached; now " + Application.loadedLevelName);
+				Console.WriteLine("until: " + w[1] + " not loaded within a minute (loaded: " + Application.loadedLevelName + ")");
 			return true;
 		case "dump":
 			Console.WriteLine("scene " + Application.loadedLevelName);

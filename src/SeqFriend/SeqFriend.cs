@@ -89,7 +89,6 @@ public class SeqFriend : MonoBehaviour
 		{
 			page.gameObject.SetActive(false);
 		}
-		NGUITools.AddChild(gameObject).AddComponent<Camera>().gameObject.name = "Camera"; // the scene's UI camera, found by name
 		// the scene's five tabs (PageType order)
 		for (int i = _tabButton.Length; i < 5; i++)
 		{

@@ -27,6 +27,8 @@ namespace UnityEngine {
 		}
 
 		public static void RegisterScene(string name, Type rootType) { Scene.RegisterScene(name, rootType); }
+		// The length of an animation clip that the prefabs hold (others last AnimationClip.DefaultLength).
+		public static void RegisterClip(string name, float length) { AnimationClip.s_Lengths[name] = length; }
 
 		// Loads a scene at once (as the first scene of the build is loaded at start).
 		public static void LoadScene(string name) {
@@ -39,7 +41,8 @@ namespace UnityEngine {
 			Time.Advance();
 			Input.BeginFrame();
 			Phase(Lifecycle.RunStarts);
-			Phase(() => Lifecycle.Run("FixedUpdate"));
+			// FixedUpdate once per fixed step of scaled time, as in Unity.
+			while (Time.NextFixedStep()) Phase(() => Lifecycle.Run("FixedUpdate"));
 			Phase(() => Lifecycle.Run("Update"));
 			Phase(Invokes.Run);
 			Phase(() => Coroutines.Run(false));
@@ -66,6 +69,9 @@ namespace UnityEngine {
 				if (m != null) Messages.Invoke(m, mb, value, hasValue);
 			}
 		}
+		// An exception from game code that a stand-in called (a plugin's event handler): logged and recorded, as in a frame.
+		public static void Report(Exception e) { Messages.Report(e); }
+
 		// Whatever goes wrong in one phase is logged and recorded; the frame goes on.
 		static void Phase(Action phase) {
 			try { phase(); } catch (Exception e) { Messages.Report(e); }
