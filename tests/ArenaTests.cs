@@ -115,8 +115,8 @@ public class ArenaTests
 		Assert.Contains("_txtMessage  [ff0000]Not enough BP.[-]\\nUse a BP Potion to recover BP?\\n(Owned: 1)", dumps[2]);
 		Assert.Contains("_soulIcon", dumps[3]);
 		Assert.DoesNotContain("_nullTimer", dumps[3]);
-		Assert.Contains("_txtMessage  [ff0000]Not enough BP.[-]\\nUse a Stone to recover BP?\\n(Owned: 25)", dumps[4]);
+		Assert.Contains("_txtMessage  [ff0000]Not enough BP.[-]\\nUse [00ff00]10[-] Stones to recover BP?\\n(Owned: 25)", dumps[4]);
 		Assert.Contains("_soulIcon", dumps[5]);
-		Assert.Contains("_itemNum_Stone  24", dumps[5]);
+		Assert.Contains("_itemNum_Stone  15", dumps[5]);
 	}
 }

@@ -66,10 +66,11 @@ public class MapTests
 	[Fact]
 	public void TheCardBoxIsExpandedForAStone()
 	{
-		string screen = Run("send SeqMap ExpandCardMaxNum; wait 1; dump; send Panel_Common OK; wait 3; dump");
-		Assert.Contains("_txtMessage  Use 1 Stone to expand the unit storage?", screen);
+		string screen = Run("send SeqMap ExpandCardMaxNum; wait 1; dump; send Panel_Common OK; wait 3; dump; send Panel_Common OK; wait 1; tap _openPlayerData; wait 2; dump");
+		Assert.Contains("_txtMessage  Use 10 Stones to expand the unit storage?", screen);
 		Assert.Contains("100[-] -> [DC143C]105[-] Stones25", screen);
 		Assert.Contains("_txtMessage  Unit storage expanded to 105.", screen);
+		Assert.Contains("_itemNum_Stone  15", screen);
 	}
 
 	[Fact]
@@ -135,7 +136,7 @@ public class MapTests
 	{
 		string screen = Run(WinDeparture + "send Landmark_2 Tap; wait 4; send QuestListItem_05 Execute; wait 2; dump; send Panel_Common OK; wait 4; dump");
 		Assert.Contains("_apVal  37/42", screen);
-		Assert.Contains("_txtMessage  [ff0000]Not enough AP.[-]\\nUse a Stone to recover AP?\\n(Owned: 25)", screen);
+		Assert.Contains("_txtMessage  [ff0000]Not enough AP.[-]\\nUse [00ff00]10[-] Stones to recover AP?\\n(Owned: 25)", screen);
 		string last = screen.Substring(screen.LastIndexOf("scene "));
 		Assert.Contains("_apVal  42/42", last);
 		Assert.Contains("HelperInfoItem 00", last);
