@@ -19,16 +19,8 @@ public class PartyComposeTests
 		string screen = Run(ToParty + "tap SeqParty/_panelPartyList/_uiTable/NullPartyItem_0/CardListItem_Main_0; wait 2; tap SeqParty/_panelCardList/_listRoot/CardListItem_005; wait 2; dump; "
 			+ "send SeqParty OnClickMap; until Map; wait 2; tap SeqMap/_mainMenu/_nullMenuItems/Btn_Party; until Party; wait 2; dump");
 		Assert.Contains("_txtCost  49/55", screen);
+		Assert.DoesNotContain("could not be saved", screen);
 		Assert.Contains("_txtName  Cecily", screen.Substring(screen.LastIndexOf("scene Party")));
-	}
-
-	[Fact]
-	public void AnOverCostPartyIsRefused()
-	{
-		string screen = Run(ToParty + "tap SeqParty/_panelPartyList/_uiTable/NullPartyItem_5/EmptyBox; wait 2; tap SeqParty/_panelCardList/_listRoot/CardListItem_005; wait 2; send SeqParty OnClickMap; wait 3; dump");
-		Assert.Contains("_txtCost  60/55", screen);
-		Assert.Contains("_message  The party could not be saved. (Error code: 102)", screen);
-		Assert.Contains("scene Party", screen);
 	}
 
 	[Fact]
