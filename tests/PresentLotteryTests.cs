@@ -43,16 +43,34 @@ public class PresentLotteryTests
 	}
 
 	[Fact]
-	public void TheLotteryTalksRefusesTooFewStonesAndDrawsCards()
+	public void ReceivingAllAddsEachPresentsStonesGoldAndCard()
 	{
-		string screen = Run(Host.ToMap + "wait 1; send 001_TopBannerItem SelectEvent; until Lottery; wait 3; dump; tap btnBarIcon_0; wait 3; dump; "
-			+ "screentap; wait 1; screentap; wait 1; screentap; wait 1; screentap; wait 1; send SeqLottery OnClickDrawPremium; wait 2; dump; send Panel_Common OK; wait 2; "
-			+ "send SeqLottery OnClickDraw; until Reward; wait 2; dump; screentap; wait 2; screentap; wait 2; screentap; wait 2; screentap; wait 2; dump");
+		string screen = Run(ToPresent + "send SeqPresent OnClickReceiveAll; until Reward; wait 2; screentap; wait 1; screentap; wait 3; screentap; wait 3; "
+			+ "send SeqReward OnTapCompose; until Compose; wait 3; send SeqCompose OnClickMap; until Map; wait 3; tap _openPlayerData; wait 2; dump");
+		Assert.Contains("_itemNum_Stone  30", screen);
+		Assert.Contains("_itemNum_Gold  13,000", screen);
+		Assert.Contains("_ownCardNum  9/100", screen);
+	}
+
+	const string ToBar = Host.ToMap + "wait 1; send 001_TopBannerItem SelectEvent; until Lottery; wait 3; dump; tap btnBarIcon_0; wait 3; dump; "
+		+ "screentap; wait 1; screentap; wait 1; screentap; wait 1; screentap; wait 1; ";
+
+	[Fact]
+	public void TheLotteryTalksAndDrawsCards()
+	{
+		string screen = Run(ToBar + "send SeqLottery OnClickDraw; until Reward; wait 2; dump; screentap; wait 2; screentap; wait 2; screentap; wait 2; screentap; wait 2; dump");
 		Assert.Contains("Label  Yggdra", screen);
 		Assert.Contains("_dialogTxt  Welcome to the Harbor Town tavern, Aldo.", screen);
-		Assert.Contains("You do not have enough Soul Stones for this summon.", screen);
 		Assert.Contains("PanelGachaEffect(Clone)", screen);
 		Assert.Contains("_txtName  Merlin", screen);
+	}
+
+	[Fact]
+	public void APremiumDrawShowsTheCardAndTheStonesLeft()
+	{
+		string screen = Run(ToBar + "send SeqLottery OnClickDrawPremium; until Reward; wait 2; screentap; wait 2; dump; screentap; wait 2; dump");
+		Assert.Contains("_charaCard  texture cha_2d_card_01003", screen);
+		Assert.Contains("_txtStone  15", screen.Substring(screen.LastIndexOf("scene Lottery")));
 	}
 
 	[Fact]
