@@ -109,7 +109,7 @@ public class OptionTests
 		Assert.Contains("AP Potion", screen);
 		Assert.Contains("(AP : 40/40)", screen);
 		Assert.Contains("Use an EXP Booster?", screen);
-		Assert.DoesNotContain("EXP Booster", screen.Substring(screen.LastIndexOf("scene ")));
+		Assert.Matches(@"_itemName  EXP Booster\n.*\n\s*_boosterDuration  \[ff0000\](01:00:00|00:59:\d\d)\[-\]", screen.Substring(screen.LastIndexOf("scene ")));
 	}
 
 	[Fact]
