@@ -63,6 +63,23 @@ public class ArenaTests
 	}
 
 	[Fact]
+	public void AHurtGauntletHeroIsHealedBeforeTheNextBattle()
+	{
+		string screen = Run("send Landmark_6 Tap; wait 3; until GauntletEntry; wait 3; tap CardListItem_001; wait 1; tap CardListItem_002; wait 1; tap CardListItem_003; wait 1; "
+			+ "send SeqGauntletEntry Confirm; wait 2; send Panel_GauntletConfirm(Clone) OnClickDecide; wait 3; until Map; wait 3; send GauntletOpp_102 Tap; wait 5; "
+			+ "send GauntletList_00 OnClickIcon; wait 1; send GauntletList_01 OnClickIcon; wait 1; send GauntletList_02 OnClickIcon; wait 1; "
+			+ "send Panel_GauntletBattleEntry(Clone) OnClickDecide; wait 2; send Panel_Common OK; until PVPTest; wait 8; send _panelBattleGUI OnAutoButton; wait 400; until Map; wait 5; "
+			+ "send GauntletTreasureIcon_104 Tap; wait 8; send SeqMap OnTapExit; wait 4; send Landmark_6 Tap; wait 5; send GauntletOpp_105 Tap; wait 5; dump; "
+			+ "send Panel_GauntletBattleEntry(Clone) OnHealClicked; wait 2; dump; send Panel_GauntletBattleEntry(Clone)/_nullCommonDialog/Panel_Common OK; wait 3; dump");
+		string[] dumps = screen.Split("scene Map");
+		Assert.Contains("_titleLabel  Gauntlet Battle 2", dumps[1]);
+		Assert.Contains("_healButton\n", dumps[1]);
+		Assert.Contains("_txtMessage  Heal your team by 50% for 5 Prysma?", dumps[2]);
+		Assert.Contains("_txtMessage  Your team has been healed.", dumps[3]);
+		Assert.Contains("_healButton  disabled", dumps[3]);
+	}
+
+	[Fact]
 	public void ARaidBossShowsItsAttackersAndStartsARaidBattle()
 	{
 		string screen = Run("dump; send Button_BossIcon Select; wait 3; send RaidListItem_00 Execute; wait 3; dump; send Panel_RaidBossWindow(Clone) Cancel; wait 3; "
