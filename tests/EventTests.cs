@@ -87,12 +87,28 @@ public class EventTests
 	[Fact]
 	public void TheChronicleShowsAStoryEventsResultAndReplaysItsOpening()
 	{
-		string screen = Run(ToOption + "tap Story_3; wait 3; send PanelScenarioTop(Clone) Chronicle; wait 3; dump; send EventMenuItem_000 Select; wait 3; dump; send EventMenuItem_000 Select; wait 5; dump");
+		string screen = Run(ToOption + "tap Story_3; wait 3; send PanelScenarioTop(Clone) Chronicle; wait 3; dump; send EventMenuItem_000 Select; wait 3; dump; send EventMenuItem_000 Select; wait 5; dump; "
+			+ "tap EventPlayer; wait 2; tap EventPlayer; wait 3; send EventMenuItem_003 Select; wait 5; dump; tap EventPlayer; wait 2; dump; tap EventPlayer; wait 3; dump");
 		Assert.Contains("_txtLabel  The Merchant Road", screen);
 		Assert.Contains("_txtLabel  Rescued", screen);
 		Assert.Contains("_txtRankNum  3", screen);
 		Assert.Contains("_txtEventDigest  Aldo brought the caravan home.", screen);
 		Assert.Contains("_txtDialog  The merchants wait at the gate.", screen);
+		Assert.Contains("_txtDialog  The caravan is home, and the road is quiet again.", screen);
+		Assert.Contains("_txtDialog  Until the next journey.", screen);
+		Assert.Contains("EventMenuItem_003", screen.Substring(screen.LastIndexOf("scene ")));
+	}
+
+	[Fact]
+	public void TheEventPageReplaysAQuestAndTheFreePageGoesToOne()
+	{
+		string screen = Run(ToOption + "tap Story_3; wait 3; send PanelScenarioTop(Clone) EventQuest; wait 3; dump; send MainMenuItem_021 Select; wait 3; send MainMenuItem_3301 Select; wait 5; dump; "
+			+ "tap EventPlayer; wait 2; tap EventPlayer; wait 3; send SeqOption Back; wait 2; send SeqOption Back; wait 2; send PanelScenarioTop(Clone) FreeQuest; wait 3; dump; "
+			+ "send MainMenuItem_011 Select; wait 3; send MainMenuItem_000 Select; wait 2; send PanelFreeQuest(Clone) OnClickGo; until Map; wait 3; dump");
+		Assert.Contains("_txtLabel  Lantern Festival", screen);
+		Assert.Contains("_txtDialog  Lanterns for the festival!", screen);
+		Assert.Contains("_txtLabel  Yggdra Plains", screen);
+		Assert.Contains("_titleTxt  Goblin Hunt", screen.Substring(screen.LastIndexOf("scene ")));
 	}
 
 	[Fact]

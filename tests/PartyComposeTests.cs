@@ -38,6 +38,17 @@ public class PartyComposeTests
 	}
 
 	[Fact]
+	public void AClearedCharacterQuestsDramaIsReplayedToItsEnd()
+	{
+		const string Info = "SeqParty/_nullCharaInfo/UI_Root_CharaInfo";
+		string screen = Run(ToParty + "send SeqParty/_panelPartyList/_uiTable/NullPartyItem_1/CardListItem_Main_1 OnClickInfo; wait 3; tap " + Info + "/PlayDrama; wait 2; "
+			+ "tap " + Info + "/_nullDramaSelect/Panel_PlayDrama(Clone)/Btn_Drama_0; wait 3; dump; tap EventPlayer; wait 2; tap EventPlayer; wait 2; dump; tap EventPlayer; wait 3; dump");
+		Assert.Contains("_txtDialog  I will guard the plains with my shield.", screen);
+		Assert.Contains("_txtDialog  I give you my oath.", screen);
+		Assert.Contains("Label  Garth's Story\\nGarth's Oath", screen.Substring(screen.LastIndexOf("scene ")));
+	}
+
+	[Fact]
 	public void PartyAndComposeLeadToEachOtherAndBackToTheMap()
 	{
 		string screen = Run(ToParty + "send SeqParty OnClickCompose; until Compose; wait 2; send SeqCompose GoToParty; until Party; wait 2; send SeqParty OnClickMap; until Map; wait 2; dump");
