@@ -20,7 +20,9 @@ public class TutorialTests
 	[Fact]
 	public void TheIntroChecksTheNameAndTakesARandomOne()
 	{
-		string screen = Host.Run(Intro);
+		string data = Host.NewData();
+		string screen = Host.Run(Intro, data);
+		Assert.True(System.IO.File.Exists(System.IO.Path.Combine(data, "Bundle", "Weapon", "wpn_0001.unity3d")));
 		Assert.Contains("_txtName  Pirika", screen);
 		Assert.Contains("_titleLabel  Your name", screen);
 		Assert.Contains("This name contains a word that cannot be used.", screen);
@@ -43,12 +45,12 @@ public class TutorialTests
 			+ "send Panel_Town OnClickBar; until Lottery; wait 5; dump; " + "screentap; wait 2; screentap; wait 2; screentap; wait 2; screentap; wait 2; screentap; wait 2; screentap; wait 2; dump; "
 			+ "send SeqLottery OnClickDraw; wait 3; until Reward; wait 10; screentap; wait 5; screentap; wait 5; until Map; wait 10; dump; "
 			+ "tap Panel_Tutorial(Clone); wait 2; send QuestListItem_02 Execute; wait 3; until Battle; wait 200; until Map; wait 10; dump; "
-			+ Taps("Panel_Tutorial(Clone)", 2, 2) + "tap Btn_Party; until Party; wait 5; " + Taps("Panel_Tutorial(Clone)", 2, 2) + "tap SeqParty/_panelPartyList/_uiTable/NullPartyItem_5/EmptyBox; wait 3; "
-			+ "tap SeqParty/_panelCardList/_listRoot/CardListItem_006; wait 3; dump; " + Taps("Panel_Tutorial(Clone)", 2, 3) + "until Map; wait 10; dump; "
+			+ Taps("Panel_Tutorial(Clone)", 2, 2) + "tap Btn_Party; until Party; wait 5; " + Taps("Panel_Tutorial(Clone)", 2, 2) + "tap SeqParty/_panelPartyList/_uiTable/NullPartyItem_4/EmptyBox; wait 3; dump; "
+			+ "tap Panel_Tutorial(Clone); wait 2; tap SeqParty/_panelCardList/_listRoot/CardListItem_004; wait 3; dump; " + Taps("Panel_Tutorial(Clone)", 2, 3) + "until Map; wait 10; dump; "
 			+ "tap Panel_Tutorial(Clone); wait 2; send QuestListItem_03 Execute; wait 3; until Battle; wait 200; until Map; wait 10; " + Taps("Panel_Tutorial(Clone)", 2, 2) + "dump; "
 			+ Taps("Panel_Tutorial(Clone)", 3, 2) + "tap Btn_Compose; until Compose; wait 5; " + "tap Panel_Tutorial(Clone); wait 2; send SeqCompose SelectBase; wait 2; "
 			+ "tap SeqCompose/_panelCardList/_listRoot/CardListItem_000; wait 4; " + Taps("Panel_Tutorial(Clone)", 2, 2) + "send SeqCompose SelectResource; wait 3; tap Panel_Tutorial(Clone); wait 2; "
-			+ "tap SeqCompose/_panelCardList/_listRoot/CardListItem_001; wait 2; send SeqCompose DecideResources; wait 3; tap Panel_Tutorial(Clone); wait 2; send SeqCompose Execute; wait 2; "
+			+ "tap SeqCompose/_panelCardList/_listRoot/CardListItem_004; wait 2; dump; send SeqCompose DecideResources; wait 3; tap Panel_Tutorial(Clone); wait 2; send SeqCompose Execute; wait 2; "
 			+ "send SeqCompose/_nullCommonDialog/Panel_Common OK; until ComposeResult; wait 8; screentap; wait 5; dump; screentap; wait 3; screentap; until Compose; wait 5; dump; "
 			+ Taps("Panel_Tutorial(Clone)", 2, 2) + "until Map; wait 10; " + Taps("Panel_Tutorial(Clone)", 2, 2) + "send SeqMap OnTapExit; wait 5; send SeqMap OnTapExit; wait 5; "
 			+ Taps("Panel_Tutorial(Clone)", 2, 2) + "dump; send Panel_Common(Clone)/_nullPanel/.. OK; wait 2; " + Taps("Panel_Tutorial(Clone)", 2, 2)
@@ -66,6 +68,7 @@ public class TutorialTests
 		// the main quest after the tavern: the party guidance, the compose guidance and the tutorial's end
 		Assert.Contains("_txtDialog  You can choose who fights in your party.", screen);
 		Assert.Contains("_txtDialog  Choose your new ally from the tavern.", screen);
+		Assert.Contains("CardListItem_Sub_0\n          _texCard  texture cha_2d_icon_01003\n          _txtName  Robin\n          _txtLv  Lv1\n", screen);
 		Assert.Contains("_txtDialog  With the new party, take on the next quest!", screen);
 		Assert.Contains("_txtDialog  Units grow stronger when you compose them with others.", screen);
 		Assert.Contains("_txtLvNow  16", screen);
