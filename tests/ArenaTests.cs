@@ -80,6 +80,17 @@ public class ArenaTests
 	}
 
 	[Fact]
+	public void ALostGauntletBattleKeepsTheRoadOpen()
+	{
+		string screen = Run("send Landmark_6 Tap; wait 3; until GauntletEntry; wait 3; tap CardListItem_005; wait 1; send SeqGauntletEntry Confirm; wait 2; "
+			+ "send Panel_GauntletConfirm(Clone) OnClickDecide; wait 3; until Map; wait 3; send GauntletOpp_103 Tap; wait 5; send GauntletList_00 OnClickIcon; wait 1; "
+			+ "send Panel_GauntletBattleEntry(Clone) OnClickDecide; wait 2; send Panel_Common OK; until PVPTest; wait 8; send _panelBattleGUI OnAutoButton; wait 400; dump; "
+			+ "send _parentResult/Panel_Common(Clone) OK; wait 5; until Map; wait 5; dump");
+		Assert.Contains("_titleLabel  Party Defeated", screen);
+		Assert.Contains("GauntletOpp_103\n            _opponentIcon  texture cha_2d_icon_01004", screen.Substring(screen.LastIndexOf("scene Map")));
+	}
+
+	[Fact]
 	public void ARaidBossShowsItsAttackersAndStartsARaidBattle()
 	{
 		string screen = Run("dump; send Button_BossIcon Select; wait 3; send RaidListItem_00 Execute; wait 3; dump; send Panel_RaidBossWindow(Clone) Cancel; wait 3; "
