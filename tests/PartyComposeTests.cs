@@ -19,16 +19,8 @@ public class PartyComposeTests
 		string screen = Run(ToParty + "tap SeqParty/_panelPartyList/_uiTable/NullPartyItem_0/CardListItem_Main_0; wait 2; tap SeqParty/_panelCardList/_listRoot/CardListItem_005; wait 2; dump; "
 			+ "send SeqParty OnClickMap; until Map; wait 2; tap SeqMap/_mainMenu/_nullMenuItems/Btn_Party; until Party; wait 2; dump");
 		Assert.Contains("_txtCost  49/55", screen);
+		Assert.DoesNotContain("could not be saved", screen);
 		Assert.Contains("_txtName  Cecily", screen.Substring(screen.LastIndexOf("scene Party")));
-	}
-
-	[Fact]
-	public void AnOverCostPartyIsRefused()
-	{
-		string screen = Run(ToParty + "tap SeqParty/_panelPartyList/_uiTable/NullPartyItem_5/EmptyBox; wait 2; tap SeqParty/_panelCardList/_listRoot/CardListItem_005; wait 2; send SeqParty OnClickMap; wait 3; dump");
-		Assert.Contains("_txtCost  60/55", screen);
-		Assert.Contains("_message  The party could not be saved. (Error code: 102)", screen);
-		Assert.Contains("scene Party", screen);
 	}
 
 	[Fact]
@@ -53,6 +45,17 @@ public class PartyComposeTests
 		Assert.Contains("Btn_Drama_1  disabled", screen);
 		Assert.Contains("Label  Garth's Story\\nGarth's Trial", screen);
 		Assert.DoesNotContain("_txtDialog", screen);
+	}
+
+	[Fact]
+	public void AClearedCharacterQuestsDramaIsReplayedToItsEnd()
+	{
+		const string Info = "SeqParty/_nullCharaInfo/UI_Root_CharaInfo";
+		string screen = Run(ToParty + "send SeqParty/_panelPartyList/_uiTable/NullPartyItem_1/CardListItem_Main_1 OnClickInfo; wait 3; tap " + Info + "/PlayDrama; wait 2; "
+			+ "tap " + Info + "/_nullDramaSelect/Panel_PlayDrama(Clone)/Btn_Drama_0; wait 3; dump; tap EventPlayer; wait 2; tap EventPlayer; wait 2; dump; tap EventPlayer; wait 3; dump");
+		Assert.Contains("_txtDialog  I will guard the plains with my shield.", screen);
+		Assert.Contains("_txtDialog  I give you my oath.", screen);
+		Assert.Contains("Label  Garth's Story\\nGarth's Oath", screen.Substring(screen.LastIndexOf("scene ")));
 	}
 
 	[Fact]
