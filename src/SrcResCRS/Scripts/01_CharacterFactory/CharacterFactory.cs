@@ -644,6 +644,7 @@ public class CharacterFactory : MonoBehaviour
 		//キャラプレハブ生成
 		GameObject result = Instantiate( BattleManager.Get()._CharaPrefab, start, Quaternion.identity ) as GameObject;
 		result.name = name;
+		NGUITools.AddChild( result ).name = "Scope";	// the prefab's scope under the character
 	
 		CharaBehavior behavior = result.AddComponent<CharaBehavior>();
 		behavior._type = type;
