@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -8,9 +10,9 @@ public class BattleTests
 	const string Win = Gui + "/_parentResult/_panelResultWin(Clone)";
 	const string Lose = Gui + "/_parentResult/_panelResultLose(Clone)";
 
-	static string ToBattle(string place, string helper)
+	static string ToBattle(string place, string helper, string quest = "QuestListItem_00")
 	{
-		return Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 2; send AreaIcon_0001 Tap; wait 3; send " + place + " Tap; wait 3; send QuestListItem_00 Execute; wait 3; "
+		return Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 2; send AreaIcon_0001 Tap; wait 3; send " + place + " Tap; wait 3; send " + quest + " Execute; wait 3; "
 			+ "send HelperInfoItem " + helper + " OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; until Battle; ";
 	}
 
@@ -51,7 +53,7 @@ public class BattleTests
 	[Fact]
 	public void InABossWavePilicaTellsSheIsComingAndBringsMana()
 	{
-		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 45; dump; wait 3; dump; wait 5.5; dump", Host.ReturningPlayer());
+		string screen = Host.Run(ToBattle("Landmark_1", "00") + "wait 44; dump; wait 3; dump; wait 5.5; dump", Host.ReturningPlayer());
 		string[] dumps = screen.Split("scene Battle");
 		Assert.Contains("Panel_PilicaMessage(Clone)  Pilica is coming with mana! Use it for a Skill!", dumps[1]);
 		Assert.Matches(@"_rootObj\n +_spriteMana  btl_gui_jem_", dumps[2]);
@@ -70,6 +72,35 @@ public class BattleTests
 		Assert.Contains("_labelOnEffects  ON", screen);
 		Assert.Contains("You gave up the quest.", screen);
 		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
+	}
+
+	[Fact]
+	public void TheMistLordsQuestShowsItsFightersPartsAndItsDroppedCard()
+	{
+		// Power Slash (twice Yuri's 30) is thrown 20 s into the battle; then auto play wins and the dropped card leads to the Reward scene.
+		string screen = Host.Run(ToBattle("Landmark_2", "02", "QuestListItem_05") + Dumps(20, "1") + "send BattleManager OnClickSpSkill; " + Dumps(8, "0.5")
+			+ "send " + Gui + " OnAutoButton; " + Dumps(100, "1") + "screentap; wait 15; screentap; until Reward; wait 3; dump", Host.ReturningPlayer());
+		string[] dumps = screen.Split("scene Battle");
+		int[] before = dumps.Take(21).SelectMany(Damages).ToArray(), skill = dumps.Skip(21).Take(8).SelectMany(Damages).ToArray();
+		Assert.Contains(60, skill);
+		Assert.All(before, d => Assert.True(d < 60));
+		Assert.Matches(@"_damageTxt  \+[1-9]", screen);
+		Assert.Contains("\nGroup_Bullet\n  bullet", screen);
+		Assert.Contains("\nGroup_Other\n  Trap", screen);
+		Assert.Contains("\n  Summon", screen);
+		string reward = screen.Substring(screen.LastIndexOf("scene "));
+		Assert.StartsWith("scene Reward", reward);
+		Assert.Contains("_charaCard  texture cha_2d_card_01004", reward);
+	}
+
+	static string Dumps(int count, string wait)
+	{
+		return string.Concat(Enumerable.Repeat("wait " + wait + "; dump; ", count));
+	}
+
+	static IEnumerable<int> Damages(string dump)
+	{
+		return Regex.Matches(dump, @"_damageTxt  (\d+)").Select(m => int.Parse(m.Groups[1].Value));
 	}
 
 	[Fact]
