@@ -9,10 +9,11 @@ public class BattleTests
 	const string Gui = "BattleManager/_panelBattleGUI";
 	const string Win = Gui + "/_parentResult/_panelResultWin(Clone)";
 	const string Lose = Gui + "/_parentResult/_panelResultLose(Clone)";
+	const string CloseDeal = "send Panel_OneTimeDeal(Clone) OnClickClose; wait 3; ";
 
-	static string ToBattle(string place, string helper, string quest = "QuestListItem_00")
+	static string ToBattle(string place, string helper, string quest = "QuestListItem_00", string before = "")
 	{
-		return Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 2; send AreaIcon_0001 Tap; wait 3; send " + place + " Tap; wait 3; send " + quest + " Execute; wait 3; "
+		return Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 2; " + before + "send AreaIcon_0001 Tap; wait 3; send " + place + " Tap; wait 3; send " + quest + " Execute; wait 3; "
 			+ "send HelperInfoItem " + helper + " OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; until Battle; ";
 	}
 
@@ -106,13 +107,27 @@ public class BattleTests
 	[Fact]
 	public void ALostBattleOffersAContinueForAStone()
 	{
-		string screen = Host.Run(ToBattle("Landmark_2", "00") + "wait 60; dump; send " + Lose + "/_nullContinuePanel/Panel_Common(Clone) OK; wait 3; dump; wait 60; "
-			+ "send " + Lose + "/_nullContinuePanel/Panel_Common(Clone) Cancel; wait 3; send " + Lose + " QuitGame Yes; wait 3; dump; "
+		string screen = Host.Run(ToBattle("Landmark_2", "00") + "wait 60; dump; " + CloseDeal + "send " + Lose + "/_nullContinuePanel/Panel_Common(Clone) OK; wait 3; dump; wait 60; "
+			+ CloseDeal + "send " + Lose + "/_nullContinuePanel/Panel_Common(Clone) Cancel; wait 3; send " + Lose + " QuitGame Yes; wait 3; dump; "
 			+ "send " + Gui + "/_parentResult/Panel_Common(Clone) OK; until Map; dump", Host.ReturningPlayer());
+		Assert.Contains("Panel_OneTimeDeal(Clone)\n            _nullPanel\n            _txtName  10 Stones", screen);
 		Assert.Contains("_titleLabel  Party Defeated", screen);
 		Assert.Contains("_txtButtonOK  Continue", screen);
 		Assert.Contains("Give up this quest?", screen);
 		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
+	}
+
+	[Fact]
+	public void WithTooFewStonesALostBattleLeadsToTheCoinShop()
+	{
+		// A shop purchase leaves 5 stones; a continue takes 10.
+		const string Purchase = "wait 3; send Panel_DailyLogin(Clone) OnClickDailyLoginExit; wait 3; send 002_TopBannerItem SelectEvent; until Shop; wait 3; send SeqShop OnClickTabItem; wait 1; "
+			+ "tap Item_01; wait 1; send Panel_Common OK; wait 3; send Panel_Common OK; wait 2; send SeqShop OnClickExit; until Map; wait 3; ";
+		string screen = Host.Run(ToBattle("Landmark_2", "00", "QuestListItem_00", Purchase) + "wait 60; " + CloseDeal + "dump; send " + Lose + "/_nullContinuePanel/Panel_Common(Clone) OK; wait 3; "
+			+ "send " + Lose + " CoinShop Yes; wait 3; dump", Host.ReturningPlayer());
+		Assert.Contains("(Owned: 5)", screen);
+		Assert.Contains("Null_CoinShop(Clone)", screen.Substring(screen.LastIndexOf("scene ")));
+		Assert.Contains("Item_0  10 Stones  99", screen);
 	}
 
 	[Fact]
