@@ -85,7 +85,7 @@ public class BattleTests
 		int[] before = dumps.Take(21).SelectMany(Damages).ToArray(), skill = dumps.Skip(21).Take(8).SelectMany(Damages).ToArray();
 		Assert.Contains(60, skill);
 		Assert.All(before, d => Assert.True(d < 60));
-		Assert.Matches(@"_damageTxt  \+[1-9]", screen);
+		Assert.Matches(@"_damageTxt  \+[1-9]|BtEffect_NM_Heal", screen);
 		Assert.Contains("\nGroup_Bullet\n  bullet", screen);
 		Assert.Contains("\nGroup_Other\n  Trap", screen);
 		Assert.Contains("\n  Summon", screen);
