@@ -78,9 +78,9 @@ public class BattleTests
 	[Fact]
 	public void TheMistLordsQuestShowsItsFightersPartsAndItsDroppedCard()
 	{
-		// Power Slash (twice Yuri's 30) is thrown 20 s into the battle; then auto play wins and the dropped card leads to the Reward scene.
+		// Power Slash (twice Yuri's 30) is thrown 20 s into the battle; then auto play wins and the dropped card leads to the Reward scene and on to the Map.
 		string screen = Host.Run(ToBattle("Landmark_2", "02", "QuestListItem_05") + Dumps(20, "1") + "send BattleManager OnClickSpSkill; " + Dumps(8, "0.5")
-			+ "send " + Gui + " OnAutoButton; " + Dumps(100, "1") + "screentap; wait 15; screentap; until Reward; wait 3; dump", Host.ReturningPlayer());
+			+ "send " + Gui + " OnAutoButton; " + Dumps(70, "1") + "until Reward; wait 3; dump; screentap; wait 3; until Map; dump", Host.ReturningPlayer());
 		string[] dumps = screen.Split("scene Battle");
 		int[] before = dumps.Take(21).SelectMany(Damages).ToArray(), skill = dumps.Skip(21).Take(8).SelectMany(Damages).ToArray();
 		Assert.Contains(60, skill);
@@ -89,9 +89,9 @@ public class BattleTests
 		Assert.Contains("\nGroup_Bullet\n  bullet", screen);
 		Assert.Contains("\nGroup_Other\n  Trap", screen);
 		Assert.Contains("\n  Summon", screen);
-		string reward = screen.Substring(screen.LastIndexOf("scene "));
-		Assert.StartsWith("scene Reward", reward);
-		Assert.Contains("_charaCard  texture cha_2d_card_01004", reward);
+		Assert.Contains("scene Reward", screen);
+		Assert.Contains("_charaCard  texture cha_2d_card_01004", screen.Substring(screen.IndexOf("scene Reward")));
+		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
 	}
 
 	static string Dumps(int count, string wait)
