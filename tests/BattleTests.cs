@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -7,10 +9,11 @@ public class BattleTests
 	const string Gui = "BattleManager/_panelBattleGUI";
 	const string Win = Gui + "/_parentResult/_panelResultWin(Clone)";
 	const string Lose = Gui + "/_parentResult/_panelResultLose(Clone)";
+	const string CloseDeal = "send Panel_OneTimeDeal(Clone) OnClickClose; wait 3; ";
 
-	static string ToBattle(string place, string helper)
+	static string ToBattle(string place, string helper, string quest = "QuestListItem_00", string before = "")
 	{
-		return Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 2; send AreaIcon_0001 Tap; wait 3; send " + place + " Tap; wait 3; send QuestListItem_00 Execute; wait 3; "
+		return Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 2; " + before + "send AreaIcon_0001 Tap; wait 3; send " + place + " Tap; wait 3; send " + quest + " Execute; wait 3; "
 			+ "send HelperInfoItem " + helper + " OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; until Battle; ";
 	}
 
@@ -67,15 +70,58 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void TheMistLordsQuestShowsItsFightersPartsAndItsDroppedCard()
+	{
+		// Power Slash (twice Yuri's 30) is thrown 20 s into the battle; then auto play wins and the dropped card leads to the Reward scene and on to the Map.
+		string screen = Host.Run(ToBattle("Landmark_2", "02", "QuestListItem_05") + Dumps(20, "1") + "send BattleManager OnClickSpSkill; " + Dumps(8, "0.5")
+			+ "send " + Gui + " OnAutoButton; " + Dumps(70, "1") + "until Reward; wait 3; dump; screentap; wait 3; until Map; dump", Host.ReturningPlayer());
+		string[] dumps = screen.Split("scene Battle");
+		int[] before = dumps.Take(21).SelectMany(Damages).ToArray(), skill = dumps.Skip(21).Take(8).SelectMany(Damages).ToArray();
+		Assert.Contains(60, skill);
+		Assert.All(before, d => Assert.True(d < 60));
+		Assert.Matches(@"_damageTxt  \+[1-9]|BtEffect_NM_Heal", screen);
+		Assert.Contains("\nGroup_Bullet\n  bullet", screen);
+		Assert.Contains("\nGroup_Other\n  Trap", screen);
+		Assert.Contains("\n  Summon", screen);
+		Assert.Contains("scene Reward", screen);
+		Assert.Contains("_charaCard  texture cha_2d_card_01004", screen.Substring(screen.IndexOf("scene Reward")));
+		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
+	}
+
+	static string Dumps(int count, string wait)
+	{
+		return string.Concat(Enumerable.Repeat("wait " + wait + "; dump; ", count));
+	}
+
+	static IEnumerable<int> Damages(string dump)
+	{
+		return Regex.Matches(dump, @"_damageTxt  (\d+)").Select(m => int.Parse(m.Groups[1].Value));
+	}
+
+	[Fact]
 	public void ALostBattleOffersAContinueForAStone()
 	{
-		string screen = Host.Run(ToBattle("Landmark_2", "00") + "wait 60; dump; send " + Lose + "/_nullContinuePanel/Panel_Common(Clone) OK; wait 3; dump; wait 60; "
-			+ "send " + Lose + "/_nullContinuePanel/Panel_Common(Clone) Cancel; wait 3; send " + Lose + " QuitGame Yes; wait 3; dump; "
+		string screen = Host.Run(ToBattle("Landmark_2", "00") + "wait 60; dump; " + CloseDeal + "send " + Lose + "/_nullContinuePanel/Panel_Common(Clone) OK; wait 3; dump; wait 60; "
+			+ CloseDeal + "send " + Lose + "/_nullContinuePanel/Panel_Common(Clone) Cancel; wait 3; send " + Lose + " QuitGame Yes; wait 3; dump; "
 			+ "send " + Gui + "/_parentResult/Panel_Common(Clone) OK; until Map; dump", Host.ReturningPlayer());
+		Assert.Contains("Panel_OneTimeDeal(Clone)\n            _nullPanel\n            _txtName  10 Stones", screen);
 		Assert.Contains("_titleLabel  Party Defeated", screen);
 		Assert.Contains("_txtButtonOK  Continue", screen);
 		Assert.Contains("Give up this quest?", screen);
 		Assert.StartsWith("scene Map", screen.Substring(screen.LastIndexOf("scene ")));
+	}
+
+	[Fact]
+	public void WithTooFewStonesALostBattleLeadsToTheCoinShop()
+	{
+		// A shop purchase leaves 5 stones; a continue takes 10.
+		const string Purchase = "wait 3; send Panel_DailyLogin(Clone) OnClickDailyLoginExit; wait 3; send 002_TopBannerItem SelectEvent; until Shop; wait 3; send SeqShop OnClickTabItem; wait 1; "
+			+ "tap Item_01; wait 1; send Panel_Common OK; wait 3; send Panel_Common OK; wait 2; send SeqShop OnClickExit; until Map; wait 3; ";
+		string screen = Host.Run(ToBattle("Landmark_2", "00", "QuestListItem_00", Purchase) + "wait 60; " + CloseDeal + "dump; send " + Lose + "/_nullContinuePanel/Panel_Common(Clone) OK; wait 3; "
+			+ "send " + Lose + " CoinShop Yes; wait 3; dump", Host.ReturningPlayer());
+		Assert.Contains("(Owned: 5)", screen);
+		Assert.Contains("Null_CoinShop(Clone)", screen.Substring(screen.LastIndexOf("scene ")));
+		Assert.Contains("Item_0  10 Stones  99", screen);
 	}
 
 	[Fact]
