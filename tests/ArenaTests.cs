@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -104,17 +106,19 @@ public class ArenaTests
 	{
 		string screen = Run("dump; send Button_BossIcon Select; wait 3; send RaidListItem_00 Execute; wait 3; dump; send Panel_RaidBossWindow(Clone) Cancel; wait 3; "
 			+ "send HelperInfoItem 00 OnClickPanel; wait 3; send Panel_PartyCheck(Clone) OnClickDecide; wait 3; until Battle; wait 8; send BattleManager/_panelBattleGUI OnAutoButton; "
-			+ "wait 41.75; dump; wait 3.25; dump; wait 6; dump");
+			+ "wait 30; " + string.Concat(Enumerable.Repeat("wait 0.25; dump; ", 200)));
 		Assert.Contains("_txtBossCount  1", screen);
 		Assert.Contains("_txtPlaceName  Raid Bosses", screen);
 		Assert.Contains("Found by: Bors", screen);
 		Assert.Contains("9000 damage", screen);
-		// 22 s into the boss wave Pilica flies in (her message 2 s before) and drops a mana of hers
+		// In the boss wave Pilica's message comes, then she flies in with a mana of hers, which joins the jewels as she leaves
+		// (when depends on the battle's clock seed).
 		string[] dumps = screen.Split("scene Battle");
-		Assert.Contains("Panel_PilicaMessage(Clone)  Pilica is coming with mana! Use it for a Skill!", dumps[1]);
-		Assert.Matches(@"_rootObj\n +_spriteMana  btl_gui_jem_", dumps[2]);
-		Assert.DoesNotContain("_rootObj", dumps[3]);
-		Assert.Equal(Regex.Matches(dumps[2], @"\n      jem_b_1\(Clone\)").Count + 1, Regex.Matches(dumps[3], @"\n      jem_b_1\(Clone\)").Count);
+		int message = Array.FindIndex(dumps, 1, d => d.Contains("Panel_PilicaMessage(Clone)  Pilica is coming with mana! Use it for a Skill!"));
+		int mana = Array.FindIndex(dumps, message + 1, d => Regex.IsMatch(d, @"_rootObj\n +_spriteMana  btl_gui_jem_"));
+		int gone = Array.FindIndex(dumps, mana + 1, d => !d.Contains("_rootObj"));
+		Assert.True(message > 0 && mana > message && gone > mana);
+		Assert.Equal(Regex.Matches(dumps[mana], @"\n      jem_b_1\(Clone\)").Count + 1, Regex.Matches(dumps[gone], @"\n      jem_b_1\(Clone\)").Count);
 	}
 
 	[Fact]
