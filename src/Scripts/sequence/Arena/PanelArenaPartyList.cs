@@ -193,18 +193,7 @@ public class PanelArenaPartyList : MonoBehaviour
 	{
 		_seqObj = sequenceObj;
 		_partyType = type;
-		if (_nullPartyItem.Length == 0) { _nullPartyItem = new GameObject[6]; _emptyBox = new GameObject[6]; }	// the prefab's six slots (4 main, 2 sub), each with its empty box
-		for (int i = 0; i < 6; i++)
-		{
-			if (_nullPartyItem[i] == null)
-			{
-				_nullPartyItem[i] = NGUITools.AddChild(_uiTable.gameObject);
-				_nullPartyItem[i].name = "NullPartyItem_" + i;
-				_emptyBox[i] = NGUITools.AddChild(_nullPartyItem[i]);
-				_emptyBox[i].name = "EmptyBox";
-				_emptyBox[i].AddComponent<UIButtonMessage>().functionName = "OnClick";
-			}
-		}
+		PanelPartyList.CreatePartySlots(_uiTable, ref _nullPartyItem, ref _emptyBox);
 		_listItemsMain = new List<CardListItem>();
 		_listItemsSub = new List<CardListItem>();
 	}

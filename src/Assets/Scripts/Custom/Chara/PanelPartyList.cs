@@ -54,16 +54,22 @@ public class PanelPartyList : MonoBehaviour
 		// リストアイテム情報の作成
 		_listItemsMain = new List<CardListItem>();
 		_listItemsSub = new List<CardListItem>();
-		if (_nullPartyItem.Length == 0) { _nullPartyItem = new GameObject[6]; _emptyBox = new GameObject[6]; }	// the prefab's six slots (4 main, 2 sub), each with its empty box
+		CreatePartySlots(_uiTable, ref _nullPartyItem, ref _emptyBox);
+	}
+
+	// the prefab's six slots (4 main, 2 sub), each with its empty box
+	public static void CreatePartySlots(UITable table, ref GameObject[] partyItems, ref GameObject[] emptyBoxes)
+	{
+		if (partyItems.Length == 0) { partyItems = new GameObject[6]; emptyBoxes = new GameObject[6]; }
 		for (int i = 0; i < 6; i++)
 		{
-			if (_nullPartyItem[i] == null)
+			if (partyItems[i] == null)
 			{
-				_nullPartyItem[i] = NGUITools.AddChild(_uiTable.gameObject);
-				_nullPartyItem[i].name = "NullPartyItem_" + i;
-				_emptyBox[i] = NGUITools.AddChild(_nullPartyItem[i]);
-				_emptyBox[i].name = "EmptyBox";
-				_emptyBox[i].AddComponent<UIButtonMessage>().functionName = "OnClick";
+				partyItems[i] = NGUITools.AddChild(table.gameObject);
+				partyItems[i].name = "NullPartyItem_" + i;
+				emptyBoxes[i] = NGUITools.AddChild(partyItems[i]);
+				emptyBoxes[i].name = "EmptyBox";
+				emptyBoxes[i].AddComponent<UIButtonMessage>().functionName = "OnClick";
 			}
 		}
 	}
