@@ -72,13 +72,14 @@ public class BattleTests
 	[Fact]
 	public void TheMistLordsQuestShowsItsFightersPartsAndItsDroppedCard()
 	{
-		// Power Slash (twice Yuri's 30) is thrown 20 s into the battle; then auto play wins and the dropped card leads to the Reward scene and on to the Map.
-		string screen = Host.Run(ToBattle("Landmark_2", "02", "QuestListItem_05") + Dumps(20, "1") + "send BattleManager OnClickSpSkill; " + Dumps(8, "0.5")
+		// Power Slash (twice Yuri's 30) is thrown 13.7 s into the battle, after Yuri's first hit on the goblin that reached him; it strikes a second later,
+		// harder than the hits before and around it. Then auto play wins and the dropped card leads to the Reward scene and on to the Map.
+		string screen = Host.Run(ToBattle("Landmark_2", "02", "QuestListItem_05") + Dumps(13, "1") + "wait 0.7; send BattleManager OnClickSpSkill; " + Dumps(8, "0.5")
 			+ "send " + Gui + " OnAutoButton; " + Dumps(70, "1") + "until Reward; wait 3; dump; screentap; wait 3; until Map; dump", Host.ReturningPlayer());
 		string[] dumps = screen.Split("scene Battle");
-		int[] before = dumps.Take(21).SelectMany(Damages).ToArray(), skill = dumps.Skip(21).Take(8).SelectMany(Damages).ToArray();
+		int[] before = dumps.Take(14).SelectMany(Damages).ToArray(), skill = dumps.Skip(14).Take(8).SelectMany(Damages).ToArray();
 		Assert.Contains(60, skill);
-		Assert.All(before, d => Assert.True(d < 60));
+		Assert.All(before.Concat(skill.Where(d => d != 60)), d => Assert.True(d < 60));
 		Assert.Matches(@"_damageTxt  \+[1-9]|BtEffect_NM_Heal", screen);
 		Assert.Contains("\nGroup_Bullet\n  bullet", screen);
 		Assert.Contains("\nGroup_Other\n  Trap", screen);
