@@ -71,12 +71,16 @@ public class PartyComposeTests
 	{
 		string screen = Run(ToCompose + "send SeqCompose SelectBase; wait 2; tap " + Cards + "CardListItem_000; wait 2; send SeqCompose SelectResource; wait 2; tap " + Cards + "CardListItem_002; wait 2; "
 			+ "send SeqCompose DecideResources; wait 2; dump; send SeqCompose Execute; wait 2; send SeqCompose/_nullCommonDialog/Panel_Common OK; until ComposeResult; wait 2; screentap; wait 6; screentap; wait 5; dump; "
-			+ "screentap; wait 3; screentap; until Compose; wait 3; dump");
+			+ "screentap; wait 3; screentap; until Compose; wait 3; dump; send Panel_OneTimeDeal(Clone) OnClickClose; wait 3; send SeqCompose SelectResource; wait 2; dump");
 		// a tap while the experience gauge fills does not end the run: what its handler throws is logged and the result goes on
 		Assert.Contains("_txtReqGoldVal  1,500G", screen);
 		Assert.Contains("Panel_LvUpChara(Clone)", screen);
 		Assert.Contains("_txtLv  Lv16/50", screen);
 		Assert.Contains("_txtCurGoldVal  10,500G", screen);
+		// back in Compose the compose deal shows; once it closes, Compose takes a selection again
+		string[] dumps = screen.Split("scene Compose\n");
+		Assert.Matches(@"\n +Panel_OneTimeDeal\(Clone\)\n", dumps[dumps.Length - 2]);
+		Assert.Contains("_txtSelectNum  0/10", dumps[dumps.Length - 1]);
 	}
 
 	[Fact]

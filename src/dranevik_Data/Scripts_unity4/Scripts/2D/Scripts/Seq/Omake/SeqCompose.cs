@@ -1379,6 +1379,10 @@ public class SeqCompose : MonoBehaviour {
 
 	public void DoneTweenCharaList()
 	{
+		if( _curPanel == PanelState.LimitedDeal ||
+		    _curPanel == PanelState.LimitedDealWait ) {
+			return;
+		}
 		if( _curPanel == PanelState.CardList ) {
 			SequenceManager.FinishTransition();
 
