@@ -146,7 +146,7 @@ public class BitBullet : Bullet
 	
 	private void Update()
 	{
-		if (BitBulletState == 2){
+		if (BitBulletState >= 2){
 
 			// 画面外出現チェック
 			int x = GroundManager.GetGroundX( _myTransform.position.x );
