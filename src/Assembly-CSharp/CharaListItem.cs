@@ -57,6 +57,7 @@ public class CharaListItem : MonoBehaviour
 		{
 			_selectable = false;
 			_buttonOffset.enabled = false;
+			StopCoroutine("SetTexture");
 			_charaIcon.enabled = false;
 			_charaIcon.mainTexture = _listPanel.GetUnknownIcon();
 			_charaIcon.enabled = true;
@@ -82,6 +83,7 @@ public class CharaListItem : MonoBehaviour
 	
 	public void SetCharaIcon(bool show)
 	{
+		StopCoroutine("SetTexture");
 		if(show)
 		{
 			if(_charaID > 0 && _selectable)
