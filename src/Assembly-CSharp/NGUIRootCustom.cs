@@ -16,7 +16,7 @@ public class NGUIRootCustom : MonoBehaviour
 		if( manualWidth <= 0 ) {
 			return;
 		}
-		float size = 2f / manualWidth;
+		float size = 2f * Screen.width / ( (float)Screen.height * manualWidth );
 		transform.localScale = new Vector3( size, size, size );
 	}
 }
