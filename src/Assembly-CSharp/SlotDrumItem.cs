@@ -219,6 +219,7 @@ public class SlotDrumItem : MonoBehaviour
 		{
 			if (_value == ELEMENT_TYPE.MAX && _target != ELEMENT_TYPE.MAX)
 			{
+				_StopFast = true;
 				NextValue();
 			}
 			Vector3 localPosition = _myTransform.localPosition;
