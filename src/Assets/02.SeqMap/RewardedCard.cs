@@ -72,6 +72,8 @@ public class RewardedCard : MonoBehaviour {
 			_rarity = param.rarity;
 			_txtAtk.text = param.iniap.ToString();
 			_txtHP.text = param.inihp.ToString();
+			_txtAtk.gameObject.SetActive(true);
+			_txtHP.gameObject.SetActive(true);
 		} else {
 			// 武器
 			if(cardInfo.type == CardType.CharaReinforce) {
