@@ -116,6 +116,7 @@ public class PanelCardList : MonoBehaviour
 	{
 		foreach( CardListItem item in _listItems ) {
 			if( item != null ) {
+				item.transform.parent = null;
 				Destroy( item.gameObject );
 			}
 		}
