@@ -243,6 +243,15 @@ public class PanelWorldMap : MonoBehaviour
 			_dummyBannerTex = Resources.Load("2D/Texture/Common/banner_Blank") as Texture2D;
 		}
 
+		for(int c = _nullEventBanner.transform.childCount - 1; c >= 0; c--)
+		{
+			Transform child = _nullEventBanner.transform.GetChild(c);
+			if(child.name.EndsWith("_TopBannerItem"))
+			{
+				NGUITools.Destroy(child.gameObject);
+			}
+		}
+
 		// プレハブは最初からActiveであることが前提
 		int objIdx = 1;
 		bool isExistRaid = false;
@@ -805,7 +814,7 @@ public class PanelWorldMap : MonoBehaviour
 		PanelWebDialog webDialog = obj.GetComponent<PanelWebDialog>();
 		
 		string url = src;
-		if(!src.Contains("http://"))
+		if(!src.Contains("http://") && !src.Contains("https://"))
 		{
 			url = DataManager.accessor.getWebURL(src);
 		}

@@ -190,6 +190,15 @@ public class PanelHome : MonoBehaviour
 		if(_dummyBannerTex == null)
 			_dummyBannerTex = Resources.Load("2D/Texture/Common/banner_Blank") as Texture2D;
 
+		for(int c = _nullEventBanner.transform.childCount - 1; c >= 0; c--)
+		{
+			Transform child = _nullEventBanner.transform.GetChild(c);
+			if(child.name.EndsWith("_TopBannerItem"))
+			{
+				NGUITools.Destroy(child.gameObject);
+			}
+		}
+
 		// IDよりtypeを逆引きする必要がある
 		BannerInfo[] banners = DataManager.gameinfo.banner;
 		if(banners == null){
