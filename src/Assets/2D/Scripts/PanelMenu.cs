@@ -270,6 +270,7 @@ if( result == DP_RESULT.ERR_USER_INVALID_NAME ){
 	}
 }else{
 	// 通信エラーとか
+	_btnChangeName.isEnabled = true;
 }
 			}
 		}, _inputUserName.text, _inputHeroName.text);
