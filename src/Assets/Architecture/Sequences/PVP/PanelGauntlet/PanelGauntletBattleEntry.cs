@@ -133,6 +133,9 @@ public class PanelGauntletBattleEntry : MonoBehaviour
         _currentLineup = new long[6];
         _currentPartyCost = 0;
 
+        heroesMainTeam.CopyTo(_currentLineup, 0);
+        heroesSubTeam.CopyTo(_currentLineup, 4);
+
         int count = 0;
         
         foreach (long idx in heroesMainTeam)
@@ -169,7 +172,10 @@ public class PanelGauntletBattleEntry : MonoBehaviour
                 button.SetHealth(ratio, true);
             }
             else
+            {
                 button.Initialize();
+                if (isKo) _currentLineup[count] = -1;
+            }
             _entryList[count] = button;
             button.name = string.Format("Party_{0:D2}", count++);
         }
@@ -207,13 +213,13 @@ public class PanelGauntletBattleEntry : MonoBehaviour
                 button.SetHealth(ratio, true);
             }
             else
+            {
                 button.Initialize();
+                if (isKo) _currentLineup[count] = -1;
+            }
             _entryList[count] = button;
             button.name = string.Format("Party_{0:D2}", count++);
         }
-
-        heroesMainTeam.CopyTo(_currentLineup, 0);
-        heroesSubTeam.CopyTo(_currentLineup, 4);
 
         _costLabel.text = _currentPartyCost + "/" + DataManager.user.player.costMax;
     }
