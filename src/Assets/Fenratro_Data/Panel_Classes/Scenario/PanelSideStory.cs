@@ -410,7 +410,7 @@ public class PanelSideStory : PanelScenarioBase
 		int count = 0;
 		for (int i = 0; i < episodeList.Length; i++) {
 			episodeInfo = episodeList [i].episode [0];
-			for (int j = 0; j < episodeInfo.quest.Length; j++) {
+			for (int j = 0; episodeInfo.quest != null && j < episodeInfo.quest.Length; j++) {
 				if (episodeInfo.quest [j] == questID) {
 					return count;
 				}
