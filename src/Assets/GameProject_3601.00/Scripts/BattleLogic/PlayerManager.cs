@@ -164,7 +164,7 @@ public class PlayerManager : MonoBehaviour{
 				eCharaType.PLAYER
 				,onlyActive
 				,onlyVisible
-				,onlyActive
+				,onlyAlive
 				,onlyInGround
 		);
 	}
@@ -1292,7 +1292,7 @@ public class PlayerManager : MonoBehaviour{
 
 			chr._param.allySkillBuffList.ForEach( delegate( BattleParam.cAbilityJobBuffWork buff ) {
 				if( buff._ability.iParam0 == 0 
-					|| ( (1 << ((int)skillUser._type) & buff._ability.iParam0 ) != 0 ))
+					|| ( ((1 << ((int)skillUser._param.jobType & Constants.JOB_TYPE_MASK)) & buff._ability.iParam0 ) != 0 ))
 				{
 					chr._charaStatus.SetSupport( chr
 					                            ,buff._ability.param1
