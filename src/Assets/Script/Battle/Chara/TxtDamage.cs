@@ -60,7 +60,7 @@ public class TxtDamage : MonoBehaviour {
 				break;
 			case eMoveType.Protect:
 				{
-					float scale = _scale * Mathf.Max(_myTrans.localScale.x - 10.0f * Time.deltaTime, 0.75f);
+					float scale = Mathf.Max(_myTrans.localScale.x - 10.0f * Time.deltaTime, 0.75f * _scale);
 					_myTrans.localScale = new Vector3(scale, scale, scale);
 					float def = 2; // 振動させる場合はここをいじる
 					_myTrans.localPosition = new Vector3(_textPos.x + UnityEngine.Random.Range(-def, def), _textPos.y + UnityEngine.Random.Range(-def, def), _textPos.z);
