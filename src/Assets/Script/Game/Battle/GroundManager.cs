@@ -154,6 +154,11 @@ public class GroundManager : MonoBehaviour {
 
         BattleManager.eBattleFieldType battleFieldType = this._battleManager._kBattleFieldType;
 
+        _groundWidth = 6;
+        _groundDepth = 3;
+        _playerAreaWidth = 3;
+        _frontLine = 3;
+
         switch (battleFieldType)
         {
             case BattleManager.eBattleFieldType.kNormal:
