@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 public class ParameterManager : ScriptableObject
 {
@@ -75,7 +76,7 @@ public class ParameterManager : ScriptableObject
 			else if (CharaMotionList._dataType[dataID] == "FLOAT")
 			{
 				float tmp = 0;
-				float.TryParse(word, out tmp);
+				float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out tmp);
 				param[dataID] = tmp;
 			}
 			else

@@ -85,7 +85,7 @@ public class QuestManager : ScriptableObject
 			else if ( QuestList._dataType[typecount] == "FLOAT" )
 			{
 				float value = 0f;
-				float.TryParse( input, out value );
+				float.TryParse( input, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value );
 				sendData[typecount] = value;					// 一応型確認可能な方法でパース
 			}
 			else
