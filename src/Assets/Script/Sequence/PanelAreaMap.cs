@@ -294,6 +294,7 @@ public class PanelAreaMap : MonoBehaviour
 			_setRouteOpenEffect = false;
 			if (_bInformNewGacha)
 			{
+				_bInformNewGacha = false;
 				_effectState = EffectState.NewBarOpen;
 				CreateCommonDialog();
 				_commonDialog.SetCommonDialog(delegate(bool ret)
@@ -1219,16 +1220,19 @@ public class PanelAreaMap : MonoBehaviour
 				int areaID = _lastFromId;
 				int iD = landmark.GetID();
 				GauntletTreasureIcon gauntletTreasureIcon = SearchForGauntletTreasure(DataManager.pvpInfo.finished_state);
-				GoogleAnalyticsHelper.Instance.LogEvent(new EventHitBuilder().SetEventCategory("Gauntlet").SetEventAction("Treasure Claims").SetEventLabel("Gauntlet Stage #" + DataManager.pvpInfo.finished_state)
-					.SetEventValue(1L));
-				GoogleAnalyticsHelper.Instance.LogEvent(new EventHitBuilder().SetEventCategory("Gauntlet").SetEventAction("Treasure Claims").SetEventLabel("Treasure ID #" + gauntletTreasureIcon._pvpTreasureInfo.asset_id)
-					.SetEventValue(1L));
-				GoogleAnalyticsHelper.Instance.LogEvent(new EventHitBuilder().SetEventCategory("Gauntlet").SetEventAction("Claimed Treasure Type #" + gauntletTreasureIcon._pvpTreasureInfo.asset_type_id).SetEventLabel("Claimed Treasure ID #" + gauntletTreasureIcon._pvpTreasureInfo.asset_id)
-					.SetEventValue(1L));
-				EventTracker.TrackEvent("Gauntlet", "TreasureClaimType", gauntletTreasureIcon._pvpTreasureInfo.asset_type_id.ToString(), gauntletTreasureIcon._pvpTreasureInfo.asset_id.ToString(), 1L);
-				EventTracker.TrackEvent("Gauntlet", "TreasureClaimStage", DataManager.pvpInfo.finished_state, gauntletTreasureIcon._pvpTreasureInfo.asset_type_id.ToString(), 1L);
-				EventTracker.TrackEventMetaps("Gauntlet Type: " + gauntletTreasureIcon._pvpTreasureInfo.asset_type_id, "TreasureClaimType", 1L);
-				EventTracker.TrackEventMetaps("Gauntlet Claim Stage: " + DataManager.pvpInfo.currentStep, "TreasureClaimStage", 1L);
+				if (gauntletTreasureIcon != null)
+				{
+					GoogleAnalyticsHelper.Instance.LogEvent(new EventHitBuilder().SetEventCategory("Gauntlet").SetEventAction("Treasure Claims").SetEventLabel("Gauntlet Stage #" + DataManager.pvpInfo.finished_state)
+						.SetEventValue(1L));
+					GoogleAnalyticsHelper.Instance.LogEvent(new EventHitBuilder().SetEventCategory("Gauntlet").SetEventAction("Treasure Claims").SetEventLabel("Treasure ID #" + gauntletTreasureIcon._pvpTreasureInfo.asset_id)
+						.SetEventValue(1L));
+					GoogleAnalyticsHelper.Instance.LogEvent(new EventHitBuilder().SetEventCategory("Gauntlet").SetEventAction("Claimed Treasure Type #" + gauntletTreasureIcon._pvpTreasureInfo.asset_type_id).SetEventLabel("Claimed Treasure ID #" + gauntletTreasureIcon._pvpTreasureInfo.asset_id)
+						.SetEventValue(1L));
+					EventTracker.TrackEvent("Gauntlet", "TreasureClaimType", gauntletTreasureIcon._pvpTreasureInfo.asset_type_id.ToString(), gauntletTreasureIcon._pvpTreasureInfo.asset_id.ToString(), 1L);
+					EventTracker.TrackEvent("Gauntlet", "TreasureClaimStage", DataManager.pvpInfo.finished_state, gauntletTreasureIcon._pvpTreasureInfo.asset_type_id.ToString(), 1L);
+					EventTracker.TrackEventMetaps("Gauntlet Type: " + gauntletTreasureIcon._pvpTreasureInfo.asset_type_id, "TreasureClaimType", 1L);
+					EventTracker.TrackEventMetaps("Gauntlet Claim Stage: " + DataManager.pvpInfo.currentStep, "TreasureClaimStage", 1L);
+				}
 				if (gauntletTreasureIcon != null && string.Equals(gauntletTreasureIcon.gauntlet_id, DataManager.pvpInfo.finished_state))
 				{
 					gauntletTreasureIcon.DisableCollider();
@@ -1466,6 +1470,8 @@ public class PanelAreaMap : MonoBehaviour
 		else
 		{
 			TargetIcon.TargetState targetState = TargetIcon.TargetState.Disabled;
+			MapPath routePath = _currentTarget.GetPath();
+			List<TargetIcon> routeTargets = _targetList.FindAll((TargetIcon t) => t.GetPath() == routePath);
 			for (int i = 0; i < steps; i++)
 			{
 				if (i < stepNow)
@@ -1480,7 +1486,7 @@ public class PanelAreaMap : MonoBehaviour
 				{
 					targetState = TargetIcon.TargetState.Waiting;
 				}
-				_targetList[i].SetState(targetState);
+				routeTargets[i].SetState(targetState);
 			}
 			_setRouteOpenEffect = false;
 		}
