@@ -227,6 +227,7 @@ public class PanelPartyCheck : MonoBehaviour
             //読み込んだ結果編成が存在しなければ現在使用している編成のindexを使用
             int nowFormIdx = DataManager.user.player.nowFormIdx;
             PlayerPrefs.SetInt("BattlePartyIdx", nowFormIdx);
+            _curPartyIdx = nowFormIdx;
             listIdx = _listIdx[nowFormIdx];
         }
         SetFocus(listIdx);
