@@ -828,7 +828,9 @@ public class BattleParam
 			if( arrSub != null ){
 				for(int i=0;i<arrSub.Length;i++ ){
 					skillParameter sub_sp = DataManager.skill.get(arrSub[i].Value);
-					new_list.Add(sub_sp);
+					if( sub_sp != null ){
+						new_list.Add(sub_sp);
+					}
 				}
 			}
 		});
@@ -2094,7 +2096,7 @@ public class BattleParam
 			this._abilityStackableBuffList.ForEach( buff=>{
 				if( buff._cooldown < 0 ){
 					buff._attack = 0;
-					buff._guard = 0;
+					buff._guard = 1;
 					buff._move = 1;
 
 				} else {

@@ -1113,7 +1113,7 @@ public class PlayerManager : MonoBehaviour{
                     {
                         if (stackable._abilityBase.skillid != abilityWaveBuff.skillid)
                             continue;
-                        float combinedRate = 1f + stackable._guard;
+                        float combinedRate = stackable._guard;
                         rate *= combinedRate;
                     }
                 }
