@@ -2410,6 +2410,7 @@ public class CharaBehavior : MonoBehaviour {
 				
 				// 降りた先が壁の場合押し出される
 				checkPushWall();
+				return;
 			}
 		}
 
