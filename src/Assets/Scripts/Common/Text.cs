@@ -100,8 +100,9 @@ public static class Text
 		int ret = 0;
 		string buf = String.Empty;
 		for (int i = 0;;i++) {
-			buf = Get (String.Format ("{0}{1:D2}", key, (i + 1)));
-			if (String.IsNullOrEmpty (buf)) {
+			var indexedKey = String.Format ("{0}{1:D2}", key, (i + 1));
+			buf = Get (indexedKey);
+			if (String.IsNullOrEmpty (buf) || buf == indexedKey) {
 				ret = i + 1;
 				break;
 			}
