@@ -179,6 +179,7 @@ public class SystemWindow : MonoBehaviour {
 			var elem = (WindowElement)_windowList.Dequeue ();
 			GameObject root = (GameObject)Instantiate (Resources.Load ("2D/Prefab/System/SystemWindow"));
 			root.name = "SystemWindow";
+			DontDestroyOnLoad (root);
 			var op = root.GetComponent<SystemWindow> ();
 			op.ShowErrorWindow (elem);
 		} else {
