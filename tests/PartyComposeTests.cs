@@ -118,6 +118,7 @@ public class PartyComposeTests
 		Assert.Contains("_placeName  Blacksmith", screen);
 		Assert.Contains("fragmentAmtTxt  3/3", screen);
 		Assert.Contains("craftProgressTxt  0/2 h", screen);
+		Assert.Contains("craftingInfoGroup\n          craftingProgressGroup", screen);
 		Assert.Contains("The weapon has been forged!", screen);
 	}
 }

@@ -114,9 +114,9 @@ public class CraftListItem : MonoBehaviour {
 
 			if (currentTime >= _lastCheckedTime + secToHours) {
 
-				_lastCheckedTime = DataManager.getServerTime ();
-
 				int craftedTimeIncrease = (int)((currentTime - _lastCheckedTime) / secToHours);
+
+				_lastCheckedTime = DataManager.getServerTime ();
 				_craftedTime += craftedTimeIncrease;
 
 				if (_craftedTime >= _craftingTime) {
@@ -161,6 +161,7 @@ public class CraftListItem : MonoBehaviour {
 		craftProgressTxt.text = _craftedTime + "/" + _craftingTime + " " + Text.Get("Common_Hrs");
 
 		_status = CraftingStatus.InProgress;
+		_lastCheckedTime = DataManager.getServerTime ();
 		SetCharaIcon (cardinfo.ID);
 
 		float bgWidth = backgroundSprite.transform.localScale.x;
@@ -228,8 +229,10 @@ public class CraftListItem : MonoBehaviour {
 
 		_mapTextureManager = mapTextureManager;
 
-		weaponTypeIcon.spriteName = "weapon_icon_2_0" + ((int)weaponParam.type+1);
-		_weaponType = weaponParam.type;
+		if(weaponParam != null){
+			weaponTypeIcon.spriteName = "weapon_icon_2_0" + ((int)weaponParam.type+1);
+			_weaponType = weaponParam.type;
+		}
 
 		int weaponCardID = info.weapon_card_id;
 		_iconName = _mapTextureManager.GetIconTexName (weaponCardID);

@@ -332,7 +332,7 @@ public class PanelCrafting : MonoBehaviour
 			if(_selectedSort != CraftingSort.All)
 			{
 				weaponParameter param = DataManager.weapon.get(weapon.weapon_id);
-				if((CraftingSort)(param.type + 1) != _selectedSort)
+				if(param == null || (CraftingSort)(param.type + 1) != _selectedSort)
 				{
 					continue;
 				}

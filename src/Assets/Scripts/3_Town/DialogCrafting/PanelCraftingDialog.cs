@@ -52,7 +52,7 @@ public class PanelCraftingDialog : MonoBehaviour
 		{
 			_titleLabel.text = Text.Get ("Crafting_ForgeWeapon");
 			weaponParameter weaponParam = DataManager.weapon.get(weaponID);
-			_descLabel.text = Text.Get("Crafting_CraftWeapon_Desc").Replace("<weapon_name>", weaponParam.name);
+			_descLabel.text = Text.Get("Crafting_CraftWeapon_Desc").Replace("<weapon_name>", (weaponParam != null ? weaponParam.name : string.Empty));
 			_iconName = manager.GetIconTexName(weapon.weapon_card_id);
 
 			if(manager.IsIconTextureExists(_iconName))
