@@ -78,8 +78,7 @@ public class PanelDrama : MonoBehaviour
 
 				// 次のチャプターの演出を読み込む
 				if (_curChapter >= _dramaData.Count ||
-				    _dramaData [_curChapter] == null ||
-				    _dramaData [_curChapter].opening == null) {
+				    _dramaData [_curChapter] == null) {
 					// 終了
 					_dramaState = DramaState.Done;
 				} else {
@@ -140,6 +139,10 @@ public class PanelDrama : MonoBehaviour
 			);
 			} else {
 				// Dramaのペア
+				if (drama == null) {
+					_dramaState = DramaState.Done;
+					return;
+				}
 				_dramaData.Add(drama);
 
 				_curChapter = 0;
@@ -226,6 +229,11 @@ public class PanelDrama : MonoBehaviour
 					_dramaDB.Save();
 
 					gameObject.SetActive(true);
+
+					if (_dramaData.Count == 0) {
+						_dramaState = DramaState.Done;
+						return;
+					}
 
 					_curChapter = 0;
 					_isEnding = false;
