@@ -100,6 +100,11 @@ public class MapTextureManager : MonoBehaviour
 		// 新規のものがあればそれを読み込む.
 		if (_isUpdated && _texNameList.Count > 0) {
 			this.StopCoroutine( "LoadIconTexList");
+			foreach (string name in this._iconNameList) {
+				if (!_texNameList.Contains(name) && !this.IsIconTextureExists(name) && this.IsBundleIconName(name)) {
+					this._loadWaitCount--;
+				}
+			}
 			this._iconNameList.Clear();
 			this._iconNameList = _texNameList;
 
@@ -317,6 +322,19 @@ public class MapTextureManager : MonoBehaviour
 
 		this._areaMapTexName = string.Empty;
 		this._townBGTexName = string.Empty;
+	}
+
+	/// <summary>
+	/// AssetBundleから読み込むアイコンかどうか.
+	/// </summary>
+	private bool IsBundleIconName(string name)
+	{
+		for (int id = _iconIdSide; id <= _iconIdMain; id++) {
+			if (this.GetIconTexName(id) == name) {
+				return false;
+			}
+		}
+		return true;
 	}
 
 	/// <summary>
