@@ -238,7 +238,7 @@ public static class TutorialManager
 						}
 						if(placeInfos[i].gacha > 1)
 						{
-							PlayerPrefs.SetInt("FirstTimeGachaFlg_" + areaIdx, 0);
+							PlayerPrefs.SetInt("FirstTimeGachaFlg_" + placeInfos[i].gacha, 0);
 						}
 					}
 				}
