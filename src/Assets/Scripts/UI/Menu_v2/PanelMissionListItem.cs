@@ -284,7 +284,7 @@ public class MissionListItem : MonoBehaviour {
 		_nullProgressBar.SetActive( false );
 		_nullClearMsg.SetActive( true );
 
-		_clearItemName.text = rewardIconName + " x "+ mission.reward.val ;
+		_clearItemName.text = ( mission.reward != null ) ? rewardIconName + " x "+ mission.reward.val : string.Empty ;
 			}
 			break;
 		case ClearState.Finished:
