@@ -621,7 +621,7 @@ public class daMission
 		}
 		
 		int currentSt = DataManager.getServerTime();
-		end = end + DataManager.config.mission_grace_period;
+		if (end != 0) end = end + DataManager.config.mission_grace_period;
 
 		if( (start == 0 && currentSt < end) ||
 		   (start <= currentSt && end == 0) ||
