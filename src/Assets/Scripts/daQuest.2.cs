@@ -385,6 +385,7 @@ public class daQuest
 		}
 		
 		DataManager.map.clearQuestCurrent();
+		_questCurrentList = new Dictionary<int, QuestCurrent>(_questNextList);
 		
 		_nextMainQuest = null;
         foreach (KeyValuePair<int, QuestCurrent> p in _questNextList)
