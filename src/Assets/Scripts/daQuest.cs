@@ -162,9 +162,11 @@ public class QuestDigest
 						ret.fixed_help[t].lv      = this.fixed_help[t].lv;
 						ret.fixed_help[t].hp      = this.fixed_help[t].hp;
 						ret.fixed_help[t].atk     = this.fixed_help[t].atk;
+						if( this.fixed_help[t].skillflag != null ) {
 						ret.fixed_help[t].skillflag = new bool[this.fixed_help[t].skillflag.Length];
 						for( int s = 0; s < this.fixed_help[t].skillflag.Length; ++s ) {
 							ret.fixed_help[t].skillflag[s] = this.fixed_help[t].skillflag[s];
+						}
 						}
 					}
 				}
