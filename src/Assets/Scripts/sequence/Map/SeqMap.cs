@@ -1134,6 +1134,12 @@ public class SeqMap : MonoBehaviour {
 								true, false);
 							}
 						}
+						else
+						{
+							SequenceManager.ShowProgressIcon(false);
+							_panelAreaMap.ClearSelectedState();
+							_state = MapSeqState.AreaMap;
+						}
 					});
 				}
 				break;
@@ -1263,6 +1269,11 @@ public class SeqMap : MonoBehaviour {
 				{
 					treasure = gti._pvpTreasureInfo;
 				}
+				if (treasure == null)
+				{
+					_panelAreaMap.ClearSelectedState();
+					break;
+				}
 				
 				ItemDetail ID = new ItemDetail();
 				ID.treasure = TreasureType.None;
@@ -1377,7 +1388,10 @@ public class SeqMap : MonoBehaviour {
 					SequenceManager.StartTransition(TransitionType.Fade, (System.Action)(() => 
 					{
 						SequenceManager.FinishTransition();
-						_panelAreaMap.Dismiss();
+						if (_panelAreaMap != null)
+						{
+							_panelAreaMap.Dismiss();
+						}
 						_panelTown.Dismiss(false);
 						CreateHelperSelect();
 					}));
