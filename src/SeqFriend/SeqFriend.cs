@@ -126,7 +126,7 @@ public class SeqFriend : MonoBehaviour
 		{
 			type = _reqStartPage;
 		}
-		else if (DataManager.user.offeredCount.cnt > 0)
+		else if (DataManager.user.offereds > 0)
 		{
 			type = PageType.Notice;
 		}

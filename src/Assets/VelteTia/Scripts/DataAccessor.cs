@@ -48,7 +48,7 @@ public class DataAccessor : MonoBehaviour {
             if (status.ToLower() == "successful") {
                 resultENUM = DP_RESULT.OK;
             } else if (status.ToLower() == "error") {
-                int status_no = (int)result["status_no"];
+                int status_no = Convert.ToInt32(result["status_no"]);
 
                 if (status_no == 15) {
                     resultENUM = DP_RESULT.ERR_PURCHASE_ALREADY_INSERTED;
@@ -1461,7 +1461,7 @@ public class DataAccessor : MonoBehaviour {
                     DataManager.battle.waveMax = qc.wave;
                 }
 
-                if (!SequenceManager.IsTutorial()) {
+                if (!SequenceManager.IsTutorial() && qc != null) {
                     EventTracker.TrackEvent("Quest", "Quest Entry", qc.type.ToString(), questID.ToString(), 1);
                     QuestDigest qd = DataManager.quest.findDigest(qc.id);
                     daAreaInfo area = DataManager.map.getAreaInfo(qd.area_id);
@@ -3614,7 +3614,7 @@ public class DataAccessor : MonoBehaviour {
             }
             if(dataDict.ContainsKey("earlybird")) {
                 Dictionary<string, object> early_dict = dataDict["earlybird"] as Dictionary<string, object>;
-                int time = (int)early_dict["time_remaining"];
+                int time = Convert.ToInt32(early_dict["time_remaining"]);
                 if(time > 0) {
                     EarlyBird.SetRemainingTimeLeft(time);
                 }
@@ -3791,7 +3791,7 @@ public class DataAccessor : MonoBehaviour {
         } else {
             int currentTime = DataManager.getServerTime();
             needUpdate = currentTime > DataManager.user.OfferedListExpire ||
-                            currentTime > DataManager.user.offeredCount.validtime ||
+                            DataManager.user.offeredCount == null || currentTime > DataManager.user.offeredCount.validtime ||
                             (DataManager.user.offeredCount != null && DataManager.user.offeredCount.cnt != DataManager.user.offeredList.Length);
         }
         if(!needUpdate) {
