@@ -725,7 +725,7 @@ public class bhSkill : baseBehavior {
 				if(targetPair.Chara == null)
 					return;
 		 		float tgt_x = targetPair.Chara._transform.position.x;
-		 		bool is_possible = ( (int)_chara._type == 0 ? (tgt_x - my_x < moveX) : (tgt_x - my_x < moveX) );
+		 		bool is_possible = ( (int)_chara._type == 0 ? (tgt_x - my_x > moveX) : (tgt_x - my_x < moveX) );
 					
 					if(is_possible) {
 		 			ret++;
