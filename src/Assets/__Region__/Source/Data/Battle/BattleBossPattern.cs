@@ -94,7 +94,7 @@ public class BattleBossPattern
 		if( _listBattleBossSkill != null ) return;
 
 		_listBattleBossSkill = new List<BattleBossSkill>();
-		int[] skillid = new int[]{ skillid0, skillid1, skillid2, skillid3, skillid4, skillid5 };
+		int[] skillid = new int[]{ skillid0, skillid1, skillid2, skillid3, skillid4, skillid5, skillid6 };
 
 		for( int i = 0; i < skillid.Length; i++ ) {
 			if( skillid[i] != 0 ) {
