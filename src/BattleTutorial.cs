@@ -284,7 +284,8 @@ public class BattleTutorial : MonoBehaviour
 		}
 
         // 一部のコマンドは敵出現時にストックして実行させる
-        if (EnemyManager.Get().spawnImmediately)
+        if (EnemyManager.Get().spawnImmediately
+            && (spCmd == eSequenceCommand.EnemyWait || spCmd == eSequenceCommand.EnemyWait2 || spCmd == eSequenceCommand.EnemyMove))
         {
             if (spCmd == eSequenceCommand.EnemyWait)
             {
