@@ -440,12 +440,12 @@ public class StatusGage : MonoBehaviour
 
     public void SetResultText_SystemFont(string txt, Color col)
     {
-        SetResultText(txt, col, 1.0f);
+        SetResultText_SystemFont(txt, col, 1.0f);
     }
 
     public void SetResultText_SystemFont(string txt, Color col, float scale)
     {
-        SetResultText(txt, col, scale, TxtDamage.eMoveType.Normal, TxtDamage.eIconType.None);
+        SetResultText_SystemFont(txt, col, scale, TxtDamage.eMoveType.Normal, TxtDamage.eIconType.None);
     }
 
     public void SetResultText_SystemFont(string txt, Color col, float scale, TxtDamage.eMoveType type, TxtDamage.eIconType icon)
