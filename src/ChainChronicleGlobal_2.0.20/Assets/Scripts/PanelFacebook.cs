@@ -84,9 +84,10 @@ public class PanelFacebook : MonoBehaviour
 	{
 		EnableInputs( false );
 		// the receiver may show this panel again with new text (Initialize)
+		GameObject seqObj = _seqObj;
 		PlayTween( false );
-		if( _seqObj != null && ! string.IsNullOrEmpty( _funcToCall ) ) {
-			_seqObj.SendMessage( _funcToCall, accept );
+		if( seqObj != null && ! string.IsNullOrEmpty( _funcToCall ) ) {
+			seqObj.SendMessage( _funcToCall, accept );
 		}
 	}
 
