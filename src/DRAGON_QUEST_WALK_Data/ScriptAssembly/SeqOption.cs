@@ -194,7 +194,7 @@ public class SeqOption : MonoBehaviour
                 SeqOption._skipScenario = PanelScenario.ScenarioType.MainStory;
                 break;
             case QuestType.Side:
-                PanelMainStory._targetQuestID = targetQuestID;
+                PanelSideStory._targetQuestID = targetQuestID;
                 SeqOption._skipScenario = PanelScenario.ScenarioType.SideStory;
                 break;
             case QuestType.Campaign:
@@ -316,6 +316,7 @@ public class SeqOption : MonoBehaviour
         else if (SeqOption._skipScenario != PanelScenario.ScenarioType.Max)
         {
             this._selectedScenario = SeqOption._skipScenario;
+            this._effectState = SeqOption.EffectState.PageFadeIn;
             SequenceManager.ShowProgressIcon(true);
             DataManager.accessor.getUserPlayedProgress(delegate (DP_RESULT res)
             {
