@@ -785,6 +785,12 @@ public class CharaInfo : MonoBehaviour {
 				InitReinforceInfo();
 			}
 		} else {
+			if( _cardTex.mainTexture == _dummyCardTex ) {
+				StartCoroutine( "LoadCharaCard" );
+			}
+			if( card.type == CardType.Unit && _charaModel == null ) {
+				StartCoroutine( "LoadCharaModel" );
+			}
 			if( card.type == CardType.Unit && _charaModel != null ) {
 				// 基本的に3Dモデルを再読込すると武器の位置補正ができないので基本アクションでは再構築しない
 				for( int i = 0; i < _weaponModel.Length; i++ ) {
@@ -826,6 +832,7 @@ public class CharaInfo : MonoBehaviour {
 	/// <param name="card"></param>
 	/// <param name="cardTex"></param>
 	public void Show( CardInfo card, Texture2D cardTex ) {
+		StopCoroutines();
 		_stunRotAccumulate = 0.0f;
 		_normalWalkMotion = eCharaMotionState.MotionWalk;
 
@@ -864,6 +871,8 @@ public class CharaInfo : MonoBehaviour {
 			} else {
 				InitReinforceInfo();
 			}
+		} else if( card.type == CardType.Unit && _charaModel == null ) {
+			StartCoroutine( "LoadCharaModel" );
 		}
 
 		_hologram.gameObject.SetActive( false );
