@@ -172,7 +172,7 @@ public class DragMarker : MonoBehaviour
 
     public void Update()
     {
-        BattleManager.eBattleSeq seq = _battleManager.GetBattleSequence();
+        BattleManager.eBattleSeq seq = BattleManager.Get().GetBattleSequence();
         
         if( !_bStartInit && seq == BattleManager.eBattleSeq.Battle)
         {
@@ -295,7 +295,7 @@ public class DragMarker : MonoBehaviour
     //! 指を画面に当てた
     private void DragMarker_OnFingerDown(int fingerIndex, Vector2 fingerPos)
     {
-        BattleManager.eBattleSeq seq = _battleManager.GetBattleSequence();
+        BattleManager.eBattleSeq seq = BattleManager.Get().GetBattleSequence();
         if (!_bStartInit && seq == BattleManager.eBattleSeq.Battle)
         {
             initializeDragMarker();
@@ -355,7 +355,7 @@ public class DragMarker : MonoBehaviour
     //! 指を動かし始めた
     private void DragMarker_OnFingerMoveBegin(int fingerIndex, Vector2 fingerPos)
     {
-        BattleManager.eBattleSeq seq = _battleManager.GetBattleSequence();
+        BattleManager.eBattleSeq seq = BattleManager.Get().GetBattleSequence();
         if (!_bStartInit && seq == BattleManager.eBattleSeq.Battle)
         {
             initializeDragMarker();
@@ -460,7 +460,7 @@ public class DragMarker : MonoBehaviour
     //! 指を動かしてる時
     private void DragMarker_OnFingerMove(int fingerIndex, Vector2 fingerPos)
     {
-        BattleManager.eBattleSeq seq = _battleManager.GetBattleSequence();
+        BattleManager.eBattleSeq seq = BattleManager.Get().GetBattleSequence();
         if (!_bStartInit && seq == BattleManager.eBattleSeq.Battle)
         {
             initializeDragMarker();
@@ -590,7 +590,7 @@ public class DragMarker : MonoBehaviour
     //! 指が画面から離れた
     private void DragMarker_OnFingerUp(int fingerIndex, Vector2 fingerPos, float timeHeldDown)
     {
-        BattleManager.eBattleSeq seq = _battleManager.GetBattleSequence();
+        BattleManager.eBattleSeq seq = BattleManager.Get().GetBattleSequence();
         if (!_bStartInit && seq == BattleManager.eBattleSeq.Battle)
         {
             initializeDragMarker();
