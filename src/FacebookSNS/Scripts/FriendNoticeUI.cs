@@ -18,7 +18,7 @@ public class PanelFriendNotice : MonoBehaviour
 	private float _adjustLen = 0;
 	
 	void Awake () {
-		_isPanelIn = true;
+		_isPanelIn = false;
 		
 		_myTweener = GetComponent<UITweener>(); _myTweener.eventReceiver = gameObject; _myTweener.callWhenFinished = "TweenEventReceiver"; // the prefab's tween reports to the page
 		_btnAcceptAll.isEnabled = false;
