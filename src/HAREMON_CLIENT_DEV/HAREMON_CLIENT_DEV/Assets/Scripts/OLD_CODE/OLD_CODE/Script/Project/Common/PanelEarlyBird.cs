@@ -57,6 +57,8 @@ public class PanelEarlyBird : MonoBehaviour
 
 	private List<BundleTabButton> _saleTabBtnList;
 
+	private List<int> _tabPackageIndex = new List<int>();
+
 	[SerializeField]
 	private UIGrid _tabListRoot;
 	
@@ -177,13 +179,13 @@ public class PanelEarlyBird : MonoBehaviour
 					// Check if the "Early Bird" was purchased
 					if(status == PurchaseDelegate.ePurchaseStatus.CommitSuccess && DataManager.sale.saleAvailable)
 					{
-						if(EarlyBird.earlybirdOver)
+						if(EarlyBird.earlybirdOver && _tabPackageIndex[_currentTab] >= 0)
 						{
-							DataManager.sale.packages[_currentTab].time_remaining = -1;
+							DataManager.sale.packages[_tabPackageIndex[_currentTab]].time_remaining = -1;
 						}
 						else if(_currentTab > 0)
 						{
-							DataManager.sale.packages[_currentTab-1].time_remaining = -1;
+							DataManager.sale.packages[_tabPackageIndex[_currentTab]].time_remaining = -1;
 						}
 					}
 					
@@ -214,15 +216,15 @@ public class PanelEarlyBird : MonoBehaviour
 		int bundleID = 0;
 		if(DataManager.sale.saleAvailable)
 		{
-			if(EarlyBird.earlybirdOver)
+			if(EarlyBird.earlybirdOver && _tabPackageIndex[_currentTab] >= 0)
 			{
 				specialType = 3;
-				bundleID = DataManager.sale.packages[_currentTab].id;
+				bundleID = DataManager.sale.packages[_tabPackageIndex[_currentTab]].id;
 			}
 			else if(_currentTab > 0)
 			{
 				specialType = 3;
-				bundleID = DataManager.sale.packages[_currentTab-1].id;
+				bundleID = DataManager.sale.packages[_tabPackageIndex[_currentTab]].id;
 			}
 		}
 		
@@ -282,6 +284,7 @@ public class PanelEarlyBird : MonoBehaviour
 	public void Initialize( GameObject ownerObject )
 	{
 		_saleTabBtnList = new List<BundleTabButton>();
+		_tabPackageIndex.Clear();
 		int saleIndex = 0;
 		if (EarlyBird.earlybirdOver)
 		{
@@ -295,6 +298,7 @@ public class PanelEarlyBird : MonoBehaviour
 			GameObject bundleTabObj = (GameObject)NGUITools.AddChild ( _tabListRoot.gameObject, Resources.Load("2D/Prefab/Map/BundleTabBtn") as GameObject);
 			BundleTabButton bundleTab = bundleTabObj.GetComponent<BundleTabButton>();
 			bundleTab.Initialize(gameObject, -1);
+			_tabPackageIndex.Add(-1);
 			_saleTabBtnList.Add(bundleTab);
 			bundleTabObj.name = "BundleTab_" + saleIndex;
 		}
@@ -308,6 +312,7 @@ public class PanelEarlyBird : MonoBehaviour
 			GameObject bundleTabObj = (GameObject)NGUITools.AddChild ( _tabListRoot.gameObject, Resources.Load("2D/Prefab/Map/BundleTabBtn") as GameObject);
 			BundleTabButton bundleTab = bundleTabObj.GetComponent<BundleTabButton>();
 			bundleTab.Initialize(gameObject, saleIdx);
+			_tabPackageIndex.Add(saleIdx);
 			_saleTabBtnList.Add(bundleTab);
 			bundleTabObj.name = "BundleTab_" + saleIndex;
 		}
