@@ -156,8 +156,10 @@ public class HelperInfoItem : MonoBehaviour
 		// システムUIが共通で使用するテクスチャに、仮のテクスチャを設定する
 		_charaIcon.mainTexture = Resources.Load("2D/Texture/Common/cha_2d_icon_Blank") as Texture2D;
 		charaParameter data = DataManager.chara.get(cid);
-		_jobPanel.spriteName = _jobPanelTable[ data.jobtype ];
-		_jobIcon.spriteName  = _jobIconTable[ data.jobtype ];
+		if (data != null) {
+			_jobPanel.spriteName = _jobPanelTable[ data.jobtype ];
+			_jobIcon.spriteName  = _jobIconTable[ data.jobtype ];
+		}
 		_jobIcon.MakePixelPerfect();
 	}
 
