@@ -59,10 +59,10 @@ public class TextureManager : MonoBehaviour {
 
     public Texture2D GetTexture(int index)
     {
-        if (index < 0 || index >= _textureList.Count)
+        if (index < 0 || index >= _loadingList.Count)
             return null;
 
-        Texture2D tex = _textureList[index];
+        Texture2D tex = GetTexture(_loadingList[index]);
         return tex;
     }
 
@@ -72,7 +72,7 @@ public class TextureManager : MonoBehaviour {
         foreach (Texture2D texture in _textureList)
         {
             if (texture.name == texName)
-                return index;
+                return _loadingList.IndexOf(texName);
             index++;
         }
 
