@@ -186,6 +186,11 @@ public class PartySelItem : MonoBehaviour
 					_charaJob[ i ].MakePixelPerfect();
 					_charaLevel[ i ].text = card.lv.ToString();
 					_charaIcon[ i ].mainTexture = _texBlank;
+					_charaJob[ i ].gameObject.SetActive( true );
+					_charaLevel[ i ].gameObject.SetActive( true );
+					_charaStat[ i ].gameObject.SetActive( true );
+					_charaIcon[ i ].gameObject.SetActive( true );
+					_charaIconEmpty[ i ].gameObject.SetActive( false );
 
 					cost += param.cost;
 				}
@@ -219,6 +224,11 @@ public class PartySelItem : MonoBehaviour
 					_charaJob[ i + mainCardNum ].MakePixelPerfect();
 					_charaLevel[ i + mainCardNum ].text = card.lv.ToString();
 					_charaIcon[ i + mainCardNum ].mainTexture = _texBlank;
+					_charaJob[ i + mainCardNum ].gameObject.SetActive( true );
+					_charaLevel[ i + mainCardNum ].gameObject.SetActive( true );
+					_charaStat[ i + mainCardNum ].gameObject.SetActive( true );
+					_charaIcon[ i + mainCardNum ].gameObject.SetActive( true );
+					_charaIconEmpty[ i + mainCardNum ].gameObject.SetActive( false );
 
 					cost += param.cost;
 				}
