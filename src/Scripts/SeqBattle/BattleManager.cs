@@ -317,6 +317,7 @@ public class BattleManager : MonoBehaviour
   protected virtual void OnDestroy()
   {
     SetBattleSpeed(1.0f);
+    Time.timeScale = 1.0f;
     _instance = null;
 	_enemyManager = null;
     _playerManager = null;
