@@ -1058,8 +1058,12 @@ public class PanelCommonDialog : MonoBehaviour
 			count = 0;
 			target = txtSplit[ i ];
 			while( target.Contains( "[" ) ) {
+				int close = target.IndexOf( ']', target.IndexOf( '[' ) );
+				if( close < 0 ) {
+					break;
+				}
 				count += target.IndexOf( '[' );
-				target = target.Substring( ( target.IndexOf( ']' ) + 1 ) );
+				target = target.Substring( ( close + 1 ) );
 			}
 			count += target.Length;
 			longerTxtWidth = singleWidth * count;
