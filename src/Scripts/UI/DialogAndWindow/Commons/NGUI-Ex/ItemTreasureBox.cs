@@ -371,7 +371,7 @@ public class ItemTreasureBox : MonoBehaviour {
 			_itemNum.gameObject.SetActive(false);
 			
 		}
-		else if(item.id == 17)
+		else if(item.type == TreasureKind.item && item.id == 17)
 		{
 			_getNum.gameObject.SetActive(true);
 			_getNum.text = Text.Get(_gauntletCoinName) + item.val.ToString() + "[-]";
