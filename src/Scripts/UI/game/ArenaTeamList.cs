@@ -59,8 +59,10 @@ public class ArenaTeamList : MonoBehaviour
         const int MAIN_PARTY_CHARACTER_NUM = 4;
         for (i = 0; i < MAIN_PARTY_CHARACTER_NUM; i++)
         {
-			if (form.main[i] > -1 && form.main.Length > i)
+			if (form.main.Length > i && form.main[i] > -1)
 			{
+				m_lvl[i].enabled = true;
+				m_jobIcon[i].enabled = true;
 				CardInfo selectCard = DataManager.user.player.GetCardInfoByIndex(form.main[i]);
 				charaParameter charaParam = DataManager.chara.get(selectCard.ID);
 				
@@ -87,7 +89,7 @@ public class ArenaTeamList : MonoBehaviour
         for(i = MAIN_PARTY_CHARACTER_NUM; i < MAIN_PARTY_CHARACTER_LIMIT; i++)
         {
             int subPartyIndex = i - MAIN_PARTY_CHARACTER_NUM;
-            if (i < form.sub.Length + MAIN_PARTY_CHARACTER_NUM && form.sub[subPartyIndex] > -1)
+            if (form.sub != null && i < form.sub.Length + MAIN_PARTY_CHARACTER_NUM && form.sub[subPartyIndex] > -1)
             {
                 m_lvl[i].enabled = true;
                 m_jobIcon[i].enabled = true;
@@ -139,7 +141,7 @@ public class ArenaTeamList : MonoBehaviour
 
         for (i = 0; i < MAIN_PARTY_CHARACTER_NUM; i++)
         {
-			daArenaCard card = party.main[i];
+			daArenaCard card = party.main.Length > i ? party.main[i] : null;
             if (card != null && party.main.Length > i)
             {
                 m_lvl[i].enabled = true;
