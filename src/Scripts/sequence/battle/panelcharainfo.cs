@@ -451,7 +451,9 @@ public class PanelCharaInfo : MonoBehaviour
 		float charNum = _skillName.relativeSize.x;
 		float scale = charNum < _defWordNum ? _fontScale : (_fontScale * _defWordNum) / charNum;
 		_skillName.cachedTransform.localScale  = new Vector3(scale, _fontScale, 1);
-		_manaIcon.spriteName = _manaIconName[(int)_currentChara._requiredMana];
+		if ((int)_currentChara._requiredMana < _manaIconName.Length) {
+			_manaIcon.spriteName = _manaIconName[(int)_currentChara._requiredMana];
+		}
 		_manaNumLabel.text = "×　" + _currentChara._requiredManaNum;
 		if (_currentChara._behavior._param.isFriend || !_currentChara._behavior._param.isHelper) {
 			_skillBtnSprite.spriteName = "btl_gui_hissatu_jem_01";
