@@ -64,7 +64,11 @@ public class bhHeal : baseBehavior {
 
             eCharaType opp_type = _chara._type == eCharaType.PLAYER ? eCharaType.PLAYER : eCharaType.ENEMY;
             List<CharaBehavior> party = _battleManager.GetMemberList( opp_type, true, false, true, false );
-            float heal_radius2 = _healerParam._healRadius * _healerParam._healRadius;
+            float heal_radius = _healerParam._healRadius;
+            if ( _chara._charaStatus.isMinimum() || _chara._charaStatus.isMaximum() ) {
+                heal_radius *= _chara._param.statusBodyRadius;
+            }
+            float heal_radius2 = heal_radius * heal_radius;
             Vector3 chara_pos = _chara._transform.position;
             party.ForEach( delegate( CharaBehavior target ) {
                 if ( target == null ) { return; }
