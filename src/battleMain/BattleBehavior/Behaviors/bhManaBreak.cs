@@ -101,6 +101,7 @@ public class bhManaBreak : baseBehavior {
         }
 
         if ( _chara.GetNearEnemy() != null ) {
+            _state = 0;
             return true;
         }
 
