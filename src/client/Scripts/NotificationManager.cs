@@ -167,7 +167,7 @@ public class NotificationManager
     {
 
         string message = (mode == NotifyType.AP_FULL) ? Text.Get("AppInit_1188") : Text.Get("AppInit_1189");
-        int time_1     = DataManager.user.player.staminaFillTime;
+        int time_1     = refillTime - DataManager.getServerTime();
         int time       = time_1 + DataManager.getUnixTime();
         CreateLocalNotification((int)mode, time, message);
     }
