@@ -138,6 +138,7 @@ public class bhAttackNear : baseBehavior
 			if( target != null && target.IsAlive() ) {
 				_targetChara = target;
 				_chara._attackTarget = _targetChara;
+				_dmgType = eDamageType.Normal;
 				_chara.SetState(eCharaState.SpAttack, 0, 1.0f, 0.01f);		//カウンター用で攻撃アニメは0番目を使用する
 				_animetionTime = _chara._animState.length - _chara._animState.time;
 				_bCounterAttack = true;
