@@ -247,8 +247,8 @@ public class PlayerInfo
         info.costMax = costMax;					//最大コスト
         info.cardMax = cardMax;					//最大カード枚数
         info.tutorial = tutorial;					//チュートリアルの終了フラグ 終了すると送信されないので現状意味がない
-        info.card = new CardInfo[card.Length];
-        for (int i = 0; i < card.Length; ++i)
+        info.card = card == null ? null : new CardInfo[card.Length];
+        for (int i = 0; card != null && i < card.Length; ++i)
         {
             info.card[i] = card[i].DeepCopy();
         }
@@ -295,6 +295,10 @@ public class PlayerInfo
         info.campaign = campaign;				//キャンペーン参加できているかどうか
         info.presentCnt = presentCnt;				//プレゼント所持数
         info.clientFlag = clientFlag;				//クライアントフラグ
+        info.optionFlag = optionFlag;				//オプションフラグ
+        info.extra_ap_time = extra_ap_time;
+        info.gold_up = gold_up;
+        info.deck = deck;
         info.presentList = presentList;
         info.composeInfo = composeInfo;
         info.exp_up = exp_up;
@@ -1022,13 +1026,13 @@ public class daUser
 
         offeredList = newList.ToArray();
 
-        DataManager.user.offeredCount.cnt = offeredList.Length;
+        DataManager.user.offereds = offeredList.Length;
     }
 
     public void ClearOfferedList()
     {
         offeredList = null;
-        DataManager.user.offeredCount.cnt = 0;
+        DataManager.user.offereds = 0;
     }
 
     public void CreateNewUser()
