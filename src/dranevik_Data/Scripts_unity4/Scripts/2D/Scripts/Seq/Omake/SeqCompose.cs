@@ -459,7 +459,7 @@ public class SeqCompose : MonoBehaviour {
 		float totalReinRate = 0.0f;
 		_reqGoldVal = 0;
 		CardInfo baseCard = null;
-		if( _baseCharaIdx > 0 ) {
+		if( _baseCharaIdx >= 0 ) {
 			baseCard = DataManager.user.player.GetCardInfoByIndex(_baseCharaIdx);
 		}
 
