@@ -3479,6 +3479,8 @@ public class DataAccessor : MonoBehaviour {
                     newPage.friendInfo = friendsInfo;
                     resultCallback(result, newPage);
                 }
+            } else if (result != DP_RESULT.OK && result != DP_RESULT.ERR_API_NOT_MODIFIED) {
+                resultCallback(result, null);
             }
             SequenceManager.ShowProgressIcon(false);
         }, null, ErrorRetry.Normal));

@@ -107,6 +107,10 @@ public class PanelReferral : MonoBehaviour
                 _referalList.GetComponent<PanelReferralList>().SetFriendInfo(friendInfo);
                 PanelReferralList.closeCallback += CloseReferralListCallback;
             }
+            else
+            {
+                _blackLayer.SetActive(false);
+            }
         }, 1, PanelReferralList.SORT_NAME, 0);
     }
 
