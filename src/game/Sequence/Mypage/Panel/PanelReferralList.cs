@@ -120,7 +120,8 @@ public class PanelReferralList : TweenScalePrompt
 		_sortLabel.text = _sortItems[index];
 
         string[] strType = new string[3] { SORT_NAME, SORT_RANK, SORT_LASTPLAYED };
-        ServerCall(DEFAULT_PAGE, strType[index]);
+        _sortType = strType[index];
+        ServerCall(DEFAULT_PAGE, _sortType);
 
         _blackBackground.SetActive(false);
     }
