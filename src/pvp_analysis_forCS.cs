@@ -323,8 +323,9 @@ public class daPVP
 		}
 		set
 		{
+			if( finished_state != null && finished_state.Split('.').Length == 3 ) { finishedSubStep = FinishedSubStep ; finishedSubSubStep = FinishedSubSubStep ; }
 			currentStep = finishedStep = value ;
-			current_state = finished_state = FinishedStep.ToString() + '.' + FinishedSubStep.ToString() + '.' + ((int)FinishedSubSubStep).ToString() ;
+			current_state = finished_state = finishedStep.ToString() + '.' + finishedSubStep.ToString() + '.' + ((int)finishedSubSubStep).ToString() ;
 		}
 	}
 	
@@ -340,8 +341,9 @@ public class daPVP
 		}
 		set
 		{
+			if( finished_state != null && finished_state.Split('.').Length == 3 ) { finishedStep = FinishedStep ; finishedSubSubStep = FinishedSubSubStep ; }
 			currentSubStep = finishedSubStep = value ;
-			current_state = finished_state = FinishedStep.ToString() + '.' + FinishedSubStep.ToString() + '.' + ((int)FinishedSubSubStep).ToString() ;
+			current_state = finished_state = finishedStep.ToString() + '.' + finishedSubStep.ToString() + '.' + ((int)finishedSubSubStep).ToString() ;
 		}
 	}
 
@@ -357,8 +359,9 @@ public class daPVP
 		}
 		set
 		{
+			if( finished_state != null && finished_state.Split('.').Length == 3 ) { finishedStep = FinishedStep ; finishedSubStep = FinishedSubStep ; }
 			currentSubSubStep = finishedSubSubStep = value ;
-			current_state = finished_state = FinishedStep.ToString() + '.' + FinishedSubStep.ToString() + '.' + ((int)FinishedSubSubStep).ToString() ;
+			current_state = finished_state = finishedStep.ToString() + '.' + finishedSubStep.ToString() + '.' + ((int)finishedSubSubStep).ToString() ;
 		}
 	}
 	
