@@ -474,12 +474,24 @@ public class EnemyManager : MonoBehaviour
 	public void releaseAssetBundle() {
 
 		if( _listLoadAsset != null && _nLastLoadWave < _listLoadAsset.Length ) {
+			int _last_slot = Math.Min( _nLastLoadWave, _listLoadAsset.Length - 1 );
 			_nLastLoadWave = _listLoadAsset.Length;
 			AssetBundleManager manager = AssetBundleManager.Get();
-			int _unload_slot = _listLoadAsset.Length - 1;
-			_listLoadAsset[_unload_slot].ForEach( delegate ( CharacterFactory.cLoadRequestData data ) {
-				manager.ReleaseObject( data._path, data._name, false );
-			} );
+			for( int i = 0; i <= _last_slot; ++i ) {
+				if( _listLoadAsset[i] == null ) {
+					continue;
+				}
+				foreach( CharacterFactory.cLoadRequestData data in _listLoadAsset[i] ) {
+					// 以降のウェーブで既に破棄済みなら対象外
+					bool _released = false;
+					for( int j = i + 1; j <= _last_slot && !_released; ++j ) {
+						_released = _listReleaseAsset[j] != null && findFromList( _listReleaseAsset[j], data );
+					}
+					if( !_released ) {
+						manager.ReleaseObject( data._path, data._name, false );
+					}
+				}
+			}
 			Resources.UnloadUnusedAssets();
 			System.GC.Collect();
 			System.GC.WaitForPendingFinalizers();       // ファイナライズ完了待ち
