@@ -146,9 +146,9 @@ public class PlayerInfo
 
     //カード熟練度
     private CardProgress[]	_cardProgress;  //全カード情報
-    public string rankup_reward_message;   // #15752 16年1月リニューアル 報酬獲得コメント
+    public string rankup_reward_message;   // 16年1月リニューアル 報酬獲得コメント
 
-    public PartyDeck deck;   // #17124 1601リニューアル デッキ
+    public PartyDeck deck;   // 1601リニューアル デッキ
     public PlayerInfo()
     {
         this.name = null;				//プレイヤー名
@@ -194,13 +194,13 @@ public class PlayerInfo
     {
         get { return gold_up != null ? gold_up.validtime > DataManager.getServerTime() : false; }
     }
-    /* #16614 1611リニューアル フォールバック路廃止 */
+    /* 1611リニューアル フォールバック路廃止 */
     public PartyForm GetCurrentForm
     {
         get { return forms[nowFormIdx]; }
     }
 
-    /* #17124 1601リニューアル デッキ */
+    /* 1601リニューアル デッキ */
     public int PartyFormMax
     {
         get { return PartyManager._maxPartySetNum; }
@@ -683,7 +683,7 @@ public class PlayerInfo
         return preNum - removeCount;
     }
 
-    /* #17124 1601リニューアル デッキ */
+    /* 1601リニューアル デッキ */
     public PartyForm GetPartyForm(int partyIdx)
     {
         if (partyIdx < 0 || partyIdx >= forms.Length) {
@@ -780,7 +780,7 @@ public class PlayerInfo
 
 public class StatueExpUp
 {
-    public int validtime;		// #22732 1601更新　効果終了時間追加
+    public int validtime;		// 1601更新　効果終了時間追加
     public float rate;
 }
 
@@ -810,7 +810,7 @@ public class FriendInfo
 
     public string fb_id;	// FacebookのID
     public string friend_id;	// 招待で使用するID
-    public bool first_purchased;    // feature#19137 招待フレンド DL時用
+    public bool first_purchased;    // 招待フレンド DL時用
 };
 
 public class PresentInfo
@@ -825,7 +825,7 @@ public class PresentInfo
 public class FriendOfferedCount
 {
     public int cnt;      //フレンドからのプレゼント数
-    public int validtime;                // feature#19040 オファー数 有効期限（サーバー時刻）
+    public int validtime;                // オファー数 有効期限（サーバー時刻）
 }
 //account関連で使う
 public class UserAccount
@@ -834,7 +834,7 @@ public class UserAccount
     public int pass_validtime;
 };
 
-/* #17124 1601リニューアル デッキ */
+/* 1601リニューアル デッキ */
 public class PartyForm
 {
     public long[] mainForm;
@@ -864,7 +864,7 @@ public class PartyForm
     }
 }
 
-/* #17124 1601リニューアル デッキ */
+/* 1601リニューアル デッキ */
 public class PartyDeck
 {
     public PartyDeck()

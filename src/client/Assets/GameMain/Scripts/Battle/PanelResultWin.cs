@@ -522,7 +522,7 @@ public class PanelResultWin : MonoBehaviour
 
         this._curGold =  this._battleEarnings.prevMoney;
         this._tgtGold =  this._battleEarnings.nowMoney;
-        this._tgtGold -= this._battleEarnings.bonus_gold;	//ボーナス分以外で獲得した金額を表示 #1774
+        this._tgtGold -= this._battleEarnings.bonus_gold;	//ボーナス分以外で獲得した金額を表示
         // カギ箱の状態がTreasureKind.itemで、カギならば、加算している圧を
         // 控除しておく
         if (this._battleEarnings.treasure != null)
