@@ -26,29 +26,29 @@ public class PanelLotteryWorld : MonoBehaviour
 
 	public void ActivatePanel(bool b)
 	{
-		GameObject gameObject = FindGameObjectInChildren("Null_Panel");
-		Transform transform = gameObject.transform;
-		Vector3 localPosition = transform.localPosition;
+		GameObject goPanel = FindGameObjectInChildren("Null_Panel");
+		Transform panelTransform = goPanel.transform;
+		Vector3 localPosition = panelTransform.localPosition;
 		localPosition.z = ((!b) ? 0f : (-1f));
-		transform.localPosition = localPosition;
-		Transform transform2 = _goTab.transform;
-		localPosition = transform2.localPosition;
+		panelTransform.localPosition = localPosition;
+		Transform tabTransform = _goTab.transform;
+		localPosition = tabTransform.localPosition;
 		localPosition.x = ((!b) ? (-200) : (-230));
 		localPosition.z = ((!b) ? 0f : (-2f));
-		transform2.localPosition = localPosition;
+		tabTransform.localPosition = localPosition;
 	}
 
 	public void ActivateBarCursor(int areaid, int placeid)
 	{
 		_spriteCursor.enabled = false;
 		GameObject[] iconBarArr = _iconBarArr;
-		foreach (GameObject gameObject in iconBarArr)
+		foreach (GameObject goIcon in iconBarArr)
 		{
-			BarIconInfo component = gameObject.GetComponent<BarIconInfo>();
-			if (component._areaID == areaid && component._placeID == placeid)
+			BarIconInfo barIconInfo = goIcon.GetComponent<BarIconInfo>();
+			if (barIconInfo._areaID == areaid && barIconInfo._placeID == placeid)
 			{
 				_spriteCursor.enabled = true;
-				_spriteCursor.cachedTransform.localPosition = gameObject.transform.localPosition;
+				_spriteCursor.cachedTransform.localPosition = goIcon.transform.localPosition;
 				break;
 			}
 		}
@@ -65,101 +65,101 @@ public class PanelLotteryWorld : MonoBehaviour
 		_bannerTex.MarkAsChangedLite();
 		AssetBundleManager.Get().LoadRequest(typeof(Texture2D), "Bundle/HomeSelect", _bannerTexName);
 		_spriteCursor = FindGameObjectInChildren("Cursor").GetComponent<UISprite>();
-		GameObject gameObject = FindGameObjectInChildren("Tab");
-		_goTab = gameObject;
-		WorldTabInfo component = gameObject.GetComponent<WorldTabInfo>();
-		component._Index = idx;
-		UIButtonMessage component2 = gameObject.GetComponent<UIButtonMessage>();
-		component2.target = panelSelectBar.gameObject;
-		component2.functionName = "OnClickTab";
-		UISprite component3 = FindGameObjectInChildren("Plate").GetComponent<UISprite>();
-		string text = (idx + 1).ToString("d2");
-		component3.spriteName = "main_gui_Box_" + text;
-		component3 = FindGameObjectInChildren("Background", gameObject).GetComponent<UISprite>();
-		component3.spriteName = "main_gui_tag_" + text;
+		GameObject goTab = FindGameObjectInChildren("Tab");
+		_goTab = goTab;
+		WorldTabInfo worldTabInfo = goTab.GetComponent<WorldTabInfo>();
+		worldTabInfo._Index = idx;
+		UIButtonMessage buttonMessage = goTab.GetComponent<UIButtonMessage>();
+		buttonMessage.target = panelSelectBar.gameObject;
+		buttonMessage.functionName = "OnClickTab";
+		UISprite sprite = FindGameObjectInChildren("Plate").GetComponent<UISprite>();
+		string tabNo = (idx + 1).ToString("d2");
+		sprite.spriteName = "main_gui_Box_" + tabNo;
+		sprite = FindGameObjectInChildren("Background", goTab).GetComponent<UISprite>();
+		sprite.spriteName = "main_gui_tag_" + tabNo;
 		MakeIcons(worldInfo.id);
-		UILabel component4 = FindGameObjectInChildren("Label").GetComponent<UILabel>();
-		component4.text = ((!_bEnableWorld) ? "???" : worldInfo.name);
-		component4 = FindGameObjectInChildren("Label_shadow").GetComponent<UILabel>();
-		component4.text = ((!_bEnableWorld) ? "???" : worldInfo.name);
-		GameObject gameObject2 = FindGameObjectInChildren("Tab", base.gameObject);
-		Vector3 localPosition = gameObject2.transform.localPosition;
+		UILabel nameLabel = FindGameObjectInChildren("Label").GetComponent<UILabel>();
+		nameLabel.text = ((!_bEnableWorld) ? "???" : worldInfo.name);
+		nameLabel = FindGameObjectInChildren("Label_shadow").GetComponent<UILabel>();
+		nameLabel.text = ((!_bEnableWorld) ? "???" : worldInfo.name);
+		GameObject goTabButton = FindGameObjectInChildren("Tab", base.gameObject);
+		Vector3 localPosition = goTabButton.transform.localPosition;
 		localPosition.y = 140 - _Index * 80;
-		gameObject2.transform.localPosition = localPosition;
-		UIButton component5 = gameObject2.GetComponent<UIButton>();
-		component5.isEnabled = _bEnableWorld;
-		UILabel component6 = FindGameObjectInChildren("Label", gameObject2).GetComponent<UILabel>();
-		UISprite component7 = FindGameObjectInChildren("01", gameObject2).GetComponent<UISprite>();
-		UISprite component8 = FindGameObjectInChildren("02", gameObject2).GetComponent<UISprite>();
-		Color color = ((!_bEnableWorld) ? component5.disabledColor : component5.defaultColor);
-		component6.color = color;
-		component7.color = color;
-		component8.color = color;
+		goTabButton.transform.localPosition = localPosition;
+		UIButton tabButton = goTabButton.GetComponent<UIButton>();
+		tabButton.isEnabled = _bEnableWorld;
+		UILabel tabLabel = FindGameObjectInChildren("Label", goTabButton).GetComponent<UILabel>();
+		UISprite sprite01 = FindGameObjectInChildren("01", goTabButton).GetComponent<UISprite>();
+		UISprite sprite02 = FindGameObjectInChildren("02", goTabButton).GetComponent<UISprite>();
+		Color color = ((!_bEnableWorld) ? tabButton.disabledColor : tabButton.defaultColor);
+		tabLabel.color = color;
+		sprite01.color = color;
+		sprite02.color = color;
 		_bInitDone = true;
 	}
 
 	private void MakeIcons(int worldID)
 	{
 		UnityEngine.Object original = Resources.Load("2D/Prefab/Lottery/btnBarIcon");
-		int num = 4;
-		int num2 = 120;
-		int num3 = 128;
-		float num4 = 0f;
-		float num5 = 0f;
+		int colNum = 4;
+		int intervalX = 120;
+		int intervalY = 128;
+		float startX = 0f;
+		float startY = 0f;
 		daAreaInfo[] areas = DataManager.map.getAreas();
-		List<daPlaceInfo> list = new List<daPlaceInfo>();
+		List<daPlaceInfo> gachaPlaces = new List<daPlaceInfo>();
 		daAreaInfo[] array = areas;
-		foreach (daAreaInfo daAreaInfo in array)
+		foreach (daAreaInfo areaInfo in array)
 		{
-			if (daAreaInfo.worldId != worldID)
+			if (areaInfo.worldId != worldID)
 			{
 				continue;
 			}
-			foreach (daPlaceInfo place in daAreaInfo.places)
+			foreach (daPlaceInfo place in areaInfo.places)
 			{
 				if (place.gacha > 0)
 				{
-					list.Add(place);
+					gachaPlaces.Add(place);
 				}
 			}
 		}
-		list.Sort((daPlaceInfo p0, daPlaceInfo p1) => (p0.gacha > p1.gacha) ? 1 : ((p0.gacha < p1.gacha) ? (-1) : 0));
-		bool flag = false;
-		Transform transform = FindGameObjectInChildren("Null_Icons").transform;
-		List<GameObject> list2 = new List<GameObject>();
-		for (int j = 0; j < list.Count; j++)
+		gachaPlaces.Sort((daPlaceInfo p0, daPlaceInfo p1) => (p0.gacha > p1.gacha) ? 1 : ((p0.gacha < p1.gacha) ? (-1) : 0));
+		bool anyEnabled = false;
+		Transform iconRoot = FindGameObjectInChildren("Null_Icons").transform;
+		List<GameObject> iconList = new List<GameObject>();
+		for (int j = 0; j < gachaPlaces.Count; j++)
 		{
-			daPlaceInfo daPlaceInfo = list[j];
-			GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(original);
-			gameObject.name = "btnBarIcon_" + j;
-			list2.Add(gameObject);
-			Transform transform2 = gameObject.transform;
-			transform2.parent = transform;
-			transform2.localScale = Vector3.one;
-			transform2.localPosition = new Vector3(num4 + (float)(j % num * num2), num5 - (float)(j / num * num3), 0f);
-			UIButtonMessage component = gameObject.GetComponent<UIButtonMessage>();
-			component.target = _panelSelectBar.gameObject;
-			component.functionName = "OnClickBar";
-			UISprite component2 = FindGameObjectInChildren("Background", gameObject).GetComponent<UISprite>();
-			string text = "GachaTown_" + daPlaceInfo.areaId.ToString("d2") + "_" + daPlaceInfo.placeId.ToString("d2");
-			if (component2.atlas == null || component2.atlas.GetSprite(text) == null)
+			daPlaceInfo placeInfo = gachaPlaces[j];
+			GameObject goIcon = (GameObject)UnityEngine.Object.Instantiate(original);
+			goIcon.name = "btnBarIcon_" + j;
+			iconList.Add(goIcon);
+			Transform iconTransform = goIcon.transform;
+			iconTransform.parent = iconRoot;
+			iconTransform.localScale = Vector3.one;
+			iconTransform.localPosition = new Vector3(startX + (float)(j % colNum * intervalX), startY - (float)(j / colNum * intervalY), 0f);
+			UIButtonMessage buttonMessage = goIcon.GetComponent<UIButtonMessage>();
+			buttonMessage.target = _panelSelectBar.gameObject;
+			buttonMessage.functionName = "OnClickBar";
+			UISprite bgSprite = FindGameObjectInChildren("Background", goIcon).GetComponent<UISprite>();
+			string spriteName = "GachaTown_" + placeInfo.areaId.ToString("d2") + "_" + placeInfo.placeId.ToString("d2");
+			if (bgSprite.atlas == null || bgSprite.atlas.GetSprite(spriteName) == null)
 			{
-				text = "GachaTown_00_00";
+				spriteName = "GachaTown_00_00";
 			}
-			component2.spriteName = text;
-			component2.MakePixelPerfect();
-			UIButton component3 = gameObject.GetComponent<UIButton>();
-			component3.isEnabled = daPlaceInfo.enable;
-			if (daPlaceInfo.enable)
+			bgSprite.spriteName = spriteName;
+			bgSprite.MakePixelPerfect();
+			UIButton button = goIcon.GetComponent<UIButton>();
+			button.isEnabled = placeInfo.enable;
+			if (placeInfo.enable)
 			{
-				flag = true;
+				anyEnabled = true;
 			}
-			BarIconInfo barIconInfo = gameObject.AddComponent<BarIconInfo>();
-			barIconInfo._areaID = daPlaceInfo.areaId;
-			barIconInfo._placeID = daPlaceInfo.placeId;
+			BarIconInfo barIconInfo = goIcon.AddComponent<BarIconInfo>();
+			barIconInfo._areaID = placeInfo.areaId;
+			barIconInfo._placeID = placeInfo.placeId;
 		}
-		_bEnableWorld = flag;
-		_iconBarArr = list2.ToArray();
+		_bEnableWorld = anyEnabled;
+		_iconBarArr = iconList.ToArray();
 	}
 
 	private GameObject FindGameObjectInChildren(string szName, GameObject goBase = null)
