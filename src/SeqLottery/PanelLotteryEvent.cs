@@ -57,47 +57,47 @@ public class PanelLotteryEvent : MonoBehaviour
 		}
 		if (_counter <= 0f)
 		{
-			string text = _curDialogTxt.Substring(0, _curOffset);
+			string dispText = _curDialogTxt.Substring(0, _curOffset);
 			if (_curOffset == 0)
 			{
-				text = string.Empty;
+				dispText = string.Empty;
 			}
-			string text2 = _curDialogTxt.Substring(_curOffset);
+			string restText = _curDialogTxt.Substring(_curOffset);
 			char[] separator = new char[2] { '\r', '\n' };
-			string[] array = text2.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-			string empty = string.Empty;
-			if (array[0].Length > 0 && array[0][0] == '[')
+			string[] restLines = restText.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+			string addText = string.Empty;
+			if (restLines[0].Length > 0 && restLines[0][0] == '[')
 			{
-				if (array[0][1] == '-')
+				if (restLines[0][1] == '-')
 				{
-					empty = array[0].Substring(0, 3);
-					if (array[0].Length == 3)
+					addText = restLines[0].Substring(0, 3);
+					if (restLines[0].Length == 3)
 					{
-						empty += Environment.NewLine;
+						addText += Environment.NewLine;
 					}
 				}
 				else
 				{
-					empty = array[0].Substring(0, 8);
+					addText = restLines[0].Substring(0, 8);
 				}
 				_counter = 0f;
 			}
 			else
 			{
-				int num = EventPlayer._msgAddNum;
-				string text3 = string.Empty;
-				if (array[0].Length <= num)
+				int addLen = EventPlayer._msgAddNum;
+				string lineEnd = string.Empty;
+				if (restLines[0].Length <= addLen)
 				{
-					num = array[0].Length;
-					text3 = Environment.NewLine;
+					addLen = restLines[0].Length;
+					lineEnd = Environment.NewLine;
 				}
-				empty = array[0].Substring(0, num) + text3;
+				addText = restLines[0].Substring(0, addLen) + lineEnd;
 				_counter = EventPlayer._msgWaitTimeFast;
 			}
-			text += empty;
-			_curOffset += empty.Length;
-			EventPlayer.rubiTextUpdate(ref _curDialogTxt, ref _curOffset, ref text);
-			_dialogTxt.text = text;
+			dispText += addText;
+			_curOffset += addText.Length;
+			EventPlayer.rubiTextUpdate(ref _curDialogTxt, ref _curOffset, ref dispText);
+			_dialogTxt.text = dispText;
 		}
 		else
 		{
