@@ -155,38 +155,38 @@ public class PanelWaveBonus : MonoBehaviour
 
 	private void LotSlot()
 	{
-		bool[] array = new bool[3];
+		bool[] withTarget = new bool[3];
 		float EXP_NONE = 0.55f;
 		float EXP_ONE = 0.4f;
 		float EXP_ALL = 0.05f;
 		PlayerManager.Get().GetAbilityManaLotRate(ref EXP_NONE, ref EXP_ONE, ref EXP_ALL);
-		float num = Random.Range(0f, 1f);
-		if (num <= EXP_NONE)
+		float lotValue = Random.Range(0f, 1f);
+		if (lotValue <= EXP_NONE)
 		{
-			int num2 = Random.Range(0, 3);
+			int onlyIdx = Random.Range(0, 3);
 			for (int i = 0; i < 3; i++)
 			{
-				array[i] = ((i == num2) ? true : false);
+				withTarget[i] = ((i == onlyIdx) ? true : false);
 			}
 		}
-		else if (num <= EXP_NONE + EXP_ONE)
+		else if (lotValue <= EXP_NONE + EXP_ONE)
 		{
-			int num3 = Random.Range(0, 3);
+			int exceptIdx = Random.Range(0, 3);
 			for (int j = 0; j < 3; j++)
 			{
-				array[j] = ((j == num3) ? false : true);
+				withTarget[j] = ((j == exceptIdx) ? false : true);
 			}
 		}
 		else
 		{
 			for (int k = 0; k < 3; k++)
 			{
-				array[k] = true;
+				withTarget[k] = true;
 			}
 		}
 		for (int l = 0; l < 3; l++)
 		{
-			if (array[l] && _flagList.Count > 1)
+			if (withTarget[l] && _flagList.Count > 1)
 			{
 				int index = Random.Range(0, _flagList.Count - 1);
 				_drum[l].SetTarget(_flagList[index]);
@@ -209,18 +209,18 @@ public class PanelWaveBonus : MonoBehaviour
 
 	public void GenerateBonus()
 	{
-		int num = 0;
+		int manaCount = 0;
 		PanelManaGage manaGagePanel = InterfaceManager.Get().GetManaGagePanel();
-		for (int num2 = 2; num2 >= 0; num2--)
+		for (int i = 2; i >= 0; i--)
 		{
-			ELEMENT_TYPE value = _drum[num2].GetValue();
+			ELEMENT_TYPE value = _drum[i].GetValue();
 			if ((int)value < 5)
 			{
-				manaGagePanel.ProduceManaFromGUI(value, _drum[num2].transform.position);
-				num++;
+				manaGagePanel.ProduceManaFromGUI(value, _drum[i].transform.position);
+				manaCount++;
 			}
 		}
-		if (num == 3)
+		if (manaCount == 3)
 		{
 			BattleManager.Get().Mission_incManaSlot();
 		}
