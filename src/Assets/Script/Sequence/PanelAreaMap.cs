@@ -173,11 +173,11 @@ public class PanelAreaMap : MonoBehaviour
 			if (!(_currentTarget == null))
 			{
 				MapPath path = _currentTarget.GetPath();
-				bool flag2 = path.IsAnimating();
+				bool isAnimating = path.IsAnimating();
 				Vector3 currentEdgePos = path.GetCurrentEdgePos();
 				CharaIcon.CharaType chara = (CharaIcon.CharaType)_areaInfo.chara;
 				_charaIcon.SetCharacter(chara, currentEdgePos, true);
-				if (!flag2)
+				if (!isAnimating)
 				{
 					_charaIcon.StopCharacter();
 					if (_setRouteOpenEffect)
@@ -207,11 +207,11 @@ public class PanelAreaMap : MonoBehaviour
 				break;
 			}
 			MapPath currentGauntletPath = _currentGauntletPath;
-			bool flag = currentGauntletPath.IsAnimating();
-			Vector3 currentEdgePos2 = currentGauntletPath.GetCurrentEdgePos();
-			CharaIcon.CharaType chara2 = (CharaIcon.CharaType)_areaInfo.chara;
-			_charaIcon.SetCharacter(chara2, currentEdgePos2, true);
-			if (!flag)
+			bool isAnimating = currentGauntletPath.IsAnimating();
+			Vector3 currentEdgePos = currentGauntletPath.GetCurrentEdgePos();
+			CharaIcon.CharaType chara = (CharaIcon.CharaType)_areaInfo.chara;
+			_charaIcon.SetCharacter(chara, currentEdgePos, true);
+			if (!isAnimating)
 			{
 				_charaIcon.StopCharacter();
 				_lastFromId = currentGauntletPath.GetToID();
@@ -229,15 +229,15 @@ public class PanelAreaMap : MonoBehaviour
 				}
 				if (DataManager.pvpInfo.curr_treasures.Length > 1)
 				{
-					int num = DataManager.pvpInfo.FinishedSubStep % 2 + 1;
+					int otherSubStep = DataManager.pvpInfo.FinishedSubStep % 2 + 1;
 					int finishedStep = DataManager.pvpInfo.FinishedStep;
 					int finishedSubSubStep = (int)DataManager.pvpInfo.FinishedSubSubStep;
-					string target = finishedStep + "." + num + "." + finishedSubSubStep;
+					string target = finishedStep + "." + otherSubStep + "." + finishedSubSubStep;
 					gauntletTreasureIcon = SearchForGauntletTreasure(target);
 					if (gauntletTreasureIcon != null)
 					{
-						TweenAlpha itemTweenAlpha2 = gauntletTreasureIcon.GetItemTweenAlpha();
-						if (itemTweenAlpha2 != null)
+						TweenAlpha itemTweenAlpha = gauntletTreasureIcon.GetItemTweenAlpha();
+						if (itemTweenAlpha != null)
 						{
 							gauntletTreasureIcon.GetItemTweenAlpha().Play(isForward: true);
 							gauntletTreasureIcon.SetState(LandmarkIcon.OpenState.Closed);
@@ -276,13 +276,13 @@ public class PanelAreaMap : MonoBehaviour
 			{
 				break;
 			}
-			GameObject gameObject = NGUITools.AddChild(_nullEffect, Resources.Load("2D/Prefab/Map/Effect_RouteOpen") as GameObject);
-			_counter = gameObject.animation.clip.length;
+			GameObject effectObj = NGUITools.AddChild(_nullEffect, Resources.Load("2D/Prefab/Map/Effect_RouteOpen") as GameObject);
+			_counter = effectObj.animation.clip.length;
 			if (_counter <= 0f)
 			{
 				_counter = 1.3f;
 			}
-			UnityEngine.Object.Destroy(gameObject, 3f);
+			UnityEngine.Object.Destroy(effectObj, 3f);
 			_effectState = EffectState.RouteOpenEffect;
 			break;
 		case EffectState.RouteOpenEffect:
@@ -380,22 +380,22 @@ public class PanelAreaMap : MonoBehaviour
 		if (id != _areaID)
 		{
 			_areaID = id;
-			Vector3 vector = new Vector3(_areaInfo.sx, _areaInfo.sy, 1f);
-			_mapTex.transform.localScale = vector;
-			_mapCollider.size = vector;
-			_mapWidth = vector.x;
-			_mapHeight = vector.y;
-			float num = _mapHeight;
-			float num2 = 640f;
-			if (_mapHeight > num2)
+			Vector3 mapSize = new Vector3(_areaInfo.sx, _areaInfo.sy, 1f);
+			_mapTex.transform.localScale = mapSize;
+			_mapCollider.size = mapSize;
+			_mapWidth = mapSize.x;
+			_mapHeight = mapSize.y;
+			float clipHeight = _mapHeight;
+			float baseHeight = 640f;
+			if (_mapHeight > baseHeight)
 			{
-				num += _mapHeight - num2;
+				clipHeight += _mapHeight - baseHeight;
 			}
-			GameObject gameObject2 = GameObject.Find("MapBase_Root");
-			UIRoot component = gameObject2.GetComponent<UIRoot>();
-			float manualHeight = component.manualHeight;
-			float num3 = _mapWidth + (_mapWidth - (float)Screen.width * manualHeight / (float)Screen.height);
-			_panelMap.clipRange = new Vector4(0f, 0f, num3, num);
+			GameObject mapBaseRoot = GameObject.Find("MapBase_Root");
+			UIRoot uiRoot = mapBaseRoot.GetComponent<UIRoot>();
+			float manualHeight = uiRoot.manualHeight;
+			float clipWidth = _mapWidth + (_mapWidth - (float)Screen.width * manualHeight / (float)Screen.height);
+			_panelMap.clipRange = new Vector4(0f, 0f, clipWidth, clipHeight);
 			_areaName.text = _areaInfo.name;
 			if (_nullTowns == null)
 			{
@@ -418,10 +418,10 @@ public class PanelAreaMap : MonoBehaviour
 			{
 				questDigest = DataManager.quest.nextMainQuest;
 			}
-			int num4 = -1;
+			int nextPlaceId = -1;
 			if (questDigest != null && questDigest.area_id == _areaID)
 			{
-				num4 = ((!questDigest.isRouteQuest) ? questDigest.place_id : questDigest.to);
+				nextPlaceId = ((!questDigest.isRouteQuest) ? questDigest.place_id : questDigest.to);
 			}
 			LandmarkIcon landmarkIcon = null;
 			GauntletOpponentIcon gauntletOpponentIcon = null;
@@ -460,7 +460,7 @@ public class PanelAreaMap : MonoBehaviour
 				gameObject.transform.localPosition = _areaInfo.getLandmarkPos(place.placeId);
 				landmarkIcon = gameObject.GetComponent<LandmarkIcon>();
 				landmarkIcon.Initialize(base.gameObject, place, _dragObj.target);
-				if (num4 == place.placeId)
+				if (nextPlaceId == place.placeId)
 				{
 					landmarkIcon.SetNextIcon(true, _rootMapItems);
 				}
@@ -474,9 +474,9 @@ public class PanelAreaMap : MonoBehaviour
 					if (quests != null)
 					{
 						QuestDigest[] array = quests;
-						foreach (QuestDigest questDigest2 in array)
+						foreach (QuestDigest quest in array)
 						{
-							if (questDigest2.type == QuestType.Other)
+							if (quest.type == QuestType.Other)
 							{
 								landmarkIcon.SetEventEffect();
 								break;
@@ -505,9 +505,9 @@ public class PanelAreaMap : MonoBehaviour
 				_targetList.Clear();
 			}
 			_state = AreaMapState.Update;
-			MapPath component2 = null;
-			float num5 = 0f;
-			bool flag = false;
+			MapPath mapPath = null;
+			float openRatio = 0f;
+			bool routeOpen = false;
 			foreach (daRouteInfo route in _areaInfo.routes)
 			{
 				route.getPathInfo(out var fromPt, out var toPt, out var stepInterval, out var angle);
@@ -515,40 +515,40 @@ public class PanelAreaMap : MonoBehaviour
 				gameObject.name = "Path_" + route.from + "_" + route.to;
 				gameObject.transform.localPosition = fromPt;
 				gameObject.transform.localRotation = Quaternion.AngleAxis(angle, Vector3.forward);
-				component2 = gameObject.GetComponent<MapPath>();
-				component2.Initialize(route, fromPt, toPt, stepInterval);
-				num5 = 0f;
+				mapPath = gameObject.GetComponent<MapPath>();
+				mapPath.Initialize(route, fromPt, toPt, stepInterval);
+				openRatio = 0f;
 				if (route.enable)
 				{
 					if (_state == AreaMapState.Update && route.events == 0)
 					{
-						flag = CheckRouteOpen(route);
-						if (flag && DataManager.quest.lastPlayedQuest != null)
+						routeOpen = CheckRouteOpen(route);
+						if (routeOpen && DataManager.quest.lastPlayedQuest != null)
 						{
 							int stepMax = DataManager.quest.lastPlayedQuest.stepMax;
-							num5 = CreateOpenTargets(component2, stepMax);
+							openRatio = CreateOpenTargets(mapPath, stepMax);
 							_state = AreaMapState.PlayingEffects;
 						}
 						else
 						{
-							num5 = 1f;
+							openRatio = 1f;
 						}
 					}
 					else
 					{
-						num5 = 1f;
+						openRatio = 1f;
 						if (route.events > 0)
 						{
-							CreateTarget(route, component2);
+							CreateTarget(route, mapPath);
 						}
 					}
 				}
 				else if (route.events > 0)
 				{
-					num5 = CreateTarget(route, component2);
+					openRatio = CreateTarget(route, mapPath);
 				}
-				component2.SetOpenPathRatio(num5, false);
-				_pathList.Add(component2);
+				mapPath.SetOpenPathRatio(openRatio, false);
+				_pathList.Add(mapPath);
 			}
 			_lastFromId = PlayerPrefs.GetInt("LastFrom" + id, -1);
 			_lastToId = PlayerPrefs.GetInt("LastTo" + id, -1);
@@ -600,22 +600,22 @@ public class PanelAreaMap : MonoBehaviour
 			_lastFromId = PlayerPrefs.GetInt("LastFrom" + id, -1);
 			_lastToId = PlayerPrefs.GetInt("LastTo" + id, -1);
 			_areaID = id;
-			Vector3 vector = new Vector3(_areaInfo.sx, _areaInfo.sy, 1f);
-			_mapTex.transform.localScale = vector;
-			_mapCollider.size = vector;
-			_mapWidth = vector.x;
-			_mapHeight = vector.y;
-			float num = _mapHeight;
-			float num2 = 640f;
-			if (_mapHeight > num2)
+			Vector3 mapSize = new Vector3(_areaInfo.sx, _areaInfo.sy, 1f);
+			_mapTex.transform.localScale = mapSize;
+			_mapCollider.size = mapSize;
+			_mapWidth = mapSize.x;
+			_mapHeight = mapSize.y;
+			float clipHeight = _mapHeight;
+			float baseHeight = 640f;
+			if (_mapHeight > baseHeight)
 			{
-				num += _mapHeight - num2;
+				clipHeight += _mapHeight - baseHeight;
 			}
-			GameObject gameObject2 = GameObject.Find("MapBase_Root");
-			UIRoot component = gameObject2.GetComponent<UIRoot>();
-			float manualHeight = component.manualHeight;
-			float num3 = _mapWidth + (_mapWidth - (float)Screen.width * manualHeight / (float)Screen.height);
-			_panelMap.clipRange = new Vector4(0f, 0f, num3, num);
+			GameObject mapBaseRoot = GameObject.Find("MapBase_Root");
+			UIRoot uiRoot = mapBaseRoot.GetComponent<UIRoot>();
+			float manualHeight = uiRoot.manualHeight;
+			float clipWidth = _mapWidth + (_mapWidth - (float)Screen.width * manualHeight / (float)Screen.height);
+			_panelMap.clipRange = new Vector4(0f, 0f, clipWidth, clipHeight);
 			_areaName.text = _areaInfo.name;
 			LandmarkIcon landmarkIcon = null;
 			if (_nullTowns == null)
@@ -637,18 +637,18 @@ public class PanelAreaMap : MonoBehaviour
 			{
 				questDigest = DataManager.quest.nextMainQuest;
 			}
-			int num4 = -1;
+			int nextPlaceId = -1;
 			if (questDigest != null && questDigest.area_id == _areaID)
 			{
-				num4 = ((!questDigest.isRouteQuest) ? questDigest.place_id : questDigest.to);
+				nextPlaceId = ((!questDigest.isRouteQuest) ? questDigest.place_id : questDigest.to);
 			}
-			bool flag = false;
+			bool spLotteryShown = false;
 			foreach (daPlaceInfo place in _areaInfo.places)
 			{
 				if (_areaInfo.areaId == _spLotteryAreaId && place.placeId == _spLotteryPlaceId)
 				{
-					flag = (place.enable || IsSpLotteryExist(_areaInfo));
-					if (!flag)
+					spLotteryShown = (place.enable || IsSpLotteryExist(_areaInfo));
+					if (!spLotteryShown)
 					{
 						continue;
 					}
@@ -658,7 +658,7 @@ public class PanelAreaMap : MonoBehaviour
 				gameObject.transform.localPosition = _areaInfo.getLandmarkPos(place.placeId);
 				landmarkIcon = gameObject.GetComponent<LandmarkIcon>();
 				landmarkIcon.Initialize(base.gameObject, place, _dragObj.target);
-				if (num4 == place.placeId)
+				if (nextPlaceId == place.placeId)
 				{
 					landmarkIcon.SetNextIcon(true, _rootMapItems);
 				}
@@ -672,9 +672,9 @@ public class PanelAreaMap : MonoBehaviour
 					if (quests != null)
 					{
 						QuestDigest[] array = quests;
-						foreach (QuestDigest questDigest2 in array)
+						foreach (QuestDigest quest in array)
 						{
-							if (questDigest2.type == QuestType.Other)
+							if (quest.type == QuestType.Other)
 							{
 								landmarkIcon.SetEventEffect();
 								break;
@@ -703,12 +703,12 @@ public class PanelAreaMap : MonoBehaviour
 				_targetList.Clear();
 			}
 			_state = AreaMapState.Update;
-			MapPath component2 = null;
-			float num5 = 0f;
-			bool flag2 = false;
+			MapPath mapPath = null;
+			float openRatio = 0f;
+			bool routeOpen = false;
 			foreach (daRouteInfo route in _areaInfo.routes)
 			{
-				if (_areaInfo.areaId == _spLotteryAreaId && ((route.to == _spLotteryPlaceId || route.from == _spLotteryPlaceId) && !flag))
+				if (_areaInfo.areaId == _spLotteryAreaId && ((route.to == _spLotteryPlaceId || route.from == _spLotteryPlaceId) && !spLotteryShown))
 				{
 					continue;
 				}
@@ -717,40 +717,40 @@ public class PanelAreaMap : MonoBehaviour
 				gameObject.name = "Path_" + route.from + "_" + route.to;
 				gameObject.transform.localPosition = fromPt;
 				gameObject.transform.localRotation = Quaternion.AngleAxis(angle, Vector3.forward);
-				component2 = gameObject.GetComponent<MapPath>();
-				component2.Initialize(route, fromPt, toPt, stepInterval);
-				num5 = 0f;
+				mapPath = gameObject.GetComponent<MapPath>();
+				mapPath.Initialize(route, fromPt, toPt, stepInterval);
+				openRatio = 0f;
 				if (route.enable)
 				{
 					if (_state == AreaMapState.Update && route.events == 0)
 					{
-						flag2 = CheckRouteOpen(route);
-						if (flag2 && DataManager.quest.lastPlayedQuest != null)
+						routeOpen = CheckRouteOpen(route);
+						if (routeOpen && DataManager.quest.lastPlayedQuest != null)
 						{
 							int stepMax = DataManager.quest.lastPlayedQuest.stepMax;
-							num5 = CreateOpenTargets(component2, stepMax);
+							openRatio = CreateOpenTargets(mapPath, stepMax);
 							_state = AreaMapState.PlayingEffects;
 						}
 						else
 						{
-							num5 = 1f;
+							openRatio = 1f;
 						}
 					}
 					else
 					{
-						num5 = 1f;
+						openRatio = 1f;
 						if (route.events > 0)
 						{
-							CreateTarget(route, component2);
+							CreateTarget(route, mapPath);
 						}
 					}
 				}
 				else if (route.events > 0)
 				{
-					num5 = CreateTarget(route, component2);
+					openRatio = CreateTarget(route, mapPath);
 				}
-				component2.SetOpenPathRatio(num5, false);
-				_pathList.Add(component2);
+				mapPath.SetOpenPathRatio(openRatio, false);
+				_pathList.Add(mapPath);
 			}
 			RestoreCharaPos();
 			if (_state == AreaMapState.PlayingEffects)
@@ -785,7 +785,7 @@ public class PanelAreaMap : MonoBehaviour
 	{
 		Vector3 position = Vector3.zero;
 		int charaDirection = -1;
-		bool flag = false;
+		bool posFound = false;
 		if (_lastFromId >= 0 && _lastToId >= 0)
 		{
 			MapPath mapPath = _pathList.Find((MapPath p) => p.isMatch(_lastFromId, _lastToId));
@@ -798,7 +798,7 @@ public class PanelAreaMap : MonoBehaviour
 					{
 						charaDirection = 1;
 					}
-					flag = true;
+					posFound = true;
 				}
 				else
 				{
@@ -806,38 +806,38 @@ public class PanelAreaMap : MonoBehaviour
 					if (place != null && place.enable)
 					{
 						position = _areaInfo.getLandmarkPos(_lastFromId);
-						flag = true;
+						posFound = true;
 					}
 				}
 			}
 		}
 		else if (_lastToId < 0 && _lastFromId >= 0)
 		{
-			daPlaceInfo place2 = _areaInfo.getPlace(_lastFromId);
-			if (place2 != null && place2.enable)
+			daPlaceInfo place = _areaInfo.getPlace(_lastFromId);
+			if (place != null && place.enable)
 			{
 				position = _areaInfo.getLandmarkPos(_lastFromId);
-				flag = true;
+				posFound = true;
 			}
 		}
-		if (!flag)
+		if (!posFound)
 		{
 			_lastFromId = ((SeqMap._currentMapType != SeqMap.MapType.GauntletArea) ? PlayerPrefs.GetInt("LastFrom" + _areaInfo.areaId, -1) : PlayerPrefs.GetInt("LastFrom" + SeqMap._currentSubAreaID, -1));
 			if (_lastFromId < 0)
 			{
-				int num = int.MaxValue;
-				int num2 = 0;
-				int num3 = 0;
-				foreach (daPlaceInfo place3 in _areaInfo.places)
+				int minPlaceId = int.MaxValue;
+				int minIndex = 0;
+				int index = 0;
+				foreach (daPlaceInfo place in _areaInfo.places)
 				{
-					if (place3.placeId < num)
+					if (place.placeId < minPlaceId)
 					{
-						num2 = num3;
-						num = place3.placeId;
+						minIndex = index;
+						minPlaceId = place.placeId;
 					}
-					num3++;
+					index++;
 				}
-				_lastFromId = _areaInfo.places[num2].placeId;
+				_lastFromId = _areaInfo.places[minIndex].placeId;
 			}
 			_lastToId = -1;
 			position = _areaInfo.getLandmarkPos(_lastFromId);
@@ -855,33 +855,33 @@ public class PanelAreaMap : MonoBehaviour
 
 	private void AdjustMapPos(Vector3 charaPos)
 	{
-		SpringPosition component = _mapDragRoot.GetComponent<SpringPosition>();
-		if (component != null)
+		SpringPosition springPos = _mapDragRoot.GetComponent<SpringPosition>();
+		if (springPos != null)
 		{
-			component.enabled = false;
+			springPos.enabled = false;
 		}
 		Vector4 clipRange = _panelMap.clipRange;
-		float num = clipRange.z / 2f - _mapWidth / 2f;
-		float num2 = clipRange.w / 2f - _mapHeight / 2f;
-		float num3 = 0f - charaPos.x;
-		if (num3 > num)
+		float limitX = clipRange.z / 2f - _mapWidth / 2f;
+		float limitY = clipRange.w / 2f - _mapHeight / 2f;
+		float posX = 0f - charaPos.x;
+		if (posX > limitX)
 		{
-			num3 = num;
+			posX = limitX;
 		}
-		if (num3 < 0f - num)
+		if (posX < 0f - limitX)
 		{
-			num3 = 0f - num;
+			posX = 0f - limitX;
 		}
-		float num4 = 0f - charaPos.y;
-		if (num4 > num2)
+		float posY = 0f - charaPos.y;
+		if (posY > limitY)
 		{
-			num4 = num2;
+			posY = limitY;
 		}
-		if (num4 < 0f - num2)
+		if (posY < 0f - limitY)
 		{
-			num4 = 0f - num2;
+			posY = 0f - limitY;
 		}
-		_mapDragRoot.transform.localPosition = new Vector3(num3, num4, 0f);
+		_mapDragRoot.transform.localPosition = new Vector3(posX, posY, 0f);
 	}
 
 	public void BringIn()
@@ -1045,7 +1045,7 @@ public class PanelAreaMap : MonoBehaviour
 
 	private void SelectTown(object[] objectsArr)
 	{
-		daPlaceInfo daPlaceInfo = objectsArr[0] as daPlaceInfo;
+		daPlaceInfo placeInfo = objectsArr[0] as daPlaceInfo;
 		LandmarkIcon.OpenState openState = (LandmarkIcon.OpenState)objectsArr[1];
 		if (SeqMap.isCoverEventArea && !DataManager.gameinfo.cover.isPlayable)
 		{
@@ -1053,9 +1053,9 @@ public class PanelAreaMap : MonoBehaviour
 		}
 		else if (openState == LandmarkIcon.OpenState.Open)
 		{
-			bool flag = true;
-			_selectedTownID = daPlaceInfo.placeId;
-			switch (daPlaceInfo.placeType)
+			bool saveLastPos = true;
+			_selectedTownID = placeInfo.placeId;
+			switch (placeInfo.placeType)
 			{
 			case PlaceType.Landmark:
 			case PlaceType.BlacksmithQuest:
@@ -1081,8 +1081,8 @@ public class PanelAreaMap : MonoBehaviour
 					return;
 				}
 				_state = AreaMapState.SelectGauntletOpponent;
-				DataManager.pvpInfo.SelectedGauntletPath = daPlaceInfo.gauntletPath;
-				flag = false;
+				DataManager.pvpInfo.SelectedGauntletPath = placeInfo.gauntletPath;
+				saveLastPos = false;
 				break;
 			case PlaceType.GauntletTreasure:
 			{
@@ -1097,13 +1097,13 @@ public class PanelAreaMap : MonoBehaviour
 			{
 				_lastFromId = _selectedTownID;
 				_lastToId = -1;
-				if (flag)
+				if (saveLastPos)
 				{
 					PlayerPrefs.SetInt("LastFrom" + _areaID, _lastFromId);
 					PlayerPrefs.SetInt("LastTo" + _areaID, _lastToId);
 				}
 			}
-			if (daPlaceInfo.placeType != PlaceType.GauntletTreasure)
+			if (placeInfo.placeType != PlaceType.GauntletTreasure)
 			{
 				_setRouteOpenEffect = false;
 			}
@@ -1112,59 +1112,59 @@ public class PanelAreaMap : MonoBehaviour
 		{
 			if (_digestPanel == null)
 			{
-				GameObject gameObject = GameObject.Find("Null_QuestDigest");
-				GameObject child = NGUITools.AddChild(gameObject, Resources.Load("2D/Prefab/Map/Panel_QuestDigest") as GameObject);
+				GameObject nullQuestDigest = GameObject.Find("Null_QuestDigest");
+				GameObject child = NGUITools.AddChild(nullQuestDigest, Resources.Load("2D/Prefab/Map/Panel_QuestDigest") as GameObject);
 				child.name = "Panel_QuestDigest";
 				_digestPanel = child.GetComponent<PanelQuestDigest>();
 			}
-			InitQuestDigest(daPlaceInfo);
+			InitQuestDigest(placeInfo);
 		}
 		else if (openState == LandmarkIcon.OpenState.Closed)
 		{
-			string text = string.Empty;
+			string message = string.Empty;
 			SeqMap seqMap = UnityEngine.Object.FindObjectOfType<SeqMap>();
-			switch (daPlaceInfo.placeType)
+			switch (placeInfo.placeType)
 			{
 			case PlaceType.GauntletLandmark:
 			{
 				if (DataManager.gameinfo.gauntlet.status == 0)
 				{
-					text = DataManager.gameinfo.gauntlet.message;
+					message = DataManager.gameinfo.gauntlet.message;
 				}
 				else if (DataManager.gameinfo.gauntlet.rank > DataManager.user.player.lv)
 				{
-					text = DataManager.gameinfo.gauntlet.rank_message;
+					message = DataManager.gameinfo.gauntlet.rank_message;
 				}
-				GameObject gameObject2 = NGUITools.AddChild(seqMap._nullCommonDialog, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
-				PanelCommonDialog _cmnDialog = gameObject2.GetComponent<PanelCommonDialog>();
+				GameObject dialogObj = NGUITools.AddChild(seqMap._nullCommonDialog, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
+				PanelCommonDialog _cmnDialog = dialogObj.GetComponent<PanelCommonDialog>();
 				_cmnDialog.SetCommonDialog(delegate(bool result)
 				{
 					if (result)
 					{
 						_cmnDialog.Dismiss(true);
 					}
-				}, PanelCommonDialog.TitleType.None, string.Empty, text, true, false);
+				}, PanelCommonDialog.TitleType.None, string.Empty, message, true, false);
 				break;
 			}
 			case PlaceType.Arena:
 			{
 				if (DataManager.gameinfo.arena.statusv2 == 0)
 				{
-					text = DataManager.gameinfo.arena.message;
+					message = DataManager.gameinfo.arena.message;
 				}
 				else if (DataManager.gameinfo.arena.rank > DataManager.user.player.lv)
 				{
-					text = DataManager.gameinfo.arena.rank_message;
+					message = DataManager.gameinfo.arena.rank_message;
 				}
-				GameObject gameObject2 = NGUITools.AddChild(seqMap._nullCommonDialog, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
-				PanelCommonDialog _cmnDialog = gameObject2.GetComponent<PanelCommonDialog>();
+				GameObject dialogObj = NGUITools.AddChild(seqMap._nullCommonDialog, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
+				PanelCommonDialog _cmnDialog = dialogObj.GetComponent<PanelCommonDialog>();
 				_cmnDialog.SetCommonDialog(delegate(bool result)
 				{
 					if (result)
 					{
 						_cmnDialog.Dismiss(true);
 					}
-				}, PanelCommonDialog.TitleType.None, string.Empty, text, true, false);
+				}, PanelCommonDialog.TitleType.None, string.Empty, message, true, false);
 				break;
 			}
 			default:
@@ -1186,9 +1186,9 @@ public class PanelAreaMap : MonoBehaviour
 			return;
 		}
 		_currentTarget = target;
-		int num = DataManager.user.player.card.Length;
+		int cardNum = DataManager.user.player.card.Length;
 		int cardMax = DataManager.user.player.cardMax;
-		if (num > cardMax)
+		if (cardNum > cardMax)
 		{
 			_state = AreaMapState.CardNumOver;
 		}
@@ -1213,12 +1213,12 @@ public class PanelAreaMap : MonoBehaviour
 		DataManager.accessor.getPVPTreasure(delegate(object[] res)
 		{
 			SequenceManager.ShowProgressIcon(false);
-			DP_RESULT dP_RESULT = (DP_RESULT)res[0];
-			Dictionary<string, object> dictionary = res[1] as Dictionary<string, object>;
-			if (dP_RESULT == DP_RESULT.SUCCESS)
+			DP_RESULT dpResult = (DP_RESULT)res[0];
+			Dictionary<string, object> resDict = res[1] as Dictionary<string, object>;
+			if (dpResult == DP_RESULT.SUCCESS)
 			{
-				int areaID = _lastFromId;
-				int iD = landmark.GetID();
+				int fromID = _lastFromId;
+				int toID = landmark.GetID();
 				GauntletTreasureIcon gauntletTreasureIcon = SearchForGauntletTreasure(DataManager.pvpInfo.finished_state);
 				if (gauntletTreasureIcon != null)
 				{
@@ -1239,7 +1239,7 @@ public class PanelAreaMap : MonoBehaviour
 				}
 				foreach (MapPath path in _pathList)
 				{
-					if (path.isMatch(areaID, iD))
+					if (path.isMatch(fromID, toID))
 					{
 						_currentGauntletPath = path;
 						break;
@@ -1252,21 +1252,21 @@ public class PanelAreaMap : MonoBehaviour
 					_charaIcon.AnimateCharacter();
 				}
 			}
-			else if (dP_RESULT == DP_RESULT.ERR_CODE_GAUNTLET_MAINT)
+			else if (dpResult == DP_RESULT.ERR_CODE_GAUNTLET_MAINT)
 			{
-				string text = string.Empty;
-				string text2 = string.Empty;
-				if (dictionary.ContainsKey("msg"))
+				string title = string.Empty;
+				string message = string.Empty;
+				if (resDict.ContainsKey("msg"))
 				{
-					text = (string)dictionary["msg"];
+					title = (string)resDict["msg"];
 				}
-				if (dictionary.ContainsKey("text"))
+				if (resDict.ContainsKey("text"))
 				{
-					text2 = (string)dictionary["text"];
+					message = (string)resDict["text"];
 				}
 				SeqMap seqMap = UnityEngine.Object.FindObjectOfType<SeqMap>();
-				GameObject gameObject = NGUITools.AddChild(seqMap._nullCommonDialog, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
-				PanelCommonDialog _cmnDialog = gameObject.GetComponent<PanelCommonDialog>();
+				GameObject dialogObj = NGUITools.AddChild(seqMap._nullCommonDialog, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
+				PanelCommonDialog _cmnDialog = dialogObj.GetComponent<PanelCommonDialog>();
 				_cmnDialog.SetCommonDialog(delegate(bool result)
 				{
 					if (result)
@@ -1274,7 +1274,7 @@ public class PanelAreaMap : MonoBehaviour
 						_cmnDialog.Dismiss(true);
 						seqMap.OnTapExit();
 					}
-				}, PanelCommonDialog.TitleType.CommonBase, text, text2, true, false);
+				}, PanelCommonDialog.TitleType.CommonBase, title, message, true, false);
 			}
 		});
 	}
@@ -1426,12 +1426,12 @@ public class PanelAreaMap : MonoBehaviour
 				}
 				foreach (GauntletTreasureIcon gauntletTreasure in _gauntletTreasureList)
 				{
-					daPlaceInfo placeInfo2 = gauntletTreasure.GetPlaceInfo();
-					if (placeInfo2.gauntletSection == finishedStep + 1)
+					daPlaceInfo placeInfo = gauntletTreasure.GetPlaceInfo();
+					if (placeInfo.gauntletSection == finishedStep + 1)
 					{
-						SetGauntletIconState(placeInfo2.placeId, LandmarkIcon.OpenState.Closed);
+						SetGauntletIconState(placeInfo.placeId, LandmarkIcon.OpenState.Closed);
 					}
-					else if (placeInfo2.gauntletSection == finishedStep)
+					else if (placeInfo.gauntletSection == finishedStep)
 					{
 						gauntletTreasure.InitializeTreasureInfo();
 						gauntletTreasure.SetIcon();
@@ -1454,8 +1454,8 @@ public class PanelAreaMap : MonoBehaviour
 		{
 			SetLandmarkState(routeInfo.to, LandmarkIcon.OpenState.Open);
 			MapPath path = _currentTarget.GetPath();
-			bool flag = CheckRouteOpen(routeInfo);
-			if (flag)
+			bool routeOpen = CheckRouteOpen(routeInfo);
+			if (routeOpen)
 			{
 				_charaIcon.AnimateCharacter();
 				_effectState = EffectState.CharaMoving;
@@ -1465,7 +1465,7 @@ public class PanelAreaMap : MonoBehaviour
 			{
 				_setRouteOpenEffect = false;
 			}
-			path.SetOpenPathRatio(1f, flag);
+			path.SetOpenPathRatio(1f, routeOpen);
 		}
 		else
 		{
@@ -1500,24 +1500,24 @@ public class PanelAreaMap : MonoBehaviour
 		}
 		float result = 0f;
 		int steps = route.steps;
-		GameObject gameObject = null;
+		GameObject targetObj = null;
 		TargetIcon targetIcon = null;
-		float num = 1f / (float)(steps + 1);
-		float num2 = 0f;
+		float ratioStep = 1f / (float)(steps + 1);
+		float ratio = 0f;
 		int from = route.from;
 		int to = route.to;
 		int stepNow = route.stepNow;
 		for (int i = 0; i < steps; i++)
 		{
-			num2 += num;
-			gameObject = NGUITools.AddChild(_nullTargetIcon, Resources.Load("2D/Prefab/Map/TargetIcon") as GameObject);
-			gameObject.name = "TargetIcon_" + from + "_" + to + "_" + i;
-			targetIcon = gameObject.GetComponent<TargetIcon>();
+			ratio += ratioStep;
+			targetObj = NGUITools.AddChild(_nullTargetIcon, Resources.Load("2D/Prefab/Map/TargetIcon") as GameObject);
+			targetObj.name = "TargetIcon_" + from + "_" + to + "_" + i;
+			targetIcon = targetObj.GetComponent<TargetIcon>();
 			TargetIcon.TargetState state = TargetIcon.TargetState.Disabled;
 			if (i < stepNow)
 			{
 				state = TargetIcon.TargetState.Done;
-				result = num2;
+				result = ratio;
 			}
 			else if (i == stepNow)
 			{
@@ -1527,7 +1527,7 @@ public class PanelAreaMap : MonoBehaviour
 			{
 				state = TargetIcon.TargetState.Waiting;
 			}
-			targetIcon.Initialize(base.gameObject, route, path, num2, i, state);
+			targetIcon.Initialize(base.gameObject, route, path, ratio, i, state);
 			_targetList.Add(targetIcon);
 		}
 		return result;
@@ -1535,24 +1535,24 @@ public class PanelAreaMap : MonoBehaviour
 
 	private float CreateOpenTargets(MapPath path, int targetNum)
 	{
-		float num = 1f / (float)(targetNum + 1);
-		float num2 = 0f;
-		GameObject gameObject = null;
+		float ratioStep = 1f / (float)(targetNum + 1);
+		float ratio = 0f;
+		GameObject targetObj = null;
 		TargetIcon targetIcon = null;
 		for (int i = 0; i < targetNum; i++)
 		{
-			num2 += num;
-			gameObject = NGUITools.AddChild(_nullTargetIcon, Resources.Load("2D/Prefab/Map/TargetIcon") as GameObject);
-			gameObject.name = "TargetIcon_" + path.GetFromID() + "_" + path.GetToID() + "_" + i;
-			targetIcon = gameObject.GetComponent<TargetIcon>();
-			targetIcon.Initialize(base.gameObject, null, path, num2, i, TargetIcon.TargetState.Done);
+			ratio += ratioStep;
+			targetObj = NGUITools.AddChild(_nullTargetIcon, Resources.Load("2D/Prefab/Map/TargetIcon") as GameObject);
+			targetObj.name = "TargetIcon_" + path.GetFromID() + "_" + path.GetToID() + "_" + i;
+			targetIcon = targetObj.GetComponent<TargetIcon>();
+			targetIcon.Initialize(base.gameObject, null, path, ratio, i, TargetIcon.TargetState.Done);
 			_targetList.Add(targetIcon);
 			if (i == targetNum - 1)
 			{
 				_currentTarget = targetIcon;
 			}
 		}
-		return num2;
+		return ratio;
 	}
 
 	private void InitQuestDigest(daPlaceInfo info)
@@ -1612,12 +1612,12 @@ public class PanelAreaMap : MonoBehaviour
 	private void SetEffectRouteOpen(MapPath path, EffectState effectState)
 	{
 		MapPath pathObj = path;
-		for (int num = _targetList.Count - 1; num >= 0; num--)
+		for (int i = _targetList.Count - 1; i >= 0; i--)
 		{
-			if (_targetList[num].GetPath() == pathObj)
+			if (_targetList[i].GetPath() == pathObj)
 			{
-				_targetList[num].DestroyItem();
-				_targetList.RemoveAt(num);
+				_targetList[i].DestroyItem();
+				_targetList.RemoveAt(i);
 			}
 		}
 		if (effectState == EffectState.CharaMoving)
