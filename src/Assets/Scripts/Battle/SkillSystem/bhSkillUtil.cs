@@ -1301,46 +1301,46 @@ public class bhSkillUtil {
         if (motionEnd || _bAttackReq) {
             if (_attacker._type == eCharaType.ENEMY) {
                 //	スキルパラメータ取得
-                int param = (int)skillparam1;
-                int flag0 = (int)skillparam2;
-                for (int i = 0; flag0 != 0 && i < GroundManager.groundWidth * GroundManager.groundDepth; ++i) {
-                    int and = flag0 & 1;
-                    flag0 >>= 1;
-                    if (and != 0) {
+                int summonId0 = (int)skillparam1;
+                int cellMask0 = (int)skillparam2;
+                for (int i = 0; cellMask0 != 0 && i < GroundManager.groundWidth * GroundManager.groundDepth; ++i) {
+                    int cellBit = cellMask0 & 1;
+                    cellMask0 >>= 1;
+                    if (cellBit != 0) {
                         int gx = i % GroundManager.groundWidth;
                         int gz = i / GroundManager.groundWidth;
                         Vector3 pos = GroundManager.GetPos(gx, gz);
-                        CharaBehavior chara = EnemyManager.Get().GenerateSummonEnemy(param);
+                        CharaBehavior chara = EnemyManager.Get().GenerateSummonEnemy(summonId0);
                         if (chara != null) {
                             chara._transform.position = pos;
                         }
                     }
                 }
-                int param2 = (int)skillparam3;
-                int flag1 = (int)skillparam4;
-                for (int i = 0; flag1 != 0 && i < GroundManager.groundWidth * GroundManager.groundDepth; ++i) {
-                    int and = flag1 & 1;
-                    flag1 >>= 1;
-                    if (and != 0) {
+                int summonId1 = (int)skillparam3;
+                int cellMask1 = (int)skillparam4;
+                for (int i = 0; cellMask1 != 0 && i < GroundManager.groundWidth * GroundManager.groundDepth; ++i) {
+                    int cellBit = cellMask1 & 1;
+                    cellMask1 >>= 1;
+                    if (cellBit != 0) {
                         int gx = i % GroundManager.groundWidth;
                         int gz = i / GroundManager.groundWidth;
                         Vector3 pos = GroundManager.GetPos(gx, gz);
-                        CharaBehavior chara = EnemyManager.Get().GenerateSummonEnemy(param2);
+                        CharaBehavior chara = EnemyManager.Get().GenerateSummonEnemy(summonId1);
                         if (chara != null) {
                             chara._transform.position = pos;
                         }
                     }
                 }
-                int param3 = (int)skillparam5;
-                int flag2 = (int)skillparam6;
-                for (int i = 0; flag2 != 0 && i < GroundManager.groundWidth * GroundManager.groundDepth; ++i) {
-                    int and = flag2 & 1;
-                    flag2 >>= 1;
-                    if (and != 0) {
+                int summonId2 = (int)skillparam5;
+                int cellMask2 = (int)skillparam6;
+                for (int i = 0; cellMask2 != 0 && i < GroundManager.groundWidth * GroundManager.groundDepth; ++i) {
+                    int cellBit = cellMask2 & 1;
+                    cellMask2 >>= 1;
+                    if (cellBit != 0) {
                         int gx = i % GroundManager.groundWidth;
                         int gz = i / GroundManager.groundWidth;
                         Vector3 pos = GroundManager.GetPos(gx, gz);
-                        CharaBehavior chara = EnemyManager.Get().GenerateSummonEnemy(param3);
+                        CharaBehavior chara = EnemyManager.Get().GenerateSummonEnemy(summonId2);
                         if (chara != null) {
                             chara._transform.position = pos;
                         }
