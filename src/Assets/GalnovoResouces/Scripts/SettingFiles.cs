@@ -137,12 +137,12 @@ public class SettingFiles
 		_state = SettingFiles.State.ShowError;
 	}
 	
-	private void n1()
+	private void startWaiting()
 	{
 		_state = _state + 1;
 	}
 	
-	private void n2()
+	private void finishWaiting()
 	{
 		_state = _state + 1;
 	}
@@ -164,12 +164,12 @@ public class SettingFiles
 				this.result[0] = res;
 				this.worker[0] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetConfigWait:
 			if ((this.worker[0] != null && !this.worker[0].IsAlive) || this.concurrentLoadingEnabled)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.GetCharaInfo:
@@ -179,12 +179,12 @@ public class SettingFiles
 				this.result[2] = res;
 				this.worker[2] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetCharaInfoWait:
 			if ((this.worker[2] != null && !this.worker[2].IsAlive) || this.concurrentLoadingEnabled)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.GetFileList:
@@ -194,12 +194,12 @@ public class SettingFiles
 				this.result[1] = res;
 				this.worker[1] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetFileListWait:
 			if ((this.worker[1] != null && !this.worker[1].IsAlive) || this.concurrentLoadingEnabled)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.GetMotionList:
@@ -209,12 +209,12 @@ public class SettingFiles
 				this.result[3] = res;
 				this.worker[3] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetMotionListWait:
 			if (this.worker[3] != null && !this.worker[3].IsAlive)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.GetWeaponList:
@@ -224,12 +224,12 @@ public class SettingFiles
 				this.result[4] = res;
 				this.worker[4] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetWeaponListWait:
 			if ((this.worker[4] != null && !this.worker[4].IsAlive) || this.concurrentLoadingEnabled)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.GetSkillList:
@@ -239,12 +239,12 @@ public class SettingFiles
 				this.result[5] = res;
 				this.worker[5] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetSkillListWait:
 			if ((this.worker[5] != null && !this.worker[5].IsAlive) || this.concurrentLoadingEnabled)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.GetItemList:
@@ -254,12 +254,12 @@ public class SettingFiles
 				this.result[6] = res;
 				this.worker[6] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetItemListWait:
 			if ((this.worker[6] != null && !this.worker[6].IsAlive) || this.concurrentLoadingEnabled)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.GetPlaceInfo:
@@ -269,12 +269,12 @@ public class SettingFiles
 				this.result[7] = res;
 				this.worker[7] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetPlaceInfoWait:
 			if ((this.worker[7] != null && !this.worker[7].IsAlive) || this.concurrentLoadingEnabled)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.GetEpisodeData:
@@ -284,12 +284,12 @@ public class SettingFiles
 				this.result[8] = res;
 				this.worker[8] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetEpisodeDataWait:
 			if ((this.worker[8] != null && !this.worker[8].IsAlive) || this.concurrentLoadingEnabled)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.GetQuestData:
@@ -307,12 +307,12 @@ public class SettingFiles
 				this.result[9] = res;
 				this.worker[9] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetQuestDataWait:
 			if ((this.worker[9] != null && !this.worker[9].IsAlive) || this.concurrentLoadingEnabled)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.GetBookData:
@@ -326,12 +326,12 @@ public class SettingFiles
 				this.result[10] = res;
 				this.worker[10] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetBookDataWait:
 			if ((this.worker[10] != null && !this.worker[10].IsAlive) || this.concurrentLoadingEnabled)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.GetMissionData:
@@ -345,12 +345,12 @@ public class SettingFiles
 				this.result[11] = res;
 				this.worker[11] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetMissionDataWait:
 			if (this.worker[11] != null && !this.worker[11].IsAlive)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.GetBattleInfo:
@@ -364,12 +364,12 @@ public class SettingFiles
 				this.result[12] = res;
 				this.worker[12] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetBattleInfoWait:
 			if (this.worker[12] != null && !this.worker[12].IsAlive)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.GetBossInfo:
@@ -383,12 +383,12 @@ public class SettingFiles
 				this.result[13] = res;
 				this.worker[13] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetBossInfoWait:
 			if (this.worker[13] != null && !this.worker[13].IsAlive)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.GetVarious:
@@ -402,12 +402,12 @@ public class SettingFiles
 				this.result[14] = res;
 				this.worker[14] = wk;
 			});
-			this.n1();
+			this.startWaiting();
 			break;
 		case SettingFiles.State.GetVariousWait:
 			if (this.worker[14] != null && !this.worker[14].IsAlive)
 			{
-				this.n2();
+				this.finishWaiting();
 			}
 			break;
 		case SettingFiles.State.CheckError:
