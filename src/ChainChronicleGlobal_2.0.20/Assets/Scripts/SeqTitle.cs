@@ -208,8 +208,8 @@ public class SeqTitle : MonoBehaviour
 			_btnContact.SetActive(false);
 			_txtFriendID.gameObject.SetActive(false);
 		} else {
-			int hoge = int.Parse(PlayerPrefs.GetString("FriendID"));
-			string idStr = hoge.ToString("#,##0");
+			int friendId = int.Parse(PlayerPrefs.GetString("FriendID"));
+			string idStr = friendId.ToString("#,##0");
 
 			_txtFriendID.text = "ID: " + idStr;
 			_btnContact.SetActive(true);
@@ -369,8 +369,8 @@ public class SeqTitle : MonoBehaviour
 				_btnContact.SetActive(false);
 				_txtFriendID.gameObject.SetActive(false);
 			} else {
-				int hoge = int.Parse(PlayerPrefs.GetString("FriendID"));
-				string idStr = hoge.ToString("#,##0");
+				int friendId = int.Parse(PlayerPrefs.GetString("FriendID"));
+				string idStr = friendId.ToString("#,##0");
 
 				_txtFriendID.text = "ID: " + idStr;
 				_btnContact.SetActive(true);
