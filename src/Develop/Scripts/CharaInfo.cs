@@ -1235,19 +1235,19 @@ public class CharaInfo : MonoBehaviour {
 		_txtSpSkillInfo.text = chara.skilltext;
 
 		//整形されたテキストを取得。
-		string test = _txtSpSkillInfo.processedText;
-		test = StringExtensions.ReProcessText(test);	//足された文字列制御文字が改行に変化する前情報を再現
+		string processedText = _txtSpSkillInfo.processedText;
+		processedText = StringExtensions.ReProcessText(processedText);	//足された文字列制御文字が改行に変化する前情報を再現
 
 		//整形前後でテキストが変化した場合は行幅を広げて再設定する。
-		if( _txtSpSkillInfo.processedText != test )
+		if( _txtSpSkillInfo.processedText != processedText )
 		{
 			_txtSpSkillInfo.lineWidth += (int)(_txtSpSkillInfo.transform.localScale.x*0.7f);
-			_txtSpSkillInfo.text = test;
+			_txtSpSkillInfo.text = processedText;
 		}
 
 		//整形後のテキストの行数を算出.
 		char[] split = {'\r', '\n'};
-		string[] lines = test.Split( split, System.StringSplitOptions.RemoveEmptyEntries );
+		string[] lines = processedText.Split( split, System.StringSplitOptions.RemoveEmptyEntries );
 
 		float textHeight = 95.0f;
 
@@ -1278,17 +1278,17 @@ public class CharaInfo : MonoBehaviour {
 		_txtProfile.lineWidth = 340;
 		_txtProfile.text = chara.profile;
 
-		test = _txtProfile.processedText;
+		processedText = _txtProfile.processedText;
 
-		test = StringExtensions.ReProcessText(test);	//足された文字列制御文字が改行に変化する前情報を再現
+		processedText = StringExtensions.ReProcessText(processedText);	//足された文字列制御文字が改行に変化する前情報を再現
 
-		if( _txtProfile.processedText != test )
+		if( _txtProfile.processedText != processedText )
 		{
 			_txtProfile.lineWidth += (int)(_txtProfile.transform.localScale.x*0.7f);
-			_txtProfile.text = test;
+			_txtProfile.text = processedText;
 		}
 
-		lines = test.Split( split, System.StringSplitOptions.RemoveEmptyEntries );
+		lines = processedText.Split( split, System.StringSplitOptions.RemoveEmptyEntries );
 		textHeight = 65.0f;
 		textHeight += _txtProfile.transform.localScale.y * ( lines.Length - 1 );
 
@@ -1904,15 +1904,15 @@ public class CharaInfo : MonoBehaviour {
 		SoundManager.GetSePlayer().PlaySE("SE_TOUCH");
 
 		//名前からの解析
-		string hoge = obj.name;
+		string buttonName = obj.name;
 
 		// 名前が正しいかチェック
-		int last = hoge.LastIndexOf('_');
-		string key = hoge.Substring( last + 1 );
-		hoge = hoge.Substring( 0, last );
+		int last = buttonName.LastIndexOf('_');
+		string key = buttonName.Substring( last + 1 );
+		buttonName = buttonName.Substring( 0, last );
 
-		last = hoge.LastIndexOf('_');
-		string skIdTxt = hoge.Substring( last + 1 );
+		last = buttonName.LastIndexOf('_');
+		string skIdTxt = buttonName.Substring( last + 1 );
 		int inSkillID = 0;		// 使用アビリティID
 		bool isInt = int.TryParse( skIdTxt, out inSkillID );
 
@@ -1925,7 +1925,7 @@ public class CharaInfo : MonoBehaviour {
 			return;
 		}
 
-		string intxt = hoge.Substring( 0, hoge.IndexOf('_') );
+		string intxt = buttonName.Substring( 0, buttonName.IndexOf('_') );
 		int slot = 1;
 		isInt = int.TryParse( intxt, out slot );
 
