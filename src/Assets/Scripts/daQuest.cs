@@ -236,38 +236,38 @@ public class daQuest
 	{
 		foreach (object obj in quests)
 		{
-			QuestCurrent test = new QuestCurrent();
-			MiniJSON.Json.ToObject(test, obj);
+			QuestCurrent quest = new QuestCurrent();
+			MiniJSON.Json.ToObject(quest, obj);
 			
-			if (test == null)
+			if (quest == null)
 			{
 				continue;
 			}
 			else
 			{
-				if (isQuestExist(test.id) == false)
+				if (isQuestExist(quest.id) == false)
 				{
 					continue;
 				}
 				
-				if (_questNextList.ContainsKey(test.id) == false)
+				if (_questNextList.ContainsKey(quest.id) == false)
 				{
-					_questNextList.Add(test.id, test);
-                    if (type == RES_TYPE.CHARA_QUEST_LIST && test.type == QuestType.Campaign)
+					_questNextList.Add(quest.id, quest);
+                    if (type == RES_TYPE.CHARA_QUEST_LIST && quest.type == QuestType.Campaign)
                     {
                         int index = 0;
                         int max = 0;
-                        DataManager.episode.getCampaginIndex(test.id, /* out parameter */ out index, /* out parameter */ out max);
+                        DataManager.episode.getCampaginIndex(quest.id, /* out parameter */ out index, /* out parameter */ out max);
                         if(max == 1){
                             //キャンペーンって表示が有効かつ、キャンペーンクエストが存在する場合メニューの更新
                             //キャンペーン開放時にクエスト一覧を変更するために使用
-                            _newChampaignQuestList.Add(test.id);
+                            _newChampaignQuestList.Add(quest.id);
                         }
                     }
 				}
 				else
 				{
-					MiniJSON.Json.ToObject(_questNextList[test.id], obj);
+					MiniJSON.Json.ToObject(_questNextList[quest.id], obj);
 				}
 			}
 		}
