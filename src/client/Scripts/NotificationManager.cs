@@ -167,8 +167,8 @@ public class NotificationManager
     {
 
         string message = (mode == NotifyType.AP_FULL) ? Text.Get("AppInit_1188") : Text.Get("AppInit_1189");
-        int time_1     = refillTime - DataManager.getServerTime();
-        int time       = time_1 + DataManager.getUnixTime();
+        int secondsToRefill = refillTime - DataManager.getServerTime();
+        int time            = secondsToRefill + DataManager.getUnixTime();
         CreateLocalNotification((int)mode, time, message);
     }
 }
