@@ -164,7 +164,7 @@ public class ServerProvider : MonoBehaviour {
 		}
 		int offset = DataManager.session.offset_sec;
 		int now = DataManager.getServerTime();
-		return (now - offset) / 86400 != (_lastProceedTime - offset) / 86400;
+		return (now - offset) / Constants.SECONDS_IN_DAY != (_lastProceedTime - offset) / Constants.SECONDS_IN_DAY;
 	}
 
 	public IEnumerator checkStoneItem(Action<object> cb) {
