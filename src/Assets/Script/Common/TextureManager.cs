@@ -62,8 +62,7 @@ public class TextureManager : MonoBehaviour {
         if (index < 0 || index >= _loadingList.Count)
             return null;
 
-        Texture2D tex = GetTexture(_loadingList[index]);
-        return tex;
+        return GetTexture(_loadingList[index]);
     }
 
     public int GetIndex(string texName)
