@@ -717,7 +717,7 @@ public class bhSkill : baseBehavior {
 		 	bool is_player_skill = (_chara._type == eCharaType.ENEMY);
 		 	bool is_enemy_shill = (_chara._type == eCharaType.PLAYER);
 		 	BattleParam param = _chara._param;
-		 	float moveX = ( (int)_chara._type == 0 ? -param.skillparam2 : param.skillparam2);
+		 	float moveX = ( _chara._type == eCharaType.PLAYER ? -param.skillparam2 : param.skillparam2);
 		 	Vector3 my_pos = _chara._transform.position;
 	 		float my_x = my_pos.x;
 		 	List<chUtils.Pair<CharaBehavior, float>> targetList = _battleManager.FindLine(_chara, tgt_type, 100.0f, is_player_skill, is_enemy_shill);
@@ -725,7 +725,7 @@ public class bhSkill : baseBehavior {
 				if(targetPair.Chara == null)
 					return;
 		 		float tgt_x = targetPair.Chara._transform.position.x;
-		 		bool is_possible = ( (int)_chara._type == 0 ? (tgt_x - my_x > moveX) : (tgt_x - my_x < moveX) );
+		 		bool is_possible = ( _chara._type == eCharaType.PLAYER ? (tgt_x - my_x > moveX) : (tgt_x - my_x < moveX) );
 					
 					if(is_possible) {
 		 			ret++;
@@ -738,7 +738,7 @@ public class bhSkill : baseBehavior {
 		case SKILL_TYPE.DAMAGED_ATTACK:
 		{			
 		 	BattleParam param = _chara._param;
-		 	eCharaType tgt_type = ( (int)_chara._type == 0 ? eCharaType.ENEMY : eCharaType.PLAYER );
+		 	eCharaType tgt_type = ( _chara._type == eCharaType.PLAYER ? eCharaType.ENEMY : eCharaType.PLAYER );
 
 	 		List<chUtils.Pair<CharaBehavior, float>> targetList = _battleManager.FindNear(_chara, tgt_type, param.skillparam2);
 			
