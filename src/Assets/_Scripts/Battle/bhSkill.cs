@@ -774,8 +774,8 @@ public class bhSkill : baseBehavior {
 		case SKILL_TYPE.ATTACK_FRONT:
 		{
 		 	BattleParam btlPrm = _chara._param;
-		 	float dir = ( (int)_chara._type == 0 ? -1.0f : 1.0f);
-		 	eCharaType tgt_chara_type = ( (int)_chara._type == 0 ? eCharaType.ENEMY : eCharaType.PLAYER );
+		 	float dir = ( _chara._type == eCharaType.PLAYER ? -1.0f : 1.0f);
+		 	eCharaType tgt_chara_type = ( _chara._type == eCharaType.PLAYER ? eCharaType.ENEMY : eCharaType.PLAYER );
 
 	 		List<CharaBehavior> targets = _battleManager.GetMemberList(tgt_chara_type, true, false, true);
 			
@@ -796,7 +796,7 @@ public class bhSkill : baseBehavior {
 		 	Transform trans = _chara._transform;
 		 	
 		 	float moveX;
-		 	moveX = ( (int)_chara._type == 0 ? -param.skillparam2 : param.skillparam2);
+		 	moveX = ( _chara._type == eCharaType.PLAYER ? -param.skillparam2 : param.skillparam2);
 		 	_backPosition = trans.position;
 		 	Vector3 trans_pos = trans.position;
 		 	trans_pos.x += moveX;
@@ -812,7 +812,7 @@ public class bhSkill : baseBehavior {
 		 		trans_pos.x = posXMax;
 		 	}
 		 	
-		 	eCharaType tgt_type = ( (int)_chara._type == 0 ? eCharaType.ENEMY : eCharaType.PLAYER );
+		 	eCharaType tgt_type = ( _chara._type == eCharaType.PLAYER ? eCharaType.ENEMY : eCharaType.PLAYER );
 
 	 		List<chUtils.Pair<CharaBehavior, float>> targetList = _battleManager.FindNearPosition(_chara, tgt_type, trans_pos, _chara._param.bodyRadius * _chara._param.statusBodyRadius);
 			
@@ -829,8 +829,8 @@ public class bhSkill : baseBehavior {
 		case SKILL_TYPE.FALL_AREA:
 		{
 		 	BattleParam param = _chara._param;
-		 	eCharaType tgt_type = ( (int)_chara._type == 0 ? eCharaType.ENEMY : eCharaType.PLAYER );
-		 	float moveX = ( (int)_chara._type == 0 ? -param.skillparam3 : param.skillparam3);
+		 	eCharaType tgt_type = ( _chara._type == eCharaType.PLAYER ? eCharaType.ENEMY : eCharaType.PLAYER );
+		 	float moveX = ( _chara._type == eCharaType.PLAYER ? -param.skillparam3 : param.skillparam3);
 		 	Vector3 my_pos = _chara._transform.position;
 		 	my_pos.x += moveX;
 	 		List<chUtils.Pair<CharaBehavior, float>> targetList = _battleManager.FindNearPosition(_chara, tgt_type, my_pos, param.skillparam2);
@@ -845,9 +845,9 @@ public class bhSkill : baseBehavior {
 		case SKILL_TYPE.SHOOT_FRONT:
 		{
 		 	BattleParam btlPrm = _chara._param;
-		 	float dir = ( (int)_chara._type == 0 ? -1.0f : 1.0f);
-		 	eCharaType tgt_chara_type = ( (int)_chara._type == 0 ? eCharaType.ENEMY : eCharaType.PLAYER );
-		 	float moveX = ( (int)_chara._type == 0 ? -btlPrm.skillparam2 : btlPrm.skillparam2);
+		 	float dir = ( _chara._type == eCharaType.PLAYER ? -1.0f : 1.0f);
+		 	eCharaType tgt_chara_type = ( _chara._type == eCharaType.PLAYER ? eCharaType.ENEMY : eCharaType.PLAYER );
+		 	float moveX = ( _chara._type == eCharaType.PLAYER ? -btlPrm.skillparam2 : btlPrm.skillparam2);
 		 	Vector3 tpos = _chara._transform.position;
 		 	tpos.x += moveX;
 		 	float zmin = GroundManager.GetPosZMin();
@@ -871,8 +871,8 @@ public class bhSkill : baseBehavior {
 		case SKILL_TYPE.SNIPE_AREA:
 		{
 		 	BattleParam param = _chara._param;
-		 	float dir = ( (int)_chara._type == 0 ? -1.0f : 1.0f);
-		 	eCharaType tgt_type = ( (int)_chara._type == 0 ? eCharaType.ENEMY : eCharaType.PLAYER );
+		 	float dir = ( _chara._type == eCharaType.PLAYER ? -1.0f : 1.0f);
+		 	eCharaType tgt_type = ( _chara._type == eCharaType.PLAYER ? eCharaType.ENEMY : eCharaType.PLAYER );
 		 	List<CharaBehavior> targets = _battleManager.GetMemberList(tgt_type, true, false, true);
 		 	int area = (int)param.skillparam2;
 			targets.ForEach(delegate(CharaBehavior tgt) {
@@ -1196,7 +1196,7 @@ public class bhSkill : baseBehavior {
 			return;
 		}
 		if(motionEnd || _bAttackReq) {
-			eCharaType tgt_type = ( (int)_chara._type == 0 ? eCharaType.ENEMY : eCharaType.PLAYER );
+			eCharaType tgt_type = ( _chara._type == eCharaType.PLAYER ? eCharaType.ENEMY : eCharaType.PLAYER );
 			List<CharaBehavior> others = _battleManager.GetMemberList(tgt_type, true, false, true);
 			others.ForEach(delegate(CharaBehavior chr) {
 				chr.RequestEnemyTarget(_chara, true, false);
@@ -1367,7 +1367,7 @@ public class bhSkill : baseBehavior {
 		if(_chara != null && _chara.IsAlive()) {
 		 	BattleParam btlPrm = _chara._param;
 
-		 	eCharaType target = ( (int)_chara._type == 0 ? eCharaType.ENEMY : eCharaType.PLAYER );
+		 	eCharaType target = ( _chara._type == eCharaType.PLAYER ? eCharaType.ENEMY : eCharaType.PLAYER );
 
 		 	int atkVal = Mathf.FloorToInt(btlPrm.skillAtk * btlPrm.skillparam1 * _chara._skillChainRate * btlPrm.statusAtk);
 	 		List<chUtils.Pair<CharaBehavior, float>> enemyList = _battleManager.FindNearPosition(_chara, target, attack_pos, btlPrm.skillparam2);
