@@ -108,8 +108,7 @@ public class PanelLotteryWorld : MonoBehaviour
 		float startY = 0f;
 		daAreaInfo[] areas = DataManager.map.getAreas();
 		List<daPlaceInfo> gachaPlaces = new List<daPlaceInfo>();
-		daAreaInfo[] array = areas;
-		foreach (daAreaInfo areaInfo in array)
+		foreach (daAreaInfo areaInfo in areas)
 		{
 			if (areaInfo.worldId != worldID)
 			{
@@ -169,8 +168,7 @@ public class PanelLotteryWorld : MonoBehaviour
 			goBase = base.gameObject;
 		}
 		Transform[] componentsInChildren = goBase.GetComponentsInChildren<Transform>(includeInactive: true);
-		Transform[] array = componentsInChildren;
-		foreach (Transform transform in array)
+		foreach (Transform transform in componentsInChildren)
 		{
 			if (transform.name == szName)
 			{

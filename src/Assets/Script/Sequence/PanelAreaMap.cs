@@ -473,8 +473,7 @@ public class PanelAreaMap : MonoBehaviour
 					QuestDigest[] quests = place.getQuests();
 					if (quests != null)
 					{
-						QuestDigest[] array = quests;
-						foreach (QuestDigest quest in array)
+						foreach (QuestDigest quest in quests)
 						{
 							if (quest.type == QuestType.Other)
 							{
@@ -671,8 +670,7 @@ public class PanelAreaMap : MonoBehaviour
 					QuestDigest[] quests = place.getQuests();
 					if (quests != null)
 					{
-						QuestDigest[] array = quests;
-						foreach (QuestDigest quest in array)
+						foreach (QuestDigest quest in quests)
 						{
 							if (quest.type == QuestType.Other)
 							{
