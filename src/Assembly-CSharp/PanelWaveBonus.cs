@@ -16,7 +16,7 @@ public class PanelWaveBonus : MonoBehaviour
 
 	public GameObject[] _drumObject;
 
-	private SlotDrumItem[] _drum = new SlotDrumItem[3]
+	private SlotDrumItem[] _drum = new SlotDrumItem[_slotNum]
 	{
 		null,
 		null,
@@ -48,7 +48,7 @@ public class PanelWaveBonus : MonoBehaviour
 			rate = 1f;
 		}
 		_fManaSpeedRate = rate;
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < _slotNum; i++)
 		{
 			_drum[i].setSpeedRate(rate);
 		}
@@ -72,7 +72,7 @@ public class PanelWaveBonus : MonoBehaviour
 
 	public void InitializeDrum(GameObject objEffect)
 	{
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < _slotNum; i++)
 		{
 			int index = Random.Range(0, _flagList.Count);
 			_drum[i] = _drumObject[i].AddComponent<SlotDrumItem>();
@@ -83,7 +83,7 @@ public class PanelWaveBonus : MonoBehaviour
 
 	private void OnDisable()
 	{
-		if ((Object)_spinAudio != (Object)null)
+		if (_spinAudio != null)
 		{
 			_spinAudio.Stop();
 			Object.DestroyImmediate(_spinAudio.gameObject);
@@ -105,7 +105,7 @@ public class PanelWaveBonus : MonoBehaviour
 		case eSlotState.Appear:
 			_counter = 2f / _fManaSpeedRate;
 			_state = eSlotState.Rotate;
-			for (int j = 0; j < 3; j++)
+			for (int j = 0; j < _slotNum; j++)
 			{
 				_drum[j].ReqRotate();
 			}
@@ -119,7 +119,7 @@ public class PanelWaveBonus : MonoBehaviour
 				_step = 0;
 				_drum[0].ReqStop(_forceStop);
 				_state = eSlotState.WaitStop;
-				for (int k = 1; k < 3; k++)
+				for (int k = 1; k < _slotNum; k++)
 				{
 					_drum[k].setSpeedRate(1f);
 				}
@@ -129,14 +129,14 @@ public class PanelWaveBonus : MonoBehaviour
 			if (_drum[_step].IsStop())
 			{
 				_step++;
-				if (_step < 3)
+				if (_step < _slotNum)
 				{
 					_drum[_step].ReqStop(_forceStop);
 					break;
 				}
 				_state = eSlotState.Decide;
 				_counter = 0.5f;
-				if ((Object)_spinAudio != (Object)null)
+				if (_spinAudio != null)
 				{
 					_spinAudio.Stop();
 					Object.DestroyImmediate(_spinAudio.gameObject);
@@ -155,7 +155,7 @@ public class PanelWaveBonus : MonoBehaviour
 
 	private void LotSlot()
 	{
-		bool[] withTarget = new bool[3];
+		bool[] withTarget = new bool[_slotNum];
 		float EXP_NONE = 0.55f;
 		float EXP_ONE = 0.4f;
 		float EXP_ALL = 0.05f;
@@ -163,28 +163,28 @@ public class PanelWaveBonus : MonoBehaviour
 		float lotValue = Random.Range(0f, 1f);
 		if (lotValue <= EXP_NONE)
 		{
-			int onlyIdx = Random.Range(0, 3);
-			for (int i = 0; i < 3; i++)
+			int onlyIdx = Random.Range(0, _slotNum);
+			for (int i = 0; i < _slotNum; i++)
 			{
 				withTarget[i] = ((i == onlyIdx) ? true : false);
 			}
 		}
 		else if (lotValue <= EXP_NONE + EXP_ONE)
 		{
-			int exceptIdx = Random.Range(0, 3);
-			for (int j = 0; j < 3; j++)
+			int exceptIdx = Random.Range(0, _slotNum);
+			for (int j = 0; j < _slotNum; j++)
 			{
 				withTarget[j] = ((j == exceptIdx) ? false : true);
 			}
 		}
 		else
 		{
-			for (int k = 0; k < 3; k++)
+			for (int k = 0; k < _slotNum; k++)
 			{
 				withTarget[k] = true;
 			}
 		}
-		for (int l = 0; l < 3; l++)
+		for (int l = 0; l < _slotNum; l++)
 		{
 			if (withTarget[l] && _flagList.Count > 1)
 			{
@@ -220,7 +220,7 @@ public class PanelWaveBonus : MonoBehaviour
 				manaCount++;
 			}
 		}
-		if (manaCount == 3)
+		if (manaCount == _slotNum)
 		{
 			BattleManager.Get().Mission_incManaSlot();
 		}
@@ -237,7 +237,7 @@ public class PanelWaveBonus : MonoBehaviour
 			_drum[0].ForceStop();
 			if (_drum[0].GetValue() != _drum[0].GetTarget() && _drum[0].GetTarget() == ELEMENT_TYPE.MAX)
 			{
-				for (int i = 1; i < 3; i++)
+				for (int i = 1; i < _slotNum; i++)
 				{
 					if (_drum[i].GetTarget() != ELEMENT_TYPE.MAX)
 					{
@@ -249,7 +249,7 @@ public class PanelWaveBonus : MonoBehaviour
 			_forceStop = true;
 			_counter = 0f;
 			_state = eSlotState.WaitStop;
-			for (int j = 1; j < 3; j++)
+			for (int j = 1; j < _slotNum; j++)
 			{
 				_drum[j].setSpeedRate(1f);
 			}
