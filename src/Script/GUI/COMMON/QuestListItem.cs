@@ -149,21 +149,21 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 			this._counter -= UnityEngine.Time.deltaTime;
 			if (this._counter <= 0f)
 			{
-				int num = 0;
-				UnityEngine.Texture2D texture2D = null;
+				int effectIdx = 0;
+				UnityEngine.Texture2D iconTexture = null;
 				for (int i = 0; i < this._effectFlg.Length; i++)
 				{
 					if (this._effectFlg[i])
 					{
-						this._objClearEffect[num].SetActive(true);
+						this._objClearEffect[effectIdx].SetActive(true);
 						this._counter = 0.3f;
 						if (this._cleared)
 						{
 							this._counter += 0.2f;
 						}
-						float length = this._objClearEffect[num].animation.clip.length;
-						UnityEngine.Object.Destroy(this._objClearEffect[num], length);
-						num++;
+						float length = this._objClearEffect[effectIdx].animation.clip.length;
+						UnityEngine.Object.Destroy(this._objClearEffect[effectIdx], length);
+						effectIdx++;
 						if (this._compIconName[i].Length > 0)
 						{
 							if (this._compIconAtlas[i] == QuestListItem.AtlasType.Card || this._compIconAtlas[i] == QuestListItem.AtlasType.Fragment)
@@ -171,10 +171,10 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 								this._clearIcon[i].gameObject.SetActive(false);
 								this._clearIconTex[i].gameObject.SetActive(true);
 								this._clearIconTex[i].enabled = false;
-								texture2D = this._mapTexManager.GetIconTexture(this._compIconName[i]);
-								if (texture2D != null)
+								iconTexture = this._mapTexManager.GetIconTexture(this._compIconName[i]);
+								if (iconTexture != null)
 								{
-									this._clearIconTex[i].mainTexture = texture2D;
+									this._clearIconTex[i].mainTexture = iconTexture;
 									this._compIconName[i] = string.Empty;
 								}
 								else
@@ -213,22 +213,22 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 		}
 		if (this._nullExtraInfoR.activeSelf && this._nullTimeLimit.activeSelf)
 		{
-			int num2 = this._questDigest.flag.time.end - DataManager.getServerTime();
-			string text;
-			if (num2 < 0)
+			int timeLeft = this._questDigest.flag.time.end - DataManager.getServerTime();
+			string timeLeftText;
+			if (timeLeft < 0)
 			{
 				this._isPlayable = false;
 				this._newIcon.enabled = false;
 				this._baseSprite.color = UnityEngine.Color.gray;
-				text = Text.Get("QuestListItem_729");
+				timeLeftText = Text.Get("QuestListItem_729");
 			}
 			else
 			{
-				text = DataManager.getDiffTime(this._questDigest.flag.time.end, true);
+				timeLeftText = DataManager.getDiffTime(this._questDigest.flag.time.end, true);
 			}
 			for (int j = 0; j < this._txtTimeLeft.Length; j++)
 			{
-				this._txtTimeLeft[j].text = text;
+				this._txtTimeLeft[j].text = timeLeftText;
 			}
 		}
 	}
@@ -246,7 +246,7 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 		this._newIcon.enabled = data.isNewQuest;
 		this._titleTxt.text = data.name;
 		float aPBonus = DataManager.various.GetAPBonus(data.quest_id);
-		int num = (int)((float)data.stamina * aPBonus);
+		int apCost = (int)((float)data.stamina * aPBonus);
 		if (aPBonus < 1f)
 		{
 			this._apVal.color = this._txtColBonus;
@@ -255,7 +255,7 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 		{
 			this._apVal.color = UnityEngine.Color.white;
 		}
-		this._apVal.text = num.ToString();
+		this._apVal.text = apCost.ToString();
 		this._difficulty.text = data.difficulty.ToString();
 		this._difficult_icon.SetActive(true);
 		this._nullCheckBox.SetActive(true);
@@ -266,25 +266,25 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 			this._compIconName[i] = string.Empty;
 			this._compIconAtlas[i] = QuestListItem.AtlasType.Max;
 		}
-		bool flag = true;
+		bool isRewardClosed = true;
 		if (data.eneset_treasure != null)
 		{
-			flag = this.InitFreeQuest(data);
+			isRewardClosed = this.InitFreeQuest(data);
 		}
 		else
 		{
 			int chapter_cnt = data.chapter_cnt;
-			int num2 = data.stepCurrent;
-			int num3 = num2;
+			int clearedSteps = data.stepCurrent;
+			int filledSteps = clearedSteps;
 			if (data.quest_id == DataManager.quest.lastClearedQuestID)
 			{
-				num2 = chapter_cnt;
-				num3 = chapter_cnt - 1;
+				clearedSteps = chapter_cnt;
+				filledSteps = chapter_cnt - 1;
 				this._cleared = true;
 			}
 			else if (PanelTown._setQuestEffect && DataManager.quest.lastPlayedQuest != null && DataManager.quest.lastPlayedQuest.quest_id == data.quest_id)
 			{
-				num3 = DataManager.quest.lastPlayedQuest.stepCurrent;
+				filledSteps = DataManager.quest.lastPlayedQuest.stepCurrent;
 			}
 			for (int j = 0; j < this._clearIcon.Length; j++)
 			{
@@ -298,7 +298,7 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 					this._clearIcon[j].gameObject.SetActive(true);
 					this._clearIcon[j].enabled = false;
 					this._clearIcon[j].atlas = this._mapAtlas;
-					if (j < num3)
+					if (j < filledSteps)
 					{
 						this._clearIcon[j].spriteName = this._stepFill;
 						this._clearIcon[j].alpha = 1f;
@@ -313,9 +313,9 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 					this._clearIcon[j].transform.localScale = new UnityEngine.Vector3(32f, 32f, 1f);
 				}
 			}
-			if (num3 < num2)
+			if (filledSteps < clearedSteps)
 			{
-				this._effectFlg[num2 - 1] = true;
+				this._effectFlg[clearedSteps - 1] = true;
 			}
 		}
 		this._nullExtraInfoL.SetActive(false);
@@ -327,19 +327,19 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 		this._questIconName = string.Empty;
 		this._IconSprite.gameObject.SetActive(false);
 		this._IconTex.gameObject.SetActive(true);
-		string text = string.Empty;
-		string text2 = string.Format("QI_{0:D6}", data.quest_id);
+		string iconName = string.Empty;
+		string idIconName = string.Format("QI_{0:D6}", data.quest_id);
 		if (data.icon != null)
 		{
-			text = "QI_" + data.icon;
+			iconName = "QI_" + data.icon;
 		}
-		if (text.Length > 0 && DataManager.file.isServerFileExists("Town", text))
+		if (iconName.Length > 0 && DataManager.file.isServerFileExists("Town", iconName))
 		{
-			this._questIconName = text;
+			this._questIconName = iconName;
 		}
-		else if (DataManager.file.isServerFileExists("Town", text2))
+		else if (DataManager.file.isServerFileExists("Town", idIconName))
 		{
-			this._questIconName = text2;
+			this._questIconName = idIconName;
 		}
 		if (data.type == QuestType.Main)
 		{
@@ -350,18 +350,18 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 				this._questIconName = this._mapTexManager.GetIconTexName(MapTextureManager._iconIdMain);
 			}
 			EpisodeDesc episodeDesc = DataManager.episode.getEpisodeDesc(data.quest_id);
-			int num4 = episodeDesc.index + 1;
-			int num5 = episodeDesc.step + 1;
-			if (num4 > 10)
+			int episodeNo = episodeDesc.index + 1;
+			int stepNo = episodeDesc.step + 1;
+			if (episodeNo > 10)
 			{
-				num4 -= 10;
+				episodeNo -= 10;
 			}
 			this._episodeNum.gameObject.SetActive(true);
 			this._episodeNum.text = string.Concat(new object[]
 			{
-				num4,
+				episodeNo,
 				"-",
-				num5
+				stepNo
 			});
 		}
 		else if (data.type == QuestType.Side)
@@ -372,16 +372,16 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 			{
 				this._questIconName = this._mapTexManager.GetIconTexName(MapTextureManager._iconIdSide);
 			}
-			EpisodeDesc episodeDesc2 = DataManager.episode.getEpisodeDesc(data.quest_id);
-			int num6 = episodeDesc2.index + 1;
-			int num7 = episodeDesc2.step + 1;
+			EpisodeDesc episodeDesc = DataManager.episode.getEpisodeDesc(data.quest_id);
+			int episodeNo = episodeDesc.index + 1;
+			int stepNo = episodeDesc.step + 1;
 			this._episodeNum.gameObject.SetActive(true);
-			this._episodeNum.text = num6 + "-" + num7;
+			this._episodeNum.text = episodeNo + "-" + stepNo;
 		}
 		else if (data.type == QuestType.Free)
 		{
-			EpisodeDesc episodeDesc3 = DataManager.episode.getEpisodeDesc(data.quest_id);
-			int id = episodeDesc3.id;
+			EpisodeDesc episodeDesc = DataManager.episode.getEpisodeDesc(data.quest_id);
+			int id = episodeDesc.id;
 			this._baseSprite.spriteName = "main_gui_QuestPanel_01";
 			this._apVal.effectColor = this._txtEffColBlue;
 			if (this._questIconName.Length == 0)
@@ -413,15 +413,15 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 			{
 				this._questIconName = this._mapTexManager.GetIconTexName(MapTextureManager._iconIdChain);
 			}
-			int num8 = 0;
-			int num9 = 0;
-			DataManager.episode.getCampaginIndex(data.quest_id, out num8, out num9);
+			int campaignNo = 0;
+			int stepNo = 0;
+			DataManager.episode.getCampaginIndex(data.quest_id, out campaignNo, out stepNo);
 			this._episodeNum.gameObject.SetActive(true);
 			this._episodeNum.text = string.Concat(new object[]
 			{
-				num8,
+				campaignNo,
 				"-",
-				num9
+				stepNo
 			});
 		}
 		else if (data.type == QuestType.Event && data.eneset_treasure == null)
@@ -451,23 +451,23 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 				DebugUtils.Assert(data.wave_cnt > 0, "Unable to acquire data.wave_cnt");
 				int wave_cnt = data.wave_cnt;
 				int wave = questCurrent.wave;
-				int num10 = questCurrent.continue_count - 1;
-				string text3 = wave.ToString() + "/" + wave_cnt.ToString();
-				if (num10 == 0)
+				int continuesLeft = questCurrent.continue_count - 1;
+				string waveText = wave.ToString() + "/" + wave_cnt.ToString();
+				if (continuesLeft == 0)
 				{
-					this._txtWaveNum[0].text = "[FF0000]" + text3 + "[-]";
+					this._txtWaveNum[0].text = "[FF0000]" + waveText + "[-]";
 				}
 				else
 				{
-					this._txtWaveNum[0].text = text3;
+					this._txtWaveNum[0].text = waveText;
 				}
-				this._txtWaveNum[1].text = text3;
-				if (num10 >= 0)
+				this._txtWaveNum[1].text = waveText;
+				if (continuesLeft >= 0)
 				{
 					this._nullExtraInfoR.SetActive(true);
 					this._nullTimeLimit.SetActive(false);
-					string text4 = string.Empty;
-					if (num10 == 0)
+					string continueText = string.Empty;
+					if (continuesLeft == 0)
 					{
 						this._noContinueTxt.SetActive(true);
 						this._nullContinueNum.SetActive(false);
@@ -476,10 +476,10 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 					{
 						this._nullContinueNum.SetActive(true);
 						this._noContinueTxt.SetActive(false);
-						text4 = num10.ToString();
+						continueText = continuesLeft.ToString();
 					}
-					this._txtContinueNum[0].text = text4;
-					this._txtContinueNum[1].text = text4;
+					this._txtContinueNum[0].text = continueText;
+					this._txtContinueNum[1].text = continueText;
 				}
 			}
 			else if (this._questIconName.Length == 0)
@@ -503,8 +503,8 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 			}
 			else
 			{
-				int num11 = data.flag.time.end - DataManager.getServerTime();
-				if (num11 >= 0)
+				int timeLeft = data.flag.time.end - DataManager.getServerTime();
+				if (timeLeft >= 0)
 				{
 					this._isPlayable = true;
 					this._nullExtraInfoR.SetActive(true);
@@ -605,7 +605,7 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 		}
 		else
 		{
-			this.SetTreasureBoxType(data.reward_data.type, data.reward_data.box, flag);
+			this.SetTreasureBoxType(data.reward_data.type, data.reward_data.box, isRewardClosed);
 		}
 		this._playMissionClearEffect = false;
 		this._missionId = -1;
@@ -621,7 +621,7 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 
 	private void SetQuestIcon()
 	{
-		bool flag = true;
+		bool iconsReady = true;
 		UnityEngine.Texture2D mainTexture = null;
 		for (int i = 0; i < this._clearIcon.Length; i++)
 		{
@@ -634,7 +634,7 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 						mainTexture = this._mapTexManager.GetIconTexture(this._compIconName[i]);
 						if (mainTexture == null)
 						{
-							flag = false;
+							iconsReady = false;
 						}
 						else
 						{
@@ -666,26 +666,26 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 			}
 			else
 			{
-				flag = false;
+				iconsReady = false;
 			}
 		}
-		this._setIcons = !flag;
+		this._setIcons = !iconsReady;
 	}
 
 	public bool SetStepEffect()
 	{
 		this._effectState = QuestListItem.ClearEffectState.Max;
 		this._objClearEffect.Clear();
-		UnityEngine.GameObject gameObject = null;
+		UnityEngine.GameObject clearEffect = null;
 		for (int i = 0; i < this._effectFlg.Length; i++)
 		{
 			if (this._effectFlg[i])
 			{
-				gameObject = NGUITools.AddChild(this._nullClearEffect, UnityEngine.Resources.Load("2D/Prefab/Map/QuestClearEffect") as UnityEngine.GameObject);
+				clearEffect = NGUITools.AddChild(this._nullClearEffect, UnityEngine.Resources.Load("2D/Prefab/Map/QuestClearEffect") as UnityEngine.GameObject);
 				UnityEngine.Vector3 localPosition = this._clearIcon[i].transform.localPosition;
-				gameObject.transform.localPosition = localPosition;
-				this._objClearEffect.Add(gameObject);
-				gameObject.SetActive(false);
+				clearEffect.transform.localPosition = localPosition;
+				this._objClearEffect.Add(clearEffect);
+				clearEffect.SetActive(false);
 			}
 		}
 		return this._objClearEffect.Count > 0;
@@ -710,7 +710,7 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 		}
 		this._missionId = DataManager.missionlist.IsMissionExist(this._questDigest.quest_id);
 		MissionDigest missionDigest = null;
-		bool flag = false;
+		bool showMissionIcon = false;
 		if (this._missionId >= 0)
 		{
 			missionDigest = DataManager.missionlist.GetDigestProgress(this._missionId);
@@ -723,31 +723,31 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 						MissionDigest lastChallengedMission = DataManager.missionlist.lastChallengedMission;
 						if (lastChallengedMission != null && lastChallengedMission.id == missionDigest.id && lastChallengedMission.status == MissionStatus.Challenge)
 						{
-							flag = true;
+							showMissionIcon = true;
 							this._playMissionClearEffect = true;
 						}
 					}
 				}
 				else
 				{
-					flag = true;
+					showMissionIcon = true;
 				}
 			}
 		}
-		this._missionIcon.SetActive(flag);
+		this._missionIcon.SetActive(showMissionIcon);
 		this._missionIconEffect.SetActive(false);
-		bool active = false;
-		if (flag)
+		bool showMissionNo = false;
+		if (showMissionIcon)
 		{
 			this._newIcon.enabled = false;
 			this.ResetMissionFlgAnimation();
 			if (missionDigest != null && missionDigest.sub_id != null && missionDigest.sub_id.Length > 0)
 			{
-				active = true;
+				showMissionNo = true;
 				this._txtMissionNo.text = missionDigest.sub_id;
 			}
 		}
-		this._nullMissionNo.SetActive(active);
+		this._nullMissionNo.SetActive(showMissionNo);
 		this._missionEffectTween.gameObject.SetActive(false);
 		this._missionEffect.SetActive(false);
 	}
@@ -761,10 +761,10 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 		this._missionIconEffect.SetActive(true);
 		this._missionEffectTween.gameObject.SetActive(true);
 		this._missionEffect.SetActive(true);
-		PanelTown component = this._parentObj.GetComponent<PanelTown>();
-		if (component != null)
+		PanelTown panelTown = this._parentObj.GetComponent<PanelTown>();
+		if (panelTown != null)
 		{
-			this._missionEffectTween.to = component.GetEffectTargetTrans();
+			this._missionEffectTween.to = panelTown.GetEffectTargetTrans();
 			this._missionEffectTween.ResetForward();
 			this._missionEffectTween.Play(true);
 		}
@@ -840,7 +840,7 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 			}
 			return true;
 		}
-		bool flag = true;
+		bool isRewardClosed = true;
 		if (PanelTown._setQuestEffect && DataManager.quest.lastPlayedQuest != null && DataManager.quest.lastPlayedQuest.quest_id == data.quest_id)
 		{
 			QuestDigest lastPlayedQuest = DataManager.quest.lastPlayedQuest;
@@ -848,12 +848,12 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 			{
 				this._cleared = true;
 			}
-			ItemDetail[] eneset_treasure2 = lastPlayedQuest.eneset_treasure;
-			if (eneset_treasure2 != null)
+			ItemDetail[] lastTreasure = lastPlayedQuest.eneset_treasure;
+			if (lastTreasure != null)
 			{
-				for (int j = 0; j < eneset_treasure2.Length; j++)
+				for (int j = 0; j < lastTreasure.Length; j++)
 				{
-					if (eneset_treasure2[j].isClosed && !eneset_treasure[j].isClosed)
+					if (lastTreasure[j].isClosed && !eneset_treasure[j].isClosed)
 					{
 						this._effectFlg[j] = true;
 					}
@@ -862,7 +862,7 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 		}
 		if (!this._cleared && data.isComplete)
 		{
-			flag = false;
+			isRewardClosed = false;
 		}
 		for (int k = 0; k < this._clearIcon.Length; k++)
 		{
@@ -902,24 +902,24 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 					else
 					{
 						this._compIconAtlas[k] = QuestListItem.AtlasType.Item;
-						string item = string.Empty;
-						string item2 = string.Empty;
-						ItemTreasureBox.GetIconName(eneset_treasure[k], out item, out item2);
-						this._compIconName[k] = item;
+						string iconName = string.Empty;
+						string itemName = string.Empty;
+						ItemTreasureBox.GetIconName(eneset_treasure[k], out iconName, out itemName);
+						this._compIconName[k] = iconName;
 					}
 				}
 			}
 			else
 			{
-				bool flag2 = eneset_treasure[k].isFragment;
-				if (eneset_treasure[k].isCardType || flag2)
+				bool isFragment = eneset_treasure[k].isFragment;
+				if (eneset_treasure[k].isCardType || isFragment)
 				{
 					this._clearIcon[k].gameObject.SetActive(false);
 					this._clearIconTex[k].gameObject.SetActive(true);
 					this._clearIconTex[k].enabled = false;
 					this._clearIconTex[k].mainTexture = this._mapTexManager.GetDummyIconTex();
 					this._clearIconTex[k].enabled = true;
-					if (flag2)
+					if (isFragment)
 					{
 						this._compIconAtlas[k] = QuestListItem.AtlasType.Fragment;
 						this._clearIconTex[k].shader = UnityEngine.Shader.Find("Unlit/Transparent Invert (SoftClip)");
@@ -938,20 +938,20 @@ public class QuestListItem : 	UnityEngine.MonoBehaviour
 					this._clearIcon[k].enabled = false;
 					this._compIconAtlas[k] = QuestListItem.AtlasType.Item;
 					this._clearIcon[k].atlas = this._itemAtlas;
-					string text = string.Empty;
-					string text2 = string.Empty;
-					ItemTreasureBox.GetIconName(eneset_treasure[k], out text, out text2);
-					this._clearIcon[k].spriteName = text;
+					string iconName = string.Empty;
+					string itemName = string.Empty;
+					ItemTreasureBox.GetIconName(eneset_treasure[k], out iconName, out itemName);
+					this._clearIcon[k].spriteName = iconName;
 					this._clearIcon[k].enabled = true;
 					UnityEngine.Transform transform = this._clearIcon[k].transform;
 					transform.localScale = this._compIconSize;
-					UnityEngine.Vector3 localPosition2 = transform.localPosition;
-					localPosition2.z = -1f;
-					transform.localPosition = localPosition2;
+					UnityEngine.Vector3 localPosition = transform.localPosition;
+					localPosition.z = -1f;
+					transform.localPosition = localPosition;
 				}
 			}
 		}
-		return flag;
+		return isRewardClosed;
 	}
 
 	private void SetTreasureBoxType(TreasureBoxType boxType, TreasureType rarityType, bool isClosed)
