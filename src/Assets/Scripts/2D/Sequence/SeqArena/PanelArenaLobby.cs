@@ -154,8 +154,8 @@ public class PanelArenaLobby : MonoBehaviour
 		}
 		if (DataManager.arenaInfo.reset_time_left > 0)
 		{
-			int serverTime = DataManager.getServerTime() - m_timeChecked;
-			DataManager.arenaInfo.reset_time_left -= serverTime;
+			int elapsed = DataManager.getServerTime() - m_timeChecked;
+			DataManager.arenaInfo.reset_time_left -= elapsed;
 			int totalMinutes = DataManager.arenaInfo.reset_time_left / 60;
 			int seconds = DataManager.arenaInfo.reset_time_left % 60;
 			int totalHours = totalMinutes / 60;
@@ -172,8 +172,8 @@ public class PanelArenaLobby : MonoBehaviour
 		}
 		if (m_numOfBattleLeft < DataManager.arenaInfo.battle_limit && m_battleRefreshCounter > 0)
 		{
-			int serverTime2 = DataManager.getServerTime() - m_timeChecked1;
-			m_battleRefreshCounter -= serverTime2;
+			int elapsed = DataManager.getServerTime() - m_timeChecked1;
+			m_battleRefreshCounter -= elapsed;
 			int refreshTotalMinutes = m_battleRefreshCounter / 60;
 			int refreshSeconds = m_battleRefreshCounter % 60;
 			int refreshTotalHours = refreshTotalMinutes / 60;
@@ -312,22 +312,22 @@ public class PanelArenaLobby : MonoBehaviour
 
 	private void PopulateObjects()
 	{
-		List<int> list = new List<int>();
+		List<int> iconIds = new List<int>();
 		daPlayerInfo[] challenge_list = DataManager.arenaInfo.challenge_list;
 		if (m_oppObjList.Count == 0)
 		{
 			for (int i = 0; i < challenge_list.Length; i++)
 			{
-				GameObject gameObject = NGUITools.AddChild(m_grid.gameObject, Resources.Load("2D/Prefab/Arena/OpponentListItem") as GameObject);
-				gameObject.name = $"OpponentListItem_{challenge_list[i].rank:D2}";
-				gameObject.transform.localPosition = new Vector3(0f, 0f, -1f);
-				UIButtonMessage componentInChildren = gameObject.GetComponentInChildren<UIButtonMessage>();
-				componentInChildren.gameObject.name = challenge_list[i].pos.ToString();
-				componentInChildren.target = base.gameObject;
-				componentInChildren.functionName = "Challenge";
-				gameObject.GetComponent<OpponentListItem>().Init(challenge_list[i]);
-				list.Add(challenge_list[i].party.main[0].card_id);
-				m_oppObjList.Add(gameObject);
+				GameObject oppObj = NGUITools.AddChild(m_grid.gameObject, Resources.Load("2D/Prefab/Arena/OpponentListItem") as GameObject);
+				oppObj.name = $"OpponentListItem_{challenge_list[i].rank:D2}";
+				oppObj.transform.localPosition = new Vector3(0f, 0f, -1f);
+				UIButtonMessage buttonMessage = oppObj.GetComponentInChildren<UIButtonMessage>();
+				buttonMessage.gameObject.name = challenge_list[i].pos.ToString();
+				buttonMessage.target = base.gameObject;
+				buttonMessage.functionName = "Challenge";
+				oppObj.GetComponent<OpponentListItem>().Init(challenge_list[i]);
+				iconIds.Add(challenge_list[i].party.main[0].card_id);
+				m_oppObjList.Add(oppObj);
 			}
 			m_grid.Reposition();
 		}
@@ -336,7 +336,7 @@ public class PanelArenaLobby : MonoBehaviour
 		{
 			int rewardCount = curr_rewards.Length;
 			string spriteName = string.Empty;
-			string value = string.Empty;
+			string itemName = string.Empty;
 			for (int j = 0; j < rewardCount; j++)
 			{
 				m_rewardCnt[j].enabled = true;
@@ -344,19 +344,19 @@ public class PanelArenaLobby : MonoBehaviour
 				itemDetail.treasure = TreasureType.None;
 				itemDetail.type = (TreasureKind)(curr_rewards[j].asset_type_id - 1);
 				itemDetail.id = curr_rewards[j].asset_id;
-				ItemTreasureBox.GetIconName(itemDetail, out spriteName, out value);
+				ItemTreasureBox.GetIconName(itemDetail, out spriteName, out itemName);
 				if (itemDetail.type != TreasureKind.item && itemDetail.type != TreasureKind.stone)
 				{
 					m_rewardTex[j].enabled = true;
-					string name = $"cha_2d_icon_{itemDetail.id:D5}";
+					string iconName = $"cha_2d_icon_{itemDetail.id:D5}";
 					if (m_texManager != null)
 					{
-						list.Add(itemDetail.id);
-						StartCoroutine(GetIconTextureFromManager(m_rewardTex[j], name));
+						iconIds.Add(itemDetail.id);
+						StartCoroutine(GetIconTextureFromManager(m_rewardTex[j], iconName));
 					}
 					else
 					{
-						StartCoroutine(Utility.DownloadTexture(name, m_rewardTex[j]));
+						StartCoroutine(Utility.DownloadTexture(iconName, m_rewardTex[j]));
 					}
 				}
 				else
@@ -387,16 +387,16 @@ public class PanelArenaLobby : MonoBehaviour
 					m_plate[k].spriteName = Constants.JOB_PLATE_TABLE[charaParameter.jobtype];
 					m_jobIcon[k].spriteName = Constants.JOB_ICON_TABLE[charaParameter.jobtype];
 					m_lvl[k].text = cardInfo.lv.ToString();
-					string name2 = $"cha_2d_icon_{cardInfo.ID:D5}";
+					string iconName = $"cha_2d_icon_{cardInfo.ID:D5}";
 					if (m_texManager != null)
 					{
-						list.Add(cardInfo.ID);
-						StartCoroutine(GetIconTextureFromManager(m_charTex[k], name2));
+						iconIds.Add(cardInfo.ID);
+						StartCoroutine(GetIconTextureFromManager(m_charTex[k], iconName));
 					}
 					else
 					{
-						AssetBundleManager.Get().LoadRequest(typeof(Texture2D), "Bundle/Card_Icon", name2);
-						StartCoroutine(Utility.DownloadTexture(name2, m_charTex[k]));
+						AssetBundleManager.Get().LoadRequest(typeof(Texture2D), "Bundle/Card_Icon", iconName);
+						StartCoroutine(Utility.DownloadTexture(iconName, m_charTex[k]));
 					}
 					continue;
 				}
@@ -408,9 +408,9 @@ public class PanelArenaLobby : MonoBehaviour
 					continue;
 				}
 				defendTeamMissing = true;
-				GameObject gameObject2 = NGUITools.AddChild(base.gameObject, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
-				gameObject2.transform.localPosition = new Vector3(0f, 0f, -600f);
-				PanelCommonDialog _cmnDialog = gameObject2.GetComponent<PanelCommonDialog>();
+				GameObject dialogObj = NGUITools.AddChild(base.gameObject, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
+				dialogObj.transform.localPosition = new Vector3(0f, 0f, -600f);
+				PanelCommonDialog _cmnDialog = dialogObj.GetComponent<PanelCommonDialog>();
 				_cmnDialog.SetCommonDialog(delegate(bool result)
 				{
 					_cmnDialog.Dismiss(true);
@@ -425,24 +425,24 @@ public class PanelArenaLobby : MonoBehaviour
 				{
 					m_lvl[subSlot].enabled = true;
 					m_jobIcon[subSlot].enabled = true;
-					CardInfo cardInfo2 = DataManager.user.player.GetCardInfoByIndex(def_party.sub[subSlot - 4]);
-					if (cardInfo2 != null)
+					CardInfo cardInfo = DataManager.user.player.GetCardInfoByIndex(def_party.sub[subSlot - 4]);
+					if (cardInfo != null)
 					{
-						_partyManager.ChangeArenaTypeSelectFlag(cardInfo2, PartyManager.ArenaType.DefSelect, true);
-						charaParameter charaParameter2 = DataManager.chara.get(cardInfo2.ID);
-						m_plate[subSlot].spriteName = Constants.JOB_PLATE_TABLE[charaParameter2.jobtype];
-						m_jobIcon[subSlot].spriteName = Constants.JOB_ICON_TABLE[charaParameter2.jobtype];
-						m_lvl[subSlot].text = cardInfo2.lv.ToString();
-						string name3 = $"cha_2d_icon_{cardInfo2.ID:D5}";
+						_partyManager.ChangeArenaTypeSelectFlag(cardInfo, PartyManager.ArenaType.DefSelect, true);
+						charaParameter charaParameter = DataManager.chara.get(cardInfo.ID);
+						m_plate[subSlot].spriteName = Constants.JOB_PLATE_TABLE[charaParameter.jobtype];
+						m_jobIcon[subSlot].spriteName = Constants.JOB_ICON_TABLE[charaParameter.jobtype];
+						m_lvl[subSlot].text = cardInfo.lv.ToString();
+						string iconName = $"cha_2d_icon_{cardInfo.ID:D5}";
 						if (m_texManager != null)
 						{
-							list.Add(cardInfo2.ID);
-							StartCoroutine(GetIconTextureFromManager(m_charTex[subSlot], name3));
+							iconIds.Add(cardInfo.ID);
+							StartCoroutine(GetIconTextureFromManager(m_charTex[subSlot], iconName));
 						}
 						else
 						{
-							AssetBundleManager.Get().LoadRequest(typeof(Texture2D), "Bundle/Card_Icon", name3);
-							StartCoroutine(Utility.DownloadTexture(name3, m_charTex[subSlot]));
+							AssetBundleManager.Get().LoadRequest(typeof(Texture2D), "Bundle/Card_Icon", iconName);
+							StartCoroutine(Utility.DownloadTexture(iconName, m_charTex[subSlot]));
 						}
 					}
 					else
@@ -456,7 +456,7 @@ public class PanelArenaLobby : MonoBehaviour
 			}
 			if (m_texManager != null)
 			{
-				m_texManager.CreateIconTextures(list);
+				m_texManager.CreateIconTextures(iconIds);
 			}
 		}
 	}
@@ -521,18 +521,18 @@ public class PanelArenaLobby : MonoBehaviour
 	private void OpenBattleEntryMenu()
 	{
 		GameObject gameObject = UnityEngine.Object.Instantiate(Resources.Load("2D/Prefab/Arena/Panel_ArenaBattleEntry")) as GameObject;
-		PanelArenaBattleEntry componentInChildren = gameObject.GetComponentInChildren<PanelArenaBattleEntry>();
-		componentInChildren.gameObject.SetActive(value: true);
-		componentInChildren.Init(DataManager.arenaInfo.ChallengerPos, m_texManager, base.gameObject);
+		PanelArenaBattleEntry battleEntry = gameObject.GetComponentInChildren<PanelArenaBattleEntry>();
+		battleEntry.gameObject.SetActive(value: true);
+		battleEntry.Init(DataManager.arenaInfo.ChallengerPos, m_texManager, base.gameObject);
 		DataManager.arenaInfo.RevengeMode = false;
 	}
 
 	private void OpenRevengeEntryMenu()
 	{
 		GameObject gameObject = UnityEngine.Object.Instantiate(Resources.Load("2D/Prefab/Arena/Panel_ArenaRevenge")) as GameObject;
-		PanelArenaRevenge componentInChildren = gameObject.GetComponentInChildren<PanelArenaRevenge>();
-		componentInChildren.gameObject.SetActive(value: true);
-		componentInChildren.Init(DataManager.arenaInfo.cur_opp, DataManager.arenaInfo.cur_oppID, DataManager.arenaInfo.cur_oppName, m_texManager, base.gameObject);
+		PanelArenaRevenge revengeEntry = gameObject.GetComponentInChildren<PanelArenaRevenge>();
+		revengeEntry.gameObject.SetActive(value: true);
+		revengeEntry.Init(DataManager.arenaInfo.cur_opp, DataManager.arenaInfo.cur_oppID, DataManager.arenaInfo.cur_oppName, m_texManager, base.gameObject);
 	}
 
 	private void RequestBGLoad()
@@ -588,8 +588,8 @@ public class PanelArenaLobby : MonoBehaviour
 	{
 		if (m_texManager == null)
 		{
-			GameObject original = GameObject.Find("MapTextureManager");
-			m_texManager = original.GetComponent<MapTextureManager>();
+			GameObject texManagerObj = GameObject.Find("MapTextureManager");
+			m_texManager = texManagerObj.GetComponent<MapTextureManager>();
 		}
 		m_oppObjList = new List<GameObject>();
 		if (m_lvl.Length == 0) MakeSlots();
@@ -813,15 +813,15 @@ public class PanelArenaLobby : MonoBehaviour
 						daPlayerInfo[] challenge_list = DataManager.arenaInfo.challenge_list;
 						for (int i = 0; i < challenge_list.Length; i++)
 						{
-							GameObject gameObject2 = NGUITools.AddChild(m_grid.gameObject, Resources.Load("2D/Prefab/Arena/OpponentListItem") as GameObject);
-							gameObject2.name = $"OpponentListItem_{challenge_list[i].rank:D2}";
-							gameObject2.transform.localPosition = new Vector3(0f, 0f, -1f);
-							UIButtonMessage componentInChildren = gameObject2.GetComponentInChildren<UIButtonMessage>();
-							componentInChildren.gameObject.name = challenge_list[i].pos.ToString();
-							componentInChildren.target = base.gameObject;
-							componentInChildren.functionName = "Challenge";
-							gameObject2.GetComponent<OpponentListItem>().Init(challenge_list[i]);
-							m_oppObjList.Add(gameObject2);
+							GameObject oppObj = NGUITools.AddChild(m_grid.gameObject, Resources.Load("2D/Prefab/Arena/OpponentListItem") as GameObject);
+							oppObj.name = $"OpponentListItem_{challenge_list[i].rank:D2}";
+							oppObj.transform.localPosition = new Vector3(0f, 0f, -1f);
+							UIButtonMessage buttonMessage = oppObj.GetComponentInChildren<UIButtonMessage>();
+							buttonMessage.gameObject.name = challenge_list[i].pos.ToString();
+							buttonMessage.target = base.gameObject;
+							buttonMessage.functionName = "Challenge";
+							oppObj.GetComponent<OpponentListItem>().Init(challenge_list[i]);
+							m_oppObjList.Add(oppObj);
 						}
 						m_grid.repositionNow = true;
 						if (m_currentGoldNum != null)
