@@ -132,8 +132,8 @@ public class SeqFriend : MonoBehaviour
 		}
 		else
 		{
-			int num = ((DataManager.user.player.friendCnt == 0) ? 2 : 0);
-			type = (PageType)num;
+			int startPage = ((DataManager.user.player.friendCnt == 0) ? 2 : 0);
+			type = (PageType)startPage;
 		}
 		SelectTab(type);
 		_reqStartPage = PageType.Default;
@@ -157,20 +157,20 @@ public class SeqFriend : MonoBehaviour
 			}
 			_reqNum = offereds;
 		}
-		int num = 0;
+		int listNum = 0;
 		if (_currentPage == PageType.Manage)
 		{
-			num = _panelManage.GetListNum();
+			listNum = _panelManage.GetListNum();
 		}
 		else if (_currentPage == PageType.Notice)
 		{
-			num = _panelNotice.GetListNum();
+			listNum = _panelNotice.GetListNum();
 		}
-		if (_sortButton.activeSelf && num < 2)
+		if (_sortButton.activeSelf && listNum < 2)
 		{
 			_sortButton.SetActive(false);
 		}
-		else if (!_sortButton.activeSelf && num > 1)
+		else if (!_sortButton.activeSelf && listNum > 1)
 		{
 			_sortButton.SetActive(true);
 		}
@@ -239,24 +239,24 @@ public class SeqFriend : MonoBehaviour
 		SoundManager.GetSePlayer().PlaySE("SE_TOUCH");
 		if (_currentPage == PageType.Manage)
 		{
-			int num = ((int)(_sortTypeFriends + 1) % 7);
-			_sortTypeFriends = (SortType)num;
+			int nextSortType = ((int)(_sortTypeFriends + 1) % 7);
+			_sortTypeFriends = (SortType)nextSortType;
 			_panelManage.SortList(_sortTypeFriends);
 			_sortBtnSprite.spriteName = "main_gui_sort_0" + (int)_sortTypeFriends;
 			_sortBtnSprite.MakePixelPerfect();
 		}
 		else if (_currentPage == PageType.Notice)
 		{
-			int num2 = ((int)(_sortTypeRequest + 1) % 7);
-			_sortTypeRequest = (SortType)num2;
+			int nextSortType = ((int)(_sortTypeRequest + 1) % 7);
+			_sortTypeRequest = (SortType)nextSortType;
 			_panelNotice.SortList(_sortTypeRequest);
 			_sortBtnSprite.spriteName = "main_gui_sort_0" + (int)_sortTypeRequest;
 			_sortBtnSprite.MakePixelPerfect();
 		}
 		else if (_currentPage == PageType.Facebook)
 		{
-			int num3 = ((int)(_sortTypeFriends + 1) % 7);
-			_sortTypeFriends = (SortType)num3;
+			int nextSortType = ((int)(_sortTypeFriends + 1) % 7);
+			_sortTypeFriends = (SortType)nextSortType;
 			_panelFacebookManage.SortList(_sortTypeFriends);
 			_sortBtnSprite.spriteName = "main_gui_sort_0" + (int)_sortTypeFriends;
 			_sortBtnSprite.MakePixelPerfect();
@@ -348,8 +348,8 @@ public class SeqFriend : MonoBehaviour
 				break;
 			}
 		}
-		int num = _tabButton.Length;
-		for (int i = 0; i < num; i++)
+		int tabCount = _tabButton.Length;
+		for (int i = 0; i < tabCount; i++)
 		{
 			if (i == (int)type)
 			{
@@ -362,17 +362,17 @@ public class SeqFriend : MonoBehaviour
 				_tabButton[i].isEnabled = false;
 			}
 		}
-		bool active = type != PageType.Search;
-		_sortButton.SetActive(active);
+		bool showSortButton = type != PageType.Search;
+		_sortButton.SetActive(showSortButton);
 		_currentPage = type;
 	}
 
 	private void OnClickReferralRules()
 	{
-		GameObject gameObject2 = Object.Instantiate(Resources.Load("2D/Prefab/Friend/Panel_WebReferralInfo")) as GameObject;
-		gameObject2.name = "Panel_WebReferralInfo";
-		PanelWebDialog _webDialog = gameObject2.GetComponent<PanelWebDialog>();
-		_webDialog = gameObject2.GetComponent<PanelWebDialog>();
+		GameObject webObj = Object.Instantiate(Resources.Load("2D/Prefab/Friend/Panel_WebReferralInfo")) as GameObject;
+		webObj.name = "Panel_WebReferralInfo";
+		PanelWebDialog _webDialog = webObj.GetComponent<PanelWebDialog>();
+		_webDialog = webObj.GetComponent<PanelWebDialog>();
 		_webDialog.SetWebViewDialog((bool sel) => {
 			_webDialog.Dismiss(true);
 			_webDialog = null;
@@ -382,7 +382,7 @@ public class SeqFriend : MonoBehaviour
 
 	private void CheckReferralSystemEnable()
 	{
-		int num = ((!ReferralSystemMgr.instance.Enabled) ? 4 : 3);
-		_tabButton[num].gameObject.SetActive(false);
+		int hiddenTab = ((!ReferralSystemMgr.instance.Enabled) ? 4 : 3);
+		_tabButton[hiddenTab].gameObject.SetActive(false);
 	}
 }
