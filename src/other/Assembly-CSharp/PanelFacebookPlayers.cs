@@ -65,9 +65,9 @@ public class PanelFacebookPlayers : MonoBehaviour
 							queryState = QueryState.Done;
 							_showMoreButton.isEnabled = FacebookClass.AnyMoreToShow();
 							_showPrev.isEnabled = FacebookClass.AnyPrev();
-							int num = Mathf.Max(1, FacebookClass.gameFriendCount / FacebookClass.serverQueryCount);
-							int num2 = Mathf.Max(1, FacebookClass.offset / FacebookClass.serverQueryCount);
-							_pageText.text = num2 + "/" + num;
+							int pageCount = Mathf.Max(1, FacebookClass.gameFriendCount / FacebookClass.serverQueryCount);
+							int pageNo = Mathf.Max(1, FacebookClass.offset / FacebookClass.serverQueryCount);
+							_pageText.text = pageNo + "/" + pageCount;
 							if (info.Length == 0)
 							{
 								_ownerObject.SendMessage("EmptyList");
@@ -97,9 +97,9 @@ public class PanelFacebookPlayers : MonoBehaviour
 					{
 						if (!(current._fbId != id))
 						{
-							Texture2D texture2D = new Texture2D(64, 64);
-							FacebookClass.friendList[j].imageRequest.LoadImageIntoTexture(texture2D);
-							current._profilePicture.mainTexture = texture2D;
+							Texture2D profileTexture = new Texture2D(64, 64);
+							FacebookClass.friendList[j].imageRequest.LoadImageIntoTexture(profileTexture);
+							current._profilePicture.mainTexture = profileTexture;
 							FacebookClass.friendList[j].url = string.Empty;
 						}
 					}
@@ -107,12 +107,12 @@ public class PanelFacebookPlayers : MonoBehaviour
 			}
 			if (_adjustListFlag)
 			{
-				float num = Mathf.Min(Time.deltaTime * _listGrid.cellHeight / 0.2f, _adjustLen);
-				_adjustLen -= num;
+				float adjustStep = Mathf.Min(Time.deltaTime * _listGrid.cellHeight / 0.2f, _adjustLen);
+				_adjustLen -= adjustStep;
 				for (int k = _listItems.Count, i = _adjustIdx; i < k; i++)
 				{
 					Vector3 localPosition = _listItems[i].transform.localPosition;
-					localPosition.y += num;
+					localPosition.y += adjustStep;
 					_listItems[i].transform.localPosition = localPosition;
 				}
 				if (_adjustLen <= 0f)
@@ -142,7 +142,7 @@ public class PanelFacebookPlayers : MonoBehaviour
 		ClearList();
 		for (int i = 0; i < list.Length; i++)
 		{
-			bool flag = false;
+			bool isFriend = false;
 			if (DataManager.user.friendList != null)
 			{
 				FriendInfo[] friendList = DataManager.user.friendList;
@@ -150,17 +150,17 @@ public class PanelFacebookPlayers : MonoBehaviour
 				{
 					if (list[i].uid == friendInfo.uid)
 					{
-						flag = true;
+						isFriend = true;
 					}
 				}
 			}
-			if (!flag)
+			if (!isFriend)
 			{
-				GameObject gameObject = NGUITools.AddChild(_listGrid.gameObject, Resources.Load("2D/Prefab/Friend/FBListItem") as GameObject);
-				FBListItem component = gameObject.GetComponent<FBListItem>();
-				component.Initialize(list[i], _ownerObject);
-				component._fbId = idList[i];
-				_listItems.Add(component);
+				GameObject itemObj = NGUITools.AddChild(_listGrid.gameObject, Resources.Load("2D/Prefab/Friend/FBListItem") as GameObject);
+				FBListItem listItem = itemObj.GetComponent<FBListItem>();
+				listItem.Initialize(list[i], _ownerObject);
+				listItem._fbId = idList[i];
+				_listItems.Add(listItem);
 			}
 		}
 		SortList(sortType);
@@ -182,15 +182,15 @@ public class PanelFacebookPlayers : MonoBehaviour
 			{
 				_listGrid.Initialize(false);
 			}
-			int num = _listItems.IndexOf(item);
+			int removedIdx = _listItems.IndexOf(item);
 			_listItems.Remove(item);
 			UnityEngine.Object.DestroyImmediate(item.gameObject);
 			_listGrid.Initialize(false);
-			if (num < _listItems.Count)
+			if (removedIdx < _listItems.Count)
 			{
 				_adjustListFlag = true;
 				_adjustLen = _listGrid.cellHeight;
-				_adjustIdx = num;
+				_adjustIdx = removedIdx;
 			}
 			if (_listItems.Count <= 0)
 			{
@@ -291,68 +291,68 @@ public class PanelFacebookPlayers : MonoBehaviour
 
 	private static int CompareUserName(FBListItem a, FBListItem b)
 	{
-		FriendInfo friendInfo = a.friendInfo;
-		FriendInfo friendInfo2 = b.friendInfo;
-		return string.Compare(friendInfo.name, friendInfo2.name);
+		FriendInfo infoA = a.friendInfo;
+		FriendInfo infoB = b.friendInfo;
+		return string.Compare(infoA.name, infoB.name);
 	}
 
 	private static int CompareRank(FBListItem a, FBListItem b)
 	{
-		FriendInfo friendInfo = a.friendInfo;
-		FriendInfo friendInfo2 = b.friendInfo;
-		return -1 * (friendInfo.lv - friendInfo2.lv);
+		FriendInfo infoA = a.friendInfo;
+		FriendInfo infoB = b.friendInfo;
+		return -1 * (infoA.lv - infoB.lv);
 	}
 
 	private static int CompareLoginTime(FBListItem a, FBListItem b)
 	{
-		FriendInfo friendInfo = a.friendInfo;
-		FriendInfo friendInfo2 = b.friendInfo;
-		return -1 * (friendInfo.lasttime - friendInfo2.lasttime);
+		FriendInfo infoA = a.friendInfo;
+		FriendInfo infoB = b.friendInfo;
+		return -1 * (infoA.lasttime - infoB.lasttime);
 	}
 
 	private static int CompareLv(FBListItem a, FBListItem b)
 	{
-		CardInfo card = a.friendInfo.card;
-		CardInfo card2 = b.friendInfo.card;
-		if (card.lv == card2.lv)
+		CardInfo cardA = a.friendInfo.card;
+		CardInfo cardB = b.friendInfo.card;
+		if (cardA.lv == cardB.lv)
 		{
 			return CompareLoginTime(a, b);
 		}
-		return -1 * (card.lv - card2.lv);
+		return -1 * (cardA.lv - cardB.lv);
 	}
 
 	private static int CompareJob(FBListItem a, FBListItem b)
 	{
-		charaParameter charaParameter = DataManager.chara.get(a.friendInfo.card.ID);
-		charaParameter charaParameter2 = DataManager.chara.get(b.friendInfo.card.ID);
-		if (charaParameter.jobtype == charaParameter2.jobtype)
+		charaParameter charaA = DataManager.chara.get(a.friendInfo.card.ID);
+		charaParameter charaB = DataManager.chara.get(b.friendInfo.card.ID);
+		if (charaA.jobtype == charaB.jobtype)
 		{
 			return CompareLoginTime(a, b);
 		}
-		return _jobSort[charaParameter.jobtype] - _jobSort[charaParameter2.jobtype];
+		return _jobSort[charaA.jobtype] - _jobSort[charaB.jobtype];
 	}
 
 	private static int CompareHP(FBListItem a, FBListItem b)
 	{
-		CardInfo card = a.friendInfo.card;
-		CardInfo card2 = b.friendInfo.card;
-		if (card.HP == card2.HP)
+		CardInfo cardA = a.friendInfo.card;
+		CardInfo cardB = b.friendInfo.card;
+		if (cardA.HP == cardB.HP)
 		{
 			return CompareLoginTime(a, b);
 		}
-		return -1 * (card.HP - card2.HP);
+		return -1 * (cardA.HP - cardB.HP);
 	}
 
 	private static int CompareAtk(FBListItem a, FBListItem b)
 	{
-		CardInfo card = a.friendInfo.card;
-		CardInfo card2 = b.friendInfo.card;
-		int num = card.ATK + card.weaponAttack * 100;
-		int num2 = card2.ATK + card2.weaponAttack * 100;
-		if (num == num2)
+		CardInfo cardA = a.friendInfo.card;
+		CardInfo cardB = b.friendInfo.card;
+		int atkA = cardA.ATK + cardA.weaponAttack * 100;
+		int atkB = cardB.ATK + cardB.weaponAttack * 100;
+		if (atkA == atkB)
 		{
 			return CompareLoginTime(a, b);
 		}
-		return -1 * (num - num2);
+		return -1 * (atkA - atkB);
 	}
 }
