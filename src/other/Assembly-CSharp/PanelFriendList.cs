@@ -30,12 +30,12 @@ public class PanelFriendList : MonoBehaviour
 	{
 		if (_adjustListFlag)
 		{
-			float num = Mathf.Min(Time.deltaTime * _listGrid.cellHeight / 0.2f, _adjustLen);
-			_adjustLen -= num;
+			float adjustStep = Mathf.Min(Time.deltaTime * _listGrid.cellHeight / 0.2f, _adjustLen);
+			_adjustLen -= adjustStep;
 			for (int i = _listItems.Count, j = _adjustIdx; j < i; j++)
 			{
 				Vector3 localPosition = _listItems[j].transform.localPosition;
-				localPosition.y += num;
+				localPosition.y += adjustStep;
 				_listItems[j].transform.localPosition = localPosition;
 			}
 			if (_adjustLen <= 0f)
@@ -114,11 +114,11 @@ public class PanelFriendList : MonoBehaviour
 	{
 		for (int i = 0; i < list.Length; i++)
 		{
-			GameObject gameObject = null;
-			gameObject = ((!_APFriend) ? NGUITools.AddChild(_listGrid.gameObject, Resources.Load("2D/Prefab/Friend/FriendlListItem") as GameObject) : NGUITools.AddChild(_listGrid.gameObject, Resources.Load("2D/Prefab/Friend/FriendlListItem_FTab") as GameObject));
-			FriendListItem component = gameObject.GetComponent<FriendListItem>();
-			_listItems.Add(component);
-			component.Initialize(list[i], _ownerObject, type, _APFriend);
+			GameObject itemObj = null;
+			itemObj = ((!_APFriend) ? NGUITools.AddChild(_listGrid.gameObject, Resources.Load("2D/Prefab/Friend/FriendlListItem") as GameObject) : NGUITools.AddChild(_listGrid.gameObject, Resources.Load("2D/Prefab/Friend/FriendlListItem_FTab") as GameObject));
+			FriendListItem listItem = itemObj.GetComponent<FriendListItem>();
+			_listItems.Add(listItem);
+			listItem.Initialize(list[i], _ownerObject, type, _APFriend);
 		}
 		_friendlistData = list;
 		SortList(sortType);
@@ -138,15 +138,15 @@ public class PanelFriendList : MonoBehaviour
 		{
 			_listGrid.Initialize(false);
 		}
-		int num = _listItems.IndexOf(item);
+		int removedIdx = _listItems.IndexOf(item);
 		_listItems.Remove(item);
 		UnityEngine.Object.DestroyImmediate(item.gameObject);
 		_listGrid.Initialize(false);
-		if (num < _listItems.Count)
+		if (removedIdx < _listItems.Count)
 		{
 			_adjustListFlag = true;
 			_adjustLen = _listGrid.cellHeight;
-			_adjustIdx = num;
+			_adjustIdx = removedIdx;
 		}
 		if (_listItems.Count <= 0)
 		{
@@ -281,68 +281,68 @@ public class PanelFriendList : MonoBehaviour
 
 	private static int CompareUserName(FriendListItem a, FriendListItem b)
 	{
-		FriendInfo friendInfo = a.friendInfo;
-		FriendInfo friendInfo2 = b.friendInfo;
-		return string.Compare(friendInfo.name, friendInfo2.name);
+		FriendInfo infoA = a.friendInfo;
+		FriendInfo infoB = b.friendInfo;
+		return string.Compare(infoA.name, infoB.name);
 	}
 
 	private static int CompareRank(FriendListItem a, FriendListItem b)
 	{
-		FriendInfo friendInfo = a.friendInfo;
-		FriendInfo friendInfo2 = b.friendInfo;
-		return -1 * (friendInfo.lv - friendInfo2.lv);
+		FriendInfo infoA = a.friendInfo;
+		FriendInfo infoB = b.friendInfo;
+		return -1 * (infoA.lv - infoB.lv);
 	}
 
 	private static int CompareLoginTime(FriendListItem a, FriendListItem b)
 	{
-		FriendInfo friendInfo = a.friendInfo;
-		FriendInfo friendInfo2 = b.friendInfo;
-		return -1 * (friendInfo.lasttime - friendInfo2.lasttime);
+		FriendInfo infoA = a.friendInfo;
+		FriendInfo infoB = b.friendInfo;
+		return -1 * (infoA.lasttime - infoB.lasttime);
 	}
 
 	private static int CompareLv(FriendListItem a, FriendListItem b)
 	{
-		CardInfo card = a.friendInfo.card;
-		CardInfo card2 = b.friendInfo.card;
-		if (card.lv == card2.lv)
+		CardInfo cardA = a.friendInfo.card;
+		CardInfo cardB = b.friendInfo.card;
+		if (cardA.lv == cardB.lv)
 		{
 			return CompareLoginTime(a, b);
 		}
-		return -1 * (card.lv - card2.lv);
+		return -1 * (cardA.lv - cardB.lv);
 	}
 
 	private static int CompareJob(FriendListItem a, FriendListItem b)
 	{
-		charaParameter charaParameter = DataManager.chara.get(a.friendInfo.card.ID);
-		charaParameter charaParameter2 = DataManager.chara.get(b.friendInfo.card.ID);
-		if (charaParameter.jobtype == charaParameter2.jobtype)
+		charaParameter charaA = DataManager.chara.get(a.friendInfo.card.ID);
+		charaParameter charaB = DataManager.chara.get(b.friendInfo.card.ID);
+		if (charaA.jobtype == charaB.jobtype)
 		{
 			return CompareLoginTime(a, b);
 		}
-		return _jobSort[charaParameter.jobtype] - _jobSort[charaParameter2.jobtype];
+		return _jobSort[charaA.jobtype] - _jobSort[charaB.jobtype];
 	}
 
 	private static int CompareHP(FriendListItem a, FriendListItem b)
 	{
-		CardInfo card = a.friendInfo.card;
-		CardInfo card2 = b.friendInfo.card;
-		if (card.HP == card2.HP)
+		CardInfo cardA = a.friendInfo.card;
+		CardInfo cardB = b.friendInfo.card;
+		if (cardA.HP == cardB.HP)
 		{
 			return CompareLoginTime(a, b);
 		}
-		return -1 * (card.HP - card2.HP);
+		return -1 * (cardA.HP - cardB.HP);
 	}
 
 	private static int CompareAtk(FriendListItem a, FriendListItem b)
 	{
-		CardInfo card = a.friendInfo.card;
-		CardInfo card2 = b.friendInfo.card;
-		int num = card.ATK + card.weaponAttack * 100;
-		int num2 = card2.ATK + card2.weaponAttack * 100;
-		if (num == num2)
+		CardInfo cardA = a.friendInfo.card;
+		CardInfo cardB = b.friendInfo.card;
+		int atkA = cardA.ATK + cardA.weaponAttack * 100;
+		int atkB = cardB.ATK + cardB.weaponAttack * 100;
+		if (atkA == atkB)
 		{
 			return CompareLoginTime(a, b);
 		}
-		return -1 * (num - num2);
+		return -1 * (atkA - atkB);
 	}
 }
