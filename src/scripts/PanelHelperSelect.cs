@@ -222,8 +222,8 @@ public class PanelHelperSelect : MonoBehaviour
                     }
                 };
 
-                string text4 = SequenceManager.IsTutorial() == true ? null : Text.Get("FriendListItem_655");
-                SequenceManager.SetErrorWindow(cb, this.networkErrorString(result), Text.Get("PanelHelperSelect_711"), text4);
+                string cancelMsg = SequenceManager.IsTutorial() == true ? null : Text.Get("FriendListItem_655");
+                SequenceManager.SetErrorWindow(cb, this.networkErrorString(result), Text.Get("PanelHelperSelect_711"), cancelMsg);
             }
             else
             {
@@ -267,8 +267,8 @@ public class PanelHelperSelect : MonoBehaviour
                     }
                 };
                 
-                string text4 = SequenceManager.IsTutorial() == true ? null : Text.Get("FriendListItem_655");
-                SequenceManager.SetErrorWindow(cb, this.networkErrorString(result), Text.Get("PanelHelperSelect_711"), text4);
+                string cancelMsg = SequenceManager.IsTutorial() == true ? null : Text.Get("FriendListItem_655");
+                SequenceManager.SetErrorWindow(cb, this.networkErrorString(result), Text.Get("PanelHelperSelect_711"), cancelMsg);
             }
         });        
     }
