@@ -156,8 +156,8 @@ public class PanelArenaLobby : MonoBehaviour
 		{
 			int elapsed = DataManager.getServerTime() - m_timeChecked;
 			DataManager.arenaInfo.reset_time_left -= elapsed;
-			int totalMinutes = DataManager.arenaInfo.reset_time_left / 60;
-			int seconds = DataManager.arenaInfo.reset_time_left % 60;
+			int totalMinutes = DataManager.arenaInfo.reset_time_left / SECONDS_IN_ONE_MINUTE;
+			int seconds = DataManager.arenaInfo.reset_time_left % SECONDS_IN_ONE_MINUTE;
 			int totalHours = totalMinutes / 60;
 			int minutes = totalMinutes % 60;
 			int days = totalHours / 24;
@@ -174,8 +174,8 @@ public class PanelArenaLobby : MonoBehaviour
 		{
 			int elapsed = DataManager.getServerTime() - m_timeChecked1;
 			m_battleRefreshCounter -= elapsed;
-			int refreshTotalMinutes = m_battleRefreshCounter / 60;
-			int refreshSeconds = m_battleRefreshCounter % 60;
+			int refreshTotalMinutes = m_battleRefreshCounter / SECONDS_IN_ONE_MINUTE;
+			int refreshSeconds = m_battleRefreshCounter % SECONDS_IN_ONE_MINUTE;
 			int refreshTotalHours = refreshTotalMinutes / 60;
 			int refreshMinutes = refreshTotalMinutes % 60;
 			int refreshDays = refreshTotalHours / 24;
