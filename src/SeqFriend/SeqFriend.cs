@@ -132,8 +132,7 @@ public class SeqFriend : MonoBehaviour
 		}
 		else
 		{
-			int startPage = ((DataManager.user.player.friendCnt == 0) ? 2 : 0);
-			type = (PageType)startPage;
+			type = ((DataManager.user.player.friendCnt == 0) ? PageType.Search : PageType.Manage);
 		}
 		SelectTab(type);
 		_reqStartPage = PageType.Default;
