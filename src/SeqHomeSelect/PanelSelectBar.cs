@@ -50,37 +50,37 @@ public class PanelSelectBar : MonoBehaviour
 		else
 		{
 			Object original = Resources.Load("2D/Prefab/Lottery/Panel_LotteryWorld");
-			List<PanelLotteryWorld> list = new List<PanelLotteryWorld>();
+			List<PanelLotteryWorld> panelList = new List<PanelLotteryWorld>();
 			for (int i = 0; i < worlds.Length; i++)
 			{
-				daWorldInfo daWorldInfo = worlds[i];
-				if (daWorldInfo.areaId == 100)
+				daWorldInfo worldInfo = worlds[i];
+				if (worldInfo.areaId == 100)
 				{
 					continue;
 				}
 				string name = "Panel_LotteryWorld" + i;
-				bool flag = false;
-				Transform transform = _transform.FindChild(name);
-				GameObject gameObject = null;
-				if ((Object)transform != (Object)null)
+				bool found = false;
+				Transform child = _transform.FindChild(name);
+				GameObject goPanel = null;
+				if (child != null)
 				{
-					gameObject = transform.gameObject;
-					flag = true;
+					goPanel = child.gameObject;
+					found = true;
 				}
-				if (!flag)
+				if (!found)
 				{
-					gameObject = (GameObject)Object.Instantiate(original);
-					gameObject.name = name;
-					Transform transform2 = gameObject.transform;
-					transform2.parent = _transform;
-					transform2.localPosition = Vector3.zero;
-					transform2.localScale = Vector3.one;
+					goPanel = (GameObject)Object.Instantiate(original);
+					goPanel.name = name;
+					Transform panelTransform = goPanel.transform;
+					panelTransform.parent = _transform;
+					panelTransform.localPosition = Vector3.zero;
+					panelTransform.localScale = Vector3.one;
 				}
-				PanelLotteryWorld component = gameObject.GetComponent<PanelLotteryWorld>();
-				component.Init(i, daWorldInfo, this);
-				list.Add(component);
+				PanelLotteryWorld panel = goPanel.GetComponent<PanelLotteryWorld>();
+				panel.Init(i, worldInfo, this);
+				panelList.Add(panel);
 			}
-			_panelLotteryWorldArr = list.ToArray();
+			_panelLotteryWorldArr = panelList.ToArray();
 			_bInitEnd = true;
 		}
 	}
