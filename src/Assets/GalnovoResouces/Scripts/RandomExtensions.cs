@@ -3,13 +3,13 @@ internal static class RandomExtensions
 {
 	public static void Shuffle<T>(this Random rng, T[] array)
 	{
-		int num = array.Length;
-		while (num > 1)
+		int count = array.Length;
+		while (count > 1)
 		{
-			int num2 = rng.Next(num--);
-			T t = array[num];
-			array[num] = array[num2];
-			array[num2] = t;
+			int swapIdx = rng.Next(count--);
+			T t = array[count];
+			array[count] = array[swapIdx];
+			array[swapIdx] = t;
 		}
 	}
 }
