@@ -48,7 +48,7 @@ public class PanelSideCharacter : MonoBehaviour
 		_tweenPanel.gameObject.SetActive(true);
 		foreach (SideCharaItem sideCharaItem in _sideCharaItems)
 		{
-			if ((Object)sideCharaItem != (Object)null)
+			if (sideCharaItem != null)
 			{
 				Object.DestroyImmediate(sideCharaItem.gameObject);
 			}

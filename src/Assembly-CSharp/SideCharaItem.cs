@@ -64,7 +64,7 @@ public class SideCharaItem : MonoBehaviour
 	{
 		_panelSideChara = parent;
 		_charaBehavior = chara;
-		if ((Object)_charaBehavior == (Object)null)
+		if (_charaBehavior == null)
 		{
 			DebugUtils.Assert(condition: false, "Character not found!\n");
 			base.gameObject.SetActive(value: false);

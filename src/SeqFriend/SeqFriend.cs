@@ -173,7 +173,7 @@ public class SeqFriend : MonoBehaviour
 		{
 			_sortButton.SetActive(true);
 		}
-		if (SequenceManager.IsAndroidBack() && !SequenceManager.GetBlockFlag() && (Object)GameObject.Find("Panel_Common") == (Object)null && (Object)GameObject.Find("Panel_Common(Clone)") == (Object)null && (Object)GameObject.Find("UI_Root_CharaInfo") == (Object)null && !_panelReferral.ReferralListActive)
+		if (SequenceManager.IsAndroidBack() && !SequenceManager.GetBlockFlag() && GameObject.Find("Panel_Common") == null && GameObject.Find("Panel_Common(Clone)") == null && GameObject.Find("UI_Root_CharaInfo") == null && !_panelReferral.ReferralListActive)
 		{
 			OnClickMap();
 		}

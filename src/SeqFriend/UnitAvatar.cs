@@ -62,7 +62,7 @@ public class UnitAvatar : MonoBehaviour
 		if (_iconTexName != null)
 		{
 			Texture2D texture2D = AssetBundleManager.Get().GetObject(typeof(Texture2D), _iconTexName, null) as Texture2D;
-			if ((Object)texture2D != (Object)null)
+			if (texture2D != null)
 			{
 				_charaIcon.enabled = false;
 				_charaIcon.mainTexture = texture2D;
