@@ -56,6 +56,12 @@ public class BundleTabButton : MonoBehaviour
         Enable();
 	}
 	
+	// the sale package this tab shows; -1 for the early-bird tab
+	public int GetSaleIdx()
+	{
+		return _bundleID;
+	}
+	
 	private void SetAsSale()
 	{
 		_bundleTabBg.color = Color.green;

@@ -57,8 +57,6 @@ public class PanelEarlyBird : MonoBehaviour
 
 	private List<BundleTabButton> _saleTabBtnList;
 
-	private List<int> _tabPackageIndex = new List<int>();
-
 	[SerializeField]
 	private UIGrid _tabListRoot;
 	
@@ -179,13 +177,13 @@ public class PanelEarlyBird : MonoBehaviour
 					// Check if the "Early Bird" was purchased
 					if(status == PurchaseDelegate.ePurchaseStatus.CommitSuccess && DataManager.sale.saleAvailable)
 					{
-						if(EarlyBird.earlybirdOver && _tabPackageIndex[_currentTab] >= 0)
+						if(EarlyBird.earlybirdOver && _saleTabBtnList[_currentTab].GetSaleIdx() >= 0)
 						{
-							DataManager.sale.packages[_tabPackageIndex[_currentTab]].time_remaining = -1;
+							DataManager.sale.packages[_saleTabBtnList[_currentTab].GetSaleIdx()].time_remaining = -1;
 						}
 						else if(_currentTab > 0)
 						{
-							DataManager.sale.packages[_tabPackageIndex[_currentTab]].time_remaining = -1;
+							DataManager.sale.packages[_saleTabBtnList[_currentTab].GetSaleIdx()].time_remaining = -1;
 						}
 					}
 					
@@ -216,15 +214,15 @@ public class PanelEarlyBird : MonoBehaviour
 		int bundleID = 0;
 		if(DataManager.sale.saleAvailable)
 		{
-			if(EarlyBird.earlybirdOver && _tabPackageIndex[_currentTab] >= 0)
+			if(EarlyBird.earlybirdOver && _saleTabBtnList[_currentTab].GetSaleIdx() >= 0)
 			{
 				specialType = 3;
-				bundleID = DataManager.sale.packages[_tabPackageIndex[_currentTab]].id;
+				bundleID = DataManager.sale.packages[_saleTabBtnList[_currentTab].GetSaleIdx()].id;
 			}
 			else if(_currentTab > 0)
 			{
 				specialType = 3;
-				bundleID = DataManager.sale.packages[_tabPackageIndex[_currentTab]].id;
+				bundleID = DataManager.sale.packages[_saleTabBtnList[_currentTab].GetSaleIdx()].id;
 			}
 		}
 		
@@ -284,7 +282,6 @@ public class PanelEarlyBird : MonoBehaviour
 	public void Initialize( GameObject ownerObject )
 	{
 		_saleTabBtnList = new List<BundleTabButton>();
-		_tabPackageIndex.Clear();
 		int saleIndex = 0;
 		if (EarlyBird.earlybirdOver)
 		{
@@ -298,7 +295,6 @@ public class PanelEarlyBird : MonoBehaviour
 			GameObject bundleTabObj = (GameObject)NGUITools.AddChild ( _tabListRoot.gameObject, Resources.Load("2D/Prefab/Map/BundleTabBtn") as GameObject);
 			BundleTabButton bundleTab = bundleTabObj.GetComponent<BundleTabButton>();
 			bundleTab.Initialize(gameObject, -1);
-			_tabPackageIndex.Add(-1);
 			_saleTabBtnList.Add(bundleTab);
 			bundleTabObj.name = "BundleTab_" + saleIndex;
 		}
@@ -312,7 +308,6 @@ public class PanelEarlyBird : MonoBehaviour
 			GameObject bundleTabObj = (GameObject)NGUITools.AddChild ( _tabListRoot.gameObject, Resources.Load("2D/Prefab/Map/BundleTabBtn") as GameObject);
 			BundleTabButton bundleTab = bundleTabObj.GetComponent<BundleTabButton>();
 			bundleTab.Initialize(gameObject, saleIdx);
-			_tabPackageIndex.Add(saleIdx);
 			_saleTabBtnList.Add(bundleTab);
 			bundleTabObj.name = "BundleTab_" + saleIndex;
 		}
