@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -26,6 +27,18 @@ public class ArenaTests
 		Assert.Contains("11500G", screen);
 		Assert.Contains("Leonhart", screen);
 		Assert.Contains("m_resultLabel  Lose", screen);
+	}
+
+	// A player new to the arena has no defence team yet: its session's arena info has none.
+	[Fact]
+	public void ALobbyWithoutADefenceTeamStillShowsTheRewardIcons()
+	{
+		string data = Host.ReturningPlayer();
+		string prefs = Path.Combine(data, "playerprefs.txt");
+		File.WriteAllText(prefs, File.ReadAllText(prefs).Replace("newplayer00000000000000000000001", "arenanew000000000000000000000001"));
+		string screen = Host.Run(Host.ToMap + "wait 1; send Panel_Web OnClickClose; wait 3; send Panel_DailyLogin(Clone) OnClickDailyLoginExit; wait 3; "
+			+ "send AreaIcon_0001 Tap; wait 3; send Landmark_5 Tap; wait 3; dump", data);
+		Assert.Contains("m_rewardTex  texture cha_2d_icon_00010", screen);
 	}
 
 	[Fact]

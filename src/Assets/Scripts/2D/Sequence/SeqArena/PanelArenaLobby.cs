@@ -454,10 +454,10 @@ public class PanelArenaLobby : MonoBehaviour
 				}
 				subSlot++;
 			}
-			if (m_texManager != null)
-			{
-				m_texManager.CreateIconTextures(iconIds);
-			}
+		}
+		if (m_texManager != null)
+		{
+			m_texManager.CreateIconTextures(iconIds);
 		}
 	}
 
