@@ -255,9 +255,9 @@ public class PanelFriendSearch : MonoBehaviour
 			SoundManager.GetSePlayer().PlaySE("SE_FIX");
 			SequenceManager.ShowProgressIcon(true);
 			DataManager.accessor.friendCommand( delegate(DP_RESULT result) {
+				SequenceManager.ShowProgressIcon(false);
 				DebugUtils.Assert(this != null, "Lambda execution , Object is NULL");
 				if (this == null) { return; }
-				SequenceManager.ShowProgressIcon(false);
 				Destroy(_targetItem.gameObject);
 				_cmnDialog.Dismiss(true);
 				

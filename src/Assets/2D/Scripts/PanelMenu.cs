@@ -239,11 +239,11 @@ public class PanelMenu : MonoBehaviour {
 		SequenceManager.ShowProgressIcon(true);
 
 		DataManager.accessor.playerRename((result) => {
+			SequenceManager.ShowProgressIcon(false);
 			DebugUtils.Assert( this != null, "Lambda execution , Object is NULL" );
 			if( this == null ){
 				return;
 			}
-			SequenceManager.ShowProgressIcon(false);
 			if(result == DP_RESULT.OK)
 			{
 				DataManager.user.player.name = _inputUserName.text;
