@@ -3455,7 +3455,7 @@ public class SeqMap : MonoBehaviour {
 						}, 
 						PanelCommonDialog.TitleType.CommonBase,
 						Text.Get("Facebook_Login_Title"),
-						Text.Get("Facebook_Login_Successful"),
+						(res == DP_RESULT.OK) ? Text.Get("Facebook_Login_Successful") : (WebClient.isServerError(res) ? AppInit.serverErrorMsg : Text.Get("SeqTitle_1136")),
 						true, false);
 						_commonDialog.SetOKButtonTxt(Text.Get("U_Panel_Common_17"));
 					}

@@ -201,14 +201,17 @@ public class PanelSettings : MonoBehaviour {
 								// Show login response
 								_panelFacebook.Initialize(gameObject);
 								_panelFacebook.HideRejectButton( true );
-								_panelFacebook._descLabel.text = Text.Get( "Facebook_Login_Successful" );
+								_panelFacebook._descLabel.text = ( res == DP_RESULT.OK ) ? Text.Get( "Facebook_Login_Successful" ) : ( WebClient.isServerError( res ) ? AppInit.serverErrorMsg : Text.Get( "SeqTitle_1136" ) );
 								_panelFacebook.SetDelete( true );
 								
-								FacebookBtnLabel.text = "Logout";
-								UIButtonMessage message = FacebookBtn.GetComponent<UIButtonMessage>();
-								if ( message != null )
+								if ( res == DP_RESULT.OK )
 								{
-									message.functionName = "PromptFacebookLogout";
+									FacebookBtnLabel.text = "Logout";
+									UIButtonMessage message = FacebookBtn.GetComponent<UIButtonMessage>();
+									if ( message != null )
+									{
+										message.functionName = "PromptFacebookLogout";
+									} // End if
 								} // End if
 								
 								fbState = FBState.Inactive;
