@@ -1254,7 +1254,7 @@ public class BattleManager : MonoBehaviour
     List<CharaBehavior> a = GetAllCharaList( charaType );
     
     // X座標の判定だけだと敵が横に溜まった時のバグが生じるのでZも見ておく
-    int line = GroundManager.GetGroundX( pos.z );
+    int line = GroundManager.GetGroundZ( pos.z );
     a.ForEach( (chr) =>
             {
               if(null == chr){

@@ -1876,7 +1876,7 @@ public class bhSkillUtil {
                 bool check = false;
                 var tgtPos = tgt._transform.position;
                 int gx = GroundManager.GetGroundX(tgtPos.x);
-                int gz = GroundManager.GetGroundX(tgtPos.z);
+                int gz = GroundManager.GetGroundZ(tgtPos.z);
                 int linebit = gz * GroundManager.groundWidth + gx;
                 if ((((1 << linebit) & area)) != 0) {
                     hit_area |= (1 << (linebit & 31));

@@ -469,7 +469,7 @@ public class bhSkillCheck : baseBehavior
 					Transform attackTargetTrans = item._transform;
 
 					int targetGroundPosX = GroundManager.GetGroundX( attackTargetTrans.position.x );
-					int targetGroundPosZ = GroundManager.GetGroundX( attackTargetTrans.position.z );
+					int targetGroundPosZ = GroundManager.GetGroundZ( attackTargetTrans.position.z );
 					int targetGroundCode = targetGroundPosZ * GroundManager.groundWidth + targetGroundPosX;
 					// フラグ一致
 					if( ( 1 << targetGroundCode & searchFlag ) != 0 )
