@@ -3321,8 +3321,8 @@ public class DataAccessor : MonoBehaviour {
                 Dictionary<string, object> res = dataDict["result"] as Dictionary<string, object>;
                 MiniJSON.Json.ToObject(DataManager.user.player, res["user_data"]);
                 rap.friend_id = Convert.ToInt32(res["friend_id"]);
-                rap.friend_id = Convert.ToInt32(res["received"]);
-                rap.friend_id = Convert.ToInt32(res["received_time"]);
+                rap.received = Convert.ToInt32(res["received"]);
+                rap.received_time = Convert.ToInt32(res["received_time"]);
             }
             else
             {
