@@ -78,10 +78,10 @@ public class PanelAgreement : MonoBehaviour
 		}
 		_decided = true;
 		EnableInputs( false );
-		PlayTween( false );
 		if( _seqObj != null ) {
 			_seqObj.SendMessage( _funcToCall, accept );
 		}
+		PlayTween( false );
 	}
 
 	private void PlayTween( bool forward )

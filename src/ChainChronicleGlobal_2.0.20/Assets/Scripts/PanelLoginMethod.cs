@@ -72,10 +72,10 @@ public class PanelLoginMethod : MonoBehaviour
 		}
 		_decided = true;
 		EnableInputs( false );
-		PlayTween( false );
 		if( _seqObj != null && ! string.IsNullOrEmpty( _funcToCall ) ) {
 			_seqObj.SendMessage( _funcToCall, useFacebook );
 		}
+		PlayTween( false );
 	}
 
 	private void PlayTween( bool forward )
